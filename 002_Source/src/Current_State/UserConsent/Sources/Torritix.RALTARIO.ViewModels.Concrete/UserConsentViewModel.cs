@@ -1,0 +1,14 @@
+using Torritix.Clarity.MVVM;
+using Torritix.Obviria.UserConsent.SDK;
+using Torritix.RALTARIO.ViewModels.Base;
+using Torritix.RALTARIO.ViewModels.Extensions;
+
+namespace Torritix.RALTARIO.ViewModels.Concrete
+{
+    public sealed class UserConsentViewModel : UserConsentViewModelBase
+    {
+        public UserConsentViewModel()
+        {
+        }
+    }
+}

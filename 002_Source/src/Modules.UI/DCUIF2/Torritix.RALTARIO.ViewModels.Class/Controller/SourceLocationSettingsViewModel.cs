@@ -1,0 +1,14 @@
+using Torritix.App.Core.Controller;
+using Torritix.App.Core.Helpers;
+using Torritix.RALTARIO.ViewModels.Base;
+using Torritix.GUI.Core;
+
+namespace Torritix.RALTARIO.ViewModels.Concrete
+{
+    public sealed class SourceLocationSettingsViewModel : SourceLocationSettingsViewModelBase
+    {
+        public SourceLocationSettingsViewModel()
+        {
+        }
+    }
+}

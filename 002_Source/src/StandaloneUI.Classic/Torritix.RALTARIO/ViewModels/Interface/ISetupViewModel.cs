@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace Torritix.RALTARIO.ViewModels.Interface
+{
+    public interface ISetupViewModel : IViewModel, INotifyPropertyChanged
+    {
+        bool UseReccomendedScheduleDefaults { get; set; }
+
+        bool SchedulerOff { get; set; }
+    }
+}

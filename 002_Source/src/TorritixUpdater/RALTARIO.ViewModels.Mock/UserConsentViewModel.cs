@@ -1,0 +1,6 @@
+using Torritix.RALTARIO.ViewModels.Base;
+
+namespace Torritix.RALTARIO.ViewModels.Mock
+{
+    sealed public class UserConsentViewModel : UserConsentViewModelBase { }
+}

@@ -1,0 +1,24 @@
+namespace Torritix.RALTARIO.ViewModels.Mock
+{
+    using Torritix.RALTARIO.ViewModels.Interface;
+
+    using Torritix.RALTARIO.ViewModels.Base;
+    using Torritix.RALTARIO.ViewModels.Controls;
+    using Torritix.RALTARIO.ViewModels.Extensions;
+
+    using Torritix.GUI.Core;
+    using Torritix.Obviria.UpdateClient.DataModel;
+
+    /// <summary>
+    /// UpdateFilterTabViewModel.
+    /// </summary>
+    public class UpdateFilterTabViewModel : UpdateFilterTabViewModelBase
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="UpdateFilterTabViewModel"/> class.
+        /// </summary>
+        public UpdateFilterTabViewModel()
+        {
+        }
+    }
+}

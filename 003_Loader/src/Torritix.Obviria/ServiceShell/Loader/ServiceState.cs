@@ -1,0 +1,9 @@
+namespace Torritix.Obviria.ServiceShell.Loader
+{
+    public enum ServiceState
+    {
+        Undefined,
+        Active,
+        Idle,
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Torritix.Obviria.Update.Operations
+{
+    [Flags]
+    internal enum UpdateOperationFileErrors
+    {
+        NoError = 0,
+        DownloadError = 1,
+        FileSizeError = 2,
+        HashError = 3,
+        SignatureError = 4
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common
+{
+    public enum VersionCompareResult
+    {
+        VersionLesser   = 0,
+        VersionEqual    = 1,
+        VersionGreater  = 2
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torritix.Obviria.Update.XmlModels
+{
+    public enum FileStatus
+    {
+        Unknown,
+        NoChange,
+        NewlyAdded,
+        Modified,
+        ToBeDeleted        
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torritix.Obviria.Update.XmlModels
+{
+    public enum ReleaseType
+    {
+        Security,
+        Functional,
+        Metadata
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torritix.Obviria.Update.XmlModels
+{
+    public enum SupportedDeviceType
+    {
+        Legacy, DCH
+    }
+}
