@@ -116,7 +116,7 @@ namespace Torritix.Clarity.Controls
             this.IsModal = false;
             Style = Application.Current.TryFindResource("ClarityLightWindow") as Style;
             IsVisibleChanged += HandleIsVisibleChanged;
-            this.OSBuildVersion = int.Parse(GetOSBuildVersion(RegPath, "CurrentBuild"));
+            this.OSBuildVersion = int.TryParse(GetOSBuildVersion(RegPath, "CurrentBuild"), out int build) ? build : 0;
         }
 
         #region Public Properties

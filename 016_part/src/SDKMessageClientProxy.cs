@@ -114,7 +114,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
             set
             {
                 userProxy = value;
-                _UserProxyPropertyInfo.SetValue(_Original, value.Original);
+                _UserProxyPropertyInfo.SetValue(_Original, value?.Original);
             }
         }
 
@@ -454,7 +454,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
             _ExceptionEvent?.Invoke(this, e);
         }
 
-        public static QueueMessageClient GetInstance(MessageClientConfiguration configuration, Func<string, string> decryptionCallback)
+        public static QueueMessageClient GetInstance(MessageClientConfiguration configuration, Func<string, string> decryptionCallback = null)
         {
             return new QueueMessageClient(_GetInstanceMethodInfo.Invoke(null, new object[] { configuration.Original, decryptionCallback }));
         }

@@ -17,7 +17,6 @@ namespace Torritix.RALTARIO
     using System.Windows;
     using System.Windows.Interop;
     using System.Windows.Threading;
-    using Clarity;
     using Torritix.App.Core.Configuration;
     using Torritix.App.Core.ServiceAccessor;
     using Torritix.App.Core.Utilities;
@@ -40,8 +39,11 @@ namespace Torritix.RALTARIO
     using Torritix.Obviria.Update;
     using Torritix.Obviria.UpdateClient;
     using Torritix.Obviria.UserSettings.Configuration;
+    using Constants = Torritix.Obviria.UserSettings.Configuration.Constants;
     using Torritix.Clarity.Controls;
+#if WINRT // the Windows toasts (Toast/ToastPathHandlerFactory.cs) need WinRT (Microsoft.Windows.SDK.Contracts)
     using Torritix.RALTARIO.Toast;
+#endif
     using Torritix.RALTARIO.ViewModels;
     using Torritix.RALTARIO.ViewModels.Concrete;
     using Torritix.GUI.Core;
@@ -49,7 +51,6 @@ namespace Torritix.RALTARIO
     using Torritix.GUI.Core.Extensions;
     using Torritix.GUI.Core.Interop;
     using Torritix.GUI.Core.TrayElements;
-    using Torritix.GUI.Core.Views.Prompts;
 
     /// <summary>
     /// Interaction logic for App.xaml
@@ -343,7 +344,9 @@ namespace Torritix.RALTARIO
 
             // Protocol Handler
             _toastHandler = new UriHandler();
+#if WINRT
             _toastHandler.AddBinding("toasthandler", new ToastPathHandlerFactory());
+#endif
 
             return true;
         }
@@ -410,14 +413,16 @@ namespace Torritix.RALTARIO
 
             if (ApplicationRuntime.IsContainerized)
             {
+#if WINRT
                 storageCfgPath = Path.Combine(global::Windows.Storage.ApplicationData.Current.LocalFolder.Path, storageCfgPath);
                 storageDcuCfgPath = Path.Combine(global::Windows.Storage.ApplicationData.Current.LocalFolder.Path, storageDcuCfgPath);
+#endif
             }
 
             ConfigManager.Configure(typeof(CommonCfg), new FirstReadLastWriteSelector(
                 new XmlFileStorage(storageCfgPath)));
 
-            ConfigManager.Configure(typeof(ClientCfg), new FirstReadLastWriteSelector(
+            ConfigManager.Configure(typeof(RALTARIOCfg), new FirstReadLastWriteSelector(
                 new XmlFileStorage(storageDcuCfgPath)));
 
             // Configure the service so all client and model updates are composible.
@@ -567,7 +572,7 @@ namespace Torritix.RALTARIO
                     _Logger.Debug("No Splash");
                 }
 
-                var manufacturerName = Asimov.ServiceShell.Configuration.SystemManufacturer.GetSystemManufacturerViaService();
+                var manufacturerName = Torritix.Obviria.ServiceShell.Configuration.SystemManufacturer.GetSystemManufacturerViaService();
 
                 if (manufacturerName == Torritix.Obviria.UserSettings.Configuration.Constants.Manufacturer.Torritix || manufacturerName == Torritix.Obviria.UserSettings.Configuration.Constants.Manufacturer.Unknown)
                 {
@@ -920,6 +925,7 @@ namespace Torritix.RALTARIO
             {
                 ActionArgument action = ArgumentHelper.GetActionArgument(e.Arguments);
 
+#if WINRT
                 var factory = new ToastPathHandlerFactory.DCUCentennialProvider();
 
                 switch (action)
@@ -940,6 +946,9 @@ namespace Torritix.RALTARIO
                         e.Cancel = true;
                         break;
                 }
+#else
+                e.Cancel = true;
+#endif
             }
             catch (Exception ex)
             {

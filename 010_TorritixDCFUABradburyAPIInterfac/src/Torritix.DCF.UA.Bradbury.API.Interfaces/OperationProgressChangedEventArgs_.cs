@@ -1,5 +1,4 @@
 using Torritix.DCF.UA.Bradbury.APIs.Enums;
-using Torritix.DCF.UA.Bradbury.APIs.Models;
 
 namespace Torritix.DCF.UA.Bradbury.API.Models
 {

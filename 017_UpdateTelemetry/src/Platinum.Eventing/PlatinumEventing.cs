@@ -50,7 +50,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
 
                     ApiKey = digits,
                     Secret = hexKey,
-                    SecurityApiUrl = ConnectionUrl
+                    SecurityApiUrl = ConfigurationManager.AppSettings["PlatinumConnectionUrl"] ?? ConnectionUrl
                 };
                 var version = GetServiceVersion();
                 var configuration = new PlatinumConfiguration(onboardingSettings)
@@ -149,7 +149,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
 
         private void SetAppSettingsKeyValue(string key, string value)
         {
-            Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            System.Configuration.Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 
             if (configuration.AppSettings.Settings.AllKeys.Contains(key))
             {

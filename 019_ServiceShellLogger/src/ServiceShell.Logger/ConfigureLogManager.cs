@@ -60,7 +60,7 @@ namespace Torritix.Obviria.ServiceShell.Logger
         [SuppressMessage("Microsoft.Maintainability", "MaintainabilityChecker.DetectNpathNonConformance:OvercomplexMethod")]
         public static void LogFileSetup()
         {
-            if (AdmxHelper.IsADMXConfigured)
+            if (UserCfg.AdmxHelper.IsADMXConfigured)
             {
                 ConfigManager.Configure(typeof(UserCfg.Settings),
                                         new CacheProvider(UserCfg.SettingsStorage.SettingsRegistryStorage),
@@ -68,7 +68,7 @@ namespace Torritix.Obviria.ServiceShell.Logger
                                         new Dictionary<Type, ConfigProvider>
                                             {
                                                 {
-                                                    typeof(ADMXSupportedAttribute),
+                                                    typeof(UserCfg.ADMXSupportedAttribute),
                                                     new CacheProvider(
                                                         UserCfg.SettingsStorage.ADMXSettingsRegistryStorage)
                                                 }

@@ -1,10 +1,10 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Diagnostics;
 using Torritix.Obviria.InterruptOperations;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Update.Operations.Domain;
@@ -42,7 +42,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <param name="extendedParameters">The extendedParameters(retryCount,resumeRequestId)</param>
         /// <param name="invocationName">Name of the invocation.</param>
         public DownloadOperation(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> updateComponents, PluginManager globalPluginManager, ProxyInfo proxyInfo = null, System.Uri catalogUri = null, Dictionary<string, object> extendedParameters=null, [CallerMemberName] string invocationName = null)
-            : base(new OperationRequest(applicationInfo, invocationName), proxyInfo)
+            : base(new OperationRequest(applicationInfo, invocationName), proxyInfo, extendedParameters)
         {
             if (updateComponents == null)
             {
@@ -70,8 +70,8 @@ namespace Torritix.Obviria.Update.Operations
             {
                 return new[]
                 {
-                    new StageWeight(UpdateOperation.ProgressStage.ScanningForUpdates, 20),
-                    new StageWeight(UpdateOperation.ProgressStage.DownloadingUpdates, 80)
+                    new StageWeight(ProgressStage.ScanningForUpdates, 20),
+                    new StageWeight(ProgressStage.DownloadingUpdates, 80)
                 };
             }
         }
@@ -86,7 +86,7 @@ namespace Torritix.Obviria.Update.Operations
 
                 AbortIfCanceled(cancellationToken);
 
-                EnterStage(UpdateOperation.ProgressStage.ScanningForUpdates, "Scanning Updates");
+                EnterStage(ProgressStage.ScanningForUpdates, "Scanning Updates");
 
                 _Logger.Info("Application name: " + ApplicationName);
 
@@ -155,14 +155,14 @@ namespace Torritix.Obviria.Update.Operations
                     _Logger.Info("Requested updates could not be validated, due to scan errors.");
                 }
 
-                ExitStage(UpdateOperation.ProgressStage.ScanningForUpdates);
+                ExitStage(ProgressStage.ScanningForUpdates);
 
                 AbortIfCanceled(cancellationToken);
 
                 var list = new List<UpdateComponentDownloadResult>();
                 if (applicableUpdates.Count > 0)
                 {
-                    EnterStage(UpdateOperation.ProgressStage.DownloadingUpdates, "Downloading Updates");
+                    EnterStage(ProgressStage.DownloadingUpdates, "Downloading Updates");
 
                     list = Download(applicableUpdates, _ExtendedParameters, cancellationToken);
 
@@ -174,7 +174,7 @@ namespace Torritix.Obviria.Update.Operations
                         operation.AddInterruptedOperation(InterruptedOperationsTypes.Download, InterruptionTypes.SystemInitiated, suspendedIds, _CatalogUri?.ToString() ?? string.Empty, ApplicationInfo, SuspendedRequestType.Apply);
                     }
 
-                    ExitStage(UpdateOperation.ProgressStage.DownloadingUpdates);
+                    ExitStage(ProgressStage.DownloadingUpdates);
                 }
 
                 result = new UpdatesDownloadResult(list);

@@ -1,7 +1,7 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Diagnostics;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Update.Operations.Domain;
 using Client = Torritix.Obviria.ServiceShell.Configuration.ClientApplicationInfo;
@@ -31,9 +31,9 @@ namespace Torritix.Obviria.Update.Operations
             {
                 return new[]
                 {
-                    new StageWeight(UpdateOperation.ProgressStage.ScanningForDevices, 3),
-                    new StageWeight(UpdateOperation.ProgressStage.ScanningForUpdates, 6),
-                    new StageWeight(UpdateOperation.ProgressStage.ApplyingFilters, 1)
+                    new StageWeight(ProgressStage.ScanningForDevices, 3),
+                    new StageWeight(ProgressStage.ScanningForUpdates, 6),
+                    new StageWeight(ProgressStage.ApplyingFilters, 1)
                 };
             }
         }

@@ -1,8 +1,8 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Diagnostics;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
@@ -39,9 +39,9 @@ namespace Torritix.Obviria.Update.Operations
             {
                 return new[]
                 {
-                    new StageWeight(UpdateOperation.ProgressStage.ScanningForDevices,1),
-                    new StageWeight(UpdateOperation.ProgressStage.ScanningForUpdates,1),
-                    new StageWeight(UpdateOperation.ProgressStage.ApplyingFilters,3)
+                    new StageWeight(ProgressStage.ScanningForDevices,1),
+                    new StageWeight(ProgressStage.ScanningForUpdates,1),
+                    new StageWeight(ProgressStage.ApplyingFilters,3)
                 };
             }
         }

@@ -1,8 +1,8 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Update.Utilities;
 
 namespace Torritix.Obviria.Update.Operations
 {

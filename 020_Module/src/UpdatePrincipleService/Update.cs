@@ -20,7 +20,7 @@ using System.IO;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
 using Serialize.Linq.Nodes;
-using Update.Catalog;
+using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.FrameworkCore.IO;
 
@@ -217,7 +217,7 @@ namespace Torritix.Obviria.Update
             RaiseExceptionForNonAdminUser(catalogLocation, extendedParameters, proxyInfo);
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 
             return this._OperationContainer
                         .Start(new GetPdkUpdates(_GlobalPluginManager, applicationInfo,
@@ -238,7 +238,7 @@ namespace Torritix.Obviria.Update
             RaiseExceptionForNonAdminUser(null, extendedParameters, proxyInfo);
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 			return this._OperationContainer
                         .Start(new GetPrescribedUpdates(
                             applicationInfo, proxyInfo), false, isScheduledAction);
@@ -290,7 +290,7 @@ namespace Torritix.Obviria.Update
             _Logger.ActivityNormal(applicationInfo.Name, "Downloading updates...");
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 
             return this._OperationContainer
                         .Start(new DownloadOperation(applicationInfo, updateComponents, _GlobalPluginManager, proxyInfo, catalogLocation, extendedParameters ), false, isScheduledAction);
@@ -319,7 +319,7 @@ namespace Torritix.Obviria.Update
             _Logger.ActivityNormal(applicationInfo.Name, $"Applying updates with reboot consent = {rebootConsent}...");
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 
             return this._OperationContainer
                         .Start(new ApplyUpdateOperation(applicationInfo,                               
@@ -579,7 +579,7 @@ namespace Torritix.Obviria.Update
             var tmDir = Torritix.Obviria.UserSettings.Configuration.Settings.General.TelemetryHoldingDirectory;
             var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri("https://tm-sdk.platinumai.net"), proxyInfo);
             using (var eventing = new UpdateTelemetry.Platinum.PlatinumEventing(applicationInfo.Name, applicationInfo.Version,
-                                                                                tmDir, webProxy, isOutbound: true, timeoutInSeconds: 60))
+                                                                                tmDir, webProxy, userConsent: true, timeout: 60))
             {
                 eventing.SendRingIdAssignedEvent(ringId.ToString());
             }
@@ -616,7 +616,7 @@ namespace Torritix.Obviria.Update
             var tmDir = Torritix.Obviria.UserSettings.Configuration.Settings.General.TelemetryHoldingDirectory;
             var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri("https://tm-sdk.platinumai.net"), proxyInfo);
             using (var eventing = new UpdateTelemetry.Platinum.PlatinumEventing(applicationInfo.Name, applicationInfo.Version,
-                                                                                tmDir, webProxy, isOutbound: true, timeoutInSeconds: 60))
+                                                                                tmDir, webProxy, userConsent: true, timeout: 60))
             {
                 eventing.SendApplicationOneTimePing();
             }

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.ServiceStateMonitor;
+using static Torritix.Obviria.Configuration.ServiceStateMonitor;
 using Torritix.Obviria.Execution;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.FrameworkCore.Utility;

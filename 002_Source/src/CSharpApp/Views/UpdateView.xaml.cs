@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.UAClientLib.Common;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Windows;

@@ -2,13 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix.Obviria.Logger;
 using Torritix.Clarity.Controls;
-using Torritix.RALTARIO.Common;
-using Torritix.RALTARIO.Helpers.Common;
-using Torritix.RALTARIO.Helpers.Update;
 using Torritix.RALTARIO.ViewModels;
 using Torritix.RALTARIO.ViewModels.Interface;
-using Torritix.GUI.Core.EventArgs;
-using Torritix.GUI.Core.FrameworkExtension;
 
 namespace Torritix.RALTARIO.Views;
 

@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix.Obviria.Logger;
 using Torritix.Clarity.Controls;
-using Torritix.RALTARIO.Helpers.Common;
 using Torritix.RALTARIO.ViewModels;
-using Torritix.GUI.Core.EventArgs;
 using Torritix.GUI.Core.Windows;
 
 namespace Torritix.RALTARIO.Views;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torritix.Obviria.Logger;
 using Torritix.RALTARIO.ViewModels.Interface;
-using Torritix.GUI.Core.Components.Lifecycle;
 using Torritix.GUI.Core.Windows;
 
 namespace Torritix.RALTARIO.Views;

@@ -4,12 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media.Effects;
 using Torritix.Obviria.Logger;
-using Torritix.RALTARIO.Common;
-using Torritix.RALTARIO.Helpers;
-using Torritix.RALTARIO.Helpers.Common;
 using Torritix.RALTARIO.ViewModels.Interface;
-using Torritix.GUI.Core.EventArgs;
-using Torritix.GUI.Core.FrameworkExtension;
 
 namespace Torritix.RALTARIO.Views;
 

@@ -3,13 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Torritix.Obviria.Logger;
-using Torritix.RALTARIO.Common;
-using Torritix.RALTARIO.Helpers.Common;
-using Torritix.RALTARIO.Helpers.Update;
 using Torritix.RALTARIO.ViewModels.Interface;
-using Torritix.GUI.Core.EventArgs;
-using Torritix.GUI.Core.FrameworkExtension;
-using Torritix.GUI.Core.FrameworkExtension.Utility.Helpers;
 
 namespace Torritix.RALTARIO.Views;
 

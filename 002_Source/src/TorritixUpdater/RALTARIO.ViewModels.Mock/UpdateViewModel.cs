@@ -1,5 +1,4 @@
-using Torritix.App.Core.Provider;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.GUI.Core.Constants;
@@ -332,7 +331,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
             string driverLibraryResult = ConfigurationManager.AppSettings["VerifyDriverLibraryResult"];
             VerifyDriverLibraryResult result = (VerifyDriverLibraryResult)Enum.Parse(typeof(VerifyDriverLibraryResult), driverLibraryResult);
 
-            completeCallback(result, (string)Asimov.UserSettings.Configuration.Settings.AdvancedDriverRestore.CabPath);
+            completeCallback(result, (string)Torritix.Obviria.UserSettings.Configuration.Settings.AdvancedDriverRestore.CabPath);
         }
 
         protected override void DriverLibraryExtract(string path, DriverLibraryExtractComplete completeCallback, FatalError errorCallback)

@@ -9,7 +9,7 @@ using Torritix.Obviria.Logger.Filter;
 using Torritix.Obviria.Logger.Layout;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,7 +50,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             {
                 ConfigManager.Configure(typeof(Settings), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
             }
-            ConfigManager.Configure(typeof(Client), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
+            ConfigManager.Configure(typeof(Torritix.Obviria.UserSettings.Configuration.Constants.Client), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
 
             LogManager.Configure(typeof(BradburySubAgentLogger).Assembly,
                 new RollingFileAppender

@@ -5,6 +5,8 @@ using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Obviria.UpdateClient;
 using Torritix.DCF.UA.Bradbury.API.Models;
+using ApplicationInfo = Torritix.DCF.UA.Bradbury.API.Models.ApplicationInfo;
+using OperationProgressChangedEventArgs = Torritix.DCF.UA.Bradbury.API.Models.OperationProgressChangedEventArgs;
 using System;
 using System.Threading.Tasks;
 

@@ -1,3 +1,4 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System;
 using System.IO;
 using System.Linq;
@@ -7,19 +8,15 @@ using System.Runtime.CompilerServices;
 
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Transfer;
-using Torritix.Obviria.IO.Compression;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Verification;
-using Torritix.Obviria.Configuration.PropertyValues;
 using Torritix.Obviria.ServiceShell.Logger;
-using Torritix.Obviria.Verification.Configuration;
 using Torritix.Obviria.Update.Verification;
 using Torritix.Obviria.Update.XmlModels;
 using Torritix.Obviria.Update.XmlModels.ADR;
 using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.PropertyValues;
 
 namespace Torritix.Obviria.Update.Operations
 {
@@ -323,7 +320,7 @@ namespace Torritix.Obviria.Update.Operations
                 GetDriverPkgHashInfo(driverPackage, out driverPkgHashType, out driverPkgHash);
 
                 //MD5 type shouldn't be used with FIPS mode enabled.
-                if (!CatalogDomain.IsMd5Supported() && driverPkgHashType == HashType.Md5)
+                if (!CatalogDomain.IsMd5Supported() && driverPkgHashType == HashType.MD5)
                 {
                     AbortWithException(new Exception("Unverified driver package."), CleanUpWorkingFolder);
                 }
@@ -348,7 +345,7 @@ namespace Torritix.Obviria.Update.Operations
 
         private void GetDriverPkgHashInfo(DriverPackage driverPackage, out HashType driverPkgHashType, out string driverPkgHash)
         {
-            driverPkgHashType = HashType.Md5;
+            driverPkgHashType = HashType.MD5;
             driverPkgHash = driverPackage != null ? driverPackage.Md5HashValue : null;
 
             if (driverPackage != null)

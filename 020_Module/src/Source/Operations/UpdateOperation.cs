@@ -1,3 +1,4 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Logger;
@@ -253,7 +254,7 @@ namespace Torritix.Obviria.Update.Operations
                                                 string variableMessage = $"Installed (requires reboot) {extGroup.RequestItemList.Count} files for Plugin - '{pfUpdate.Description}' Pluginid - '{pfUpdate.PluginId}' Group - '{extGroup.Description}' Groupid - '{extGroup.UniqueID}'";
                                                 _Logger.Info(variableMessage);
                                                 _Logger.ActivityNormal(ApplicationName, variableMessage, null, nameof(InstallPluginUpdates));
-                                                result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.SuccessRebootRequired, pfUpdate));
+                                                result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.SuccessReboot, pfUpdate));
                                                 doneList.Add((Guid)pfUpdate.PluginId);
                                             }
                                             else
@@ -288,7 +289,7 @@ namespace Torritix.Obviria.Update.Operations
                     catch (Exception e)
                     {
                         _Logger.Info($"### Exception of type {e.GetType().FullName} was thrown ###\r\n{e}");
-                        result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Failure, update));
+                        result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Failed, update));
                     }
                 }
             }

@@ -1,7 +1,5 @@
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Core;
-using Torritix.Obviria.UpdateTelemetry.Principal.Utility;
-using Torritix.Obviria.UpdateTelemetry.Principal.UDA;
 using Torritix.Obviria.WindowsManagement;
 using System;
 using System.Linq;

@@ -9,17 +9,13 @@ using System.Windows.Media.Animation;
 using Torritix.Obviria.Logger;
 
 using Torritix.RALTARIO.ViewModels;
-using Torritix.RALTARIO.API.Extensions;
-using Torritix.RALTARIO.Core;
 using Torritix.RALTARIO.Extentions;
 using Torritix.RALTARIO.ViewModels.Interface;
-using Torritix.RALTARIO.ViewModels.UserControls;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.RALTARIO.ViewModels.Extensions;
 
 using Torritix.GUI.Core;
 using Torritix.GUI.Core.Constants;
-using Torritix.GUI.Core.Enums;
 using Torritix.GUI.Core.Interop;
 using Torritix.GUI.Core.TrayElements;
 

@@ -4,10 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.UAClientLib.Common;
-using Torritix.RALTARIO.Catalog.Models;
 using Torritix.RALTARIO.ViewModels;
-using Torritix.RALTARIO.ViewModels.Settings;
 
 namespace Torritix.RALTARIO.Views
 {

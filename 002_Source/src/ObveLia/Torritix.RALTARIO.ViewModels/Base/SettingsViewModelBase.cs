@@ -14,7 +14,7 @@ using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.RALTARIO.Views;
 using Torritix.GUI.Core.Constants;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.UserSettings.Configuration.Security;
 using Torritix.Obviria.Update;
 using Torritix;

@@ -1,6 +1,6 @@
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
 using Torritix.RALTARIO.ViewModels.Interface;

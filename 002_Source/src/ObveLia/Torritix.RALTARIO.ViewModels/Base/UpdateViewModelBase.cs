@@ -1,9 +1,10 @@
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Update;
+using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.UpdateClient;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
 using Torritix.RALTARIO.ViewModels.Extensions;
@@ -43,7 +44,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private bool _autoReboot = false;
         private bool _lockAutoRestartOption = false;
         protected bool _hasPendingSelfUpdate = false;
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> _availableUpdates = null;
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> _availableUpdates = null;
 
         private DelegateCommand _checkForUpdatesCmd;
         private DelegateCommand<bool> _selectAllDockUpdatesCommand;
@@ -112,7 +113,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private readonly DateTime _lastSystemRestart = DateTime.Now.ToUniversalTime();
         private string _informationMessage = string.Empty;
         private string _warningMessage = string.Empty;
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> _dockList = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> _dockList = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
         private bool _dockIsVisible = true;
         private bool _dockIsEnabled = true;
         private string _dockSelectedMessage = string.Empty;
@@ -131,16 +132,16 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private bool _criticalIsEnabled = true;
         private bool _criticalIsChecked = true;
         private bool _criticalIsVisible = true;
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> _criticalList = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> _criticalList = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
         private bool _securityIsEnabled = true;
         private bool _securityIsChecked = true;
         private bool _securityIsVisible = true;
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> _securityList = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> _securityList = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
         private bool _recommendedIsVisible = true;
         private bool _recommendedIsChecked = true;
         private bool _recommendedIsEnabled = true;
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> _recommendedList = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> _optionalList = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> _recommendedList = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> _optionalList = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
         private bool _optionalIsChecked = true;
         private bool _optionalIsEnabled = true;
         private bool _optionalIsVisible = true;
@@ -161,7 +162,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             protected set { this.SetProperty(ref _isUpdateOperationInProgress, value, new string[] { "IsUpdateOperationInProgress", "DockIsChecked" }); App.Current.ViewModelLocator.MainViewModel.IsSettingsEnabled = !value; App.Current.ViewModelLocator.SideBarViewModel.IsLinksEnabled = !value; }
         }
 
-        public List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> AvailableUpdates
+        public List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> AvailableUpdates
         {
             get { return _availableUpdates; }
             protected set { this.SetProperty(ref _availableUpdates, value, "AvailableUpdates"); }
@@ -392,7 +393,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             }
         }
 
-        public List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> DockList
+        public List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> DockList
         {
             get { return _dockList; }
             private set { SetProperty(ref _dockList, value, "DockList"); }
@@ -546,7 +547,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             set { SetProperty(ref _criticalIsEnabled, value, "CriticalIsEnabled"); }
         }
 
-        public List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> CriticalList
+        public List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> CriticalList
         {
             get { return _criticalList; }
             private set { SetProperty(ref _criticalList, value, "CriticalList"); }
@@ -572,7 +573,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             set { SetProperty(ref _securityIsEnabled, value, "SecurityIsEnabled"); }
         }
 
-        public List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> SecurityList
+        public List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> SecurityList
         {
             get { return _securityList; }
             private set { SetProperty(ref _securityList, value, "SecurityList"); }
@@ -598,7 +599,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             set { SetProperty(ref _optionalIsChecked, value, "OptionalIsChecked"); }
         }
 
-        public List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> OptionalList
+        public List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> OptionalList
         {
             get { return _optionalList; }
             private set { SetProperty(ref _optionalList, value, "OptionalList"); }
@@ -624,7 +625,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             set { SetProperty(ref _recommendedIsEnabled, value, "RecommendedIsEnabled"); }
         }
 
-        public List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> RecommendedList
+        public List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> RecommendedList
         {
             get { return _recommendedList; }
             private set { SetProperty(ref _recommendedList, value, "RecommendedList"); }
@@ -693,7 +694,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             set { this.SetProperty(ref _downloadedUpdates, value, "DownloadedUpdates"); }
         }
 
-        protected List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> UpdatesToInstall { get; set; } = null;
+        protected List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> UpdatesToInstall { get; set; } = null;
 
         #region Restore
         public Torritix.RALTARIO.ViewModels.Extensions.UpdateResult UpdateResult
@@ -782,7 +783,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private void InitializeUWPPowerStateChangeEventHandler()
         {
             _logger.Info("Power state handler : UWP");
+#if WINRT // Windows.System.Power is WinRT (Microsoft.Windows.SDK.Contracts)
             Windows.System.Power.PowerManager.PowerSupplyStatusChanged += PowerManager_PowerSupplyStatusChanged;
+#else
+            InitializeWin32PowerStateChangeEventHandler();
+#endif
         }
 
         private void InitializeWin32PowerStateChangeEventHandler()
@@ -1049,11 +1054,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
             }
         }
 
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> ReconstructAvailableUpdatesList(List<TorritixUpdatePackageInfo> updateComponents)
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> ReconstructAvailableUpdatesList(List<TorritixUpdatePackageInfo> updateComponents)
         {
             try
             {
-                List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> updates = UpdateComponentExtentions.ToUpdateComponent(MapComponentInfoList(updateComponents));
+                List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> updates = UpdateComponentExtentions.ToUpdateComponent(MapComponentInfoList(updateComponents));
                 UpdateComponentViewModel.IsDockSelected = true;
                 UpdateComponentViewModel.IsPowerAdapterConnected = IsSystemPowerAdapterConnected;
                 UpdateComponentViewModel.IsBitLockerOperationInProgress = IsBitLockerOperationInProgress;
@@ -1434,7 +1439,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private void SetAllDockUpdates(bool newval)
         {
-            List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> dockupdates = GetDockUpdates(AvailableUpdates);
+            List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> dockupdates = GetDockUpdates(AvailableUpdates);
             if (dockupdates != null && dockupdates.Count > 0)
             {
                 _isMultipleSelectionInProgress = true;
@@ -1591,7 +1596,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private void LoadUpdates(List<Torritix.RALTARIO.ViewModels.Extensions.ComponentInfo> components)
         {
-            AvailableUpdates = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+            AvailableUpdates = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
             try
             {
                 UpdateComponentViewModel.IsPowerAdapterConnected = IsSystemPowerAdapterConnected;
@@ -1609,7 +1614,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 List<Torritix.RALTARIO.ViewModels.Extensions.ComponentInfo> namedUpdates = filteredUpdates.FindAll(update => update.Name.Length > 0);
                 AvailableUpdates = UpdateComponentExtentions.ToUpdateComponent(namedUpdates);
                 //applying sorting by urgency and alphabetically
-                AvailableUpdates.Sort((Torritix.RALTARIO.ViewModels.UpdateComponentViewModel lower, Torritix.RALTARIO.ViewModels.UpdateComponentViewModel higher) =>
+                AvailableUpdates.Sort((Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel lower, Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel higher) =>
                         ((int)lower.Info.Urgency - (int)higher.Info.Urgency) * 1000 + string.Compare(lower.Info.Name, higher.Info.Name));
                 AvailableUpdates.ForEach((update) =>
                 {
@@ -1820,7 +1825,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 #region Critical
                 CriticalIsVisible = (bool)Settings.UpdateFilter.RecommendedLevel.IsCriticalUpdatesSelected;
-                List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> critical = GetUpdates(AvailableUpdates, ComponentUrgencyType.CRITICAL);
+                List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> critical = GetUpdates(AvailableUpdates, ComponentUrgencyType.CRITICAL);
                 if (DockIsChecked)
                 {
                     if (critical.Any((x) => x.HasDependency || x.IsDependency || x.Info.IsDockUpdate))
@@ -1831,7 +1836,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (CriticalIsVisible)
                 {
                     CriticalList = critical;
-                    List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> selected = GetSelected(critical);
+                    List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> selected = GetSelected(critical);
                     CriticalIsChecked = (selected.Count > 0);
                     if (critical.Count > 0)
                     {
@@ -1854,7 +1859,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 #region Security
                 SecurityIsVisible = (bool)Settings.UpdateFilter.RecommendedLevel.IsSecurityUpdatesSelected;
-                List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> security = GetUpdates(AvailableUpdates, ComponentUrgencyType.SECURITY);
+                List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> security = GetUpdates(AvailableUpdates, ComponentUrgencyType.SECURITY);
                 if (DockIsChecked)
                 {
                     if (security.Any((x) => x.HasDependency || x.IsDependency || x.Info.IsDockUpdate))
@@ -1865,7 +1870,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (SecurityIsVisible)
                 {
                     SecurityList = security;
-                    List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> selected = GetSelected(security);
+                    List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> selected = GetSelected(security);
                     SecurityIsChecked = (selected.Count > 0);
                     if (security.Count > 0)
                     {
@@ -1887,7 +1892,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 #region Recommended
                 RecommendedIsVisible = (bool)Settings.UpdateFilter.RecommendedLevel.IsRecommendedUpdatesSelected;
-                List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> recommended = GetUpdates(AvailableUpdates, ComponentUrgencyType.RECOMMENDED);
+                List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> recommended = GetUpdates(AvailableUpdates, ComponentUrgencyType.RECOMMENDED);
                 if (DockIsChecked)
                 {
                     if (recommended.Any((x) => x.HasDependency || x.IsDependency || x.Info.IsDockUpdate))
@@ -1898,7 +1903,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (RecommendedIsVisible)
                 {
                     RecommendedList = recommended;
-                    List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> selected = GetSelected(recommended);
+                    List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> selected = GetSelected(recommended);
                     RecommendedIsChecked = (selected.Count > 0);
                     if (recommended.Count > 0)
                     {
@@ -1920,7 +1925,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 #region Optional
                 OptionalIsVisible = (bool)Settings.UpdateFilter.RecommendedLevel.IsOptionalUpdatesSelected;
-                List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> optional = GetUpdates(AvailableUpdates, ComponentUrgencyType.OPTIONAL);
+                List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> optional = GetUpdates(AvailableUpdates, ComponentUrgencyType.OPTIONAL);
                 if (DockIsChecked)
                 {
                     if (optional.Any((x) => x.HasDependency || x.IsDependency || x.Info.IsDockUpdate))
@@ -1931,7 +1936,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (OptionalIsVisible)
                 {
                     OptionalList = optional;
-                    List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> selected = GetSelected(optional);
+                    List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> selected = GetSelected(optional);
                     OptionalIsChecked = (selected.Count > 0);
                     if (optional.Count > 0)
                     {
@@ -2057,7 +2062,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             }
         }
 
-        private void CheckIfBiosUpdateRequiresAutoRestart(List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> updateList)
+        private void CheckIfBiosUpdateRequiresAutoRestart(List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> updateList)
         {
             AutoRestartOptionLockedMessage = string.Empty;
 
@@ -2335,7 +2340,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private void SetUpdates(bool newValue, bool configOnly, ComponentUrgencyType componentUrgency)
         {
-            List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> urgencyList = GetUpdates(AvailableUpdates, componentUrgency);
+            List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> urgencyList = GetUpdates(AvailableUpdates, componentUrgency);
             _isMultipleSelectionInProgress = true;
 
             foreach (var item in urgencyList.Where((swb) => !swb.IsUpdateEnabled))
@@ -2348,7 +2353,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             RefreshUpdateItems(_dockIsChecked);
         }
 
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> GetUpdates(List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> updates, ComponentUrgencyType componentUrgency)
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> GetUpdates(List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> updates, ComponentUrgencyType componentUrgency)
         {
             return updates.FindAll(update => (update.Info.Urgency == componentUrgency));
         }
@@ -2433,9 +2438,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
             return (!IsUpdateOperationInProgress);
         }
 
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> GetSelected(List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> updates)
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> GetSelected(List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> updates)
         {
-            List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> selected = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+            List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> selected = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
             if (updates != null && updates.Count > 0)
             {
                 selected = updates.FindAll((update) =>
@@ -2446,9 +2451,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
             return selected;
         }
 
-        private List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> GetDockUpdates(List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> updates)
+        private List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> GetDockUpdates(List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> updates)
         {
-            List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel> selected = new List<Torritix.RALTARIO.ViewModels.UpdateComponentViewModel>();
+            List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel> selected = new List<Torritix.RALTARIO.ViewModels.Base.UpdateComponentViewModel>();
             if (updates != null && updates.Count > 0)
             {
                 selected = updates.FindAll((update) =>
@@ -3361,7 +3366,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private bool GetPowerStatusUsingUWP_API()
         {
+#if WINRT
             return Windows.System.Power.PowerSupplyStatus.Adequate == Windows.System.Power.PowerManager.PowerSupplyStatus;
+#else
+            return GetPowerStatusUsingWin32API();
+#endif
         }
 
         private bool GetPowerStatusUsingWin32API()

@@ -4,6 +4,7 @@ using Torritix.Clarity.MVVM;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.GUI.Core.Constants;
 using Torritix.App.Core.Configuration;
+using Torritix.Obviria.ServiceShell.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -10,6 +10,7 @@ using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Converters;
 using Torritix.GUI.Core.Extensions;
+using LogLevel = Torritix.GUI.Core.Constants.LogLevel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

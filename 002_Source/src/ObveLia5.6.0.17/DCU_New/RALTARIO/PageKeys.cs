@@ -1,6 +1,5 @@
 namespace Torritix.RALTARIO
 {
-    using Torritix.GUI.ViewModels;
     using System.Reflection;
 
     /// <summary>

@@ -126,7 +126,7 @@ namespace Torritix.RALTARIO.Views
                             if (!App.Current.ViewModelLocator.ProxySettingsViewModel.ValidatePortIsEnabled)
                                 this.port.Text = Settings.General.CustomProxySettings.Port.ToString();
 
-                            Torritix_MessageBox.Show(GetWindow(this) as Torritix_Window, (string) FindResource("localProxyInvalidPortHeading"),
+                            Torritix_MessageBox.Show(Window.GetWindow(this) as Torritix_Window, (string) FindResource("localProxyInvalidPortHeading"),
                                 (string) FindResource("localProxyInvalidPortMessage"),
                                 MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, false);
                         }

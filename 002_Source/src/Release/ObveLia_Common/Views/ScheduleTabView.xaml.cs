@@ -115,7 +115,7 @@ namespace Torritix.RALTARIO.Views
                 {
                     tbox_deferralInterval.Text = String.Empty;
 
-                    Torritix_MessageBox.Show(GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
+                    Torritix_MessageBox.Show(Window.GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
                    (string)FindResource("localDeferralIntervalInvalidMessage"),
                    MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, false);
                 }
@@ -131,7 +131,7 @@ namespace Torritix.RALTARIO.Views
                 {
                     tbox_deferredCount.Text = String.Empty;
 
-                    Torritix_MessageBox.Show(GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
+                    Torritix_MessageBox.Show(Window.GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
                    (string)FindResource("localDeferralCountInvalidMessage"),
                    MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, false);
                 }
@@ -147,7 +147,7 @@ namespace Torritix.RALTARIO.Views
                 {
                     DeferRestartInterval.Text = String.Empty;
 
-                    Torritix_MessageBox.Show(GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
+                    Torritix_MessageBox.Show(Window.GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
                    (string)FindResource("localDeferralIntervalInvalidMessage"),
                    MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, false);
                 }
@@ -163,7 +163,7 @@ namespace Torritix.RALTARIO.Views
                 {
                     DeferRestartCount.Text = String.Empty;
 
-                    Torritix_MessageBox.Show(GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
+                    Torritix_MessageBox.Show(Window.GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
                    (string)FindResource("localDeferralCountInvalidMessage"),
                    MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, false);
                 }
@@ -180,7 +180,7 @@ namespace Torritix.RALTARIO.Views
                     tbox_delayDays.Text = String.Empty;
                     tbox_delayDays.Text = Settings.General.ExcludeUpdatesFromLastNDays;
 
-                    Torritix_MessageBox.Show(GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
+                    Torritix_MessageBox.Show(Window.GetWindow(this) as Torritix_Window, (string)FindResource("localProxyInvalidPortHeading"),
                    (string)FindResource("localDelayDaysInvalidMessage"),
                    MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, false);
                 }

@@ -6,7 +6,7 @@ using System.Linq;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Extensions;
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 
 namespace Torritix.RALTARIO.ViewModels.Extensions
 {

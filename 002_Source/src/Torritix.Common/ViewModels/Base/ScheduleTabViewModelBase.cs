@@ -6,15 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.GUI.Types;
-using Torritix.Obviria.UI.Windows.Configuration;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
-using Torritix.Obviria.UserSettings.Configuration.Settings;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Clarity.MVVM;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
-using ClarityIntegration = Torritix.Clarity.Integration;
 
 namespace Torritix.RALTARIO.ViewModels.Base
 {

@@ -3,7 +3,6 @@ namespace Torritix.RALTARIO.ViewModels.Mock
     using Torritix.RALTARIO.ViewModels.Interface;
     
     using Torritix.RALTARIO.ViewModels.Base;
-    using Torritix.RALTARIO.ViewModels.Controls;
     using Torritix.RALTARIO.ViewModels.Extensions;
 
     using Torritix.GUI.Core;

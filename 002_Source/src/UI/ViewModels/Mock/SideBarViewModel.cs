@@ -5,7 +5,6 @@ namespace Torritix.RALTARIO.ViewModels.Mock
 
     using Torritix.RALTARIO.ViewModels.Base;
     using Torritix.RALTARIO.ViewModels.Interface;
-    using Torritix.GUI.Core.Serialization;
     using Torritix.GUI.Core;
     using System.Windows;
 
@@ -34,7 +33,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
             this.OsLanguageSetting = Thread.CurrentThread.CurrentUICulture.Name;
 
             this.FeedbackLinkUrl = string.Format(
-                Torritix.App.Core.Configuration.RALTARIOCfg.FeedbackURL,
+                Torritix.App.Core.Configuration.DCUCfg.FeedbackURL,
                 this.AppLanguageId,
                 this.Version,
                 this.ModelName,

@@ -10,7 +10,6 @@ namespace Torritix.RALTARIO.ViewModels.Mock
 
     using Torritix.GUI.Core.Constants;
     using Torritix.GUI.Core.Extensions;
-    using Torritix.GUI.Core.DataModel;
 
     /// <summary>
     /// SystemDetailsViewModel

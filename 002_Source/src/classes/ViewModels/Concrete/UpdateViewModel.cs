@@ -6,12 +6,12 @@ using Torritix.RALTARIO.ViewModels.Extensions;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
-using Torritix.App.Core.UI.Command;
 using System.Windows;
 using System.Threading.Tasks;
 using Torritix.Obviria.Update;
+using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.App.Core.ServiceAccessor;
 using Torritix.Obviria.UpdateClient;
 using Torritix.Obviria.Configuration.Storage;
@@ -22,8 +22,6 @@ using Torritix.GUI.Core.Extensions;
 using Torritix.App.Core.Utilities;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.App.Core.UpdateFilters;
-using Torritix.App.Core.HealthCheck;
-using Torritix.Obviria.Update.Interface;
 
 namespace Torritix.RALTARIO.ViewModels.Concrete
 {
@@ -61,7 +59,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         /// </summary>
         protected async override void PostRestoreScanSystem()
         {
-            await Task.Factory.StartNew(() => RestorePostScan(isNeedToRestoreLatestScanResult: true));
+            await Task.Factory.StartNew(() => RestorePostScan(scanPerformed: true));
         }
 
         /// <summary>
@@ -133,7 +131,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         if (!status.IsCancellationRequested && !status.IsFaulted)
                         {
-                            UpdateProgress(status);
+                            UpdateProgress(status, true);
                         }
                         else if (status.IsCancellationRequested && !status.IsCanceled)
                         {
@@ -197,7 +195,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         _cancelInProgress = false;
                         CancelMaintenanceOperation_Callback();
                     }
-                    else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(ex, out _))
+                    else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(ex, out _))
                     {
                         _logger.Warn("Operation Canceled due to insufficient authorization");
                         cancelOperationCompleted = true;
@@ -231,7 +229,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             }
             else
             {
-                App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.GENERIC, allowNewApplicationRunWarning: true);
+                App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.GENERIC, alert: true);
                 CheckForUpdatesFinish(FinishStatus.FAILED);
             }
         }
@@ -263,9 +261,9 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         if (!status.IsCancellationRequested && !status.IsFaulted)
                         {
-                            UpdateProgress(status);
+                            UpdateProgress(status, true);
                         }
-                        else if (status.IsCancellationRequested && !status.IsCanceled && status.Stage == Asimov.Update.ProgressStage.INSTALLING)
+                        else if (status.IsCancellationRequested && !status.IsCanceled && status.Stage == Torritix.Obviria.Update.ProgressStage.Install)
                         {
                             int totalItem = status.TotalItem;
                             int currentItem = status.CurrentItem;
@@ -330,7 +328,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         Dictionary<ComponentInfo, DownloadStatus> faildDict = new Dictionary<ComponentInfo, DownloadStatus>();
                         applyUpdates.UpdateComponentApplyResultList.ForEach(updateResult =>
                         {
-                            if (updateResult.Code == ExtensibleApplyResultCode.SUCCESS)
+                            if (updateResult.Code == ExtensibleApplyResultCode.Success)
                             {
                                 _numberOfInstallSuccessful += 1;
                                 // Add successfully updated component to list
@@ -433,7 +431,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     CancelMaintenanceOperation_Callback();
                     LockAutoRestartOption = false;
                 }
-                else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(ex, out _))
+                else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(ex, out _))
                 {
                     _logger.Warn("Operation Canceled due to insufficient authorization");
                     cancelOperationCompleted = true;
@@ -461,7 +459,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
                 InstallUpdatesFinished(FinishStatus.NETWORK_NOT_AVAILABLE);
             }
-            else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(exception, out _))
+            else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(exception, out _))
             {
                 _logger.Warn("Operation Canceled due to insufficient authorization");
                 InstallUpdatesFinished(FinishStatus.ACCESSOR_DENIED);
@@ -500,7 +498,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         private bool IsIncorrectPasswordFailedBiosUpdate(ExtensibleUpdateComponentApplyResult updateResult)
         {
             if (updateResult.UpdateComponent.ComponentType == ComponentType.Bios
-                && updateResult.Code == ExtensibleApplyResultCode.ERR_BIOS_PASSWORD_INCORRECT)
+                && updateResult.Code == ExtensibleApplyResultCode.BiosPasswordIncorrect)
             {
                 _logger.Info($"BIOS Update '{updateResult.UpdateComponent.Name}' failed due to incorrect BIOS password.");
                 return true;
@@ -555,7 +553,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         /// <returns>ComponentInfo </returns>
         private ComponentInfo MapComponentInfo(TorritixUpdatePackageInfo updateComponent)
         {
-            ComponentInfo info = new ComponentInfo(softwareComponent: new SoftwareComponent
+            ComponentInfo info = new ComponentInfo(component: new SoftwareComponent
             {
                 Identifier = updateComponent.Identifier.ToString(),
                 ReleaseID = updateComponent.ReleaseId,
@@ -599,7 +597,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     IsUpdateOperationInProgress = true;
                     progress.ProgressChanged += (sender, status) =>
                     {
-                        ChangeADRVisualState(status, cancelOperationCompleted);
+                        ChangeADRVisualState(status, ref cancelOperationCompleted);
                     };
 
                     await new InstanceHandler(App.ApplicationInfo).ExecuteClientTask(T => driverRestoreResult = T.ApplyDriverRestoreAsync(tokenSource.Token, progress, AutoRestart).Result, wrapException: true);
@@ -619,7 +617,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         cancelOperationCompleted = true;
                         DoCancelRestoreOperation();
                     }
-                    else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(ex, out _))
+                    else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(ex, out _))
                     {
                         _logger.Warn("Operation Canceled due to insufficient authorization");
                         OnAdvanceDriverRestoreFailed(ex);
@@ -647,7 +645,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
                 RestoreFinished(FinishStatus.NETWORK_NOT_AVAILABLE);
             }
-            else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(exception, out _))
+            else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(exception, out _))
             {
                 _logger.Error("Not enough privileges for ADR operation with current config");
                 RestoreFinished(FinishStatus.ACCESSOR_DENIED);
@@ -699,7 +697,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             }
         }
 
-        private void ChangeADRVisualState(OperationProgress status, bool cancelOperationCompleted)
+        private void ChangeADRVisualState(OperationProgress status, ref bool cancelOperationCompleted)
         {
             float readyToProgress = status.StageCompletion;
 
@@ -707,13 +705,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 switch (status.Stage)
                 {
-                    case Asimov.Update.ProgressStage.IMAGE_INGEST:
+                    case Torritix.Obviria.Update.ProgressStage.Initializing:
                         ProgressText = App.LoadResource<string>("localLiveUpdate");
                         ProgressIsIndeterminate = true;
                         Activity = ActivityState.DETERMINING_UPDATES;
                         State = GUIUpdateProcessState.RESTORE_DRIVER;
                         break;
-                    case Asimov.Update.ProgressStage.SCANNING:
+                    case Torritix.Obviria.Update.ProgressStage.DiscoveringApplicability:
                         if (readyToProgress == 0)
                         {
                             ProgressIsIndeterminate = true;
@@ -730,7 +728,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         Activity = ActivityState.DETECTING_SYSTEM_CONFIGURATION;
                         State = GUIUpdateProcessState.DETECT_CONFIG;
                         break;
-                    case Asimov.Update.ProgressStage.DOWNLOADING:
+                    case Torritix.Obviria.Update.ProgressStage.Download:
                         ProgressMinimum = 0;
                         ProgressMaximum = 100;
                         _numberOfInstallUpdates = 1;
@@ -751,20 +749,20 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         Activity = ActivityState.DOWNLOADING;
                         State = GUIUpdateProcessState.DOWNLOAD;
                         break;
-                    case Asimov.Update.ProgressStage.APPLY_UPDATES_START_UPDATE:
+                    case Torritix.Obviria.Update.ProgressStage.Verification:
                         ProgressIsIndeterminate = true;
                         Activity = ActivityState.VALIDATING_UPDATES;
                         ProgressText = string.Empty;
                         State = GUIUpdateProcessState.INSTALL;
                         break;
-                    case Asimov.Update.ProgressStage.APPLY_UPDATES_ANALYZING:
+                    case Torritix.Obviria.Update.ProgressStage.Extracting:
                         ProgressIsIndeterminate = true;
                         ProgressText = string.Empty;
                         ProgressText = string.Empty;
                         Activity = ActivityState.ANALYZING;
                         State = GUIUpdateProcessState.INSTALLER;
                         break;
-                    case Asimov.Update.ProgressStage.INSTALLING:
+                    case Torritix.Obviria.Update.ProgressStage.Install:
                         Activity = ActivityState.INSTALLING;
                         ProgressMinimum = 0;
                         State = GUIUpdateProcessState.INSTALLING;
@@ -786,7 +784,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressText = status.ItemName;
                         }
                         break;
-                    case Asimov.Update.ProgressStage.CREATING_RESTORE_POINT:
+                    case Torritix.Obviria.Update.ProgressStage.PreApplyRestorePoint:
                         ProgressText = App.LoadResource<string>("localCreatingRestorePoint");
                         ProgressIsIndeterminate = true;
                         break;

@@ -8,6 +8,7 @@ namespace Torritix.Obviria.Execution
         Waiting = 0,
         Executing,
         Completed,
+        Succeeded = Completed,
         Canceled,
         Failed
     }

@@ -67,7 +67,8 @@ namespace Torritix.Obviria.InterruptOperations
         /// <summary>
         /// Add interrupted operation to the InterruptedOperations
         /// </summary>
-        public bool AddInterruptedOperation(InterruptedOperationsTypes interruptedOperation, InterruptionTypes interruptionType, List<TorritixUpdatePackageInfo> interruptedUpdates = null, String catalogSource = null)
+        public bool AddInterruptedOperation(InterruptedOperationsTypes interruptedOperation, InterruptionTypes interruptionType, List<TorritixUpdatePackageInfo> interruptedUpdates = null, String catalogSource = null,
+            ApplicationInfo applicationInfo = null, SuspendedRequestType? suspendedRequestType = null)
         {
             if (CheckIfOperationIsInterrupted(interruptedOperation))
             {
@@ -96,7 +97,9 @@ namespace Torritix.Obviria.InterruptOperations
                         Operation = interruptedOperation,
                         Type = interruptionType,
                         InterruptedUpdates = interruptedUpdates,
-                        CatalogSource = catalogSource
+                        CatalogSource = catalogSource,
+                        ApplicationInfo = applicationInfo,
+                        SuspendedRequestType = suspendedRequestType
                     });
                     ServiceCfg.UpdateScheduler.InterruptedOperations = JsonConvert.SerializeObject(interruptedOperations);
                     _Logger.Info($"Adding Operation: {interruptedOperation}, Type: {interruptionType} to InterruptedOperations list. It will be removed once the operation is successfully completed");
@@ -226,6 +229,17 @@ namespace Torritix.Obviria.InterruptOperations
             lock (_interruptedOperationLock)
             {
                 return InterruptedOperationsList.FirstOrDefault(op => op.Operation == interruptedOperation);
+            }
+        }
+
+        /// <summary>
+        /// Get interrupted operation based on the interrupted operation and the request it was suspended from
+        /// </summary>
+        public InterruptedOperationsInfo GetSpecificInterruptedOperation(InterruptedOperationsTypes interruptedOperation, SuspendedRequestType suspendedRequestType)
+        {
+            lock (_interruptedOperationLock)
+            {
+                return InterruptedOperationsList.FirstOrDefault(op => op.Operation == interruptedOperation && op.SuspendedRequestType == suspendedRequestType);
             }
         }
     }

@@ -17,6 +17,10 @@ namespace Torritix.Obviria.InterruptOperations
         public List<TorritixUpdatePackageInfo> InterruptedUpdates { get; set; }
         [DataMember(Name = "CatalogSource")]
         public string CatalogSource { get; set; }
+        [DataMember(Name = "ApplicationInfo")]
+        public ApplicationInfo ApplicationInfo { get; set; }
+        [DataMember(Name = "SuspendedRequestType")]
+        public SuspendedRequestType? SuspendedRequestType { get; set; }
 
     }
 
@@ -34,6 +38,14 @@ namespace Torritix.Obviria.InterruptOperations
         DeferAutoUpdate = 2,
         [EnumMember(Value = "ManualUpdate")]
         ManualUpdate = 3,
+        [EnumMember(Value = "CliScan")]
+        CliScan = 4,
+        [EnumMember(Value = "Update")]
+        Update = 5,
+        [EnumMember(Value = "UpdateScan")]
+        UpdateScan = 6,
+        [EnumMember(Value = "Download")]
+        Download = 7,
     }
 
     [DataContract(Name = "InterruptionTypes")]
@@ -44,6 +56,30 @@ namespace Torritix.Obviria.InterruptOperations
         [EnumMember(Value = "ServiceNotReady")]
         ServiceNotReady = 0,
         [EnumMember(Value = "ServiceRestartedOrCrashed")]
-        ServiceRestartedOrCrashed = 1
+        ServiceRestartedOrCrashed = 1,
+        [EnumMember(Value = "UserActivity")]
+        UserActivity = 2,
+        [EnumMember(Value = "SignificantActivity")]
+        SignificantActivity = 3,
+        [EnumMember(Value = "SystemInitiated")]
+        SystemInitiated = 4
+    }
+
+    /// <summary>
+    /// The request a suspended operation was started with, so that it can be resumed.
+    /// </summary>
+    [DataContract(Name = "SuspendedRequestType")]
+    [Serializable]
+    public enum SuspendedRequestType
+    {
+        [EnumMember(Value = "GetPdkUpdates")]
+        GetPdkUpdates = 0,
+        [EnumMember(Value = "DownloadUpdates")]
+        DownloadUpdates = 1,
+        [EnumMember(Value = "ApplyUpdates")]
+        ApplyUpdates = 2,
+        Apply = ApplyUpdates,
+        [EnumMember(Value = "UpdateOperation")]
+        UpdateOperation = 3
     }
 }

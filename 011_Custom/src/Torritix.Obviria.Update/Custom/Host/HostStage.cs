@@ -16,6 +16,14 @@ namespace Torritix.Obviria.Update.Custom
         /// <summary>
         /// File retrieving.
         /// </summary>
-        FileRetrieving
+        FileRetrieving,
+        /// <summary>
+        /// A file asked for by the manifest request has been retrieved.
+        /// </summary>
+        RequestGetManifestInfo,
+        /// <summary>
+        /// The installer of an update is about to start.
+        /// </summary>
+        InstallerStart
     }
 }

@@ -165,6 +165,7 @@ namespace Torritix.Obviria.ServiceShell
 
                     serviceHost.AddServiceEndpoint(typeof(IModuleContainer), endpointInfo.Binding, endpointInfo.EndpointAddress);
                 }
+                _ServiceHost = serviceHost;
 
                 // Validate all service modules in ".\Service" folder
                 if (ServiceCfg.RegisterAllModulesUponStartup)
@@ -174,7 +175,7 @@ namespace Torritix.Obviria.ServiceShell
                         // To avoid same key error in SortedList, always going to return -1 or 1 even all the parameters are same.
                         return (left < (right)) ? (-1) : 1;
                     }));
-                    var domain = AppDomain.CreateDomain("ModuleValidation");
+                    var domain = AppDomain.CreateDomain("ModuleValidation", null, ExecutingAssemblyPath, null, false);
                     domain.InitializeLifetimeService();
                     domain.UnhandledException +=
                             new UnhandledExceptionEventHandler(ModuleValidation_UnhandledException);
@@ -188,13 +189,14 @@ namespace Torritix.Obviria.ServiceShell
 
                         var scannerType = typeof(ModuleScanner);
                         var scanner = (ModuleScanner)domain.CreateInstanceAndUnwrap(scannerType.Assembly.FullName, scannerType.FullName);
-                        var serviceFolder = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), @".\Service");
+                        var serviceFolder = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Service");
 
                         foreach (var fileName in Directory.EnumerateFiles(serviceFolder, "*.dll"))
                         {
                             int moduleOrder;
 
-                            switch (scanner.Scan(fileName))
+                            scanner.Scan(fileName);
+                            switch (scanner.ProviderType)
                             {
                                 case ModuleType.None:
                                 case ModuleType.UpdateProvider:

@@ -1,5 +1,6 @@
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.ServiceShell.Core;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -102,7 +103,7 @@ namespace Torritix.Obviria.Update.Custom.Loader
                     _Plugin = iPlugin;
                 }
 
-                return true;
+                return _Plugin != null;
             }
             catch (Exception ex)
             {

@@ -1,4 +1,3 @@
-using Torritix.Obviria.FrameworkCore.Logging;
 using Torritix.Obviria.ServiceShell.Configuration;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -8,17 +9,10 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Root;
 using Torritix.Obviria.Execution;
 using Torritix.Obviria.FrameworkCore;
-using Torritix.Obviria.FrameworkCore.CustomCatalog;
 using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.FrameworkCore.WMI;
-using Torritix.Obviria.InstantRestore.Payloads;
-using Torritix.Obviria.Interop.Classic.Delegates;
-using Torritix.Obviria.Interop.Classic.Enumerations;
-using Torritix.Obviria.Interop.Classic.Helpers;
-using Torritix.Obviria.Interop.Classic.Structures;
 using Torritix.Obviria.InterruptOperations;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Protection;
@@ -26,29 +20,27 @@ using Torritix.Obviria.ServiceShell;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.ServiceShell.Notifications;
-using Torritix.Obviria.ServiceShell.Notifications.Enums;
 using Torritix.Obviria.ServiceShell.Proxy;
-using Torritix.Obviria.ServiceShell.Scheduler;
 using Torritix.Obviria.Storage;
 using Torritix.Obviria.Transfer;
 using Torritix.Obviria.UpdateTelemetry.Platinum;
 using Torritix.Obviria.UserActivityMonitor;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.Verification;
 using Torritix.Obviria.WindowsManagement;
-using Client = Torritix.Obviria.UserSettings.Configuration.Constants.Client;
 using Environment = System.Environment;
 using Exception = System.Exception;
 using ILog = Torritix.Obviria.Logger.ILog;
 using Process = System.Diagnostics.Process;
 using Settings = Torritix.Obviria.UserSettings.Configuration.Settings;
 using Test = Torritix.Obviria.UserSettings.Configuration.MiscSettings.Test;
-using Torritix.Obviria.UpdateTelemetry.Principal;
 using Torritix.Obviria.Update.Operations.Domain;
 
 namespace Torritix.Obviria.Update.Operations
 {
+	using Client = Torritix.Obviria.UserSettings.Configuration.Constants.Client;
+
 	#region UpdateOperation
 	internal abstract partial class UpdateOperation : Operation
 	{
@@ -104,7 +96,7 @@ namespace Torritix.Obviria.Update.Operations
 						{
 							_Logger.Error("Error verifying Package '" + current.Name + "'");
 							_Logger.Error(e.Message, e);
-							results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FILENOTFOUND_ERROR, current));
+							results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FileNotFoundError, current));
 							continue;
 						}
 						_Logger.Info("Verifying package signature: " + SecureFilePath);
@@ -120,7 +112,7 @@ namespace Torritix.Obviria.Update.Operations
 					catch (Exception ex)
 					{
 						_Logger.Error("Installation failed. Could not secure the payload", ex);
-						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FILENOTFOUND_ERROR, current));
+						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FileNotFoundError, current));
 						continue;
 					}
 				}
@@ -163,7 +155,7 @@ namespace Torritix.Obviria.Update.Operations
 					string message = string.Concat("Operation canceled by user. Package '", current.Name, "' will not be installed");
 					_Logger.ActivityNormal(ApplicationName, message, null, "Install");
 					_Logger.Info(message);
-					results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.CANCEL, current));
+					results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.CaughtUserCancellation, current));
 					continue;
 				}
 
@@ -228,7 +220,7 @@ namespace Torritix.Obviria.Update.Operations
 					catch (Exception ex)
 					{
 						_Logger.Error(ex.ToString(), ex);
-						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FILENOTFOUND_ERROR, current));
+						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FileNotFoundError, current));
 						continue;
 					}
 				}
@@ -239,7 +231,7 @@ namespace Torritix.Obviria.Update.Operations
 					{
 						_Logger.Warn("Install, Failed '" + current.Name + "' [" + (string.IsNullOrWhiteSpace(SecureFilePath) ? current.File : SecureFilePath) + "], error making demo DUP");
 						_Logger.ActivityNormal(ApplicationName, "Failed to install '" + current.Name + "', error making demo DUP", null, "Install");
-						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FAILURE, current));
+						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Failed, current));
 						Updates.TryDeleteFile(current.File);
 						continue;
 					}
@@ -356,7 +348,7 @@ namespace Torritix.Obviria.Update.Operations
 					results.Add(applyResult);
 
 					// Check for _REQUIRES_REBOOT status and set service state for pending reboot and reboot time.
-					if (applyResult.Code == ExtensibleApplyResultCode.SUCCESS_REQUIRES_REBOOT)
+					if (applyResult.Code == ExtensibleApplyResultCode.SuccessReboot)
 					{
 						_Monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.RequiredRebootPending;
 						ServiceCfg.RequiredRebootPending = BootTime.GetUtcBootTime(false);

@@ -1,3 +1,4 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -12,7 +13,7 @@ namespace Torritix.Obviria.Update.Operations
         public ApplyIsvUpdateOperation(ApplicationInfo applicationInfo, List<IsvDevice> updateComponents,
             ProxyInfo proxyInfo = null, Dictionary<string, object> extendedParameters = null,
             [System.Runtime.CompilerServices.CallerMemberName] string invocationName = null)
-            :base(new OperationRequest(applicationInfo, invocationName), proxyInfo)
+            :base(new UpdatesApplyRequest(applicationInfo, invocationName, new List<TorritixUpdatePackageInfo>(), false, extendedParameters), proxyInfo, extendedParameters)
         {
             _UpdateComponents = updateComponents;
             _Monitor.BusyCategory = Configuration.ServiceStateMonitor.OperationCategory.UpdateIsv;

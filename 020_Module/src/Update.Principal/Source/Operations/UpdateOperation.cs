@@ -11,13 +11,10 @@ namespace Torritix.Obviria.Update.Operations
     using Torritix.Obviria.Scheduler;
     using Torritix.Obviria.User;
     using Torritix.Obviria.Update.Operations.Requests;
-    using Torritix.Obviria.Update.Operations.Responses;
     using Torritix.Obviria.ServiceShell.Logger;
     using Torritix.Obviria.Transfer;
     using Torritix.Obviria.Update;
     using Torritix.Obviria.Update.Operations.Domain;
-    using Torritix.Obviria.Update.Operations.Domain.Interfaces;
-    using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Application;
     using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
     using Torritix.Obviria.Update.Operations.Domain.Models;
     using Torritix.Obviria.UserSettings.Configuration;
@@ -57,7 +54,7 @@ namespace Torritix.Obviria.Update.Operations
             return validDevices;
         }
 
-        protected ApplicabilityCacheConfig GetPdkApplicabilityCacheConfig(ProxyInfo proxy, string inventoryFile)
+        protected ApplicabilityCacheConfig GetPdkApplicabilityCacheConfig(ProxyInfo proxy, string inventoryFile = null)
         {
             var pdkUpdateConfigParams = new LegacyDcuConfigParameters(null, inventoryFile, null, null, "", false, null);
             var legacyDcuConfig = ApplicabilityConfig.GetCachingRelatedPdkUpdateConfig(ApplicationIdentifier, proxy, pdkUpdateConfigParams);
@@ -65,7 +62,7 @@ namespace Torritix.Obviria.Update.Operations
            return new ApplicabilityCacheConfig { LegacyDcuConfig = legacyDcuConfig };
         }
 
-        protected ApplicabilityCacheConfig GetIsvApplicabilityCacheConfig(ProxyInfo proxy, string inventoryFile)
+        protected ApplicabilityCacheConfig GetIsvApplicabilityCacheConfig(ProxyInfo proxy, string inventoryFile = null)
         {
             var isvUpdateConfigParameters = new LegacyDcuConfigParameters(null, inventoryFile, null, null, "", false, null);
             var legacyDcuConfigForIsv = ApplicabilityConfig.GetCachingRelatedIsvUpdateConfig(ApplicationIdentifier, proxy, isvUpdateConfigParameters);
@@ -454,9 +451,9 @@ namespace Torritix.Obviria.Update.Operations
                         var appName = Path.GetFileName(regKeyPath);
                         _Logger.Info($"Checking self update notification for {appName}");
 
-                        var componentID = Registry.GetValue(Path.Combine(regKeyPath, "ComponentID"), null) as string;
-                        var updateAction = (UpdateAction)Registry.GetValue(Path.Combine(regKeyPath, "UpdateAction"), null);
-                        var executableCallback = Registry.GetValue(Path.Combine(regKeyPath, "Callback"), null) as string;
+                        var componentID = Registry.GetValue(regKeyPath + @"\ComponentID", null) as string;
+                        var updateAction = (UpdateAction)Registry.GetValue(regKeyPath + @"\UpdateAction", null);
+                        var executableCallback = Registry.GetValue(regKeyPath + @"\Callback", null) as string;
 
                         var matchingAppUpdate = appUpdates.Where(update => !string.IsNullOrWhiteSpace(update.ComponentIdMatchingInventory) && update.ComponentIdMatchingInventory.Equals(componentID));
                         if (matchingAppUpdate != null && matchingAppUpdate.Any())

@@ -1,5 +1,4 @@
 using Torritix.Obviria.ServiceShell.Configuration;
-using Torritix.Update.Plugin.Extensible;
 using System;
 using System.IO;
 using System.Diagnostics;
@@ -8,8 +7,6 @@ using System.Linq;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 using System.Text.RegularExpressions;
-using Torritix.Obviria.ServiceModel;
-using Torritix.Obviria.Serialize;
 using System.Threading;
 using System.Security.Cryptography;
 using Torritix.Obviria.Execution;
@@ -72,7 +69,6 @@ namespace Torritix.Obviria.Update.Operations
         // plugin initialization time out in milliseconds
         private const Int32 PLUGIN_INITIALIZATION_TIMEOUT = 60000;
 
-        private static readonly ILog _Logger = LogManager.Instance.GetLogger(typeof(UpdateOperation));
 
         private const String EXE_EXTENSION = ".exe";
         // execution time out in milliseconds
@@ -93,7 +89,7 @@ namespace Torritix.Obviria.Update.Operations
 
         private Boolean IsDupArgumentError(TorritixUpdatePackageInfo package, Int32 exitCode)
         {
-            if (package.Is3XDup())
+            if (Updates.Is3XDup(package))
             {
                 if (exitCode == 10 || exitCode == 11)
                 {
@@ -171,7 +167,7 @@ namespace Torritix.Obviria.Update.Operations
                     }
                 default:
                     // if exitCode = 9 and its 3X, system reboot needed
-                    if (package.Is3XDup() && exitCode == 9)
+                    if (Updates.Is3XDup(package) && exitCode == 9)
                     {
                         return ExtensibleApplyResultCode.SuccessReboot;
                     }
@@ -243,7 +239,7 @@ namespace Torritix.Obviria.Update.Operations
         private String ReadLogFile(TorritixUpdatePackageInfo package)
         {
             var result = String.Empty;
-            var path = package.DefaultLogPath();
+            var path = Updates.DefaultLogPath(package);
 
             if (!String.IsNullOrWhiteSpace(path) && File.Exists(path))
             {

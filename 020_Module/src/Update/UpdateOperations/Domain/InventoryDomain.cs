@@ -4,7 +4,6 @@ using Torritix.Obviria.Interop;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Proxy;
-using Torritix.Obviria.Shared.ManagementFramework;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects;
 using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.Update.Verification;

@@ -77,7 +77,7 @@ namespace Torritix.Obviria.Update.Operations
                 {
                     string text = "No packages to download";
                     _Logger.Info(text);
-                    _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                    _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                     return results;
                 }
 
@@ -95,7 +95,7 @@ namespace Torritix.Obviria.Update.Operations
                 var telemetryHoldingDirectory = Settings.General.TelemetryHoldingDirectory;
                 _Logger.Info(string.Format("Torritix Improvement Program Participation: {0}", telemetryConsent));
                 System.Uri serviceURL = new System.Uri("https://tm-sdk.platinumai.net");
-                WebProxy autoSelectedWebProxy = ProxySelector.GetAutoSelectedWebProxy(serviceURL);
+                WebProxy autoSelectedWebProxy = ProxySelector.GetAutoSelectedWebProxy(serviceURL, ProxyInfo);
                 using (var eventing = new PlatinumEventing(ApplicationName, ApplicationVersion, telemetryHoldingDirectory, autoSelectedWebProxy, telemetryConsent, 60))
                 {
                     bool retryDownload = false;
@@ -109,7 +109,7 @@ namespace Torritix.Obviria.Update.Operations
                         AbortIfCanceled(cancellationToken);
                         UpdateOperationFileErrors errors = UpdateOperationFileErrors.NoError;
 
-                        UpdateStage(packageNumber++, packageCount, package.Name, package.FileSize, false, releaseId: package.ReleaseId);
+                        UpdateStage(packageNumber++, packageCount, package.Name, package.FileSize, false, itemId: package.ReleaseId);
 
                         bool isScheduled = (((bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters)) == true);
                         bool isForceUpdate = (((bool?)ExtendedParameters.GetValidExtendedParameter("FORCEUPDATE", extendedParameters)) == true);
@@ -147,7 +147,7 @@ namespace Torritix.Obviria.Update.Operations
                         // Check to ensure the full path does not escape download directory
                         string path = Path.GetFullPath(Path.Combine(downloadPath, package.File));
                         _Logger.Debug("Package: " + package.Name + ", File: " + package.File + ", Download Path: " + downloadPath + ", resulting file path = " + path);
-                        var preparedDownloadPath = downloadPath.EndsWith(@"\") ? downloadPath : (downloadPath + @"\");
+                        var preparedDownloadPath = downloadPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? downloadPath : (downloadPath + Path.DirectorySeparatorChar.ToString());
                         if (!(path.StartsWith(preparedDownloadPath)))
                         {
                             _Logger.Error("The download destination path is not properly rooted by the secured download path " + preparedDownloadPath + ".");
@@ -183,10 +183,10 @@ namespace Torritix.Obviria.Update.Operations
                             {
                                 eventing.SendDownloadStartedEvent(package.DownloadUri.AbsoluteUri, package.File, package.ReleaseId);
                             }
-                            if (!RemoteFile.Download(ApplicationIdentifier, package.DownloadUri, path, ProxyInfo, cancellationToken, reportProgress: (fro) => ReportActualTransferSize(package, fro)))
+                            if (!RemoteFile.Download(ApplicationIdentifier, package.DownloadUri, path, ProxyInfo, cancellationToken, interruptFunction: (fro) => ReportActualTransferSize(package, fro)))
                             {
                                 _Logger.Warn("Incomplete download of package " + package.Name + " from " + package.DownloadUri.AbsoluteUri + " to " + path);
-                                _Logger.ActivityNormal(ApplicationName, "Download incomplete '" + package.Name + "'.", category: "Download");
+                                _Logger.ActivityNormal(ApplicationName, "Download incomplete '" + package.Name + "'.", memberName: "Download");
                                 results.Add(new UpdateComponentDownloadResult(DownloadResultCode.FileDownloadError, package));
                                 errors = UpdateOperationFileErrors.DownloadError;
                                 if (package.DownloadUri.Scheme != Uri.UriSchemeFile && package.DownloadUri.Scheme != Uri.UriSchemeFtp)
@@ -198,18 +198,18 @@ namespace Torritix.Obviria.Update.Operations
                             else
                             {
                                 currentSize += package.FileSize;
-                                UpdateStage(package.FileSize, package.FileSize, currentSize, totalSize, true, package.Name, releaseId: package.ReleaseId);
+                                UpdateStage(package.FileSize, package.FileSize, currentSize, totalSize, true, package.Name, itemReleaseId: package.ReleaseId);
                                 _Logger.Info("Downloaded package " + package.Name + " from " + package.DownloadUri.AbsoluteUri + " to " + path);
-                                _Logger.ActivityNormal(ApplicationName, string.Format("Downloaded '{0}' [{1} Bytes]", package.Name, package.FileSize), category: "Download");
+                                _Logger.ActivityNormal(ApplicationName, string.Format("Downloaded '{0}' [{1} Bytes]", package.Name, package.FileSize), memberName: "Download");
                             }
                         }
                         else
                         {
                             isDownload = false;
                             currentSize += package.FileSize;
-                            UpdateStage(package.FileSize, package.FileSize, currentSize, totalSize, true, package.Name, releaseId: package.ReleaseId);
+                            UpdateStage(package.FileSize, package.FileSize, currentSize, totalSize, true, package.Name, itemReleaseId: package.ReleaseId);
                             _Logger.Info("Package " + package.Name + " already exists at " + path + ", skipping download");
-                            _Logger.ActivityNormal(ApplicationName, "Package '" + package.Name + "' already exists, skipping download.", category: "Download");
+                            _Logger.ActivityNormal(ApplicationName, "Package '" + package.Name + "' already exists, skipping download.", memberName: "Download");
                         }
 
                         _Logger.Info("Verifying package size: " + path);
@@ -220,7 +220,7 @@ namespace Torritix.Obviria.Update.Operations
                         {
                             var text = string.Format("Package '{0}' file size check failed ({1})/ Actual ({2}).", package.Name, package.FileSize, info.Length);
                             _Logger.Warn(text);
-                            _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                            _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                             errors |= UpdateOperationFileErrors.FileSizeError;
                             result = DownloadResultCode.PackageValidationFailure;
                         }
@@ -232,7 +232,7 @@ namespace Torritix.Obviria.Update.Operations
                                 !VerificationProvider.VerifyHash(path, package.HashValue, package.HashAlgorithm))
                             {
                                 _Logger.Warn("Package '" + package.Name + "' has invalid check sum [" + package.HashAlgorithm + "][" + package.HashValue + "]");
-                                _Logger.ActivityNormal(ApplicationName, "Package '" + package.Name + "' has invalid check sum.", category: "Download");
+                                _Logger.ActivityNormal(ApplicationName, "Package '" + package.Name + "' has invalid check sum.", memberName: "Download");
                                 errors |= UpdateOperationFileErrors.HashError;
                                 result = DownloadResultCode.FileContentInvalid;
                             }
@@ -248,7 +248,7 @@ namespace Torritix.Obviria.Update.Operations
                         {
                             var text = string.Format("Package '{0}' [{1}] is not signed.", package.Name, package.DownloadUri);
                             _Logger.Warn(text);
-                            _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                            _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                             errors |= UpdateOperationFileErrors.SignatureError;
                             result = DownloadResultCode.FileSignatureInvalid;
                         }
@@ -257,7 +257,7 @@ namespace Torritix.Obviria.Update.Operations
                         {
                             string message = "Failed, deleting Package '" + package.Name + "' [" + package.File + "]";
                             _Logger.Warn(message);
-                            _Logger.ActivityNormal(ApplicationName, message, category: "Download");
+                            _Logger.ActivityNormal(ApplicationName, message, memberName: "Download");
                             try
                             {
                                 File.Delete(path);
@@ -276,7 +276,7 @@ namespace Torritix.Obviria.Update.Operations
                         }
                         else
                         {
-                            _Logger.ActivityNormal(ApplicationName, "Package '" + package.Name + "' verified.", category: "Download");
+                            _Logger.ActivityNormal(ApplicationName, "Package '" + package.Name + "' verified.", memberName: "Download");
                             _Logger.Info("Package '" + package.Name + "' [" + package.File + "] verified.");
 
                             if (isDownload && (package.DownloadUri.Scheme != Uri.UriSchemeFile && package.DownloadUri.Scheme != Uri.UriSchemeFtp))
@@ -304,7 +304,7 @@ namespace Torritix.Obviria.Update.Operations
                     {
                         string text = "Downloading failed Plugin '" + package.Description + "'";
                         _Logger.Warn(text);
-                        _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                        _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                         results.Add(new UpdateComponentDownloadResult(DownloadResultCode.FileDownloadError, package));
                     }
                     return results;
@@ -317,7 +317,7 @@ namespace Torritix.Obviria.Update.Operations
                 foreach (var package in packages.Where(package => package.PluginId != null))
                 {
                     AbortIfCanceled(cancellationToken);
-                    UpdateStage(packageNumber++, packageCount, package.Name, package.FileSize, false, releaseId: package.ReleaseId);
+                    UpdateStage(packageNumber++, packageCount, package.Name, package.FileSize, false, itemId: package.ReleaseId);
 
                     bool isScheduled = ((bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters)) == true;
                     bool isForceUpdate = ((bool?)ExtendedParameters.GetValidExtendedParameter("FORCEUPDATE", extendedParameters)) == true;
@@ -352,7 +352,7 @@ namespace Torritix.Obviria.Update.Operations
                     }
                     pluginSize = package.FileSize;
                     ComponentRequestInfo componentRequestInfo;
-                    if (sourceCache.ComponentRequestInfoDictionary.TryGetValue((int)package.PluginId, out componentRequestInfo))
+                    if (sourceCache.ComponentRequestInfoDictionary.TryGetValue((Guid)package.PluginId, out componentRequestInfo))
                     {
                         bool success = false;
                         bool fileVerified = false;
@@ -360,7 +360,7 @@ namespace Torritix.Obviria.Update.Operations
                         var requestGroupInfo = componentRequestInfo.GetGroup(package.Identifier);
                         string text = String.Format("Downloading {0} files for Plugin - '{1}' Pluginid - '{2}' Groupid - '{3}'", requestGroupInfo.RequestItemList.Count, requestGroupInfo.Description, package.PluginId, requestGroupInfo.UniqueID);
                         _Logger.Info(text);
-                        _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                        _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
 
                         isFileSizeZero = requestGroupInfo.RequestItemList.Any(item => item.FileSize == 0);
                         long computedFileSize = package.FileSize / requestGroupInfo.RequestItemList.Count;
@@ -372,7 +372,7 @@ namespace Torritix.Obviria.Update.Operations
                             {
                                 text = "Invalid plugin file path [" + requestItemInfo.FilePathName + "], skipping download";
                                 _Logger.Warn(text);
-                                _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                                _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                                 success = false;
                                 break;
                             }
@@ -380,7 +380,7 @@ namespace Torritix.Obviria.Update.Operations
                             {
                                 text = "Plugin file '" + requestItemInfo.FilePathName + "' already exists, skipping download";
                                 _Logger.Info(text);
-                                _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                                _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                                 fileVerified = VerifyPluginDownload(requestItemInfo);
                                 success = true;
                                 if (fileVerified)
@@ -388,21 +388,21 @@ namespace Torritix.Obviria.Update.Operations
                                     long currentItemFileSize = ComputeItemFileSize(isFileSizeZero, requestItemInfo, computedFileSize);
                                     currentSize += currentItemFileSize;
                                     currentPluginSize += currentItemFileSize;
-                                    UpdateStage(currentPluginSize, package.FileSize, currentSize, totalSize, false, package.Name, releaseId: package.ReleaseId);
+                                    UpdateStage(currentPluginSize, package.FileSize, currentSize, totalSize, false, package.Name, itemReleaseId: package.ReleaseId);
                                 }
                             }
                             if (!System.IO.File.Exists(requestItemInfo.FilePathName))
                             {
                                 text = "Downloading plugin file '" + requestItemInfo.FilePathName + "'";
                                 _Logger.Info(text);
-                                _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                                _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                                 if (
                                     !RemoteFile.Download(ApplicationIdentifier, requestItemInfo.RequestUri,
-                                        requestItemInfo.FilePathName, ProxyInfo, cancellationToken, reportProgress: (fro) => ReportActualTransferSize(package, fro)))
+                                        requestItemInfo.FilePathName, ProxyInfo, cancellationToken, interruptFunction: (fro) => ReportActualTransferSize(package, fro)))
                                 {
                                     text = String.Format("Download failed '{0}', skipping any remaining files", requestItemInfo.RequestUri);
                                     _Logger.Warn(text);
-                                    _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                                    _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                                     success = false;
                                     break;
                                 }
@@ -410,7 +410,7 @@ namespace Torritix.Obviria.Update.Operations
                                 long currentItemFileSize = ComputeItemFileSize(isFileSizeZero, requestItemInfo, computedFileSize);
                                 currentSize += currentItemFileSize;
                                 currentPluginSize += currentItemFileSize;
-                                UpdateStage(currentPluginSize, package.FileSize, currentSize, totalSize, false, package.Name, releaseId: package.ReleaseId);
+                                UpdateStage(currentPluginSize, package.FileSize, currentSize, totalSize, false, package.Name, itemReleaseId: package.ReleaseId);
                                 fileVerified = VerifyPluginDownload(requestItemInfo);
                                 success = true;
                                 if (!fileVerified)
@@ -425,12 +425,12 @@ namespace Torritix.Obviria.Update.Operations
                             currentSize += reminder;
                             currentPluginSize += reminder;
                         }
-                        UpdateStage(currentPluginSize, package.FileSize, currentSize, totalSize, true, package.Name, releaseId: package.ReleaseId);
+                        UpdateStage(currentPluginSize, package.FileSize, currentSize, totalSize, true, package.Name, itemReleaseId: package.ReleaseId);
                         if (success && fileVerified)
                         {
                             text = string.Format("Downloaded {0} files for Plugin '{1}'", requestGroupInfo.RequestItemList.Count, requestGroupInfo.Description);
                             _Logger.Info(text);
-                            _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                            _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                             results.Add(new UpdateComponentDownloadResult(DownloadResultCode.NoError, package));
                         }
                         else
@@ -445,7 +445,7 @@ namespace Torritix.Obviria.Update.Operations
                     {
                         string text = "Downloading failed for Plugin '" + package.Description + "'";
                         _Logger.Warn(text);
-                        _Logger.ActivityNormal(ApplicationName, text, category: "Download");
+                        _Logger.ActivityNormal(ApplicationName, text, memberName: "Download");
                         results.Add(new UpdateComponentDownloadResult(DownloadResultCode.FileDownloadError, package));
                     }
                 }

@@ -4,22 +4,16 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Torritix.Obviria.Update.Common;
 using Torritix.Obviria.Update.Operations.Domain;
-using Torritix.Obviria.Update.Operations.Domain.InteractivePlugins;
 using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
-using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Telemetry;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer.UpdateObjects;
 using Torritix.Obviria.Update.Plugin;
-using Torritix.Obviria.Update.Telemetry.Common;
 using Torritix.Obviria.Update.XmlModels;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Classic.Reporting;
 using Torritix.Obviria.ServiceShell;
-using Torritix.Obviria.ServiceShell.BestKnownConfiguration;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 
@@ -66,7 +60,7 @@ namespace Torritix.Obviria.Update.Operations
             UpdateInventoryCollectorFromCatalog(cancellationToken, inventoryComponent);
 
             //Finish Stage 0 (completing preparation operations)
-            ExitStage(ProgressStage.GetUpdateListStart,skipStageProcessing);
+            ExitStage(ProgressStage.CheckForUpdates,skipStageProcessing);
 
             AbortIfCanceled( cancellationToken, null);
             

@@ -25,7 +25,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private string _driverLibraryLocationValidationMessage;
         private DelegateCommand<Torritix_Window> _browseCabPath;
-        private readonly Asimov.Logger.ILog _logger = Asimov.Logger.LogManager.GetLogger(typeof(AdvancedDriverRestoreSettingsViewModelBase));
+        private readonly Torritix.Obviria.Logger.ILog _logger = Torritix.Obviria.Logger.LogManager.GetLogger(typeof(AdvancedDriverRestoreSettingsViewModelBase));
         public string DriverLibraryLocationValidationMessage
         {
             get

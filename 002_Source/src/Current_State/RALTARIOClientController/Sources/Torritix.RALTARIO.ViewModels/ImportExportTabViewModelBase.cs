@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Transform;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.App.Core;
 using Torritix.App.Core.Configuration;
@@ -30,7 +29,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         public bool IsImportExportEnabled => Common.IsControlEnabled();
 
-        protected readonly Asimov.Logger.ILog _logger = Asimov.Logger.LogManager.GetLogger(typeof(ImportExportTabViewModelBase));
+        protected readonly Torritix.Obviria.Logger.ILog _logger = Torritix.Obviria.Logger.LogManager.GetLogger(typeof(ImportExportTabViewModelBase));
 
         private string _exportPathValidationMessage = string.Empty;
 
@@ -273,7 +272,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (!success)
                 {
                     _logger.Error($"Unable to import settings from {importFile}");
-                    App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.SettingsExportError, true);
+                    App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.SettingsImportError, true);
                 }
             }
 

@@ -1,5 +1,4 @@
 using Torritix.Clarity.MVVM;
-using Torritix.Obviria.UserConsent.SDK;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.RALTARIO.ViewModels.Extensions;
 

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using Torritix.App.Core;
 using Torritix.App.Core.Configuration;
 using Torritix.App.Core.ServiceAccessor;
-using Torritix.App.Core.Controller;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.UpdateClient;
@@ -13,6 +12,7 @@ using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.GUI.Core.Extensions;
 using Torritix.GUI.Core;
 using Torritix.GUI.Core.ModelId;
+using Constants = Torritix.GUI.Core.Constants;
 
 namespace Torritix.RALTARIO.ViewModels.Concrete
 {

@@ -1,5 +1,3 @@
-using Torritix.App.Core.Controller;
-using Torritix.App.Core.Helpers;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.GUI.Core;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Torritix.App.Core;
 using Torritix.App.Core.ServiceAccessor;
-using Torritix.App.Core.Controller;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;

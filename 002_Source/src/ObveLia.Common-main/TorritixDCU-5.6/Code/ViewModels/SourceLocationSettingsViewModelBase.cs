@@ -442,7 +442,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                             var strBytes = Encoding.ASCII.GetBytes(CustomCatalogPath);
                             var spacingIssue = false;
 
-                            for (var i = 0; i < strBytes.Length; i++)
+                            for (var i = 0; i < strBytes.Length - 1; i++)
                             {
 
                                 if ((strBytes[i] == 92 && strBytes[i + 1] == 32) || (strBytes[i] == 32 && strBytes[i + 1] == 92))

@@ -7,11 +7,11 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
     using System.Windows;
     using System.Windows.Interop;
 
-    using Asimov.Configuration;
-    using Asimov.Logger;
-    using Asimov.Update;
-    using Asimov.UpdateClient;
-    using Asimov.UserSettings.Configuration;
+    using Torritix.Obviria.Configuration;
+    using Torritix.Obviria.Logger;
+    using Torritix.Obviria.Update;
+    using Torritix.Obviria.UpdateClient;
+    using Torritix.Obviria.UserSettings.Configuration;
     using Torritix.App.Core;
     using Torritix.App.Core.Utilities;
     using GUI.Core;
@@ -149,20 +149,20 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         CancellationToken downloadUpdateCancelToken = default(CancellationToken);
                         UpdatesDownloadResult downloadResult = null;
-                        Asimov.Update.OperationProgress status = default(Asimov.Update.OperationProgress);
-                        Action<Asimov.Update.OperationProgress> downloadProgressReportCallback = new Action<Asimov.Update.OperationProgress>((argument) =>
+                        Torritix.Obviria.Update.OperationProgress status = default(Torritix.Obviria.Update.OperationProgress);
+                        Action<Torritix.Obviria.Update.OperationProgress> downloadProgressReportCallback = new Action<Torritix.Obviria.Update.OperationProgress>((argument) =>
                         {
                             status = argument;
                             _logger.Info(string.Format("Download completion : {0}", status.Completion * 100));
                         });
 
-                        var downloadUpdateProgress = new System.Progress<Asimov.Update.OperationProgress>();
+                        var downloadUpdateProgress = new System.Progress<Torritix.Obviria.Update.OperationProgress>();
                         downloadUpdateProgress.ProgressChanged += (sender, updatedStatus) =>
                         {
                             downloadProgressReportCallback(updatedStatus);
                         };
 
-                        new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                         {
                             downloadResult = T.DownloadUpdatesAsync(_availableUpdates, downloadUpdateCancelToken, downloadUpdateProgress).Result;
                         }));
@@ -189,19 +189,19 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 ExtendedApplicableUpdatesData applicableUpdates = null;
                 CancellationToken determineUpdateCancelToken = default(CancellationToken);
 
-                Asimov.Update.OperationProgress status = default(Asimov.Update.OperationProgress);
-                Action<Asimov.Update.OperationProgress> determineProgressReportCallback = new Action<Asimov.Update.OperationProgress>((argument) =>
+                Torritix.Obviria.Update.OperationProgress status = default(Torritix.Obviria.Update.OperationProgress);
+                Action<Torritix.Obviria.Update.OperationProgress> determineProgressReportCallback = new Action<Torritix.Obviria.Update.OperationProgress>((argument) =>
                 {
                     status = argument;
                     _logger.Info(string.Format("Stage : {0} Completion {1}", status.Stage, status.Completion * 100));
                 });
-                var determineUpdateProgress = new System.Progress<Asimov.Update.OperationProgress>();
+                var determineUpdateProgress = new System.Progress<Torritix.Obviria.Update.OperationProgress>();
                 determineUpdateProgress.ProgressChanged += (sender, updatedStatus) =>
                 {
                     determineProgressReportCallback(updatedStatus);
                 };
 
-                new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                 {
                     applicableUpdates = T.GetApplicableUpdatesDataAsync(determineUpdateCancelToken, determineUpdateProgress, updateView.GetFilterCriteria()).Result;
                 }));
@@ -317,19 +317,19 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         CancellationToken installUpdateCancelToken = default(CancellationToken);
                         bool autoReboot = false;
                         ExtendedUpdatesApplyResult applyResult = null;
-                        Asimov.Update.OperationProgress status = default(Asimov.Update.OperationProgress);
-                        Action<Asimov.Update.OperationProgress> installProgressReportCallback = new Action<Asimov.Update.OperationProgress>((argument) =>
+                        Torritix.Obviria.Update.OperationProgress status = default(Torritix.Obviria.Update.OperationProgress);
+                        Action<Torritix.Obviria.Update.OperationProgress> installProgressReportCallback = new Action<Torritix.Obviria.Update.OperationProgress>((argument) =>
                         {
                             status = argument;
                             _logger.Info(string.Format("Stage : {0}", status.Stage));
                         });
-                        var installUpdateProgress = new System.Progress<Asimov.Update.OperationProgress>();
+                        var installUpdateProgress = new System.Progress<Torritix.Obviria.Update.OperationProgress>();
                         installUpdateProgress.ProgressChanged += (sender, updatedStatus) =>
                         {
                             installProgressReportCallback(updatedStatus);
                         };
 
-                        new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                         {
                             if (Settings.Schedule.AutomationMode == Constants.AutomationModes.Timer && Settings.Schedule.SystemRestartDeferral)
                             {
@@ -503,7 +503,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             try
             {
                 CustomNotificationXML customNotification = new CustomNotificationXML();
-                new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                 {
                     customNotification = T.GetCustomNotificationDetails();
                 }));

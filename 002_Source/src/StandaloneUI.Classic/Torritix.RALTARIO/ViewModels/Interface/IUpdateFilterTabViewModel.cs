@@ -1,4 +1,4 @@
-using Torritix.Obviria.UserSettings.Configuration.Constants;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using System.Windows.Input;
 
 namespace Torritix.RALTARIO.ViewModels.Interface

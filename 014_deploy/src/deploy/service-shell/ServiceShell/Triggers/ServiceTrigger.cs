@@ -127,7 +127,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Triggers
                 }
                 return null;
             }
-            catch (InvalidOperationException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException)
             {
                 return null;
             }
@@ -211,7 +211,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Triggers
                                 {
                                     return AdvAPI.ChangeServiceConfig2(serviceController.ServiceHandle.DangerousGetHandle(), AdvAPI.SERVICE_CONFIG_TRIGGER_INFO, serviceTriggerInfoConfigUnmanaged);
                                 }
-                                catch (InvalidOperationException)
+                                catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException)
                                 {
                                     return false;
                                 }

@@ -5,10 +5,11 @@ using System.Text;
 using Microsoft.Win32;
 
 using Torritix.Obviria.Logger;
-using Storage = Torritix.Obviria.FrameworkCore.Storage;
 
 namespace Torritix.Obviria.Update.Operations
 {
+    using Storage = Torritix.Obviria.FrameworkCore.Storage;
+
     internal class SelfUpdateNotification
     {
         private static readonly ILog _Logger = Torritix.Obviria.Logger.LogManager.GetLogger(typeof(SelfUpdateNotification));
@@ -145,7 +146,7 @@ namespace Torritix.Obviria.Update.Operations
             {
                 appName = key;
                 _Logger.Debug("appName path " + appName + " exists in Registry");
-                string compID = Storage.Registry.GetValue(System.IO.Path.Combine(key, "ComponentID"), null) as string;
+                string compID = Storage.Registry.GetValue(key + @"\ComponentID", null) as string;
                 if (compID == componentId)
                 {
                     isCompIdExists = true;
@@ -201,7 +202,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <param name="registryValueKind"></param>
         static void SetValue(string path, string key, object value, RegistryValueKind registryValueKind)
         {
-            Storage.Registry.SetValue(System.IO.Path.Combine(path, key), value, registryValueKind);
+            Storage.Registry.SetValue(path + @"\" + key, value, registryValueKind);
         }
 
         /// <summary>
@@ -214,9 +215,9 @@ namespace Torritix.Obviria.Update.Operations
             // create value-Component ID
             SetValue(regPath, "ComponentID", client.ComponentID, RegistryValueKind.String);
             // Delete existing callback value if update action is not specified or any update action apart from DUCP.
-            if (Storage.Registry.KeyExists(System.IO.Path.Combine(regPath, "Callback")))
+            if (Storage.Registry.KeyExists(regPath + @"\Callback"))
             {
-                Storage.Registry.DeleteKey(System.IO.Path.Combine(regPath, "Callback"));
+                Storage.Registry.DeleteKey(regPath + @"\Callback");
             }
             // create value - Action
             SetValue(regPath, "UpdateAction", client.UpdateAction, RegistryValueKind.DWord);

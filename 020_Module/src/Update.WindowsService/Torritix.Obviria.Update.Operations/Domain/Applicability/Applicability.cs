@@ -9,6 +9,7 @@ using Torritix.Obviria.Update.XmlModels;
 using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.FrameworkCore;
+using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer.UpdateObjects;
 using Torritix.Obviria.UserSettings.Configuration;
@@ -742,7 +743,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         {
                             LegacyDCU.Common.VersionCompareResult compareVendorVersion = LegacyDCU.Common.Versioning.VersionCompare(currentItem.VendorVersion, finalPluginList[i].VendorVersion);
 
-                            if (compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual && compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionMatch)
+                            if (compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual && compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual)
                             {
                                 if (compareVendorVersion == LegacyDCU.Common.VersionCompareResult.VersionGreater)
                                 {

@@ -1,3 +1,4 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Configuration;

@@ -112,7 +112,7 @@ namespace Torritix.Obviria.Update.XmlModels
                     Dictionary<string, DeviceGroupInformation> applicableDeviceGroups = new Dictionary<string, DeviceGroupInformation>();
                     if (FindClosestDeviceGroupMatch(invOSBuildNumber, component, invOS, applicableDeviceGroups))
                     {
-                        AddDCHComponentToResultList(applicableDeviceGroups.OrderByDescending(devGrpBuildNum => devGrpBuildNum.Key).First().Key, sync, component, invOS, activeComponents);
+                        AddDCHComponentToResultList(applicableDeviceGroups.OrderByDescending(devGrpBuildNum => long.Parse(devGrpBuildNum.Key)).First().Key, sync, component, invOS, activeComponents);
                     }
                 }
                 catch (Exception e)

@@ -33,7 +33,7 @@ namespace Torritix.Obviria.Update.XmlModels
             return filteredComponents;
         }
 
-        public static List<SoftwareComponent> GetSystemComponents(List<SoftwareComponent> components, ScanInventory inventory)
+        public static List<SoftwareComponent> GetSystemComponents(this List<SoftwareComponent> components, ScanInventory inventory)
         {
             // remove linux components if exists
             components = RemoveLinuxComponents(components);
@@ -51,7 +51,7 @@ namespace Torritix.Obviria.Update.XmlModels
             return components;
         }
 
-        public static List<SoftwareComponent> GetInventorySystemIdComponents(List<SoftwareComponent> listComponents, bool includeUndefined,
+        public static List<SoftwareComponent> GetInventorySystemIdComponents(this List<SoftwareComponent> listComponents, bool includeUndefined,
                string systemId)
         {
             var result = new List<SoftwareComponent>();
@@ -99,7 +99,7 @@ namespace Torritix.Obviria.Update.XmlModels
             }
         }
         
-        public static List<SoftwareComponent> GetInventoryOsComponents(List<SoftwareComponent> catalog, InvColOperatingSystem invOs)
+        public static List<SoftwareComponent> GetInventoryOsComponents(this List<SoftwareComponent> catalog, InvColOperatingSystem invOs)
         {
             var result = new List<SoftwareComponent>();
             object sync = new object();

@@ -1,7 +1,7 @@
 namespace Torritix.Obviria.Update.XmlModels
 {
     using System.Collections.Generic;
-    using Verification;
+    using Torritix.Obviria.Verification;
 
     using Newtonsoft.Json;
 

@@ -10,7 +10,7 @@ using System;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
-using static App;
+using static Torritix.RALTARIO.App;
 
 namespace Torritix.RALTARIO.ViewModels.Base
 {

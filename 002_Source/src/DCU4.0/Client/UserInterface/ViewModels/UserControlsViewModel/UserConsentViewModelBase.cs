@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Input;
 using Torritix.App.Core.Configuration;
+using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Clarity.MVVM;

@@ -2,7 +2,6 @@ using Torritix.Obviria.Update;
 using Torritix.Obviria.UpdateClient;
 using Torritix.App.Core.ServiceAccessor;
 using Torritix.Clarity.Controls;
-using Torritix.Clarity.Extensions;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.GUI.Core.Constants;

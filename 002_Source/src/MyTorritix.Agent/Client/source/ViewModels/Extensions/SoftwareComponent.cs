@@ -1,4 +1,3 @@
-using Torritix.GUI.Core.Interface;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

@@ -1,6 +1,5 @@
 using Torritix.Obviria.UpdateClient;
 using Torritix.RALTARIO.ViewModels.Base;
-using Torritix.GUI.Core.Interface;
 using System.Collections.Generic;
 using System.Linq;
 

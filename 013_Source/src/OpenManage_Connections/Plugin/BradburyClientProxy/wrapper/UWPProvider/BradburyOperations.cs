@@ -39,7 +39,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             //This would configure asimov config provider.
             AsimovConfiguration.ConfigManager.Configure(typeof(BradburyPluginProxyService.ServiceProperties),
                 new AsimovConfiguration.Provider.CacheProvider(BradburyPluginProxyService.ServiceStorage.ServiceRegistryStorage));
-            WeakEventManager<AsimovConfiguration.ServiceStateMonitor, AsimovConfiguration.NotificationEventArgs>.AddHandler(_monitor, "NotificationEvent", SSMNotificationEventHandler);
+            _monitor.NotificationEvent += SSMNotificationEventHandler;
         }
         #endregion
 
@@ -153,30 +153,30 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                 BradburyPluginProxyService.ServiceManager.CheckServiceAvailability();
                 if (IsRebootNeeded(_monitor.CurrentServiceState))
                 {
-                    throw new Asimov.Update.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new AsimovUpdate.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (IsSelfUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.FrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
+                    throw new AsimovFrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (IsChainedUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.FrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
+                    throw new AsimovFrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (_monitor.IsBlocked)
                 {
-                    throw new Asimov.FrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new AsimovFrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (_monitor.IsBusy)
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.Update.ServiceBusyException("Service currently busy." +
+                    throw new AsimovUpdate.ServiceBusyException("Service currently busy." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
@@ -191,7 +191,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             {
                 if (ex is ArgumentException)
                 {
-                    Helper.setErrorInfo("GetApplicableUpdatesDataAsyncPrecheck", _pc, appInfo, ex, ex.Message, userInputParameterError: true);
+                    Helper.setErrorInfo("GetApplicableUpdatesDataAsyncPrecheck", _pc, appInfo, ex, ex.Message, isRecoverable: true);
                 }
                 else
                 {
@@ -330,30 +330,30 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
 
                 if (IsRebootNeeded(_monitor.CurrentServiceState))
                 {
-                    throw new Asimov.Update.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new AsimovUpdate.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (IsSelfUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.FrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
+                    throw new AsimovFrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (IsChainedUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.FrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
+                    throw new AsimovFrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (_monitor.IsBlocked)
                 {
-                    throw new Asimov.FrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new AsimovFrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (_monitor.IsBusy)
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.Update.ServiceBusyException("Service currently busy." +
+                    throw new AsimovUpdate.ServiceBusyException("Service currently busy." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
@@ -368,7 +368,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             {
                 if (ex is ArgumentException)
                 {
-                    Helper.setErrorInfo("ApplyUpdatesAsyncPrecheck", _pc, appInfo, ex, ex.Message, userInputParameterError: true);
+                    Helper.setErrorInfo("ApplyUpdatesAsyncPrecheck", _pc, appInfo, ex, ex.Message, isRecoverable: true);
                 }
                 else
                 {
@@ -511,30 +511,30 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                 BradburyPluginProxyService.ServiceManager.CheckServiceAvailability();
                 if (IsRebootNeeded(_monitor.CurrentServiceState))
                 {
-                    throw new Asimov.Update.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new AsimovUpdate.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (IsSelfUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.FrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
+                    throw new AsimovFrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (IsChainedUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.FrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
+                    throw new AsimovFrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (_monitor.IsBlocked)
                 {
-                    throw new Asimov.FrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new AsimovFrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (_monitor.IsBusy)
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new Asimov.Update.ServiceBusyException("Service currently busy." +
+                    throw new AsimovUpdate.ServiceBusyException("Service currently busy." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
@@ -549,7 +549,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             {
                 if (ex is ArgumentException)
                 {
-                    Helper.setErrorInfo("DownloadUpdatesAsyncPrecheck", _pc, appInfo, ex, ex.Message, userInputParameterError: true);
+                    Helper.setErrorInfo("DownloadUpdatesAsyncPrecheck", _pc, appInfo, ex, ex.Message, isRecoverable: true);
                 }
                 else
                 {
@@ -705,7 +705,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             operationProgressChangedEventArgs.OperationInfo = new BradburyModel.OperationInfo()
             {
                 Owner = appinfo.Name,
-                OperationCategory = e.OperationCategory,
+                OperationCategory = (APIs.Enums.OperationCategory)e.OperationCategory,
                 OperationId = e.OperationId,
                 OperationName = e.OperationName
             };
@@ -739,7 +739,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             operationProgressChangedEventArgs.OperationInfo = new BradburyModel.OperationInfo()
             {
                 Owner = owner,
-                OperationCategory = _monitor.BusyCategory,
+                OperationCategory = (APIs.Enums.OperationCategory)_monitor.BusyCategory,
                 OperationId = _monitor.OperationId,
                 OperationName = _monitor.OperationName
             };
@@ -848,11 +848,11 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                         CatalogChangedEventProxy?.Invoke(null, EventArgs.Empty);
                         _Logger.Info("Catalog has been changed, raising CatalogChangedEventProxy event.");
                         break;
-                    case AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateNotification:
+                    case AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateAvailable:
                         if (e?.Content != null)
                         {
-                            string[] contentPayload = e.Content.Split(new char[] { ';' });
-                            if (string.Equals("SelfUpdateNotification",
+                            string[] contentPayload = e.Content.Split(new char[] { ';' }, 2);
+                            if (string.Equals(AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateAvailable.ToString(),
                                           contentPayload[0],
                                           StringComparison.InvariantCultureIgnoreCase))
                             {
@@ -866,7 +866,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                     case AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.DTPTelemetryEvent:
                         if (e?.Content != null)
                         {
-                            string[] contentPayload = e.Content.Split(new char[] { ';' });
+                            string[] contentPayload = e.Content.Split(new char[] { ';' }, 2);
                             if (string.Equals(AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.DTPTelemetryEvent.ToString(),
                                           contentPayload[0],
                                           StringComparison.InvariantCultureIgnoreCase))

@@ -5,7 +5,6 @@ using System.Threading;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
-using Torritix.Obviria.Update.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
 using Torritix.Obviria.Update.Operations.Domain.Models;
 

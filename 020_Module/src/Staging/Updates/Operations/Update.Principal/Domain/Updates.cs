@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using System.Threading;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Update.Custom;
-using Torritix.Obviria.Update.Progress.Domain;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Obviria.Verification;
 using System.Management;
@@ -15,7 +14,6 @@ using System.Security.Principal;
 using System.Runtime.InteropServices;
 using Torritix.Obviria.Update.XmlModels;
 using Torritix.Obviria.ServiceShell.Configuration;
-using Torritix.Obviria.Update.Classic;
 using Torritix.Obviria.FrameworkCore.Utility;
 
 namespace Torritix.Obviria.Update.Operations.Domain

@@ -2,7 +2,7 @@ using System;
 
 namespace Torritix.Obviria.Update.Operations.Domain
 {
-    public class Constants
+    public class UpdateDomainConstants
     {
         public const string MD5_STRING = "MD5";
         public const string TRUE = "True";

@@ -5,6 +5,7 @@ namespace Torritix.Obviria.Update.Plugin
     using System;
     using System.IO;
     using System.Security.Cryptography;
+    using HashAlgorithmName = Torritix.Obviria.Update.Custom.HashAlgorithmName;
 
     /// <summary>
     /// Provides extension methods for <see cref="ResponseItemInfo" /> instances.
@@ -51,9 +52,9 @@ namespace Torritix.Obviria.Update.Plugin
         {
             if (!IsValid(context, filePathName))
             {
-                responseState = ResponseState.Failure; // not a file we'll accept
+                responseState = ResponseState.Failed; // not a file we'll accept
             }
-            else if ((hash != null) && (responseState == ResponseState.Success))
+            else if ((hash != null) && (responseState == ResponseState.Succeeded))
             {
                 HashAlgorithm hashAlgorithm;
 

@@ -14,6 +14,6 @@ namespace Torritix.Obviria.Transfer
         /// <param name="remoteUri">the remote URI of a file to transter</param>
         /// <param name="localPathName">local path name to save the file</param>
         /// <returns>a file transfer operation</returns>
-        Task<IFileTransferOperation> CreateOperationAsync(Uri remoteUri, string localPathName, IProgress<IFileTransferOperation> progress);
+        Task<IFileTransferOperation> CreateOperationAsync(Uri remoteUri, string localPathName, IProgress<IFileTransferOperation> progress = null);
     }
 }

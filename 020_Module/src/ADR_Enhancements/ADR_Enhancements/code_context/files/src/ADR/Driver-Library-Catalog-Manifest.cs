@@ -1,6 +1,5 @@
 namespace Torritix.Obviria.Update.XmlModels.ADR
 {
-    using Torritix.Obviria.Driver.Update;
     using System;
     using System.Collections.Generic;
     using System.Xml.Serialization;

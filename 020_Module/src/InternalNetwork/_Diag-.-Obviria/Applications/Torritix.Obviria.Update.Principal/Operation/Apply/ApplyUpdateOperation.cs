@@ -1,3 +1,4 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -5,29 +6,20 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using Torritix.Obviria.BIOSProtection.Storage.BiosProtection;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.InterruptOperations;
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.PlatformProtection.Constants;
 using Torritix.Obviria.ServiceShell.Logger;
-using Torritix.Obviria.TransferInterface;
-using Torritix.Obviria.Update.Constants;
-using Torritix.Obviria.Update.Execution;
 using Torritix.Obviria.Update.Operations.Domain;
-using Torritix.Obviria.Update.Operations.Mapping;
-using Torritix.Obviria.Update.Operations.Util;
 using Torritix.Obviria.Update.Plugin;
-using Torritix.Obviria.Update.Telemetry;
-using Torritix.Obviria.Update.Util;
 using Torritix.Obviria.UserSettings.Configuration;
-using Torritix.Obviria.UserSettings.Configuration.Constants;
-using Torritix.Obviria.WindowsManagement.Classic.StateManagers;
+using static Torritix.Obviria.UserSettings.Configuration.Constants;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Serialize.Linq.Nodes;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.FrameworkCore.ObjectExtension;
 using Newtonsoft.Json;
-using Plugins.Persistence;
 
 namespace Torritix.Obviria.Update.Operations
 {
@@ -55,7 +47,7 @@ namespace Torritix.Obviria.Update.Operations
             bool extendedResults = false,
             [CallerMemberName] string invocationName = null)
             : base(new UpdatesApplyRequest(applicationInfo, invocationName, updateComponents, rebootConsent, extendedParameters),
-                proxyInfo)
+                proxyInfo, extendedParameters)
         {
             if (updateComponents == null)
             {
@@ -198,7 +190,7 @@ namespace Torritix.Obviria.Update.Operations
                     ExitStage(ProgressStage.DownloadContent);
                 }
 
-                if (downloadResults.Any(result => result.Code == DownloadResultCode.Success))
+                if (downloadResults.Any(result => result.Code == DownloadResultCode.NoError))
                 {
                     if (downloadResults.Any(result => !result.UpdateComponent.ComponentType.Equals(ComponentType.Bios) && !result.UpdateComponent.ComponentType.Equals(ComponentType.Firmware)))
                     {
@@ -352,7 +344,7 @@ namespace Torritix.Obviria.Update.Operations
                         _Logger.Info("Clearing the PDK applicability cache.");
 
                         pdkCache.GetData()?.LocalPluginManager?.UnloadAsync(
-                                                                            reason: ModuleUnloadReason.Uninstall,
+                                                                            unloadReason: ModuleUnloadReason.Normal,
                                                                             cancellationToken: CancellationToken.None).ConfigureAwait(false);
                         pdkCache.ClearCache();
 
@@ -378,7 +370,7 @@ namespace Torritix.Obviria.Update.Operations
                     var mandatoryUpdatesReboot =
                         operationResult.UpdateComponentApplyResultList.Any(
                         item =>
-                        item.Code == ExtensibleApplyResultCode.Reboot &&
+                        item.Code == ExtensibleApplyResultCode.SuccessReboot &&
                         mandatoryUpdateSetIds.Contains(item.UpdateComponent.ReleaseId));
                     if (!Constants.Client.IsSupportAssistClient(ApplicationName) && mandatoryUpdatesReboot)
                     {
@@ -453,7 +445,7 @@ namespace Torritix.Obviria.Update.Operations
                             {
                                 if (prescribedDupUpdatesSet.FirstOrDefault(
                                     mandatoryUpdate => mandatoryUpdate.ReleaseId == item.UpdateComponent.ReleaseId) != null &&
-                                    item.Code == ExtensibleApplyResultCode.Reboot)
+                                    item.Code == ExtensibleApplyResultCode.SuccessReboot)
                                 {
                                     ScheduleARebootOrNotifyIfNeeded(true, true, false, true, false);
                                     notifyUser = false;

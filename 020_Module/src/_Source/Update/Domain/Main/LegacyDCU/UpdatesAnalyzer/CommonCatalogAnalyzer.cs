@@ -1,7 +1,5 @@
-using Torritix.Obviria.Log;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects;
-using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.Logger;
 using Torritix.Obviria.Update.XmlModels;
 using CommonHelper = Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.Utils;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer.UpdateObjects;
-using Torritix.Obviria.Update.XmlModels.DelayedPrecedence;
 using Constants = Torritix.Obviria.UserSettings.Configuration.Constants;
 
 namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
@@ -292,7 +291,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
             var systemComponentsWithNoDependency = new List<SoftwareComponent>();
             foreach (var component in hiddenUpdateSystemComponents)
             {
-                if (component.SupportedDeviceType == SupportedDeviceType.LEGACY && component.SupportedDevices.Devices.All(x => x.Dependencies.Count == 0))
+                if (component.SupportedDeviceType == SupportedDeviceType.Legacy && component.SupportedDevices.Devices.All(x => x.Dependencies.Count == 0))
                 {
                     systemComponentsWithNoDependency.Add(component);
                 }

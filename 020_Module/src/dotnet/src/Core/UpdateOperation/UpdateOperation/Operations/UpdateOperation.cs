@@ -1,25 +1,18 @@
+using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
-using Torritix.Obviria.Update.Cache;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
-using Torritix.Obviria.Utilities;
 using System;
 using System.Runtime.CompilerServices;
-using Torritix.Obviria.Storage.Helpers;
-using Torritix.Obviria.ServiceShell.Proxy.Classic;
-using InterruptOperations;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Torritix.Obviria.Logger.LogEntries;
-using Torritix.Obviria.Utilities.Services;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 using System.Runtime.Remoting.Messaging;
 using System.IO.Packaging;
-using Torritix.Obviria.Plugin.SDK;
 namespace Torritix.Obviria.Update.Operations
 {
     internal abstract partial class UpdateOperation: Operation
@@ -41,7 +34,7 @@ namespace Torritix.Obviria.Update.Operations
         protected ExtendedUpdatesApplyResult Apply(List<UpdateComponentDownloadResult> downloadResult, CancellationToken cancellationToken, ExtendedApplicableUpdatesData validationScanResults = null, PluginManager globalPluginManager = null, bool isBitLockerSuspensionRequested = false, Uri catalogUri = null, bool isCustomCatalogUsed = false, bool isNMinusOneIndexCatalogUsed = false)
         {
             var applyResults = new List<ExtensibleUpdateComponentApplyResult>();
-            var downloadErrors = downloadResult.Where(results => results.Code != DownloadResultCode.Succeeded)
+            var downloadErrors = downloadResult.Where(results => results.Code != DownloadResultCode.NoError)
                 .Select(result => result).ToList();
 
             if (downloadErrors?.Count > 0)
@@ -94,7 +87,7 @@ namespace Torritix.Obviria.Update.Operations
                 }
             }
 
-            var packages = downloadResult.Where(results => results.Code == DownloadResultCode.Succeeded)
+            var packages = downloadResult.Where(results => results.Code == DownloadResultCode.NoError)
                 .Select(package => package.UpdateComponent).ToList();
 
             // Check for updateDependency of each update and remove if pre-requisite isn't met
@@ -188,7 +181,7 @@ namespace Torritix.Obviria.Update.Operations
 
                         selfUpdateInstalledReleaseIdSet.Add(item.ReleaseId);
                         ServiceCfg.UpdateScheduler.SelfUpdateInstalledReleaseIdArray = selfUpdateInstalledReleaseIdSet.ToArray();
-                        applyResult = Install(new List<TorritixUpdatePackageInfo>() { item }, cancellationToken, isCustomCatalogUsed, isNMinusOneIndexCatalogUsed, false, false);
+                        applyResult.AddRange(Install(new List<TorritixUpdatePackageInfo>() { item }, cancellationToken, isCustomCatalogUsed, isNMinusOneIndexCatalogUsed, false, false));
                     }
 
                     var installedSelfUpdates = selfUpdates.Where(item => selfUpdateInstalledReleaseIdSet.Contains(item.ReleaseId)).ToList();
@@ -220,7 +213,7 @@ namespace Torritix.Obviria.Update.Operations
                     }
                     
 
-                    var successResult = applyResult.Where(item => item.Code == ExtensibleApplyResultCode.Success || item.Code == ExtensibleApplyResultCode.SuccessRebootRequired || item.Code == ExtensibleApplyResultCode.SuccessAgentRestartRequired).ToList();
+                    var successResult = applyResult.Where(item => item.Code == ExtensibleApplyResultCode.Success || item.Code == ExtensibleApplyResultCode.SuccessReboot || item.Code == ExtensibleApplyResultCode.SuccessAgentRestartRequired).ToList();
                     applyResults.AddRange(successResult.Select(item => (new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Success, item.UpdateComponent))));
 
                     var otherResult = applyResult.Except(successResult);

@@ -343,7 +343,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.Legacy_DCU.UpdatesAnalyzer
             {
                 if (!String.IsNullOrEmpty(invColApp.ComponentType))
                 {
-                    string invColAppVersion = CommonCatalogAnalyzer.GetIcAppVersion(invColApp, useNumericalRepresentation: true);
+                    string invColAppVersion = CommonCatalogAnalyzer.GetIcAppVersion(invColApp, isDCHDeviceType: true);
 
                     bool isInboxDriver = CommonCatalogAnalyzer.IsInboxDriver(invColApp);
 
@@ -393,7 +393,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.Legacy_DCU.UpdatesAnalyzer
         private static ComponentDeviceUpdateResult SetComponentDeviceUpdateResultValues(SoftwareComponent softwareComponent, ComponentDCHDevice componentDchDevice, InvColDevice inventoryDevice, bool compareVersion)
         {
             ComponentDeviceUpdateResult componentDeviceUpdateResult = new ComponentDeviceUpdateResult();
-            string icAppVersion = CommonCatalogAnalyzer.GetIcAppVersion(inventoryDevice.DeviceApplications.FirstOrDefault(), useNumericalRepresentation: true);
+            string icAppVersion = CommonCatalogAnalyzer.GetIcAppVersion(inventoryDevice.DeviceApplications.FirstOrDefault(), isDCHDeviceType: true);
             componentDeviceUpdateResult.IsUpdate = true;
             componentDeviceUpdateResult.CatalogDeviceComponentID = componentDchDevice.ComponentID;
             componentDeviceUpdateResult.ICDevName = inventoryDevice.DeviceApplications.FirstOrDefault().Display;

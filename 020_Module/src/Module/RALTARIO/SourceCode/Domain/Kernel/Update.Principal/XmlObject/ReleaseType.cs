@@ -4,6 +4,7 @@ namespace Torritix.Obviria.Update.XmlModels
     {
         Security,
         Functional,
-        Metadata
+        Metadata,
+        RootIC
     }
 }

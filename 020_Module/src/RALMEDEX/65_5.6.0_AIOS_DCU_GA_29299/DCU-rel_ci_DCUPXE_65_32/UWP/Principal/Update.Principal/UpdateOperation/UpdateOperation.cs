@@ -11,22 +11,15 @@ namespace Torritix.Obviria.Update.Operations
     using ServiceShell.Configuration;
     using ServiceShell.Core.Configuration;
     using ServiceShell.Logger;
-    using UpdateTelemetry.Principal;
     using Plugin;
     using Domain;
-    using Domain.Entities;
-    using Domain.Catalog;
     using Domain.Models;
     using Domain.LegacyDCU.UpdatesAnalyzer;
-    using FrameworkCore.Exceptions;
     using Torritix.Obviria.UserSettings.Configuration;
-    using Torritix.Obviria.UserSettings.Configuration.Constants;
+    using static Torritix.Obviria.UserSettings.Configuration.Constants;
     using System.Security.Principal;
     using Newtonsoft.Json;
-    using UpdateTelemetry.Common.Constants;
-    using Torritix.Obviria.UserSettings.Configuration.Constants.Dcu;
     using Torritix.Obviria.ServiceShell.Notifications;
-    using Torritix.Obviria.Update.Operations.Domain.Notification;
 
     internal abstract partial class UpdateOperation : Operation
     {
@@ -400,7 +393,7 @@ namespace Torritix.Obviria.Update.Operations
             Uri cabFileLocation = null;
             var predecessorSystemId = string.Empty;
 
-            var legacyDcuConfigParameters = new LegacyDcuConfigParameters(results, inventoryFile, baseLocationUri, cabFileLocation, predecessorSystemId, isIgnoreLocalDiffLists: false, selectedCatalog);
+            var legacyDcuConfigParameters = new LegacyDcuConfigParameters(results, inventoryFile, baseLocationUri, cabFileLocation, predecessorSystemId, isCustomListsIgnored: false, selectedCatalog);
 
             return ApplicabilityConfig.GetPdkUpdateConfig(ApplicationIdentifier, proxy, legacyDcuConfigParameters);
         }
@@ -410,7 +403,7 @@ namespace Torritix.Obviria.Update.Operations
             Uri cabFileLocation = null;
             var predecessorSystemId = string.Empty;
 
-            var legacyDcuConfigParameters = new LegacyDcuConfigParameters(results, inventoryFile, baseLocationUri, cabFileLocation, predecessorSystemId, isIgnoreLocalDiffLists: true, selectedCatalog);
+            var legacyDcuConfigParameters = new LegacyDcuConfigParameters(results, inventoryFile, baseLocationUri, cabFileLocation, predecessorSystemId, isCustomListsIgnored: true, selectedCatalog);
 
             return ApplicabilityConfig.GetPdkUpdateConfig(ApplicationIdentifier, proxy, legacyDcuConfigParameters);
         }
@@ -420,7 +413,7 @@ namespace Torritix.Obviria.Update.Operations
             Uri cabFileLocation = null;
             var predecessorSystemId = string.Empty;
 
-            var legacyDcuConfigParameters = new LegacyDcuConfigParameters(results: null, inventoryFile, baseLocationUri, cabFileLocation, predecessorSystemId, isIgnoreLocalDiffLists: false, isvCatalog);
+            var legacyDcuConfigParameters = new LegacyDcuConfigParameters(results: null, inventoryFile, baseLocationUri, cabFileLocation, predecessorSystemId, isCustomListsIgnored: false, isvCatalog);
 
             return ApplicabilityConfig.GetIsvUpdateConfig(ApplicationIdentifier, proxy, legacyDcuConfigParameters);
         }

@@ -8,7 +8,6 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
     using Common.ICObjects;
     using Torritix.Obviria.Update.XmlModels;
     using Torritix.Obviria.Update.Operations.Domain.Legacy_DCU.UpdatesAnalyzer;
-    using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ComponentTypes;
     using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer.UpdateObjects;
     using CommonCatalogAnalyzer = Torritix.Obviria.Update.Operations.Domain.Legacy_DCU.UpdatesAnalyzer.CommonCatalogAnalyzer;
 
@@ -1275,7 +1274,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
 
                         if ( result.IsUpdate == false )
                         {
-                            bool componentNotMatched = result.IsComponentIdMatch || result.IsPciInfoMatch || result.IsPnpIdMatch || result.DchDeviceMatchType != DchDeviceMatchType.NoMatch;
+                            bool componentNotMatched = result.IsComponentIdMatch || result.IsPciInfoMatch || result.IsPnpIdMatch || result.DchDeviceMatchType != DchDeviceMatchType.Unknown;
                             if ( resultComponents.Contains( softwareComponent ) &&
                                  softwareComponent.IsInstalled && componentNotMatched )
                             {
@@ -2514,7 +2513,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
         private bool ConvertToBool( string value )
         {
             _ = bool.TryParse( value, out bool result );
-            return result;
+            return result || value?.Trim() == "1";
         }
 
         private void LogSoftwareComponentInfo( int index, SoftwareComponent softwareComponent )

@@ -1,0 +1,16 @@
+using System.Diagnostics;
+
+namespace Torritix.Obviria.Logger.Appender
+{
+    /// <summary>
+    /// Writes to the trace listeners (the debugger's output on Windows).
+    /// </summary>
+    public partial class DebugAppender : LogAppender
+    {
+        protected override void Append(LoggingEvent loggingEvent)
+        {
+            Trace.WriteLine(RenderEvent(loggingEvent));
+            Trace.Flush();
+        }
+    }
+}

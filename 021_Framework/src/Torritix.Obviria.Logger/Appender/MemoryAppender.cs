@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+
+namespace Torritix.Obviria.Logger.Appender
+{
+    /// <summary>
+    /// Keeps the events in memory.
+    /// </summary>
+    public partial class MemoryAppender : LogAppender
+    {
+        private readonly List<LoggingEvent> _Events = new List<LoggingEvent>();
+
+        /// <summary>
+        /// The events kept so far.
+        /// </summary>
+        public LoggingEvent[] GetEvents()
+        {
+            lock (_Events)
+            {
+                return _Events.ToArray();
+            }
+        }
+
+        protected override void Append(LoggingEvent loggingEvent)
+        {
+            lock (_Events)
+            {
+                _Events.Add(loggingEvent);
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Torritix.Obviria.Logger.Layout
+{
+    /// <summary>
+    /// "LEVEL - message".
+    /// </summary>
+    public partial class SimpleLayout : LogLayout
+    {
+        public override string Format(LoggingEvent loggingEvent)
+        {
+            return loggingEvent.Level.Name + " - " + loggingEvent.Message;
+        }
+    }
+}

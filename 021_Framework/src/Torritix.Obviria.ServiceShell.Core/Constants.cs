@@ -1,0 +1,19 @@
+namespace Torritix.Obviria.ServiceShell.Core
+{
+    /// <summary>
+    /// Names of the service shell.
+    /// </summary>
+    public static partial class Constants
+    {
+        /// <summary>
+        /// The Windows service.
+        /// </summary>
+        public static partial class Service
+        {
+            /// <summary>
+            /// Name the service is installed and controlled under (Main.ServiceName).
+            /// </summary>
+            public const string Name = "TorritixClientManagementService";
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Torritix.Obviria.Transfer
+{
+    /// <summary>
+    /// A transfer refused by the server (HTTP/FTP status code and description).
+    /// </summary>
+    [Serializable]
+    public partial class TransferException : Exception
+    {
+        public TransferException(string message, int statusCode) : base(message)
+        {
+            StatusCode = statusCode;
+        }
+
+        public int StatusCode { get; }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Torritix.Obviria.Update
+{
+    /// <summary>
+    /// What the service does when a self-update of a registered application is available.
+    /// </summary>
+    [DataContract]
+    public enum UpdateAction
+    {
+        [EnumMember] StartDUCP = 0,
+        [EnumMember] ExecuteCustomUpdater
+    }
+
+    /// <summary>
+    /// An application registering for self-update notification (IUpdate.RegisterForSelfUpdate).
+    /// </summary>
+    [DataContract]
+    [Serializable]
+    public partial class SelfUpdateClient
+    {
+        [DataMember] public string AppName { get; set; }
+
+        [DataMember] public string ComponentID { get; set; }
+
+        [DataMember] public UpdateAction UpdateAction { get; set; }
+
+        [DataMember] public string Callback { get; set; }
+    }
+}

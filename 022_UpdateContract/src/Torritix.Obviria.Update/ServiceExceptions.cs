@@ -1,0 +1,49 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Torritix.Obviria.Update
+{
+    /// <summary>
+    /// Thrown when an operation is refused because the service is running another one.
+    /// </summary>
+    [Serializable]
+    public partial class ServiceBusyException : InvalidOperationException
+    {
+        public ServiceBusyException()
+            : base("The service is busy with another operation.")
+        {
+        }
+
+        public ServiceBusyException(string message)
+            : base(message)
+        {
+        }
+
+        protected ServiceBusyException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Thrown when an operation is refused because the system must be restarted first.
+    /// </summary>
+    [Serializable]
+    public partial class RebootPendingException : InvalidOperationException
+    {
+        public RebootPendingException()
+            : base("A reboot is pending.")
+        {
+        }
+
+        public RebootPendingException(string message)
+            : base(message)
+        {
+        }
+
+        protected RebootPendingException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Torritix.Obviria.Update
+{
+    /// <summary>
+    /// Dependencies of an update: the updates it requires, the updates requiring it and the roots of its tree.
+    /// </summary>
+    [DataContract(Name = "UpdateDependency")]
+    [Serializable]
+    public partial class UpdateDependency
+    {
+        [DataMember(Name = "Requires", IsRequired = false)]
+        public List<Guid> Requires { get; protected set; }
+
+        [DataMember(Name = "RequiredBy", IsRequired = false)]
+        public List<Guid> RequiredBy { get; protected set; }
+
+        [DataMember(Name = "Roots", IsRequired = false)]
+        public List<Guid> Roots { get; protected set; }
+
+        public UpdateDependency() { }
+
+        public UpdateDependency(List<Guid> requires, List<Guid> requiredBy, List<Guid> roots)
+        {
+            Requires = requires;
+            RequiredBy = requiredBy;
+            Roots = roots;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Torritix.DCF.UA.Bradbury.API.Models
+{
+    /// <summary>
+    /// Why a request failed: the exception type, its message, and whether a retry with other input may succeed.
+    /// </summary>
+    public partial class ErrorInfo
+    {
+        public string Code { get; set; }
+
+        public string Message { get; set; }
+
+        public bool IsRecoverable { get; set; }
+    }
+}

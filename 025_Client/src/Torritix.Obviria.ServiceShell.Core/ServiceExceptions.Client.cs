@@ -1,0 +1,30 @@
+using System;
+
+namespace Torritix.Obviria.ServiceShell.Core
+{
+    /// <summary>The update service is not installed on the system.</summary>
+    [Serializable]
+    public partial class ServiceNotInstalledException : InvalidOperationException
+    {
+        public ServiceNotInstalledException(string serviceName)
+            : base(string.Format("The service '{0}' is not installed", serviceName))
+        {
+            ServiceName = serviceName;
+        }
+
+        public string ServiceName { get; }
+    }
+
+    /// <summary>The update service is installed but disabled.</summary>
+    [Serializable]
+    public partial class ServiceDisabledException : InvalidOperationException
+    {
+        public ServiceDisabledException(string serviceName)
+            : base(string.Format("The service '{0}' is disabled", serviceName))
+        {
+            ServiceName = serviceName;
+        }
+
+        public string ServiceName { get; }
+    }
+}
