@@ -7,7 +7,7 @@ set -eu
 CODE=${1:?exit code}; OUT=${2:?output file}; WHO=${3:-signer}
 HERE=$(cd "$(dirname "$0")" && pwd)
 EXE=${DUP_STUB_EXE:-$HERE/bin/Debug/DupInstaller.exe}
-[ -f "$EXE" ] || (cd "$HERE" && dotnet build -nologo -v q DupInstaller.csproj >/dev/null)
+[ -f "$EXE" ] || (cd "$HERE" && dotnet build -nologo -v q -o "$HERE/bin/Debug" DupInstaller.csproj >/dev/null)
 python3 - "$EXE" "$OUT" "$CODE" <<'PY'
 import sys
 src, out, code = sys.argv[1], sys.argv[2], int(sys.argv[3])

@@ -66,7 +66,7 @@ namespace Torritix.Stubs.InvColPC
         {
             var kernel = Read("/proc/sys/kernel/osrelease") ?? "0.0.0";
             var parts = kernel.Split('-')[0].Split('.');
-            string Part(int index) => parts.Length > index ? parts[index] : "0";
+            Func<int, string> Part = index => parts.Length > index ? parts[index] : "0";
             var os = OsRelease();
 
             var root = new XElement("SVMInventory",

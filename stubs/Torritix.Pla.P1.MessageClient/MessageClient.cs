@@ -1,7 +1,7 @@
 // Stand-in for the maker's Platinum message client SDK (Torritix.Pla.P1.MessageClient.dll) and its telemetry server
 // client. Members are those 016's SDKMessageClientProxy reflects on. Each message is written to the configuration's
 // FolderPath (the queue) and posted as JSON to {WebSvcEndPoint}/api/events; a message that was posted leaves the queue,
-// one that was not stays there and is posted again by the schedule (ScheduleStart). The server address is the
+// one that was not stays there and is posted again by the schedule (ScheduleStart) or after the next message that was posted. The server address is the
 // configuration's WebSvcEndPoint: for tries and tests it points at a listener on 127.0.0.1.
 using System;
 using System.Collections.Generic;
@@ -246,6 +246,10 @@ namespace Torritix.Pla.P1.MessageClient
             }
             Log(1, $"Queued {eventTag} as {euid}");
             var posted = Post(file);
+            if (posted)
+            {
+                SendQueued(); // the server is reachable: the messages queued before go too
+            }
             return new SendResult { EUID = euid, Success = posted, SentType = posted ? SentType.Online : SentType.Queued };
         }
 
@@ -254,6 +258,10 @@ namespace Torritix.Pla.P1.MessageClient
         {
             try
             {
+                if (!Directory.Exists(_Configuration.FolderPath))
+                {
+                    return; // nothing queued yet: the folder is made with the first message
+                }
                 foreach (var file in Directory.GetFiles(_Configuration.FolderPath, "*" + MessageExtension).OrderBy(File.GetLastWriteTimeUtc))
                 {
                     if (!Post(file))

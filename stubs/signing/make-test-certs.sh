@@ -10,6 +10,9 @@ set -euo pipefail
 DIR=${1:-$HOME/.torritix-test-signing}
 mkdir -p "$DIR"
 cd "$DIR"
+# one maker at a time (tests sign in parallel)
+exec 9>"$DIR/.lock"
+flock 9
 
 if [ ! -f root.crt ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 \

@@ -17,12 +17,15 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
         }
 
         /// <summary>
-        /// Makes a token in the calling (remote) AppDomain that follows the bridged token.
+        /// Makes a token in the current (the other) AppDomain that follows the bridged token. Static, so that it runs
+        /// where it is called: a token cannot cross AppDomains, only the sink (by reference) does.
         /// </summary>
-        public CancellationToken CreateLinkedToken(out IDisposable registration)
+        public static CancellationToken CreateLinkedToken(CancellationTokenBridge bridge, out IDisposable registration)
         {
             var source = new CancellationTokenSource();
-            registration = Register(new CancellationSink(source));
+            var sink = new CancellationSink(source);
+            var bridgeRegistration = bridge.Register(sink);
+            registration = new LinkedRegistration(bridgeRegistration, sink);
             return source.Token;
         }
 
@@ -67,6 +70,33 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
             {
                 ScheduleForRelease();
                 _Source.Dispose();
+            }
+        }
+
+        private sealed class LinkedRegistration : IDisposable
+        {
+            private readonly IDisposable _BridgeRegistration;
+
+            private readonly CancellationSink _Sink;
+
+            public LinkedRegistration(IDisposable bridgeRegistration, CancellationSink sink)
+            {
+                _BridgeRegistration = bridgeRegistration;
+                _Sink = sink;
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    _BridgeRegistration.Dispose();
+                }
+                catch (Exception)
+                {
+                    // the caller's AppDomain may be gone already
+                }
+
+                _Sink.Dispose();
             }
         }
 

@@ -53,7 +53,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
         /// </summary>
         public static void CallActualAsync<T>(TaskBridge<T> taskBridge, CancellationTokenBridge cancellationTokenBridge, Func<CancellationToken, Task<T>> call)
         {
-            var cancellationToken = cancellationTokenBridge.CreateLinkedToken(out var registration);
+            var cancellationToken = CancellationTokenBridge.CreateLinkedToken(cancellationTokenBridge, out var registration);
             Task<T> task;
             try
             {
@@ -89,7 +89,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
         /// </summary>
         public static void CallActualAsync(TaskBridge taskBridge, CancellationTokenBridge cancellationTokenBridge, Func<CancellationToken, Task> call)
         {
-            var cancellationToken = cancellationTokenBridge.CreateLinkedToken(out var registration);
+            var cancellationToken = CancellationTokenBridge.CreateLinkedToken(cancellationTokenBridge, out var registration);
             Task task;
             try
             {

@@ -194,6 +194,7 @@ namespace Torritix.Obviria.Update
     [DataContract(Name = "Criticality")]
     public enum Criticality
     {
+        [EnumMember] Unknown = 0,
         [EnumMember] Recommended = 1,
         [EnumMember] Urgent = 2,
         [EnumMember] Optional = 3,

@@ -14,8 +14,6 @@ namespace Torritix.Obviria.Update
     /// <see cref="ExtendedResults"/> under the keys the Bradbury client copy of this class reads.
     /// </summary>
     [DataContract(Name = "ExtendedApplicableUpdatesData")]
-    [KnownType(typeof(List<string>))]
-    [KnownType(typeof(List<int>))]
     [Serializable]
     public partial class ExtendedApplicableUpdatesData : ApplicableUpdatesData
     {

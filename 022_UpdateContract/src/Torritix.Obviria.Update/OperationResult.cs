@@ -70,11 +70,8 @@ namespace Torritix.Obviria.Update
                             && (typeof(OperationResult).IsAssignableFrom(t)
                                 || typeof(Torritix.Obviria.Update.Operations.Requests.OperationRequest).IsAssignableFrom(t)));
 
-            var valueTypes = new[]
-            {
-                typeof(string[]), typeof(List<string>), typeof(int[]), typeof(List<int>), typeof(Dictionary<string, string>),
-                typeof(List<TorritixUpdatePackageInfo>), typeof(TorritixUpdatePackageInfo), typeof(ApplicationInfo)
-            };
+            // values of the extended result dictionaries besides primitives (lists of codes and messages)
+            var valueTypes = new[] { typeof(List<string>), typeof(List<int>) };
 
             return contractTypes.Concat(valueTypes).Distinct().ToArray();
         });

@@ -227,11 +227,12 @@ namespace Torritix.Obviria.UpdateClient
         }
 
         /// <summary>
-        /// Collects the system inventory.
+        /// Collects the system inventory: an <see cref="InventoryData"/>, or the <see cref="ExtendedApplicableUpdatesData"/>
+        /// that tells why the inventory could not be collected.
         /// </summary>
-        public Task<InventoryData> GetInventoryDataAsync(CancellationToken cancellationToken, IProgress<OperationProgress> progress)
+        public Task<OperationResult> GetInventoryDataAsync(CancellationToken cancellationToken, IProgress<OperationProgress> progress)
         {
-            return RunOperationAsync<InventoryData>(
+            return RunOperationAsync<OperationResult>(
                 service => service.GetInventoryData(_ApplicationInfo),
                 progress,
                 cancellationToken);
@@ -319,12 +320,20 @@ namespace Torritix.Obviria.UpdateClient
 
         #region Channel
 
-        private TResult Call<TResult>(Func<IUpdate, TResult> call)
+        private TResult Call<TResult>(Func<IUpdate, TResult> call, bool findAgain = true)
         {
             var channel = GetChannel();
             try
             {
                 return call(channel);
+            }
+            catch (Exception ex) when (findAgain && (ex is EndpointNotFoundException || ex is CommunicationObjectFaultedException))
+            {
+                // the request did not reach the service (the shell unloaded the idle module, or the session ended):
+                // find the service again, registering the module when needed, and send the request once more
+                _Logger.Info($"The update service is to be found again: {ex.Message}");
+                ResetChannel();
+                return Call(call, false);
             }
             catch (FaultException<ExceptionDetail> fault)
             {

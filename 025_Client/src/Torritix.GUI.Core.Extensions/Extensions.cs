@@ -17,7 +17,8 @@ namespace Torritix.GUI.Core.Extensions
 
         /// <summary>
         /// Merges the localized strings into the application's resources: the dictionary of the UI culture when the
-        /// client ships one, else the neutral one (Strings.xaml). Once done, a later call only when finishing setup.
+        /// client ships one, else the neutral one (Strings.xaml). Strings already merged are not merged again, so the
+        /// early call (before the configuration) and the one that finishes the setup give the same resources.
         /// </summary>
         public static void SetupLocalization(ResourceDictionary resources, Application application, bool finish = false)
         {

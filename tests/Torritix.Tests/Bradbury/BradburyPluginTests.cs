@@ -17,7 +17,9 @@ namespace Torritix.Tests.Bradbury
     /// <summary>
     /// The Bradbury API as a caller on this machine uses it: the sub-agent is started as the starter starts it, the
     /// caller finds IBradburyAPIs through the (stand-in) agent and follows the progress events of its request.
+    /// Not run beside other tests: the state monitor the plugin listens to is a process-wide singleton that other tests dispose.
     /// </summary>
+    [Collection(nameof(BradburyPluginTests))]
     public class BradburyPluginTests : IDisposable
     {
         private readonly Thread _AgentThread = new Thread(BradburyAPISubAgent.StartSubAgent) { IsBackground = true };
@@ -74,5 +76,10 @@ namespace Torritix.Tests.Bradbury
             BradburyAPISubAgent.StoptSubAgent();
             _AgentThread.Join(TimeSpan.FromSeconds(30));
         }
+    }
+
+    [CollectionDefinition(nameof(BradburyPluginTests), DisableParallelization = true)]
+    public class BradburyPluginTestsCollection
+    {
     }
 }

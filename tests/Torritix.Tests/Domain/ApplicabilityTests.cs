@@ -7,6 +7,8 @@ using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer.UpdateObjects;
 using Torritix.Obviria.Update.XmlModels;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.UserSettings.Configuration;
 using Xunit;
 
 namespace Torritix.Tests.Domain
@@ -20,11 +22,6 @@ namespace Torritix.Tests.Domain
     public class ApplicabilityTests
     {
         private const string APP = "DPO";
-
-        public ApplicabilityTests()
-        {
-            DomainTestFiles.UseMemorySettings();
-        }
 
         private static List<ComponentInfo> Scan(PrecedenceFlags flags, string catalogPath, string precedencePath, ExtendedApplicableUpdatesData results = null)
         {
@@ -66,6 +63,36 @@ namespace Torritix.Tests.Domain
             Assert.Contains(nic.Dependency.ChildDependencyComponents, node => node.Component.ReleaseID == "CHIP20");
             // rebootToContinue="1" in the catalog
             Assert.True(chip.RequiresRebootToContinue);
+        }
+
+        [Fact]
+        public void InstallHistoryFlagsInstalledAndFailedUpdatesAndLimitsRetries()
+        {
+            IgnoreList.RememberInstalledUpdate("CHIP20", true, DateTime.Now);
+            IgnoreList.RememberInstalledUpdate("BIOS13", false, DateTime.Now, 7);
+            try
+            {
+                var updates = Scan(PrecedenceFlags.Ignore, DomainTestFiles.CatalogPath, null);
+
+                Assert.True(updates.Single(u => u.ReleaseID == "CHIP20").SoftwareComponent.IsInstalled);
+                Assert.True(updates.Single(u => u.ReleaseID == "BIOS13").SoftwareComponent.IsFailed);
+
+                var failed = new List<TorritixUpdatePackageInfo>
+                {
+                    new TorritixUpdatePackageInfo(Guid.NewGuid(), "BIOS13", "BIOS", "1.3.0", "1.3.0", "October 01, 2026", Criticality.Urgent,
+                        ComponentType.Bios, Category.Bios, true, false, null, "BIOS13.exe", 1000, null, HashAlgorithm.SHA256, null, null,
+                        false, false, false, false, null, "159", "1.2.0", null, null)
+                };
+                Settings.General.MaxRetryAttempts = 1;
+                Assert.Empty(IgnoreList.GetUpdatesApplicableForRetry(failed, true));
+                Settings.General.MaxRetryAttempts = 2;
+                Assert.Single(IgnoreList.GetUpdatesApplicableForRetry(failed, true));
+            }
+            finally
+            {
+                ServiceCfg.UpdateHistory = string.Empty;
+                Settings.General.MaxRetryAttempts = 0;
+            }
         }
 
         [Fact]

@@ -16,11 +16,6 @@ namespace Torritix.Tests.Domain
     [Collection("Domain")]
     public class CatalogAndInventoryTests
     {
-        public CatalogAndInventoryTests()
-        {
-            DomainTestFiles.UseMemorySettings();
-        }
-
         [Fact]
         public void CatalogXmlLoadsComponentsDevicesAndDependencies()
         {

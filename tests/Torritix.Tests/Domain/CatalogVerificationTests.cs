@@ -18,16 +18,20 @@ namespace Torritix.Tests.Domain
     /// the XML catalog switch and the registered hash of a custom catalog.
     /// </summary>
     [Collection("Domain")]
-    public class CatalogVerificationTests
+    public class CatalogVerificationTests : IDisposable
     {
         // A client of ours (no default-catalog download when the source location is not the default one).
         private const string APP = "DPO";
 
         public CatalogVerificationTests()
         {
-            DomainTestFiles.UseMemorySettings();
             ServiceCfg.IsXMLEnabled = false;
             InventoryDomainDefaultSourceFromApi(false);
+        }
+
+        public void Dispose()
+        {
+            InventoryDomainDefaultSourceFromApi(null);
         }
 
         private static void InventoryDomainDefaultSourceFromApi(bool? value)
@@ -115,21 +119,28 @@ namespace Torritix.Tests.Domain
         }
 
         [Fact]
-        public void CustomCatalogWithAnotherHashThanTheRegisteredOneIsRefused()
+        public void CustomCatalogIsUsedWithItsRegisteredHashAndRefusedOnceAltered()
         {
             var folder = DomainTestFiles.NewFolder();
             var catalogPath = Path.Combine(folder, "Custom.xml");
-            File.Copy(DomainTestFiles.CatalogPath, catalogPath);
-            var registered = Sha256(catalogPath);
-            File.AppendAllText(catalogPath, "<!-- altered -->");
+            // A catalog naming its packages' hashes (here an MD5) and no base location (the catalog's folder).
+            File.WriteAllText(catalogPath, File.ReadAllText(DomainTestFiles.CatalogPath)
+                .Replace("releaseID=\"BIOS13\"", "releaseID=\"BIOS13\" hashMD5=\"00112233445566778899aabbccddeeff\"")
+                .Replace("baseLocation=\"downloads.example\"", "baseLocation=\"\""));
 
             Settings.General.CustomCatalogPaths = new[] { catalogPath };
-            ServiceCfg.CatalogHashValues = JsonConvert.SerializeObject(new Dictionary<string, string> { { catalogPath, registered } });
+            ServiceCfg.CatalogHashValues = JsonConvert.SerializeObject(new Dictionary<string, string> { { catalogPath, Sha256(catalogPath) } });
+            ServiceCfg.IsXMLEnabled = true;
             try
             {
                 var results = ExtendedApplicableUpdatesData.CreateEmptyExtendedApplicableUpdatesData();
-
                 var catalog = CatalogDomain.GetSystemCatalogInfo(results, APP, null, CancellationToken.None, string.Empty, false, "0A1B", out _);
+                Assert.NotNull(catalog);
+                Assert.Equal(catalogPath, catalog.SourceCatalogPath);
+
+                File.AppendAllText(catalogPath, "<!-- altered -->");
+                results = ExtendedApplicableUpdatesData.CreateEmptyExtendedApplicableUpdatesData();
+                catalog = CatalogDomain.GetSystemCatalogInfo(results, APP, null, CancellationToken.None, string.Empty, false, "0A1B", out _);
 
                 Assert.Null(catalog);
                 Assert.True(results.TestAnyAuxiliaryFlags(ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogHashValueInvalid));
@@ -139,6 +150,7 @@ namespace Torritix.Tests.Domain
             {
                 Settings.General.CustomCatalogPaths = new string[0];
                 ServiceCfg.CatalogHashValues = string.Empty;
+                ServiceCfg.IsXMLEnabled = false;
             }
         }
     }

@@ -1,23 +1,16 @@
 using System;
 using System.IO;
-using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Provider;
-using Torritix.Obviria.Configuration.Storage;
-using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects;
-using Torritix.Obviria.UserSettings.Configuration;
 using Xunit;
 
 namespace Torritix.Tests.Domain
 {
     /// <summary>
-    /// The hand-written catalogs and inventory of Data/Domain, and in-memory settings for the update domain.
+    /// The hand-written catalogs and inventory of Data/Domain. The settings stay in the storage the run configured
+    /// (in memory when none); the tests put back what they change.
     /// </summary>
     internal static class DomainTestFiles
     {
-        private static readonly object _Sync = new object();
-        private static bool _Configured;
-
         public static string DataPath(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Domain", name);
@@ -31,23 +24,6 @@ namespace Torritix.Tests.Domain
         public static ScanInventory Inventory()
         {
             return new ScanInventory(File.ReadAllText(InventoryPath));
-        }
-
-        /// <summary>
-        /// Keeps the service and user settings in memory (no registry), once per test run.
-        /// </summary>
-        public static void UseMemorySettings()
-        {
-            lock (_Sync)
-            {
-                if (_Configured)
-                {
-                    return;
-                }
-                ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
-                ConfigManager.Configure(typeof(Settings), new CacheProvider(new MemoryStorage()));
-                _Configured = true;
-            }
         }
 
         public static string NewFolder()

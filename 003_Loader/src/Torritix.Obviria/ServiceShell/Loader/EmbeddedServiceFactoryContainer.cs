@@ -173,7 +173,7 @@ namespace Torritix.Obviria.ServiceShell.Loader
 
                 var serviceStopTasks = new List<Task>();
                 foreach (var serviceHost in workingServiceHostList)
-                    serviceStopTasks.Add(Task.Factory.FromAsync(serviceHost.BeginClose, serviceHost.EndClose, null)
+                    serviceStopTasks.Add(Task.Run(() => serviceHost.Close()) // Mono: ServiceHostBase.BeginClose throws NullReferenceException
                         .ContinueWith(task =>
                         {
                             if (task.IsFaulted) // Suppress any exception

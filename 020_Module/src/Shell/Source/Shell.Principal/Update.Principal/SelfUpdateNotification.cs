@@ -118,7 +118,7 @@ namespace Torritix.Obviria.Update.Operations
             else if (!Enum.IsDefined(typeof(UpdateAction), client.UpdateAction))
                 sbError.AppendLine("Update Action is not defined.");
   
-            if (client.UpdateAction == UpdateAction.StartDUCP)
+            if (client.UpdateAction == UpdateAction.ExecuteCustomUpdater)
             {
                 if (string.IsNullOrWhiteSpace(client.Callback))
                     sbError.AppendLine("Callback uri is missing.");
@@ -164,7 +164,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <returns>bool</returns>
         static bool IsLocalPath(string p)
         {
-            if (p.StartsWith("http:\\"))
+            if (p.StartsWith("http://"))
             {
                 return false;
             }
@@ -222,7 +222,7 @@ namespace Torritix.Obviria.Update.Operations
             // create value - Action
             SetValue(regPath, "UpdateAction", client.UpdateAction, RegistryValueKind.DWord);
             // create value - Cb
-            if (client.UpdateAction == UpdateAction.StartDUCP)
+            if (client.UpdateAction == UpdateAction.ExecuteCustomUpdater)
             {
                 SetValue(regPath, "Callback", client.Callback, RegistryValueKind.String);
             }

@@ -6,6 +6,11 @@ namespace Torritix.Obviria.ServiceShell.Core
     [Serializable]
     public partial class ServiceNotInstalledException : InvalidOperationException
     {
+        public ServiceNotInstalledException()
+            : this(Constants.Service.Name)
+        {
+        }
+
         public ServiceNotInstalledException(string serviceName)
             : base(string.Format("The service '{0}' is not installed", serviceName))
         {
@@ -19,6 +24,11 @@ namespace Torritix.Obviria.ServiceShell.Core
     [Serializable]
     public partial class ServiceDisabledException : InvalidOperationException
     {
+        public ServiceDisabledException()
+            : this(Constants.Service.Name)
+        {
+        }
+
         public ServiceDisabledException(string serviceName)
             : base(string.Format("The service '{0}' is disabled", serviceName))
         {
