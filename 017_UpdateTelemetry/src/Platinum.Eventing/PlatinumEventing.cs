@@ -29,6 +29,11 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
 
         public const string ConnectionUrl = "https://tm-sdk.platinumai.net";
 
+        /// <summary>
+        /// The telemetry server: the appSetting PlatinumConnectionUrl, else <see cref="ConnectionUrl"/>.
+        /// </summary>
+        public static string ServerUrl => ConfigurationManager.AppSettings["PlatinumConnectionUrl"] ?? ConnectionUrl;
+
         public void Initialize()
         {
             if (_isInitialized) return;
@@ -50,7 +55,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
 
                     ApiKey = digits,
                     Secret = hexKey,
-                    SecurityApiUrl = ConfigurationManager.AppSettings["PlatinumConnectionUrl"] ?? ConnectionUrl
+                    SecurityApiUrl = ServerUrl
                 };
                 var version = GetServiceVersion();
                 var configuration = new PlatinumConfiguration(onboardingSettings)

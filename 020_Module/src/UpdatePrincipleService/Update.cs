@@ -577,9 +577,9 @@ namespace Torritix.Obviria.Update
             ServiceCfg.Eventing.RingId = ringId;
 
             var tmDir = Torritix.Obviria.UserSettings.Configuration.Settings.General.TelemetryHoldingDirectory;
-            var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri("https://tm-sdk.platinumai.net"), proxyInfo);
+            var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri(UpdateTelemetry.Platinum.PlatinumEventing.ServerUrl), proxyInfo);
             using (var eventing = new UpdateTelemetry.Platinum.PlatinumEventing(applicationInfo.Name, applicationInfo.Version,
-                                                                                tmDir, webProxy, userConsent: true, timeout: 60))
+                                                                                tmDir, webProxy, userConsent: applicationInfo.TelemetryConsent ?? Settings.General.UserConsent, timeout: 60))
             {
                 eventing.SendRingIdAssignedEvent(ringId.ToString());
             }
@@ -614,9 +614,9 @@ namespace Torritix.Obviria.Update
             ServiceCfg.Eventing.ClientApps = SerializeApplicationInfoList(knownApps);
 
             var tmDir = Torritix.Obviria.UserSettings.Configuration.Settings.General.TelemetryHoldingDirectory;
-            var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri("https://tm-sdk.platinumai.net"), proxyInfo);
+            var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri(UpdateTelemetry.Platinum.PlatinumEventing.ServerUrl), proxyInfo);
             using (var eventing = new UpdateTelemetry.Platinum.PlatinumEventing(applicationInfo.Name, applicationInfo.Version,
-                                                                                tmDir, webProxy, userConsent: true, timeout: 60))
+                                                                                tmDir, webProxy, userConsent: applicationInfo.TelemetryConsent ?? Settings.General.UserConsent, timeout: 60))
             {
                 eventing.SendApplicationOneTimePing();
             }

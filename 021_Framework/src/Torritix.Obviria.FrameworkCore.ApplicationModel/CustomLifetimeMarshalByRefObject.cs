@@ -39,7 +39,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
         /// <summary>
         /// Disconnects the object (and the objects it owns) from remote callers.
         /// </summary>
-        public void ScheduleForRelease()
+        public virtual void ScheduleForRelease()
         {
             List<CustomLifetimeMarshalByRefObject> dependents;
             lock (_Sync)
@@ -71,8 +71,10 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
 
         /// <summary>
         /// Called (possibly from another AppDomain) by an object created with this one as its owner.
+        /// (Virtual, as ScheduleForRelease: Mono runs a non-virtual call made inside this class's constructor on the
+        /// proxy itself instead of forwarding it to the other AppDomain.)
         /// </summary>
-        public void AddDependent(CustomLifetimeMarshalByRefObject dependent)
+        public virtual void AddDependent(CustomLifetimeMarshalByRefObject dependent)
         {
             var releaseNow = false;
             lock (_Sync)

@@ -78,7 +78,7 @@ namespace Torritix.Obviria.ServiceShell.Core
 
         private static int GetFreePort(string host)
         {
-            var listener = new TcpListener(IPAddress.Parse(host), 0);
+            var listener = new TcpListener(IPAddress.TryParse(host, out var address) ? address : IPAddress.Loopback, 0);
             listener.Start();
             try
             {

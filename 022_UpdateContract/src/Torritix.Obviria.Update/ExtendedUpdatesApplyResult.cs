@@ -107,6 +107,34 @@ namespace Torritix.Obviria.Update
         {
             get { return _Code == ExtensibleApplyResultCode.SuspendedDueToUserActivity; }
         }
+
+        /// <summary>
+        /// The installation was attempted and did not succeed (not installed, and not put off, skipped, canceled or
+        /// not applicable).
+        /// </summary>
+        public bool IsFailed
+        {
+            get
+            {
+                switch (_Code)
+                {
+                    case ExtensibleApplyResultCode.NeedsReboot:
+                    case ExtensibleApplyResultCode.NeedsSelfUpdateToAgentInstall:
+                    case ExtensibleApplyResultCode.Skipped:
+                    case ExtensibleApplyResultCode.Unattempted:
+                    case ExtensibleApplyResultCode.CaughtUserCancellation:
+                    case ExtensibleApplyResultCode.SuspendedDueToUserActivity:
+                    case ExtensibleApplyResultCode.SystemSuspended:
+                    case ExtensibleApplyResultCode.NotApplicable:
+                    case ExtensibleApplyResultCode.NotApplicableCertificate:
+                    case ExtensibleApplyResultCode.NotApplicableTrustedSource:
+                    case ExtensibleApplyResultCode.NotOnLocalSystemOrCatalog:
+                        return false;
+                    default:
+                        return !IsPackageInstalled;
+                }
+            }
+        }
     }
 
     /// <summary>

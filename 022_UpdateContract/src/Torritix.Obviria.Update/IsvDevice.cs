@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Torritix.Obviria.Update
@@ -24,6 +25,20 @@ namespace Torritix.Obviria.Update
         [DataMember] public string Name { get; private set; }
         [DataMember] public IsvDriver Driver { get; private set; }
         [DataMember] public TorritixUpdatePackageInfo[] Updates { get; private set; }
+
+        /// <summary>
+        /// Same device with the same updates (ValidateIsvUpdates intersects the client's devices with a new scan).
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is IsvDevice other && ComponentId == other.ComponentId && Name == other.Name
+                   && (Updates ?? new TorritixUpdatePackageInfo[0]).SequenceEqual(other.Updates ?? new TorritixUpdatePackageInfo[0]);
+        }
+
+        public override int GetHashCode()
+        {
+            return TorritixUpdatePackageInfo.CombineHashCode(ComponentId, Name);
+        }
     }
 
     /// <summary>

@@ -23,6 +23,28 @@ namespace Torritix.Obviria.Update
             : base(info, context)
         {
         }
+
+        /// <summary>
+        /// Whether the exception, or one it wraps, is a <see cref="ServiceBusyException"/>; its message is given back.
+        /// </summary>
+        public static bool IsServiceBusyException(Exception exception, ref string message)
+        {
+            for (var current = exception; current != null; current = current.InnerException)
+            {
+                if (current is AggregateException aggregate && aggregate.InnerExceptions.Count > 0)
+                {
+                    current = aggregate.Flatten().InnerExceptions[0];
+                }
+
+                if (current is ServiceBusyException)
+                {
+                    message = current.Message;
+                    return true;
+                }
+            }
+
+            return false;
+        }
     }
 
     /// <summary>

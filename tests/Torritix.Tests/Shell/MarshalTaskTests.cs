@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Remoting;
 using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
@@ -8,12 +9,34 @@ namespace Torritix.Tests.Shell
 {
     /// <summary>
     /// Calls into a module's AppDomain (plugins): the task of the other domain completes the caller's task with its
-    /// result, its exception or its cancellation, and the caller's token cancels the other domain's work.
+    /// result, its exception or its cancellation, and the caller's token cancels the other domain's work; objects made
+    /// there for the caller (plugin context proxies) live as long as their owner.
     /// </summary>
     public class MarshalTaskTests
     {
+        public sealed class Owner : CustomLifetimeMarshalByRefObject
+        {
+        }
+
+        public sealed class Dependent : CustomLifetimeMarshalByRefObject
+        {
+            public Dependent(CustomLifetimeMarshalByRefObject owner) : base(owner)
+            {
+            }
+
+            public string Where()
+            {
+                return AppDomain.CurrentDomain.FriendlyName;
+            }
+        }
+
         public sealed class RemoteWorker : MarshalByRefObject
         {
+            public Dependent MakeDependent(CustomLifetimeMarshalByRefObject owner)
+            {
+                return new Dependent(owner);
+            }
+
             public void Echo(TaskBridge<string> taskBridge, CancellationTokenBridge cancellationTokenBridge, string text)
             {
                 MarshalTask.CallActualAsync(taskBridge, cancellationTokenBridge, token => Task.FromResult(text + " from " + AppDomain.CurrentDomain.FriendlyName));
@@ -56,6 +79,28 @@ namespace Torritix.Tests.Shell
                     var cancelled = Assert.Throws<AggregateException>(() => waiting.Wait(TimeSpan.FromSeconds(30)));
                     Assert.IsAssignableFrom<OperationCanceledException>(cancelled.InnerException);
                 }
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
+        public void ObjectOwnedAcrossTheAppDomainIsReleasedWithItsOwner()
+        {
+            var domain = AppDomain.CreateDomain("owner-test", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var worker = (RemoteWorker)domain.CreateInstanceAndUnwrap(typeof(RemoteWorker).Assembly.FullName, typeof(RemoteWorker).FullName);
+                var owner = new Owner();
+                var making = Task.Run(() => worker.MakeDependent(owner));
+                Assert.True(making.Wait(TimeSpan.FromSeconds(30)), "registering with the owner across the AppDomain hung");
+                var dependent = making.Result;
+                Assert.Equal("owner-test", dependent.Where());
+
+                owner.ScheduleForRelease();
+                Assert.Throws<RemotingException>(() => dependent.Where());
             }
             finally
             {

@@ -59,6 +59,11 @@ namespace Torritix.Tests.Shell
 
             Assert.Null(manager.Request(new Guid(MODULE_GUID)));
             Assert.False(manager.Unregister(descriptor.Token));
+
+            // once unloaded, the module registers again and is found again
+            var again = manager.Register(signed, false, 60);
+            Assert.Equal(again.Token, manager.Request(new Guid(MODULE_GUID)).Token);
+            Assert.True(manager.Unregister(again.Token));
         }
 
         [Fact]

@@ -504,7 +504,7 @@ namespace Torritix.Obviria.Update.Operations
             _DriverLibraryInstaller.InstallAll(progress =>
             {
                 AbortIfCanceled(cancellationToken, CleanUpWorkingFolder);
-                UpdateStage(progress.Index, progress.Total, progress.Driver.DeviceDescription, true);
+                UpdateStage(progress.Index, progress.Total, progress.Driver.DeviceDescription, skipStageProcessing: true);
 
                 LogPropertyDictionary logDetails = new LogPropertyDictionary()
                                                    {

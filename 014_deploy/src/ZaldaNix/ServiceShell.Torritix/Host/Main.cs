@@ -316,6 +316,10 @@ namespace Torritix.Obviria.ServiceShell
 
                     _ServiceHost = serviceHost;
                     _Logger.Info($"ServiceShell started with {CommonCfg.BindingMode}");
+
+                    var serviceStateMonitor = StateMonitorFactory.GetInstance();
+                    if (ServiceStateMonitor.IsStarting(serviceStateMonitor.CurrentServiceState))
+                        serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Idle;
                 }
 
                 //To check the Demo mode is enabled or not

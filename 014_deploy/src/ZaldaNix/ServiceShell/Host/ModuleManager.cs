@@ -303,6 +303,11 @@ namespace Torritix.Obviria.ServiceShell
             if (moduleToInfoMap.TryGetValue(key, out moduleInfoMap))
             {
                 moduleInfoMap.Remove(assemblyPathName);
+
+                if (moduleInfoMap.Count == 0)
+                {
+                    moduleToInfoMap.Remove(key);
+                }
             }
         }
 

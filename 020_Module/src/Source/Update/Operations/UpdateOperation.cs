@@ -246,7 +246,7 @@ namespace Torritix.Obviria.Update.Operations
 				_Logger.Info(string.Format("Torritix Improvement Program Participation: {0}", consent));
                     
 				// Fetch proxy to be used to send requests to platinum backend server.
-				var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri("https://tm-sdk.platinumai.net"), null);
+				var webProxy = ProxySelector.GetAutoSelectedWebProxy(new Uri(PlatinumEventing.ServerUrl), null);
 
 				using (var platinumTelemetry = new PlatinumEventing(ApplicationName, ApplicationVersion, telemetryHoldingPath, webProxy, consent, 60))
 				{ 

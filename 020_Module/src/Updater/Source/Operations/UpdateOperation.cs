@@ -94,7 +94,7 @@ namespace Torritix.Obviria.Update.Operations
                 var telemetryConsent = ApplicationInfo.TelemetryConsent ?? Settings.General.UserConsent;
                 var telemetryHoldingDirectory = Settings.General.TelemetryHoldingDirectory;
                 _Logger.Info(string.Format("Torritix Improvement Program Participation: {0}", telemetryConsent));
-                System.Uri serviceURL = new System.Uri("https://tm-sdk.platinumai.net");
+                System.Uri serviceURL = new System.Uri(PlatinumEventing.ServerUrl);
                 WebProxy autoSelectedWebProxy = ProxySelector.GetAutoSelectedWebProxy(serviceURL, ProxyInfo);
                 using (var eventing = new PlatinumEventing(ApplicationName, ApplicationVersion, telemetryHoldingDirectory, autoSelectedWebProxy, telemetryConsent, 60))
                 {

@@ -57,11 +57,11 @@ namespace Torritix.Obviria.Update.XmlModels.ADR
         /// <returns></returns>
         private static string GetSystemDriversRootDirectory(string rootContentDirectory, SystemComponent system, SystemOS osComponent, string osArch)
         {
-            var path = string.Empty;
-            var isValid = Directory.Exists(Path.Combine(rootContentDirectory, string.Format(osComponent.Type + @"\" + osArch)));
+            var path = Path.Combine(rootContentDirectory, osComponent.Type, osArch);
+            var isValid = Directory.Exists(path);
             if (!isValid)
             {
-                path = Path.Combine(rootContentDirectory, string.Format(system.Model + @"\" + osComponent.Type + @"\" + osArch));
+                path = Path.Combine(rootContentDirectory, system.Model, osComponent.Type, osArch);
                 isValid = Directory.Exists(path);
             }
             if (!isValid)
@@ -95,14 +95,14 @@ namespace Torritix.Obviria.Update.XmlModels.ADR
                     if (!isValid)
                     {
                         // Check file path using OS and Category type
-                        parentDirectory = string.Format("{0}\\{1}\\{2}\\{3}", osComponent.Type, osArch, driverInfo.Category, driverInfo.ReleaseID);
+                        parentDirectory = Path.Combine(osComponent.Type, osArch, driverInfo.Category, driverInfo.ReleaseID);
                         driverInfo.DriverFilePath = Path.Combine(rootContentDirectory, parentDirectory);
                         isValid = Directory.Exists(driverInfo.DriverFilePath);
                     }
                     if (!isValid)
                     {
                         // Check file path using OS and Category type
-                        parentDirectory = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", system.Model, osComponent.Type, osArch, driverInfo.Category, driverInfo.ReleaseID);
+                        parentDirectory = Path.Combine(system.Model, osComponent.Type, osArch, driverInfo.Category, driverInfo.ReleaseID);
                         driverInfo.DriverFilePath = Path.Combine(rootContentDirectory, parentDirectory);
                         isValid = Directory.Exists(driverInfo.DriverFilePath);
                     }

@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.Configuration.Storage;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.Update;
+
+namespace Torritix.Tests.AdrIsv
+{
+    /// <summary>
+    /// A client application of the running shell (in its own AppDomain): each call goes through UpdateClient.
+    /// </summary>
+    public class AdrIsvClient : MarshalByRefObject
+    {
+        private const string APP = "AdrIsvTests";
+
+        public void Configure(int port, string installPath)
+        {
+            ConfigManager.Configure(typeof(CommonCfg), new CacheProvider(new MemoryStorage()));
+            ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
+            CommonCfg.NetTcpPort = port;
+            ServiceCfg.InstallPath = installPath;
+        }
+
+        /// <summary>
+        /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|reboot" or
+        /// the exception's "Type|message".
+        /// </summary>
+        public string ApplyDriverRestore(string cabFilePath = null)
+        {
+            using (var client = Open())
+            {
+                try
+                {
+                    var result = client.ApplyDriverRestoreAsync(CancellationToken.None, null, false,
+                                                                cabFilePath: cabFilePath == null ? null : new Uri(cabFilePath)).GetAwaiter().GetResult();
+                    return $"{result.GetType().Name}|{result.IsRebootRequired}";
+                }
+                catch (Exception ex)
+                {
+                    return $"{ex.GetType().Name}|{ex.Message}";
+                }
+            }
+        }
+
+        /// <summary>"Id|Description" of each ISV lock.</summary>
+        public string[] GetISVLocks()
+        {
+            using (var client = Open())
+            {
+                return client.GetISVLocks().Select(item => item.Id + "|" + item.Description).ToArray();
+            }
+        }
+
+        /// <summary>Unlocks the listed component of that ID.</summary>
+        public void UnlockISVComponent(string id)
+        {
+            using (var client = Open())
+            {
+                client.UnlockISVComponent(client.GetISVLocks().Single(item => item.Id == id));
+            }
+        }
+
+        public void UnlockAllISVComponents()
+        {
+            using (var client = Open())
+            {
+                client.UnlockAllISVComponents();
+            }
+        }
+
+        private static Torritix.Obviria.UpdateClient.UpdateClient Open()
+        {
+            return new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo(APP, "1.0"));
+        }
+    }
+}
