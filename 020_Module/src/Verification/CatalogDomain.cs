@@ -501,7 +501,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             try
             {
                 string validFolderPath = null;
-                if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath, true) == FilePathUtility.PathValidationResult.IsValid
+                if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath, true) == FilePathUtility.PathValidationResult.OK
                     && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))
                 {
                     Uri uri = new Uri(baseLocation.TrimEnd('\\') + @"\");
@@ -703,7 +703,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             Updates.AbortIfCanceled(appName, cancellationToken, null);
             string expandedPath = null;
             bool isRemote = false, isUnc = false;
-            if (FilePathUtility.ValidateFilePath(catalogPath, ref expandedPath, ref isRemote, ref isUnc, true, new[] { ".xml", ".cab" }, exc => _Logger.Warn(exc.Message), false) == FilePathUtility.PathValidationResult.IsValid)
+            if (FilePathUtility.ValidateFilePath(catalogPath, ref expandedPath, ref isRemote, ref isUnc, true, new[] { ".xml", ".cab" }, exc => _Logger.Warn(exc.Message), false) == FilePathUtility.PathValidationResult.OK)
             {
                 Updates.AbortIfCanceled(appName, cancellationToken, null);
                 if (isRemote)
@@ -1166,7 +1166,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
 
             string validFolderPath;
-            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.IsValid
+            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.OK
                 && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))
             {
                 manifest.BaseLocation = baseLocation;
@@ -1214,7 +1214,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 baseLocation = Path.GetDirectoryName(localCatalogPath);
             }
             string validFolderPath;
-            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.IsValid
+            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.OK
                 && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))
             {
                 _Logger.Debug(@"'baseLocation' is a valid folderPath with value: [" + baseLocation + @"]");

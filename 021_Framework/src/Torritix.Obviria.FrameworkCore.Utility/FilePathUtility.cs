@@ -16,27 +16,12 @@ namespace Torritix.Obviria.FrameworkCore.Utility
         #region Nested
 
         /// <summary>
-        /// Result of a path check. The success value is written under several names by the callers.
+        /// Result of a path check.
         /// </summary>
         public enum PathValidationResult
         {
             /// <summary>The path is valid.</summary>
             OK = 0,
-
-            /// <summary>The path is valid.</summary>
-            Ok = OK,
-
-            /// <summary>The path is valid.</summary>
-            Valid = OK,
-
-            /// <summary>The path is valid.</summary>
-            IsValid = OK,
-
-            /// <summary>The path is valid.</summary>
-            PathValid = OK,
-
-            /// <summary>The path is valid.</summary>
-            Success = OK,
 
             /// <summary>The path is empty or malformed.</summary>
             InvalidPath = 1,

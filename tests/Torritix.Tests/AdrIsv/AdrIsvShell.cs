@@ -42,6 +42,10 @@ namespace Torritix.Tests.AdrIsv
             ShellTestFiles.Sign(Path.Combine(install, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME),
                                 Path.Combine(service, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "LogEntries.xsd"), Path.Combine(service, "Assets", "LogEntries.xsd"));
+            // the inventory collector stand-in, signed, where the module looks for it (ServiceCfg.InstallPath)
+            var collector = Path.Combine(root, "InvColPC.unsigned.exe");
+            ShellTestFiles.Run("mcs", $"-r:System.Xml.Linq.dll -out:\"{collector}\" \"{Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "InvColPC", "Program.cs")}\"");
+            ShellTestFiles.Sign(collector, Path.Combine(install, "InvColPC.exe"));
             File.WriteAllText(Path.Combine(install, "ServiceShell.exe.config"),
                 "<?xml version=\"1.0\"?><configuration><appSettings>" +
                 $"<add key=\"PlatinumConnectionUrl\" value=\"{_Telemetry.Url}\" />" +
@@ -55,6 +59,7 @@ namespace Torritix.Tests.AdrIsv
                 "ConfigureConfiguration.Default(); SettingsConfiguration.ConfigureSettingsWriteThroughCacheProvider();\n" +
                 "Settings.AdvancedDriverRestore.IsCabSourceTorritix = false;\n" +
                 $"Settings.AdvancedDriverRestore.CabPath = \"{DriverPack}\";\n" +
+                $"ServiceCfg.InstallPath = \"{install}\";\n" +
                 "IgnoreList.AddIsvLock(\"4660\", \"ISV Audio\"); IgnoreList.AddIsvLock(\"4661\", \"ISV Camera\");\n");
             var csharp = new ProcessStartInfo("csharp", $"-r:\"{Path.Combine(install, "Torritix.Obviria.Framework.dll")}\" \"{seed}\"")
             {
@@ -90,6 +95,8 @@ namespace Torritix.Tests.AdrIsv
             startInfo.EnvironmentVariables["PATH"] = Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "expand") + ":" + Environment.GetEnvironmentVariable("PATH");
             _Shell = Process.Start(startInfo);
 
+            Install = install;
+            Registry = registry;
             ServiceLogPath = Path.Combine(data, "Torritix", "UpdateService", "Log", "Service.log");
             var watch = Stopwatch.StartNew();
             while (!ReadShared(ServiceLogPath).Contains("ServiceShell started"))
@@ -114,6 +121,14 @@ namespace Torritix.Tests.AdrIsv
         public string DriverPack { get; }
 
         public string ServiceLogPath { get; }
+
+        /// <summary>The shell's folder (a copy of the build, the signed collector beside it).</summary>
+        public string Install { get; }
+
+        /// <summary>The shell's MONO_REGISTRY_PATH.</summary>
+        public string Registry { get; }
+
+        public string TelemetryUrl => _Telemetry.Url;
 
         public string Root => _Root;
 

@@ -162,7 +162,7 @@ namespace Torritix.Obviria.Update.Operations
                 {
                     AbortWithException(new Exception("Driver file does not exist."), CleanUpWorkingFolder);
                 }
-                else if (result != FilePathUtility.PathValidationResult.Valid)
+                else if (result != FilePathUtility.PathValidationResult.OK)
                 {
                     AbortWithException(new Exception("Driver file is not a valid path."), CleanUpWorkingFolder);
                 }

@@ -203,7 +203,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 else
                 {
                     string reason;
-                    bool validPath = FilePathUtility.ValidateFilePath(CabPath, out reason, false, "", true, true) == FilePathUtility.PathValidationResult.Valid;
+                    bool validPath = FilePathUtility.ValidateFilePath(CabPath, out reason, false, "", true, true) == FilePathUtility.PathValidationResult.OK;
                     if (!validPath)
                     {
                         DriverLibraryLocationValidationMessage = App.LoadResource<string>("localInvalidDriverLibraryLocationWarning");

@@ -131,7 +131,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             string reason;
             var result = Torritix.Obviria.FrameworkCore.Utility.FilePathUtility.ValidateDirectoryPath(DownloadPath, out reason, false, null, true);
-            if (result != Torritix.Obviria.FrameworkCore.Utility.FilePathUtility.PathValidationResult.Valid)
+            if (result != Torritix.Obviria.FrameworkCore.Utility.FilePathUtility.PathValidationResult.OK)
             {
                 DownloadPathValidationMessage = App.LoadResource<string>(Loc.LocalizationResources.LocalInaccessibleFolderLocation);
                 return false;

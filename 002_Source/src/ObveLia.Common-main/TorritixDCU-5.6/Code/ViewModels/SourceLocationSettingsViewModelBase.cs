@@ -410,7 +410,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                             
                 switch (returnCode)
                 {
-                    case FilePathUtility.PathValidationResult.Success:
+                    case FilePathUtility.PathValidationResult.OK:
                         {
                             // Detect input errors like |,*,?,//
                             string catalogFileName = Path.GetFileNameWithoutExtension(CustomCatalogPath);

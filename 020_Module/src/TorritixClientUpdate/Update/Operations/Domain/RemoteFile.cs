@@ -78,7 +78,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                return false; 
             }
          }
-         if (remote.IsFile && FilePathUtility.ValidateFilePath(remote.ToString(), out string filepath, false, null, true, true) != FilePathUtility.PathValidationResult.PathValid)
+         if (remote.IsFile && FilePathUtility.ValidateFilePath(remote.ToString(), out string filepath, false, null, true, true) != FilePathUtility.PathValidationResult.OK)
          {
             LogManager.CustomLog(customLogger, _Logger,
                logger => logger.Info($"Skipping the download of {remote} as it is invalid/restricted path."));
