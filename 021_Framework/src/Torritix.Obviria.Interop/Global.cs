@@ -102,9 +102,8 @@ namespace Torritix.Obviria.Interop
             Domain_Join = 3,
             Firewall_Port_Event = 4,
             Group_Policy = 5,
-            Network_Endpoint = 6,
+            Named_Pipe_Event = 6, // SERVICE_TRIGGER_TYPE_NETWORK_ENDPOINT, with the named-pipe subtype
             Custom = 20,
-            Named_Pipe_Event = Network_Endpoint,
         }
 
         public enum AggregateType : uint

@@ -214,14 +214,16 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// </summary>
         public enum FilterApplicableModes
         {
-            /// <summary>All updates.</summary>
+            /// <summary>All updates of the system model, also those not matched to the system's inventory (the client
+            /// shows them when the filter removed every inventoried update).</summary>
             ALL = 0,
 
-            /// <summary>All updates (the other spelling).</summary>
-            APPLY_TO_ALL_UPDATES = ALL,
+            /// <summary>Not applicable to the system's configuration (a component's SystemApplicability).</summary>
+            Inapplicable = 1,
 
-            /// <summary>Only the scheduled (automatic) updates.</summary>
-            Inapplicable = 1
+            /// <summary>The system-configuration check applied to all updates: the client keeps only the inventoried
+            /// ones (IsInventoryComponent).</summary>
+            APPLY_TO_ALL_UPDATES = 2
         }
 
         #endregion

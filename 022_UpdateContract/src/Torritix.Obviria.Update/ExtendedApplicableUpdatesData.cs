@@ -33,35 +33,27 @@ namespace Torritix.Obviria.Update
         #region Codes
 
         /// <summary>
-        /// Outcome of a scan. Numbers 0..9 are those of the Bradbury client copy; names written two ways by the
-        /// callers stand as aliases of one value.
+        /// Outcome of a scan. Numbers 0..9 and int.MaxValue are those of the Bradbury client copy.
         /// </summary>
         public enum ScanReturnCodes
         {
             Success = 0,
-            ScanSuccessful = Success,
-            SUCCESSFUL_WITH_UPDATES = Success,
-            COMPLETED = Success,
             NoSystemID = 1,
             NoCatalogAvailable = 2,
-            NO_CATALOGS_AVAILABLE = NoCatalogAvailable,
             NoCatalogSupportSystem = 3,
-            NO_SUPPORTED_CATALOG_ERROR = NoCatalogSupportSystem,
             NoCatalogSupportSystemEnvironment = 4,
             InventoryFailed = 5,
-            InventoryFailure = InventoryFailed,
             CatalogDownloadError = 6,
-            CATALOG_RETRIEVAL_ERROR = CatalogDownloadError,
             AllResultsRemovedByFilters = 7,
-            ApplicabilityFilterRemovedAll = AllResultsRemovedByFilters,
             InventoryApplicabileFilterRemovedAll = 8,
-            NO_APPLICABLE_UPDATES_FOR_ASSESSED_FILTER = InventoryApplicabileFilterRemovedAll,
+            /// <summary>The inventory XML was refused (an ApplicationException/XmlException of the scan, detailed by
+            /// the ExtendedAuxiliaryScanCodes); the Bradbury copy's INVALID_INVENTORY_XML.</summary>
+            APPLICATION_RETURNED_AN_ERROR = 9,
             SCAN_CACHING_DISABLED = 10,
             ErrorCannotFindUpdateFile = 11,
             NoResultsFoundInCatalog = 12,
             SuspendedDueToUserActivity = 13,
-            GeneralFailure = int.MaxValue,
-            APPLICATION_RETURNED_AN_ERROR = GeneralFailure
+            GeneralFailure = int.MaxValue
         }
 
         /// <summary>
@@ -74,23 +66,16 @@ namespace Torritix.Obviria.Update
             IndexCatalogDownload = 1u << 0,
             IndexCatalogExtract = 1u << 1,
             CouldNotFindSystem = 1u << 2,
-            NOT_SUPPORTED_ON_CATALOG_XML_POSSIBLE = CouldNotFindSystem,
             CatalogDownload = 1u << 3,
             CatalogExtract = 1u << 4,
-            CatalogInvalid = CatalogExtract,
             CustomCatalogDownload = 1u << 5,
             CATALOG_DATA_ERROR = 1u << 6,
             CatalogForSystemInvalid = 1u << 7,
-            MACHINE_NOT_SUPPORTED_BY_CATALOG_XML = CatalogForSystemInvalid,
             BadCollectorManifest = 1u << 8,
             FailedInventoryValidation = 1u << 9,
-            MalformedInventoryFile = FailedInventoryValidation,
             DownloadFailure = 1u << 10,
-            FailedNetworkConnection = DownloadFailure,
             CatalogNotSecure = 1u << 11,
-            SystemSecurity = CatalogNotSecure,
             CatalogBaseLocationIdentificationFailed = 1u << 12,
-            CATALOG_LOCATION_UNKNOWN = CatalogBaseLocationIdentificationFailed,
             USED_SCAN_CACHING = 1u << 13,
             PrecedenceCatalogFailure = 1u << 14,
             PrecedenceCatalogExtractFailure = 1u << 15,
@@ -105,7 +90,6 @@ namespace Torritix.Obviria.Update
             UnableToDownloadUpdates = 1u << 24,
             FIPSCompliant = 1u << 25,
             CatalogHashValueInvalid = 1u << 26,
-            CATALOG_MISMATCH = CatalogHashValueInvalid,
             NoSecureSoftwareComponents = 1u << 27,
             RemoveInsecureComponents = 1u << 28,
             FlagRequestForDriverPackNameAsTargetVersionString = 1u << 29,

@@ -57,7 +57,7 @@ namespace Torritix.Tests.Shell
             Assert.All(files, file => Assert.True(File.Exists(file), file));
             Assert.False(File.Exists(path + ".3"));
 
-            var entries = files.Reverse().SelectMany(file =>
+            var entries = Enumerable.Reverse(files).SelectMany(file =>
             {
                 var bytes = File.ReadAllBytes(file);
                 Assert.Equal((byte)0xFF, bytes[0]);

@@ -2030,14 +2030,14 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private void DisplayAuxiliaryResult(Torritix.Obviria.Update.ExtendedApplicableUpdatesData extendedApplicableUpdatesData, string scanResult = null)
         {
             // network connection problem
-            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.FailedNetworkConnection))
+            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.DownloadFailure))
             {
                 WarningMessage = Torritix.GUI.Core.Extensions.ResourceLookUps.LoadResource<string>("localNetworkConnectionErrorMessage", (System.Windows.Application)App.Current);
                 return;
             }
 
             // network connection local security
-            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.SystemSecurity))
+            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogNotSecure))
             {
                 AuxilaryScanMessages = Torritix.GUI.Core.Extensions.ResourceLookUps.LoadResource<string>("localScanSystemSecurityError", (System.Windows.Application)App.Current);
                 return;
@@ -2052,7 +2052,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
             // No catalog support system or catalog not compatible with system ie unsupported by catalog.
             // Give preference to the 'Scan Result' in such a scenario instead of the system specific error message (put under 'AuxilaryScanMessages').
-            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogInvalid))
+            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogForSystemInvalid))
             {
                 string noSupportedCatalogResult = Torritix.GUI.Core.Extensions.ResourceLookUps.LoadResource<string>("localScanSystemNotSupportedByAvailableCatalogs", (System.Windows.Application)App.Current);
                 if ((scanResult != null) && (!noSupportedCatalogResult.Equals(scanResult)))
@@ -2208,7 +2208,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     else
                     {
-                        if (extendedApplicableUpdatesData != null && extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.FailedNetworkConnection))
+                        if (extendedApplicableUpdatesData != null && extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.DownloadFailure))
                         {
                             State = GUIUpdateProcessState.Maintenance_Update_Error;
                             _supressEventHandlerStateChanges = true;

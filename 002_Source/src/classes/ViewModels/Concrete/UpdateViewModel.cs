@@ -161,8 +161,8 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         await instanceHandler.ExecuteClientTask(T => data = T.GetApplicableUpdatesDataAsync(tokenSource.Token, progress, GetFilterCriteria()).Result, wrapException: true);
                     }
                     ScanUtil.LogExtendedScanResults(data);
-                    if (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.COMPLETED ||
-                        (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.NO_APPLICABLE_UPDATES_FOR_ASSESSED_FILTER &&
+                    if (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ||
+                        (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.InventoryApplicabileFilterRemovedAll &&
                             Settings.UpdateFilter.FilterApplicableMode == FilterApplicableModes.ALL))
                     {
                         UpdatesFromService = ((ApplicableUpdatesData)data).PdkUpdates;

@@ -77,7 +77,7 @@ namespace Torritix.Obviria.Update.Operations
 
             if (string.IsNullOrEmpty(inventoryPath))
             {
-                results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.InventoryFailure);
+                results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.InventoryFailed);
                 //Start and Finish Stage 2 (Preparing Update)
                 EnterStage(ProgressStage.GetUpdateListProcessing, null, skipStageProcessing);
                 ExitStage(ProgressStage.GetUpdateListProcessing,skipStageProcessing);

@@ -211,7 +211,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 if (applicableUpdates != null && applicableUpdates.PdkUpdates != null)
                 {
-                    updateView.Activity = ActivityState.DetermineUpdates;
+                    updateView.Activity = ActivityState.DETERMINING;
                     updateView.UpdatesFromService = applicableUpdates.PdkUpdates;
 
                     updateView.DetermineUpdates_Complete(updateView.MapComponentInfoList(applicableUpdates.PdkUpdates), true);
@@ -274,7 +274,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             catch (Exception exception)
             {
                 _logger.Error("Error Occurred", exception);
-                updateView.Activity = ActivityState.Standby;
+                updateView.Activity = ActivityState.NONE;
                 updateView.State = GUIUpdateProcessState.ApplyUpdatesInProgress;
                 App.Current.CanShowMainWindow = true;
             }

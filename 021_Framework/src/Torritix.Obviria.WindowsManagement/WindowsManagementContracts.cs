@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 
 // The service contracts of the service's "WindowsManagement.Principal" module (WMI classes read in the service),
-// as far as the client calls them. They are reached through ServiceFactoryPool/ServiceFactory, which finds the
+// as far as the client and the update module (WmiQuery) call them. They are reached through ServiceFactoryPool/ServiceFactory, which finds the
 // endpoint by the contract's full name.
 namespace Torritix.Obviria.WindowsManagement
 {
@@ -47,6 +47,9 @@ namespace Torritix.Obviria.WindowsManagement
     {
         [DataMember] public string Manufacturer { get; set; }
         [DataMember] public string Model { get; set; }
+
+        /// <summary>The system SKU (the system ID of the catalogs).</summary>
+        [DataMember] public string SystemSKUNumber { get; set; }
     }
 
     [DataContract]
@@ -62,6 +65,12 @@ namespace Torritix.Obviria.WindowsManagement
         [DataMember] public string Caption { get; set; }
         [DataMember] public string OSArchitecture { get; set; }
         [DataMember] public string Version { get; set; }
+
+        /// <summary>The operating system's maker.</summary>
+        [DataMember] public string Manufacturer { get; set; }
+
+        /// <summary>The operating system's name ("caption|windows folder|partition").</summary>
+        [DataMember] public string Name { get; set; }
     }
 
     [DataContract]

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Torritix.Client.Framework.Agent;
+using Torritix.DCF.UA.Bradbury.API.Interfaces;
+using Torritix.DCF.UA.Bradbury.API.Models;
+using Torritix.DCF.UA.Bradbury.API.SubAgent;
+using Torritix.DTM.Client.Platinum;
+using Torritix.Obviria.ServiceShell.Configuration;
+
+namespace Torritix.Tests.Bradbury
+{
+    /// <summary>
+    /// A caller of the Bradbury API on this machine, in an AppDomain of its own whose registry and data folder are the
+    /// running shell's (MONO_REGISTRY_PATH / TORRITIX_DATA_PATH / TORRITIX_NETTCP_PORT set before the domain starts): it
+    /// starts the sub-agent as the starter does, finds IBradburyAPIs through the (stand-in) agent and follows the
+    /// progress events of its requests. Answers are returned as text (the models do not cross AppDomains).
+    /// </summary>
+    public class BradburyCaller : MarshalByRefObject
+    {
+        private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(120);
+
+        private readonly BlockingCollection<OperationProgressChangedEventArgs> _Progress = new BlockingCollection<OperationProgressChangedEventArgs>();
+        private Thread _AgentThread;
+        private IBradburyAPIs _Api;
+        private List<TorritixUpdatePackageInfo> _Updates;
+
+        public override object InitializeLifetimeService() => null;
+
+        /// <summary>Starts the sub-agent; the update module is found in the shell's install folder.</summary>
+        public void Start(string installPath)
+        {
+            _AgentThread = new Thread(BradburyAPISubAgent.StartSubAgent) { IsBackground = true };
+            _AgentThread.Start();
+            _Api = (IBradburyAPIs)Agent.FindPublishedInterface(typeof(IBradburyAPIs), TimeSpan.FromSeconds(60))
+                   ?? throw new TimeoutException("IBradburyAPIs was not published");
+            _Api.RaiseProgressChangedEvent += (sender, e) => _Progress.Add(e);
+            ServiceCfg.InstallPath = installPath;
+        }
+
+        public void Stop()
+        {
+            BradburyAPISubAgent.StoptSubAgent();
+            _AgentThread?.Join(TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>"state|version" the service published.</summary>
+        public string CheckServiceState()
+        {
+            var info = _Api.CheckServiceStateAsync().Result;
+            return $"{info.IsSuccess}|{info.ServiceState}|{info.serviceVersion}|{info.ErrorDetails?.Code}";
+        }
+
+        public DateTime GetLastCheck(string app) => _Api.GetLastCheckForUpdateAsync("last-" + app, App(app)).Result;
+
+        public string[] GetInstalledComponentList(string app) => _Api.GetInstalledComponentListAsync("installed-" + app, App(app)).Result.ToArray();
+
+        /// <summary>The name of the exception the call ended with, or "none".</summary>
+        public string Cancel(string app) => Outcome(() => _Api.CancelCurrentOperationAsync("cancel-" + app, App(app)).Wait());
+
+        public string RegisterForSelfUpdate(string app) =>
+            Outcome(() => _Api.RegisterForSelfUpdate("register-" + app, App(app), new SelfUpdateClient { AppName = app, ComponentID = "C1" }).Wait());
+
+        public string UnRegisterForSelfUpdate(string app) => Outcome(() => _Api.UnRegisterForSelfUpdate("unregister-" + app, App(app), "C1").Wait());
+
+        /// <summary>
+        /// Runs a job ("scan", "download" of the scan's updates, "apply" of them) and returns what the progress events
+        /// told: one line a progress event ("progress|stage|operation name"), the final one last
+        /// ("final|error code|result"), where the result is the scan's return code and release ids, or the code of
+        /// each update downloaded / applied.
+        /// </summary>
+        public string[] Run(string job, string app)
+        {
+            while (_Progress.TryTake(out _))
+            {
+            }
+            var request = job + "-" + Guid.NewGuid().ToString("N");
+            Task call;
+            switch (job)
+            {
+                case "scan":
+                    call = _Api.GetApplicableUpdatesDataAsync(request, App(app));
+                    break;
+                case "download":
+                    call = _Api.DownloadUpdatesAsync(request, App(app), _Updates);
+                    break;
+                default:
+                    call = _Api.ApplyUpdatesAsync(request, App(app), _Updates);
+                    break;
+            }
+            var seen = new List<string>();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed < TIMEOUT)
+            {
+                if (!_Progress.TryTake(out var e, TimeSpan.FromSeconds(1)) || e.ClientRequestID != request)
+                {
+                    continue;
+                }
+                if (!e.IsFinalResponse && e.ErrorInfo == null)
+                {
+                    seen.Add($"progress|{e.Stage}|{e.OperationInfo?.OperationName}");
+                    continue;
+                }
+                seen.Add($"final|{e.ErrorInfo?.Code}|{Result(e)}");
+                break;
+            }
+            call.Wait(TIMEOUT);
+            return seen.ToArray();
+        }
+
+        /// <summary>"tag|ApplicationName" of each event the Platinum client SDK plugin was given.</summary>
+        public string[] PlatinumEvents() =>
+            PlatinumClientSdkPlugin.RecordedEvents
+                                   .Select(e => e.EventTag + "|" + string.Join(",", e.EventInfo.Select(pair => pair.Key + "=" + pair.Value)))
+                                   .ToArray();
+
+        private string Result(OperationProgressChangedEventArgs e)
+        {
+            if (e.ExtendedApplicableUpdatesData != null)
+            {
+                _Updates = e.ExtendedApplicableUpdatesData.PdkUpdates;
+                return e.ExtendedApplicableUpdatesData.GetReturnCode() + ":" + string.Join(",", _Updates?.Select(update => update.ReleaseId).OrderBy(id => id) ?? Enumerable.Empty<string>());
+            }
+            if (e.UpdatesDownloadResult != null)
+            {
+                return string.Join(",", e.UpdatesDownloadResult.UpdateComponentDownloadResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code).OrderBy(item => item));
+            }
+            if (e.ExtendedUpdatesApplyResult != null)
+            {
+                return string.Join(",", e.ExtendedUpdatesApplyResult.UpdateComponentApplyResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code).OrderBy(item => item));
+            }
+            return e.ErrorInfo?.Message;
+        }
+
+        private static ApplicationInfo App(string name) => new ApplicationInfo { Name = name, Version = "1.0" };
+
+        private static string Outcome(Action action)
+        {
+            try
+            {
+                action();
+                return "none";
+            }
+            catch (AggregateException ex)
+            {
+                return ex.InnerException.GetType().Name;
+            }
+            catch (Exception ex)
+            {
+                return ex.GetType().Name;
+            }
+        }
+    }
+}
