@@ -220,7 +220,9 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             bool isRemote = false;
             bool isUnc = false;
             var check = ValidateFilePath(path, ref fullPath, ref isRemote, ref isUnc, allowRemote, ToExtensions(extensions), null, mustExist);
-            if (check == PathValidationResult.OK && mustBeAbsolute && !isRemote && !Path.IsPathRooted(Environment.ExpandEnvironmentVariables(path.Trim())))
+            // a file URI (file:///...) is absolute; a plain path must be rooted
+            if (check == PathValidationResult.OK && mustBeAbsolute && !isRemote && !Path.IsPathRooted(Environment.ExpandEnvironmentVariables(path.Trim()))
+                && !(Uri.TryCreate(path.Trim(), UriKind.Absolute, out Uri fileUri) && fileUri.IsFile))
             {
                 check = PathValidationResult.RelativePath;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -49,6 +50,8 @@ namespace Torritix.Obviria.Transfer
             {
                 throw new ArgumentNullException(nameof(remoteUri));
             }
+            // the destination folder (e.g. a package's folder under the download path) is made as the transfer is queued
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(localPathName)));
             WebRequestFileTransferOperation operation;
             switch (ProtocolMapper.GetProtocolType(remoteUri))
             {

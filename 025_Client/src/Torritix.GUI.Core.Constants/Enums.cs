@@ -65,14 +65,12 @@ namespace Torritix.GUI.Core.Constants
     public enum ActivityState
     {
         NONE,
-        Standby = NONE,
         UPDATE_INVENTORYCOLLECTOR,
         DETECTING_SYSTEM_CONFIGURATION,
         SCANNING,
         ANALYZING,
         DETERMINING,
         DETERMINING_UPDATES,
-        DetermineUpdates = DETERMINING_UPDATES,
         DOWNLOADING,
         DOWNLOADING_UPDATES,
         INSTALLER_DOWNLOADED,
@@ -89,7 +87,6 @@ namespace Torritix.GUI.Core.Constants
     public enum FinishStatus
     {
         SUCCESS,
-        Success = SUCCESS,
         WARNING,
         ERROR,
         FAILED,
@@ -98,18 +95,14 @@ namespace Torritix.GUI.Core.Constants
         USER_CANCELLED,
         CANCELLEDAFTERINSTALL,
         ACCESSDENIED,
-        ACCESSOR_DENIED = ACCESSDENIED,
         NETWORK_NOT_AVAILABLE,
-        OS_NOT_FOUND,
-        UpdateOSNotFound = OS_NOT_FOUND
+        UpdateOSNotFound
     }
 
     /// <summary>The tabs of the settings dialog.</summary>
     public enum SettingsTab
     {
         GeneralTab,
-        General = GeneralTab,
-        GENERAL_SETTINGS = GeneralTab,
         Proxy,
         ScheduledUpdatesTab,
         UpdateFilterTab,
@@ -120,7 +113,6 @@ namespace Torritix.GUI.Core.Constants
     public enum ApplicationErrorType
     {
         Generic,
-        GENERIC = Generic,
         InternalOperation,
         Critical,
         GlobalFatal,
@@ -160,7 +152,6 @@ namespace Torritix.GUI.Core.Constants
         Pending,
         Installing,
         Complete,
-        Completed = Complete,
         Skipped,
         Reboot,
         BIOSRebootPending
@@ -180,13 +171,11 @@ namespace Torritix.GUI.Core.Constants
     public enum SystemType
     {
         DESKTOP,
-        Desktop = DESKTOP,
         LAPTOP,
-        NOTEBOOK = LAPTOP,
         TABLET,
         SERVER,
-        Server = SERVER,
-        DesktopPostSales
+        DesktopPostSales,
+        NOTEBOOK
     }
 
     /// <summary>How urgent an update is; the catalog's words map to these values.</summary>
@@ -194,34 +183,23 @@ namespace Torritix.GUI.Core.Constants
     {
         Unknown,
         CRITICAL,
-        Critical = CRITICAL,
-        Urgent = CRITICAL,
         SECURITY,
-        Security = SECURITY,
         RECOMMENDED,
-        Recommended = RECOMMENDED,
-        Normal = RECOMMENDED,
-        OPTIONAL,
-        Optional = OPTIONAL
+        OPTIONAL
     }
 
     /// <summary>The kind of an update.</summary>
     public enum ComponentUpdateType
     {
         Unknown,
-        UNKNOWN = Unknown,
         Application,
-        APPLICATION = Application,
         BIOS,
         Flash,
         BitLocker,
         Driver,
-        DRIVER = Driver,
         Firmware,
-        FIRMWARE = Firmware,
         EMBEDDED_FIRMWARE,
         Utility,
-        UTILITY = Utility,
         PatchUpgrade
     }
 
@@ -297,7 +275,6 @@ namespace Torritix.GUI.Core.Constants
     {
         Debug,
         Info,
-        Information = Info,
         Warn,
         Error,
         Fatal

@@ -117,7 +117,6 @@ namespace Torritix.GUI.Core.Extensions
     public enum DownloadStatusValue
     {
         SUCCESS,
-        Success = SUCCESS,
         DOWNLOAD_QUEUED,
         FAILED,
         CANCELLED,

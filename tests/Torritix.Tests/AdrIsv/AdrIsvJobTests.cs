@@ -28,7 +28,10 @@ namespace Torritix.Tests.AdrIsv
         [Fact]
         public void DriverRestoreRunsFromTheConfiguredCab()
         {
-            var unsigned = MakeDriverPack(Path.Combine(_Shell.Root, "pack"));
+            var pack = Path.Combine(_Shell.Root, "pack");
+            LayOutDriverPack(pack);
+            var unsigned = Path.Combine(_Shell.Root, "DriverPack.unsigned.cab");
+            ShellTestFiles.Run("sh", $"-c \"cd '{pack}' && gcab -c '{unsigned}' Manifest.xml Win10/x64/Audio/RID01/testaudio.inf\"");
             ShellTestFiles.Sign(unsigned, _Shell.DriverPack);
 
             var restore = _Shell.Client.ApplyDriverRestore();
@@ -118,7 +121,7 @@ namespace Torritix.Tests.AdrIsv
             {
                 var error = process.StandardError.ReadToEndAsync();
                 var output = process.StandardOutput.ReadToEndAsync();
-                if (!process.WaitForExit(180000))
+                if (!process.WaitForExit(120000))
                 {
                     process.Kill();
                 }
@@ -129,16 +132,13 @@ namespace Torritix.Tests.AdrIsv
         /// <summary>
         /// A driver pack as the vendor ships it: Manifest.xml and the drivers under OS type / arch / category / release.
         /// </summary>
-        internal static string MakeDriverPack(string folder)
+        internal static void LayOutDriverPack(string folder)
         {
             var source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AdrIsv");
             var release = Path.Combine(folder, "Win10", "x64", "Audio", "RID01");
             Directory.CreateDirectory(release);
             File.Copy(Path.Combine(source, "Manifest.xml"), Path.Combine(folder, "Manifest.xml"), true);
             File.Copy(Path.Combine(source, "testaudio.inf"), Path.Combine(release, "testaudio.inf"), true);
-            var cab = Path.Combine(Path.GetDirectoryName(folder), "DriverPack.unsigned.cab");
-            ShellTestFiles.Run("sh", $"-c \"cd '{folder}' && gcab -c '{cab}' Manifest.xml Win10/x64/Audio/RID01/testaudio.inf\"");
-            return cab;
         }
     }
 }

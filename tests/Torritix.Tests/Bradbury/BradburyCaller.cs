@@ -5,12 +5,16 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Torritix.Client.Framework.Agent;
 using Torritix.DCF.UA.Bradbury.API.Interfaces;
 using Torritix.DCF.UA.Bradbury.API.Models;
 using Torritix.DCF.UA.Bradbury.API.SubAgent;
 using Torritix.DTM.Client.Platinum;
+using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.Configuration.Storage;
 using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.UserSettings.Configuration;
 
 namespace Torritix.Tests.Bradbury
 {
@@ -24,22 +28,45 @@ namespace Torritix.Tests.Bradbury
     {
         private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(120);
 
-        private readonly BlockingCollection<OperationProgressChangedEventArgs> _Progress = new BlockingCollection<OperationProgressChangedEventArgs>();
+        /// <summary>Request id and line of each progress event, written when it is raised (the plugin reuses one event object an operation).</summary>
+        private readonly BlockingCollection<Tuple<string, string>> _Progress = new BlockingCollection<Tuple<string, string>>();
         private Thread _AgentThread;
         private IBradburyAPIs _Api;
         private List<TorritixUpdatePackageInfo> _Updates;
 
         public override object InitializeLifetimeService() => null;
 
-        /// <summary>Starts the sub-agent; the update module is found in the shell's install folder.</summary>
+        /// <summary>Starts the sub-agent; the update module is found in the Service folder of <paramref name="installPath"/>.</summary>
         public void Start(string installPath)
         {
             _AgentThread = new Thread(BradburyAPISubAgent.StartSubAgent) { IsBackground = true };
             _AgentThread.Start();
             _Api = (IBradburyAPIs)Agent.FindPublishedInterface(typeof(IBradburyAPIs), TimeSpan.FromSeconds(60))
                    ?? throw new TimeoutException("IBradburyAPIs was not published");
-            _Api.RaiseProgressChangedEvent += (sender, e) => _Progress.Add(e);
+            _Api.RaiseProgressChangedEvent += (sender, e) => _Progress.Add(Tuple.Create(e.ClientRequestID, Line(e)));
+            // the caller's own service settings (the sub-agent bound them to the registry): the shell's folder, where
+            // UpdateClient finds the update module to register, without changing the shell's own InstallPath
+            Torritix.Obviria.Configuration.ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
             ServiceCfg.InstallPath = installPath;
+        }
+
+        /// <summary>
+        /// The user's telemetry consent (taken by the service when the application gives none), written to the shell's
+        /// registry before the update module reads it.
+        /// </summary>
+        public void GiveTelemetryConsent()
+        {
+            Settings.General.UserConsent = true;
+            // Mono writes a changed registry key to its file a few seconds later
+            var registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            for (var watch = System.Diagnostics.Stopwatch.StartNew(); watch.Elapsed < TIMEOUT; Thread.Sleep(200))
+            {
+                if (Directory.EnumerateFiles(registry, "values.xml", SearchOption.AllDirectories).Any(file => File.ReadAllText(file).Contains("UserConsent")))
+                {
+                    return;
+                }
+            }
+            throw new TimeoutException("the consent was not written");
         }
 
         public void Stop()
@@ -75,9 +102,6 @@ namespace Torritix.Tests.Bradbury
         /// </summary>
         public string[] Run(string job, string app)
         {
-            while (_Progress.TryTake(out _))
-            {
-            }
             var request = job + "-" + Guid.NewGuid().ToString("N");
             Task call;
             switch (job)
@@ -94,22 +118,26 @@ namespace Torritix.Tests.Bradbury
             }
             var seen = new List<string>();
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (watch.Elapsed < TIMEOUT)
+            while (watch.Elapsed < TIMEOUT && !(seen.LastOrDefault()?.StartsWith("final|") ?? false))
             {
-                if (!_Progress.TryTake(out var e, TimeSpan.FromSeconds(1)) || e.ClientRequestID != request)
+                if (_Progress.TryTake(out var e, TimeSpan.FromSeconds(1)) && e.Item1 == request)
                 {
-                    continue;
+                    seen.Add(e.Item2);
                 }
-                if (!e.IsFinalResponse && e.ErrorInfo == null)
-                {
-                    seen.Add($"progress|{e.Stage}|{e.OperationInfo?.OperationName}");
-                    continue;
-                }
-                seen.Add($"final|{e.ErrorInfo?.Code}|{Result(e)}");
-                break;
             }
             call.Wait(TIMEOUT);
             return seen.ToArray();
+        }
+
+        /// <summary>
+        /// Takes a package the caller writes itself (not from a scan) for the next download or apply.
+        /// </summary>
+        public void UsePackage(string releaseId)
+        {
+            _Updates = new List<TorritixUpdatePackageInfo>
+            {
+                new TorritixUpdatePackageInfo { Identifier = Guid.NewGuid(), ReleaseId = releaseId, Name = releaseId, VendorVersion = "1.0", TorritixVersion = "1.0", File = releaseId + ".exe" }
+            };
         }
 
         /// <summary>"tag|ApplicationName" of each event the Platinum client SDK plugin was given.</summary>
@@ -118,12 +146,23 @@ namespace Torritix.Tests.Bradbury
                                    .Select(e => e.EventTag + "|" + string.Join(",", e.EventInfo.Select(pair => pair.Key + "=" + pair.Value)))
                                    .ToArray();
 
+        private string Line(OperationProgressChangedEventArgs e)
+        {
+            return !e.IsFinalResponse && e.ErrorInfo == null
+                ? $"progress|{e.Stage}|{e.OperationInfo?.OperationName}"
+                : $"final|{e.ErrorInfo?.Code}|{Result(e)}";
+        }
+
         private string Result(OperationProgressChangedEventArgs e)
         {
             if (e.ExtendedApplicableUpdatesData != null)
             {
                 _Updates = e.ExtendedApplicableUpdatesData.PdkUpdates;
-                return e.ExtendedApplicableUpdatesData.GetReturnCode() + ":" + string.Join(",", _Updates?.Select(update => update.ReleaseId).OrderBy(id => id) ?? Enumerable.Empty<string>());
+                // the scan's return code and failed catalogs as the service set them (ExtendedResults)
+                var results = e.ExtendedApplicableUpdatesData.ExtendedResults;
+                return "code=" + results["SCAN_RETURN_CODE"]
+                       + " updates=" + string.Join(",", _Updates?.Select(update => update.ReleaseId).OrderBy(id => id) ?? Enumerable.Empty<string>())
+                       + " failed=" + (results.TryGetValue("SCAN_INVALID_CATALOG_LIST", out var failed) ? string.Join(",", JsonConvert.DeserializeObject<List<string>>(JsonConvert.SerializeObject(failed)).Distinct()) : string.Empty);
             }
             if (e.UpdatesDownloadResult != null)
             {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Torritix.Tests.Jobs7;
+using Torritix.Tests.ScanApply;
 using Xunit;
 
 namespace Torritix.Tests.Bradbury
@@ -26,24 +26,28 @@ namespace Torritix.Tests.Bradbury
 
         private BradburyCaller Caller => _SubAgent.Caller;
 
+        /// <summary>A new application of the service (its name holds a ';').</summary>
+        private const string APP = "Bradbury;Answers";
+
         [Fact]
         public void ServiceAnswersTheCallsAndItsTelemetryReachesThePlatinumSdk()
         {
-            Assert.StartsWith("True|Idle|", Caller.CheckServiceState());
-            Assert.Equal(DateTime.MinValue, Caller.GetLastCheck("BradburyAnswers"));
-            Assert.Empty(Caller.GetInstalledComponentList("BradburyAnswers"));
-            // no operation runs: the service refuses the cancel
-            Assert.Equal("InvalidOperationException", Caller.Cancel("BradburyAnswers"));
+            // the first call of the application: none before the other test's scan, else the time of that scan
+            var lastCheck = Caller.GetLastCheck(APP);
+            Assert.True(lastCheck == DateTime.MinValue || lastCheck > DateTime.Now.AddMinutes(-10), lastCheck.ToString("o"));
+            // nothing of this application runs: the service takes the cancel
+            Assert.Equal("none", Caller.Cancel(APP));
             // admin-only calls: the service sees no Windows identity over NetTcp (as for a non-administrator)
-            Assert.Equal("AccessDeniedException", Caller.RegisterForSelfUpdate("BradburyAnswers"));
-            Assert.Equal("AccessDeniedException", Caller.UnRegisterForSelfUpdate("BradburyAnswers"));
+            Assert.Equal("AccessDeniedException", Caller.RegisterForSelfUpdate(APP));
+            Assert.Equal("AccessDeniedException", Caller.UnRegisterForSelfUpdate(APP));
 
             // the service's one-time ping for the new application, relayed as a DTPTelemetryEvent notification
+            // (its payload holds the ';' that also separates the notification's name from it)
             string[] events = null;
             for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 20; Thread.Sleep(200))
             {
                 events = Caller.PlatinumEvents();
-                if (events.Any(e => e.StartsWith("ApplicationOneTimePing|") && e.Contains("AppName=BradburyAnswers")))
+                if (events.Any(e => e.StartsWith("ApplicationOneTimePing|") && e.Contains("AppName=" + APP + ",")))
                 {
                     return;
                 }
@@ -59,33 +63,52 @@ namespace Torritix.Tests.Bradbury
             Assert.Equal(new[] { "final|System.ArgumentException|Incorrect input for app info or client request ID." }, seen);
         }
 
+        /// <summary>
+        /// Each job runs on the service and ends with one final event carrying its result, after progress events:
+        /// the scan of this machine's catalog (ScanApplyShell), the download and the apply of what it found; the
+        /// service's state, last check and installed components follow them.
+        /// </summary>
         [Fact]
         public void ScanDownloadAndApplyEndWithTheirResults()
         {
-            var scan = Caller.Run("scan", "BradburyJobs");
-            Assert.Contains(scan, line => line.StartsWith("progress|"));
-            Assert.Equal("final||", scan.Last().Substring(0, 7));
+            Assert.StartsWith("True|Idle|", Caller.CheckServiceState());
+
+            var scan = Caller.Run("scan", ScanApplyClient.APPLICATION);
+            Assert.Contains(scan, line => line.StartsWith("progress|") && line.EndsWith("|GetApplicableUpdatesData"));
+            Assert.Equal("final||code=0 updates=SABIOS,SADRVA,SADRVB,SADRVC failed=", scan.Last());
+            Assert.True(Caller.GetLastCheck(ScanApplyClient.APPLICATION) > DateTime.Now.AddMinutes(-10));
+
+            var download = Caller.Run("download", ScanApplyClient.APPLICATION);
+            Assert.Contains(download, line => line.StartsWith("progress|") && line.EndsWith("|DownloadUpdates"));
+            Assert.Equal("final||SABIOS=NoError,SADRVA=NoError,SADRVB=NoError,SADRVC=FileContentInvalid", download.Last());
+
+            var apply = Caller.Run("apply", ScanApplyClient.APPLICATION);
+            Assert.Contains(apply, line => line.StartsWith("progress|") && line.EndsWith("|ApplyUpdates"));
+            Assert.Equal("final||SABIOS=Success,SADRVA=Success,SADRVB=SuccessReboot,SADRVC=HashValidationFailedError", apply.Last());
+            Assert.Equal(new[] { "SADRVA", "SADRVB" }, Caller.GetInstalledComponentList(ScanApplyClient.APPLICATION).OrderBy(id => id));
         }
 
-        /// <summary>The shell under mono-service and the caller's AppDomain pointed at it.</summary>
+        /// <summary>The shell under mono-service with this machine's catalog, and the caller's AppDomain pointed at it.</summary>
         public sealed class SubAgent : IDisposable
         {
-            private static readonly string[] VARIABLES = { "MONO_REGISTRY_PATH", "TORRITIX_NETTCP_PORT" };
+            private static readonly string[] VARIABLES = { "MONO_REGISTRY_PATH", "TORRITIX_DATA_PATH", "TORRITIX_NETTCP_PORT" };
 
-            private readonly RunningShell _Shell = new RunningShell();
+            private readonly ScanApplyShell _Shell = new ScanApplyShell();
             private readonly string[] _Previous = VARIABLES.Select(Environment.GetEnvironmentVariable).ToArray();
             private readonly AppDomain _Domain;
 
             public SubAgent()
             {
                 var root = Path.GetDirectoryName(_Shell.Data);
-                var shell = (Process)typeof(RunningShell).GetField("_Shell", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_Shell);
-                // the Mono registry and the port are read by the caller's domain when it first needs them
+                var shell = (Process)typeof(ScanApplyShell).GetField("_Shell", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_Shell);
+                // the same registry, data folder and port as the shell, read by the caller's domain when it first needs them
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
+                Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", _Shell.Data);
                 Environment.SetEnvironmentVariable("TORRITIX_NETTCP_PORT", shell.StartInfo.EnvironmentVariables["TORRITIX_NETTCP_PORT"]);
                 _Domain = AppDomain.CreateDomain("bradbury-caller", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
                 Caller = (BradburyCaller)_Domain.CreateInstanceAndUnwrap(typeof(BradburyCaller).Assembly.FullName, typeof(BradburyCaller).FullName);
                 Caller.Start(Path.Combine(root, "install"));
+                Caller.GiveTelemetryConsent();
             }
 
             public BradburyCaller Caller { get; }

@@ -40,7 +40,7 @@ namespace Torritix.Tests.Domain
                 Assert.Equal(File.ReadAllBytes(DomainTestFiles.CatalogPath), File.ReadAllBytes(Path.Combine(target, "http.xml")));
 
                 var missing = manager.CreateOperationAsync(new Uri(server.BaseUri, "Missing.xml"), Path.Combine(target, "missing.xml")).Result;
-                Assert.Equal(TransferOperationStatus.Error, RunToEnd(missing));
+                Assert.Equal(TransferOperationStatus.Failed, RunToEnd(missing));
                 Assert.False(File.Exists(Path.Combine(target, "missing.xml")));
 
                 var status = new HttpWebRequestFileTransferManager().DownLoad("DomainTests", new Uri(server.BaseUri, "Catalog.xml"), Path.Combine(target, "direct.xml"));

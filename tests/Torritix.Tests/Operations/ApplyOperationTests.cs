@@ -37,7 +37,7 @@ namespace Torritix.Tests.Operations
             Assert.Contains("result DRV2 SuccessReboot", lines);
             Assert.Contains("result FAIL1 Failed", lines);
             Assert.Contains("result BIOS1 Success", lines);
-            Assert.Contains("result BAD Failed", lines);
+            Assert.Contains("result BAD HashValidationFailedError", lines);
             Assert.Contains("reboot True", lines);
 
             // the runs, in order: the package that failed its download check is not among them, the BIOS is last

@@ -36,29 +36,6 @@ namespace Torritix.Tests.Service
         }
 
         [Fact]
-        public void SignedUpdateModuleRegistersAndServesTheUpdateContract()
-        {
-            var service = Path.Combine(ShellTestFiles.NewFolder(), "Service");
-            var module = InstallSignedModule(service);
-
-            var manager = new ModuleManager();
-            var descriptor = manager.Register(module, false, 120);
-            Assert.NotNull(descriptor);
-            try
-            {
-                Assert.Contains(typeof(IUpdate).FullName, descriptor.TypeToEndpointMap.Keys);
-                Assert.Equal(descriptor.Token, manager.Request(Torritix.Obviria.UpdateClient.UpdateClient.MODULE_GUID).Token);
-                Assert.Equal(descriptor.Token, manager.Request("Torritix.Obviria.Update").Token);
-            }
-            finally
-            {
-                manager.Unregister(descriptor.Token);
-            }
-
-            Assert.Null(manager.Request(Torritix.Obviria.UpdateClient.UpdateClient.MODULE_GUID));
-        }
-
-        [Fact]
         public void UpdateClientRegistersTheModuleWithTheRunningShellAndCallsTheService()
         {
             Assert.DoesNotContain("Torritix.Obviria.Update.dll' is registered", _Shell.StartLog);

@@ -19,6 +19,14 @@ namespace Torritix.Tests.Shell
     public class ServiceShellStartTests
     {
         private static readonly TimeSpan START_TIMEOUT = TimeSpan.FromSeconds(90);
+        private static readonly Guid MODULE_GUID = new Guid("6D1B3C1E-7A52-4C1F-9B8E-2F4C7B0A5E11");
+
+        [ServiceContract(Name = "IEcho", Namespace = "http://torritix.com/tests/shellmodule")]
+        public interface IEcho
+        {
+            [OperationContract]
+            string Echo(string text);
+        }
 
         [Fact]
         public void StartsServesTheModuleContainerAndStops()
@@ -35,8 +43,13 @@ namespace Torritix.Tests.Shell
             }
 
             var module = ShellTestFiles.CompileTestModule(root);
-            ShellTestFiles.Sign(module, Path.Combine(install, "Service", Path.GetFileName(module)));
+            var signed = Path.Combine(install, "Service", Path.GetFileName(module));
+            ShellTestFiles.Sign(module, signed);
             File.Copy(module, Path.Combine(install, "Service", "Unsigned.dll"));
+            var foreign = Path.Combine(root, "foreign.dll");
+            ShellTestFiles.Sign(module, foreign, byMaker: false);
+            var notModule = Path.Combine(root, "notmodule.dll");
+            ShellTestFiles.Sign(ShellTestFiles.CompileTestModule(ShellTestFiles.NewFolder(), asModule: false), notModule);
 
             var port = GetFreePort();
             var monoService = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe");
@@ -74,10 +87,32 @@ namespace Torritix.Tests.Shell
                         var container = factory.CreateChannel();
                         Assert.Null(container.Request(Guid.NewGuid()));
                         Assert.Null(container.Request("NoSuchModule"));
+
+                        // unsigned (at start), signed by another vendor, signed but not a module, missing: refused
                         Assert.Null(container.Register(Path.Combine(install, "ServiceShell.exe"), true, 30));
-                        var registered = container.Request(new Guid("6D1B3C1E-7A52-4C1F-9B8E-2F4C7B0A5E11"));
+                        Assert.Null(container.Register(foreign, false, 30));
+                        Assert.Null(container.Register(notModule, false, 30));
+                        Assert.Null(container.Register(Path.Combine(root, "missing.dll"), false, 30));
+
+                        // the signed module of the Service folder is found by GUID and name, its service answers
+                        // from the module's AppDomain
+                        var registered = container.Request(MODULE_GUID);
                         Assert.NotNull(registered);
-                        Assert.Contains("Torritix.Tests.ShellModule.IEcho", registered.TypeToEndpointMap.Keys);
+                        Assert.Equal(registered.Token, container.Request("Torritix.Tests.ShellModule").Token);
+                        var echoAddress = registered.TypeToEndpointMap["Torritix.Tests.ShellModule.IEcho"];
+                        using (var echoFactory = new ChannelFactory<IEcho>(binding, new EndpointAddress(echoAddress)))
+                        {
+                            var echo = echoFactory.CreateChannel();
+                            Assert.StartsWith("echo: ping from Torritix.Tests.ShellModule", echo.Echo("ping"));
+                            ((IClientChannel)echo).Close();
+                        }
+
+                        // a second registration adds a reference; the last one unloads it
+                        Assert.Null(container.Register(signed, false, 60));
+                        Assert.True(container.Unregister(registered.Token));
+                        Assert.NotNull(container.Request(MODULE_GUID));
+                        Assert.True(container.Unregister(registered.Token));
+                        Assert.Null(container.Request(MODULE_GUID));
                         ((IClientChannel)container).Close();
                     }
 

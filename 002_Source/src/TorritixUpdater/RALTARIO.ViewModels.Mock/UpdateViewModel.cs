@@ -210,7 +210,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
         {
             Task.Factory.StartNew(() =>
             {
-                CheckForUpdatesFinish(FinishStatus.Success);
+                CheckForUpdatesFinish(FinishStatus.SUCCESS);
             });
         }
 
@@ -403,7 +403,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
                         }
                         else
                         {
-                            di.State = DriverUpdateState.Completed;
+                            di.State = DriverUpdateState.Complete;
                         }
                     }
                     _restoreDriverStateChangeCallback(di);
@@ -474,7 +474,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
         {
             Task.Factory.StartNew(() =>
             {
-                RestoreFinished(FinishStatus.Success);
+                RestoreFinished(FinishStatus.SUCCESS);
             });
         }
     }

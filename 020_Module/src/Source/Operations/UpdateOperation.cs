@@ -169,10 +169,10 @@ namespace Torritix.Obviria.Update.Operations
 
                             foreach (var itemInfo in extGroup.RequestItemList)
                             {
-                                ResponseState responseState = ResponseState.NotFound;
+                                ResponseState responseState = ResponseState.Failed;
                                 if (itemInfo.IsValid(pluginHood.PluginContext) && File.Exists(itemInfo.FilePathName))
                                 {
-                                    responseState = ResponseState.Found;
+                                    responseState = ResponseState.Succeeded;
                                 }
 
                                 // Convert to PF format and add to plugin response list

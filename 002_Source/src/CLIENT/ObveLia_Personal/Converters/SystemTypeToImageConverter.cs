@@ -20,9 +20,9 @@ namespace Torritix.RALTARIO.Converters
                 string key = string.Empty;
                 switch (sysType)
                 {
-                    case SystemType.Desktop:
+                    case SystemType.DESKTOP:
                     case SystemType.DesktopPostSales:
-                    case SystemType.Server:
+                    case SystemType.SERVER:
                         key = "ImageTorritixDesktop";
                         break;
                     default:

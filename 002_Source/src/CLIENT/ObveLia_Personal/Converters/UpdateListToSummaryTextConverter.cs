@@ -59,7 +59,7 @@ namespace Torritix.RALTARIO.Converters
                     int total = selected.Count;
                     switch ((ComponentUrgencyType)parameter)
                     {
-                        case ComponentUrgencyType.Optional:
+                        case ComponentUrgencyType.OPTIONAL:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);
@@ -75,7 +75,7 @@ namespace Torritix.RALTARIO.Converters
                                 result = string.Format(App.LoadResource<string>("localOptionalUpdatesFormat2"), total, cnt);
                             }
                             break;
-                        case ComponentUrgencyType.Normal:
+                        case ComponentUrgencyType.RECOMMENDED:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);
@@ -91,7 +91,7 @@ namespace Torritix.RALTARIO.Converters
                                 result = string.Format(App.LoadResource<string>("localRecommendedUpdatesFormat2"), total, cnt);
                             }
                             break;
-                        case ComponentUrgencyType.Security:
+                        case ComponentUrgencyType.SECURITY:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);
@@ -107,7 +107,7 @@ namespace Torritix.RALTARIO.Converters
                                 result = string.Format(App.LoadResource<string>("localSecurityUpdatesFormat2"), total, cnt);
                             }
                             break;
-                        case ComponentUrgencyType.Critical:
+                        case ComponentUrgencyType.CRITICAL:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);

@@ -60,7 +60,7 @@ namespace Torritix.RALTARIO.Views
         public void SetFocus()
         {
             if (App.Current.ViewModelLocator.SettingsViewModel.SelectedTab
-                == GUI.Core.Constants.SettingsTab.GENERAL_SETTINGS)
+                == GUI.Core.Constants.SettingsTab.GeneralTab)
             {
                 SetFocusEventHandler(null, null);
                 return;

@@ -3009,7 +3009,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 return;
             }
-            if (status.Status == DownloadStatusValue.Success)
+            if (status.Status == DownloadStatusValue.SUCCESS)
             {
                 PostRestoreDownloadDriverCabComplete(localFilePath);
             }
@@ -3526,7 +3526,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 List<string> updateTypeSelected = new List<string>();
                 if ((bool)Settings.UpdateFilter.UpdateType.IsApplicationSelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.APPLICATION.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.Application.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsBiosSelected)
                 {
@@ -3534,20 +3534,20 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsDriverSelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.DRIVER.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.Driver.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsFirmwareSelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.FIRMWARE.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.Firmware.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsUpdateTypeOtherSelected)
                 {
                     updateTypeSelected.Add(ComponentUpdateType.EMBEDDED_FIRMWARE.ToString());
-                    updateTypeSelected.Add(ComponentUpdateType.UNKNOWN.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.Unknown.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsUtilitySelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.UTILITY.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.Utility.ToString());
                 }
 
                 // Filter By Device Category

@@ -253,16 +253,16 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
                 switch (_component.Criticality.Value)
                 {
                     case "2":
-                        return ComponentUrgencyType.Optional;
+                        return ComponentUrgencyType.OPTIONAL;
 
                     case "1":
-                        return ComponentUrgencyType.Recommended;
+                        return ComponentUrgencyType.RECOMMENDED;
 
                     case "3":
                         return ComponentUrgencyType.Unknown;
 
                     case "4":
-                        return ComponentUrgencyType.Urgent;
+                        return ComponentUrgencyType.CRITICAL;
 
                     default:
                         return ComponentUrgencyType.Unknown;

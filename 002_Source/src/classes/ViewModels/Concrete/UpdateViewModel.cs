@@ -83,7 +83,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         /// </summary>
         protected override async void PostOsNotFound()
         {
-            await Task.Factory.StartNew(() => RestoreFinished(FinishStatus.OS_NOT_FOUND));
+            await Task.Factory.StartNew(() => RestoreFinished(FinishStatus.UpdateOSNotFound));
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         DoCancelMaintenanceOperation();
                         _cancelInProgress = false;
                         CancelMaintenanceOperation_Callback();
-                        CheckForUpdatesFinish(FinishStatus.ACCESSOR_DENIED);
+                        CheckForUpdatesFinish(FinishStatus.ACCESSDENIED);
                     }
                     else
                     {
@@ -229,7 +229,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             }
             else
             {
-                App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.GENERIC, alert: true);
+                App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.Generic, alert: true);
                 CheckForUpdatesFinish(FinishStatus.FAILED);
             }
         }
@@ -462,7 +462,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(exception, out _))
             {
                 _logger.Warn("Operation Canceled due to insufficient authorization");
-                InstallUpdatesFinished(FinishStatus.ACCESSOR_DENIED);
+                InstallUpdatesFinished(FinishStatus.ACCESSDENIED);
             }
             else
             {
@@ -648,7 +648,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(exception, out _))
             {
                 _logger.Error("Not enough privileges for ADR operation with current config");
-                RestoreFinished(FinishStatus.ACCESSOR_DENIED);
+                RestoreFinished(FinishStatus.ACCESSDENIED);
             }
             else
             {

@@ -8,7 +8,6 @@ namespace Torritix.Obviria.Execution
         Waiting = 0,
         Executing,
         Completed,
-        Succeeded = Completed,
         Canceled,
         Failed
     }

@@ -36,18 +36,6 @@ namespace Torritix.Obviria.Update.Custom
         /// <summary>
         /// <see cref="Hash"/> validation failed.
         /// </summary>
-        HashMismatch,
-        /// <summary>
-        /// The file was downloaded (retrieval succeeded).
-        /// </summary>
-        Downloaded = Succeeded,
-        /// <summary>
-        /// The file was found (already present where expected: retrieval succeeded).
-        /// </summary>
-        Found = Succeeded,
-        /// <summary>
-        /// The file was not found (retrieval failed).
-        /// </summary>
-        NotFound = Failed
+        HashMismatch
     }
 }

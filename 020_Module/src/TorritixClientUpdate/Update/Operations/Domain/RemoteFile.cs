@@ -176,8 +176,8 @@ namespace Torritix.Obviria.Update.Operations.Domain
          downloadOperation.Start();
 
          while ((downloadOperation.TransferStatus != TransferOperationStatus.Completed) &&
-                (downloadOperation.TransferStatus != TransferOperationStatus.Error) &&
-                (downloadOperation.TransferStatus != TransferOperationStatus.Cancelled))
+                (downloadOperation.TransferStatus != TransferOperationStatus.Failed) &&
+                (downloadOperation.TransferStatus != TransferOperationStatus.Canceled))
          {
             if (cancellationToken.HasValue)
             {
@@ -347,7 +347,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                string listOnlyParams = "-d \"" + sourceCabFilePath + "\"";
                IExecutionOperation listExec = ExecutionFactory.CreateExecution(ExpandExePath, listOnlyParams,
                   redirectOutput: true, captureOutput: true);
-               if (listExec.StartAsync().Result == ExecutionStatus.Succeeded)
+               if (listExec.StartAsync().Result == ExecutionStatus.Completed)
                {
                   allcount = GetExpandedFileCount(listExec.StandardExecutionOutput, sourceCabFilePath);
                   LogManager.CustomLog(customLogger, _Logger, logger => {
@@ -393,7 +393,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                   .StartAsync()
                   .Result;
             isFileTransferComplete = true;
-            return (exitStatus == ExecutionStatus.Succeeded);
+            return (exitStatus == ExecutionStatus.Completed);
          }
          catch (Exception e)
          {
@@ -417,7 +417,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
          {
             var expandParams = "/s /e=\"" + targetDirectory + "\"";
             var exitStatus = ExecutionFactory.CreateExecution(sourceDupFilePath, expandParams, redirectOutput: true, captureOutput: true).StartAsync().Result;
-            return (exitStatus == ExecutionStatus.Succeeded);
+            return (exitStatus == ExecutionStatus.Completed);
          }
          catch (Exception e)
          {
@@ -443,7 +443,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             var execution = ExecutionFactory.CreateExecution(ExpandExePath, expandParams, redirectOutput: true, captureOutput: true, failExecutionOnTimeout: true);
 
             DateTime extractionStarted = DateTime.Now;
-            if (execution.Start() != ExecutionStatus.Succeeded || !File.Exists(targetFilePath))
+            if (execution.Start() != ExecutionStatus.Completed || !File.Exists(targetFilePath))
             {
                _Logger.Debug("Extraction failed.");
                return false;

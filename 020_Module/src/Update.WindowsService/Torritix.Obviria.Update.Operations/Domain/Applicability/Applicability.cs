@@ -288,7 +288,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                 {
                                     if (RemoteFile.Download(appName, requestItem.RequestUri, requestItem.FilePathName, proxyInfo, cancellationToken))
                                     {
-                                        downloadStatus = ResponseState.Downloaded;
+                                        downloadStatus = ResponseState.Succeeded;
                                     }
                                 };
 

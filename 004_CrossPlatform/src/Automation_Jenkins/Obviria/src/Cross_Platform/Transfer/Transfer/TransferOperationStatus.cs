@@ -29,15 +29,5 @@ namespace Torritix.Obviria.Transfer
         /// The operation is failed
         /// </summary>
         Failed,
-
-        /// <summary>
-        /// The operation is failed (name used by the update module)
-        /// </summary>
-        Error = Failed,
-
-        /// <summary>
-        /// The operation is canceled (name used by the update module)
-        /// </summary>
-        Cancelled = Canceled,
     }
 }

@@ -60,16 +60,16 @@ namespace Torritix.Obviria.Update.Operations
                         case DownloadResultCode.ErrorLocatingPayload:
                             resultCode = ExtensibleApplyResultCode.FileNotFoundError;
                             break;
-                        case DownloadResultCode.HashValidationFailed:
+                        case DownloadResultCode.FileContentInvalid:
                             resultCode = ExtensibleApplyResultCode.HashValidationFailedError;
                             break;
-                        case DownloadResultCode.SignatureValidationFailed:
+                        case DownloadResultCode.FileSignatureInvalid:
                             resultCode = ExtensibleApplyResultCode.SignatureValidationFailedError;
                             break;
                         case DownloadResultCode.ErrorCopyingFileFromCache:
                             resultCode = ExtensibleApplyResultCode.FileAccessDeniedError;
                             break;
-                        case DownloadResultCode.DownloadError:
+                        case DownloadResultCode.FileDownloadError:
                             resultCode = ExtensibleApplyResultCode.DownloadError;
                             break;
                         case DownloadResultCode.NotOnLocalSystemOrCatalog:

@@ -106,13 +106,13 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
                 if ( catalogTypeUpdates?.Count <= 0 )
                 {
                     _Logger.Info( "No system components found." );
-                    results.SetScanAuxiliaryFlags( ExtendedApplicableUpdatesData.AuxiliaryScanCodes.NoSystemComponentsFound );
+                    results?.SetScanAuxiliaryFlags( ExtendedApplicableUpdatesData.AuxiliaryScanCodes.NoSystemComponentsFound );
                 }
 
                 if ( updateDeviceComponents?.Count <= 0 )
                 {
                     _Logger.Info( "No applicable system components found." );
-                    results.SetScanAuxiliaryFlags( ExtendedApplicableUpdatesData.AuxiliaryScanCodes.NoApplicableComponentsFound );
+                    results?.SetScanAuxiliaryFlags( ExtendedApplicableUpdatesData.AuxiliaryScanCodes.NoApplicableComponentsFound );
                 }
 
                 var updateDeviceComponentsWithUpdatedApplicability =

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.Configuration.Storage;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.ServiceShell.Core;
+using Torritix.Obviria.Update;
+
+namespace Torritix.Tests.ScanApply
+{
+    /// <summary>
+    /// A client application of the running shell (in the client AppDomain), "DPO" (one of the vendor's clients, so
+    /// the service reads the custom catalog settings): the operations UpdateClient offers go through it; the scans it
+    /// has no method for are started on the IUpdate channel of the module it registered (ServiceFactoryPool) and
+    /// followed to their result by UpdateClient.
+    /// </summary>
+    public class ScanApplyClient : MarshalByRefObject
+    {
+        public const string APPLICATION = "DPO";
+
+        private readonly ApplicationInfo _Application = new ApplicationInfo(APPLICATION, "1.0");
+
+        public void Configure(int port, string installPath)
+        {
+            ConfigManager.Configure(typeof(CommonCfg), new CacheProvider(new MemoryStorage()));
+            ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
+            CommonCfg.NetTcpPort = port;
+            ServiceCfg.InstallPath = installPath;
+        }
+
+        /// <summary>Return code, release IDs and auxiliary flags of GetApplicableUpdatesData.</summary>
+        public string[] Scan()
+        {
+            using (var client = Open())
+            {
+                var result = Wait(client.GetApplicableUpdatesDataAsync(CancellationToken.None, null));
+                return new[] { result.GetReturnCode().ToString(), Ids(result.PdkUpdates), string.Join(",", result.GetAllAuxiliaryFlags()) };
+            }
+        }
+
+        /// <summary>Release IDs of GetApplicableUpdatesIncludeIsvIgnoreData.</summary>
+        public string ScanIncludingIsvIgnore()
+        {
+            return Ids(Follow<ApplicableUpdatesData>(service => service.GetApplicableUpdatesIncludeIsvIgnoreData(_Application)).PdkUpdates);
+        }
+
+        public bool IsTorritixCatalogSupported()
+        {
+            return Follow<IsTorritixCatalogSupportedResult>(service => service.IsTorritixCatalogSupported(_Application, null)).IsSupported;
+        }
+
+        public DateTime GetLastCheck()
+        {
+            using (var client = Open())
+            {
+                return client.GetLastCheck();
+            }
+        }
+
+        /// <summary>
+        /// Scans, downloads and applies what the scan found; returns "download: ID=code ...", "apply: ID=code ...",
+        /// "reboot: bool", "pending: IDs" and "installed: IDs".
+        /// </summary>
+        public string[] DownloadAndApply()
+        {
+            using (var client = Open())
+            {
+                var updates = Wait(client.GetApplicableUpdatesDataAsync(CancellationToken.None, null)).PdkUpdates;
+                var download = Wait(client.DownloadUpdatesAsync(updates, CancellationToken.None, null));
+                var apply = Wait(client.ApplyUpdatesAsync(updates, CancellationToken.None, false, null));
+                var pending = client.GetPendingInstallUpdates();
+                return new[]
+                {
+                    "download: " + string.Join(" ", download.UpdateComponentDownloadResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code).OrderBy(item => item)),
+                    "apply: " + string.Join(" ", apply.UpdateComponentApplyResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code).OrderBy(item => item)),
+                    "reboot: " + apply.IsRebootRequired,
+                    "pending: " + Ids(pending?.PendingInstallUpdates ?? new List<TorritixUpdatePackageInfo>()),
+                    "installed: " + string.Join(",", client.GetInstalledComponentList().OrderBy(item => item)),
+                };
+            }
+        }
+
+        private T Follow<T>(Func<IUpdate, Guid> start)
+            where T : OperationResult
+        {
+            using (var client = Open())
+            {
+                client.GetLastCheck(); // registers the update module with the shell when it is not loaded
+                IUpdate service;
+                using (ServiceFactoryPool.Get("Torritix.Obviria.Update").Create(out service))
+                {
+                    start(service);
+                    return Wait(client.MonitorCurrentOperationProgressAsync<T>(null, CancellationToken.None));
+                }
+            }
+        }
+
+        private static T Wait<T>(System.Threading.Tasks.Task<T> task)
+        {
+            if (!task.Wait(TimeSpan.FromSeconds(120)))
+            {
+                throw new TimeoutException("The operation did not end");
+            }
+            return task.Result;
+        }
+
+        private static string Ids(IEnumerable<TorritixUpdatePackageInfo> updates)
+        {
+            return string.Join(",", updates.Select(update => update.ReleaseId).OrderBy(id => id));
+        }
+
+        private Torritix.Obviria.UpdateClient.UpdateClient Open()
+        {
+            return new Torritix.Obviria.UpdateClient.UpdateClient(_Application);
+        }
+    }
+}
