@@ -93,7 +93,7 @@ namespace Torritix.Obviria.Update.Operations
                 _Logger.Info(string.Format("Updates [{0}] received to process", _UpdateComponents.Count));
 
                 //Reset to the default download location before using the DownloadOperation.
-                Torritix.Obviria.Update.Operations.Domain.RemoteFile.baseDownloadLocation = "downloads.torritix.com";
+                Torritix.Obviria.Update.Operations.Domain.RemoteFile.baseDownloadLocation = Torritix.Obviria.Update.Operations.Domain.RemoteFile.OnlineBaseLocation("downloads.torritix.com");
 
                 var isAutoResume = false;
 
@@ -185,7 +185,7 @@ namespace Torritix.Obviria.Update.Operations
             finally
             {
                 //Use to default value after download operation.
-                Torritix.Obviria.Update.Operations.Domain.RemoteFile.baseDownloadLocation = "downloads.torritix.com";
+                Torritix.Obviria.Update.Operations.Domain.RemoteFile.baseDownloadLocation = Torritix.Obviria.Update.Operations.Domain.RemoteFile.OnlineBaseLocation("downloads.torritix.com");
             }
         }
 

@@ -500,6 +500,11 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             try
             {
+                if (baseLocation.Contains("://"))
+                {
+                    // a URL (an online base location of GlobalCfg.OnlineBaseLocations) keeps its own protocol
+                    return new Uri(baseLocation.TrimEnd('/') + "/");
+                }
                 string validFolderPath = null;
                 if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath, true) == FilePathUtility.PathValidationResult.OK
                     && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))

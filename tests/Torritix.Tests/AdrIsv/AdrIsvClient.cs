@@ -1,28 +1,17 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Provider;
-using Torritix.Obviria.Configuration.Storage;
-using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update;
+using Torritix.Tests.Shell;
 
 namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
     /// A client application of the running shell (in its own AppDomain): each call goes through UpdateClient.
     /// </summary>
-    public class AdrIsvClient : MarshalByRefObject
+    public class AdrIsvClient : ShellClient
     {
         private const string APP = "AdrIsvTests";
-
-        public void Configure(int port, string installPath)
-        {
-            ConfigManager.Configure(typeof(CommonCfg), new CacheProvider(new MemoryStorage()));
-            ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
-            CommonCfg.NetTcpPort = port;
-            ServiceCfg.InstallPath = installPath;
-        }
 
         /// <summary>
         /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|reboot" or

@@ -75,7 +75,7 @@ namespace Torritix.Tests.Bradbury
             _AgentThread?.Join(TimeSpan.FromSeconds(30));
         }
 
-        /// <summary>"state|version" the service published.</summary>
+        /// <summary>"success|state|version|error code" of CheckServiceStateAsync.</summary>
         public string CheckServiceState()
         {
             var info = _Api.CheckServiceStateAsync().Result;
@@ -129,18 +129,7 @@ namespace Torritix.Tests.Bradbury
             return seen.ToArray();
         }
 
-        /// <summary>
-        /// Takes a package the caller writes itself (not from a scan) for the next download or apply.
-        /// </summary>
-        public void UsePackage(string releaseId)
-        {
-            _Updates = new List<TorritixUpdatePackageInfo>
-            {
-                new TorritixUpdatePackageInfo { Identifier = Guid.NewGuid(), ReleaseId = releaseId, Name = releaseId, VendorVersion = "1.0", TorritixVersion = "1.0", File = releaseId + ".exe" }
-            };
-        }
-
-        /// <summary>"tag|ApplicationName" of each event the Platinum client SDK plugin was given.</summary>
+        /// <summary>"tag|key=value,…" of each event the Platinum client SDK plugin was given.</summary>
         public string[] PlatinumEvents() =>
             PlatinumClientSdkPlugin.RecordedEvents
                                    .Select(e => e.EventTag + "|" + string.Join(",", e.EventInfo.Select(pair => pair.Key + "=" + pair.Value)))

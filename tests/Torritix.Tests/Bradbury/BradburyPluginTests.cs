@@ -66,7 +66,7 @@ namespace Torritix.Tests.Bradbury
         /// <summary>
         /// Each job runs on the service and ends with one final event carrying its result, after progress events:
         /// the scan of this machine's catalog (ScanApplyShell), the download and the apply of what it found; the
-        /// service's state, last check and installed components follow them.
+        /// service's last check and installed components follow them.
         /// </summary>
         [Fact]
         public void ScanDownloadAndApplyEndWithTheirResults()

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Provider;
-using Torritix.Obviria.Configuration.Storage;
-using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
+using Torritix.Tests.Shell;
 
 namespace Torritix.Tests.ScanApply
 {
@@ -17,19 +14,11 @@ namespace Torritix.Tests.ScanApply
     /// has no method for are started on the IUpdate channel of the module it registered (ServiceFactoryPool) and
     /// followed to their result by UpdateClient.
     /// </summary>
-    public class ScanApplyClient : MarshalByRefObject
+    public class ScanApplyClient : ShellClient
     {
         public const string APPLICATION = "DPO";
 
         private readonly ApplicationInfo _Application = new ApplicationInfo(APPLICATION, "1.0");
-
-        public void Configure(int port, string installPath)
-        {
-            ConfigManager.Configure(typeof(CommonCfg), new CacheProvider(new MemoryStorage()));
-            ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
-            CommonCfg.NetTcpPort = port;
-            ServiceCfg.InstallPath = installPath;
-        }
 
         /// <summary>Return code, release IDs and auxiliary flags of GetApplicableUpdatesData.</summary>
         public string[] Scan()
@@ -45,6 +34,23 @@ namespace Torritix.Tests.ScanApply
         public string ScanIncludingIsvIgnore()
         {
             return Ids(Follow<ApplicableUpdatesData>(service => service.GetApplicableUpdatesIncludeIsvIgnoreData(_Application)).PdkUpdates);
+        }
+
+        /// <summary>"release ID=download URI" of each update of GetMandatoryUpdatesData (used by the Online tests).</summary>
+        public string[] ScanMandatory()
+        {
+            return Follow<ApplicableUpdatesData>(service => service.GetMandatoryUpdatesData(_Application)).PdkUpdates
+                   .Select(update => update.ReleaseId + "=" + update.DownloadUri).OrderBy(item => item).ToArray();
+        }
+
+        /// <summary>"component ID name: release IDs" of each device of GetApplicableISVUpdatesData (used by the Online tests).</summary>
+        public string[] ScanIsv()
+        {
+            using (var client = Open())
+            {
+                return Wait(client.GetApplicableISVUpdatesDataAsync(CancellationToken.None, null)).IsvUpdates
+                       .Select(device => device.ComponentId + " " + device.Name + ": " + Ids(device.Updates)).ToArray();
+            }
         }
 
         public bool IsTorritixCatalogSupported()

@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Threading;
 using System.Xml.Linq;
 using Torritix.Tests.Shell;
 
@@ -24,76 +21,39 @@ namespace Torritix.Tests.ScanApply
         /// <summary>System ID the inventory collector reports (the catalog's system).</summary>
         public const string SYSTEM_ID = "0A1B";
 
-        private static readonly TimeSpan START_TIMEOUT = TimeSpan.FromSeconds(90);
-
+        private readonly TestShell _Host = new TestShell();
         private readonly string _Root;
-        private readonly string _Install;
-        private readonly string _Registry;
+
+        /// <summary>The mono-service process (BradburyPluginTests.SubAgent reads its port from it).</summary>
         private readonly Process _Shell;
-        private readonly AppDomain _Domain;
 
         public ScanApplyShell()
         {
-            _Root = ShellTestFiles.NewFolder();
-            _Install = Path.Combine(_Root, "install");
-            _Registry = Path.Combine(_Root, "registry");
-            Data = Path.Combine(_Root, "data");
-            var service = Path.Combine(_Install, "Service");
-            Directory.CreateDirectory(Path.Combine(service, "Assets"));
-            foreach (var file in Directory.EnumerateFiles(AppDomain.CurrentDomain.BaseDirectory)
-                                          .Where(file => file.EndsWith(".dll") || file.EndsWith(".exe")))
-            {
-                File.Copy(file, Path.Combine(_Install, Path.GetFileName(file)));
-            }
-            ShellTestFiles.Sign(Path.Combine(_Install, "Torritix.Obviria.Update.dll"), Path.Combine(service, "Torritix.Obviria.Update.dll"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "LogEntries.xsd"), Path.Combine(service, "Assets", "LogEntries.xsd"));
-            var collector = Path.Combine(_Root, "InvColPC.unsigned.exe");
-            ShellTestFiles.Run("mcs", $"-r:System.Xml.Linq.dll -out:\"{collector}\" \"{Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "InvColPC", "Program.cs")}\"");
-            ShellTestFiles.Sign(collector, Path.Combine(service, "InvColPC.exe"));
-
+            _Root = _Host.Root;
+            _Host.InstallUpdateModule();
+            _Host.InstallCollector(_Host.Service);
             // the service's telemetry goes to this machine (nothing listens there)
-            File.WriteAllText(Path.Combine(_Install, "ServiceShell.exe.config"),
-                "<?xml version=\"1.0\"?><configuration><appSettings><add key=\"PlatinumConnectionUrl\" value=\"http://127.0.0.1:9/\" /></appSettings></configuration>");
+            _Host.SetTelemetryUrl("http://127.0.0.1:9/");
 
             MakeCatalog();
             Seed(SignedCatalog);
 
-            var port = GetFreePort();
-            var monoService = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe");
-            var startInfo = new ProcessStartInfo("mono", $"\"{monoService}\" -l:\"{Path.Combine(_Root, "shell.lock")}\" -d:\"{_Install}\" ServiceShell.exe")
-            {
-                UseShellExecute = false,
-                WorkingDirectory = _Install,
-            };
-            startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = _Registry;
-            startInfo.EnvironmentVariables["TORRITIX_DATA_PATH"] = Data;
-            startInfo.EnvironmentVariables["TORRITIX_NETTCP_PORT"] = port.ToString();
-            startInfo.EnvironmentVariables["INVCOLPC_SYSTEM_ID"] = SYSTEM_ID;
-            startInfo.EnvironmentVariables["TORRITIX_DUP_RECORD"] = DupRecord;
-            startInfo.EnvironmentVariables["PATH"] = Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "expand") + ":" + Environment.GetEnvironmentVariable("PATH");
-            _Shell = Process.Start(startInfo);
-
-            var watch = Stopwatch.StartNew();
-            while (!ReadShared(ServiceLog).Contains("ServiceShell started"))
-            {
-                if (watch.Elapsed > START_TIMEOUT || _Shell.HasExited)
-                {
-                    Dispose();
-                    throw new TimeoutException("The shell did not start: " + ReadShared(ServiceLog));
-                }
-                Thread.Sleep(250);
-            }
-
-            _Domain = AppDomain.CreateDomain("scanapply-client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-            Client = (ScanApplyClient)_Domain.CreateInstanceAndUnwrap(typeof(ScanApplyClient).Assembly.FullName, typeof(ScanApplyClient).FullName);
-            Client.Configure(port, _Install);
+            _Host.Variables["INVCOLPC_SYSTEM_ID"] = SYSTEM_ID;
+            _Host.Variables["TORRITIX_DUP_RECORD"] = DupRecord;
+            _Host.AddExpandToPath();
+            _Host.Start();
+            _Shell = _Host.Process;
+            Client = _Host.CreateInDomain<ScanApplyClient>("scanapply-client");
         }
 
         /// <summary>Calls made from the client's AppDomain through UpdateClient.</summary>
         public ScanApplyClient Client { get; }
 
+        /// <summary>The running shell (its folders, registry and port).</summary>
+        public TestShell Host => _Host;
+
         /// <summary>The service's data folder.</summary>
-        public string Data { get; }
+        public string Data => _Host.Data;
 
         /// <summary>The catalog CAB signed as the maker.</summary>
         public string SignedCatalog => Path.Combine(_Root, "catalog", "CatalogPC.cab");
@@ -107,7 +67,7 @@ namespace Torritix.Tests.ScanApply
         /// <summary>"package switches => exit code" of each DUP stand-in run, in order.</summary>
         public string DupRecord => Path.Combine(_Root, "dup-record.log");
 
-        public string ServiceLog => Path.Combine(Data, "Torritix", "UpdateService", "Log", "Service.log");
+        public string ServiceLog => _Host.ServiceLog;
 
         /// <summary>
         /// Points the user settings of the service at one custom catalog (registered with its SHA-256, as the
@@ -117,30 +77,12 @@ namespace Torritix.Tests.ScanApply
         public void Seed(string catalog)
         {
             var hash = File.Exists(catalog) ? BitConverter.ToString(SHA256.Create().ComputeHash(File.ReadAllBytes(catalog))).Replace("-", string.Empty) : string.Empty;
-            var script = Path.Combine(_Root, "seed.csx");
-            File.WriteAllText(script,
+            _Host.RunSettingsScript(
                 "using Torritix.Obviria.ServiceShell.Configuration;\nusing Torritix.Obviria.UserSettings.Configuration;\n" +
                 "ConfigureConfiguration.Default();\n" +
                 $"Settings.General.CustomCatalogPaths = new[] {{ \"{catalog}\" }};\n" +
                 "Settings.General.EnableDefaultTorritixCatalog = false;\n" +
                 $"ServiceCfg.CatalogHashValues = \"{{\\\"{catalog}\\\":\\\"{hash}\\\"}}\";\n");
-            var startInfo = new ProcessStartInfo("csharp", $"-r:\"{Path.Combine(_Install, "Torritix.Obviria.Framework.dll")}\" \"{script}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = _Registry;
-            startInfo.EnvironmentVariables["TORRITIX_DATA_PATH"] = Data;
-            using (var process = Process.Start(startInfo))
-            {
-                var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode != 0 || output.Contains("error"))
-                {
-                    throw new InvalidOperationException("Settings not written: " + output);
-                }
-            }
         }
 
         /// <summary>
@@ -150,7 +92,7 @@ namespace Torritix.Tests.ScanApply
         private void MakeCatalog()
         {
             var inventory = Path.Combine(_Root, "Inventory.xml");
-            var collector = new ProcessStartInfo("mono", $"\"{Path.Combine(_Install, "Service", "InvColPC.exe")}\" -outc=\"{inventory}\"") { UseShellExecute = false };
+            var collector = new ProcessStartInfo("mono", $"\"{Path.Combine(_Host.Service, "InvColPC.exe")}\" -outc=\"{inventory}\"") { UseShellExecute = false };
             collector.EnvironmentVariables["INVCOLPC_SYSTEM_ID"] = SYSTEM_ID;
             using (var process = Process.Start(collector))
             {
@@ -193,48 +135,9 @@ namespace Torritix.Tests.ScanApply
 
         public void Dispose()
         {
-            if (_Domain != null)
-            {
-                AppDomain.Unload(_Domain);
-            }
-            if (_Shell != null)
-            {
-                if (!_Shell.HasExited)
-                {
-                    ShellTestFiles.Run("kill", "-TERM " + _Shell.Id);
-                    if (!_Shell.WaitForExit(60000))
-                    {
-                        _Shell.Kill();
-                    }
-                }
-                _Shell.Dispose();
-            }
-            Directory.Delete(_Root, true);
+            _Host.Dispose();
         }
 
-        public static string ReadShared(string path)
-        {
-            try
-            {
-                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                using (var reader = new StreamReader(stream))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
-            catch (IOException)
-            {
-                return string.Empty;
-            }
-        }
-
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
+        public static string ReadShared(string path) => TestShell.ReadShared(path);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -28,9 +27,13 @@ namespace Torritix.Tests.ScanApply
             Assert.Equal("Success", scan[0]);
             Assert.Equal("SABIOS,SADRVA,SADRVB,SADRVC", scan[1]);
             Assert.NotEqual(DateTime.MinValue, client.GetLastCheck());
-            // a second scan within the cache timeout answers from the applicability cache
-            Assert.Equal(scan, client.Scan());
-            Assert.Contains("applicable updates were retrieved from the cache", ScanApplyShell.ReadShared(_Shell.ServiceLog));
+            Assert.DoesNotContain("USED_SCAN_CACHING", scan[2]);
+            // a later scan within the cache timeout answers from the applicability cache (the second is fresh on this
+            // host: without WMI the first scan learns the system ID only from its inventory, after the cache settings)
+            client.Scan();
+            var cached = client.Scan();
+            Assert.Equal(scan[1], cached[1]);
+            Assert.Contains("USED_SCAN_CACHING", cached[2]);
             Assert.Equal("SABIOS,SADRVA,SADRVB,SADRVC", client.ScanIncludingIsvIgnore());
             Assert.True(client.IsTorritixCatalogSupported());
 

@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
-using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Provider;
-using Torritix.Obviria.Configuration.Storage;
 using Torritix.Obviria.ServiceShell;
-using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Tests.Shell;
-using Torritix.Tests.Telemetry;
 using Xunit;
 
 namespace Torritix.Tests.Service
@@ -26,8 +17,6 @@ namespace Torritix.Tests.Service
     /// </summary>
     public class UpdateServiceTests : IClassFixture<UpdateServiceTests.RunningShell>
     {
-        private static readonly TimeSpan START_TIMEOUT = TimeSpan.FromSeconds(90);
-
         private readonly RunningShell _Shell;
 
         public UpdateServiceTests(RunningShell shell)
@@ -46,7 +35,7 @@ namespace Torritix.Tests.Service
             Assert.Equal("GetInstalledComponentList:0", answers[1]);
             Assert.Equal("GetPendingInstallUpdates:null", answers[2]);
             Assert.Equal("GetActivityLog:Torritix.Tests:True", answers[3]);
-            Assert.Contains("Torritix.Obviria.Update.dll' is registered", ReadLog(_Shell.ServiceLog));
+            Assert.Contains("Torritix.Obviria.Update.dll' is registered", TestShell.ReadShared(_Shell.ServiceLog));
         }
 
         [Fact]
@@ -64,55 +53,22 @@ namespace Torritix.Tests.Service
         /// </summary>
         public sealed class RunningShell : IDisposable
         {
-            private readonly LoopbackTelemetryServer _Telemetry = new LoopbackTelemetryServer();
-            private readonly Process _Process;
+            private readonly TestShell _Shell = new TestShell();
 
             public RunningShell()
             {
-                var root = ShellTestFiles.NewFolder();
-                Install = Path.Combine(root, "install");
-                var data = Path.Combine(root, "data");
-                Directory.CreateDirectory(Install);
-                foreach (var file in Directory.EnumerateFiles(AppDomain.CurrentDomain.BaseDirectory)
-                                              .Where(file => file.EndsWith(".dll") || file.EndsWith(".exe")))
-                {
-                    File.Copy(file, Path.Combine(Install, Path.GetFileName(file)));
-                }
-                InstallSignedModule(Path.Combine(Install, "Service"));
-
+                _Shell.InstallUpdateModule();
                 // telemetry of the service goes to this machine
-                File.WriteAllText(Path.Combine(Install, "ServiceShell.exe.config"),
-                    "<?xml version=\"1.0\"?><configuration><appSettings>" +
-                    $"<add key=\"PlatinumConnectionUrl\" value=\"{_Telemetry.Url}\" />" +
-                    "</appSettings></configuration>");
-
-                Port = GetFreePort();
-                var monoService = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe");
-                var startInfo = new ProcessStartInfo("mono", $"\"{monoService}\" -l:\"{Path.Combine(root, "shell.lock")}\" -d:\"{Install}\" ServiceShell.exe")
-                {
-                    UseShellExecute = false,
-                    WorkingDirectory = Install,
-                };
-                startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "registry");
-                startInfo.EnvironmentVariables["TORRITIX_DATA_PATH"] = data;
-                startInfo.EnvironmentVariables["TORRITIX_NETTCP_PORT"] = Port.ToString();
-                ServiceLog = Path.Combine(data, "Torritix", "UpdateService", "Log", "Service.log");
-
-                _Process = Process.Start(startInfo);
-                if (!WaitForLog(ServiceLog, "ServiceShell started", _Process))
-                {
-                    var log = ReadLog(ServiceLog);
-                    Dispose();
-                    throw new InvalidOperationException("The shell did not start: " + log);
-                }
-                StartLog = ReadLog(ServiceLog);
+                _Shell.UseTelemetryServer();
+                _Shell.Start();
+                StartLog = TestShell.ReadShared(ServiceLog);
             }
 
-            public string Install { get; }
+            public string Install => _Shell.Install;
 
-            public int Port { get; }
+            public int Port => _Shell.Port;
 
-            public string ServiceLog { get; }
+            public string ServiceLog => _Shell.ServiceLog;
 
             public string StartLog { get; }
 
@@ -121,10 +77,10 @@ namespace Torritix.Tests.Service
             /// </summary>
             public string[] CallClient(string method)
             {
-                var domain = AppDomain.CreateDomain("update-client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+                var domain = TestShell.NewDomain("update-client");
                 try
                 {
-                    var caller = (ClientCaller)domain.CreateInstanceAndUnwrap(typeof(ClientCaller).Assembly.FullName, typeof(ClientCaller).FullName);
+                    var caller = TestShell.CreateIn<ClientCaller>(domain);
                     caller.Configure(Port, Install);
                     return (string[])typeof(ClientCaller).GetMethod(method).Invoke(caller, null);
                 }
@@ -136,35 +92,15 @@ namespace Torritix.Tests.Service
 
             public void Dispose()
             {
-                try
-                {
-                    ShellTestFiles.Run("kill", "-TERM " + _Process.Id);
-                    if (!_Process.WaitForExit(60000))
-                    {
-                        _Process.Kill();
-                    }
-                }
-                catch (InvalidOperationException)
-                {
-                }
-                _Process.Dispose();
-                _Telemetry.Dispose();
+                _Shell.Dispose();
             }
         }
 
         /// <summary>
         /// Runs the client in an AppDomain of its own: its settings point it at the shell under test.
         /// </summary>
-        public class ClientCaller : MarshalByRefObject
+        public class ClientCaller : ShellClient
         {
-            public void Configure(int port, string installPath)
-            {
-                ConfigManager.Configure(typeof(CommonCfg), new CacheProvider(new MemoryStorage()));
-                ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
-                CommonCfg.NetTcpPort = port;
-                ServiceCfg.InstallPath = installPath;
-            }
-
             public string[] CallDuringScheduledAction()
             {
                 var answers = new List<string>();
@@ -236,60 +172,6 @@ namespace Torritix.Tests.Service
                 }
                 return answers.ToArray();
             }
-        }
-
-        /// <summary>
-        /// Signs a copy of the built update module into the folder, with the schema it ships with.
-        /// </summary>
-        private static string InstallSignedModule(string folder)
-        {
-            Directory.CreateDirectory(Path.Combine(folder, "Assets"));
-            var built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME);
-            var module = Path.Combine(folder, Path.GetFileName(built));
-            ShellTestFiles.Sign(built, module);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "LogEntries.xsd"), Path.Combine(folder, "Assets", "LogEntries.xsd"));
-            return module;
-        }
-
-        private static bool WaitForLog(string path, string text, Process process)
-        {
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < START_TIMEOUT && !process.HasExited)
-            {
-                if (ReadLog(path).Contains(text))
-                {
-                    return true;
-                }
-
-                Thread.Sleep(250);
-            }
-
-            return ReadLog(path).Contains(text);
-        }
-
-        private static string ReadLog(string path)
-        {
-            try
-            {
-                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                using (var reader = new StreamReader(stream))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
-            catch (IOException)
-            {
-                return string.Empty;
-            }
-        }
-
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -573,7 +573,7 @@ namespace Torritix.Obviria.Update.Operations
 
                 #region Get Catalog CAB
 
-                if (!DownloadFile(ApplicationName, new Uri(DEFAULT_DRIVER_PACKAGE_CATALOG_LOCATION), driverPackCatalogCabPath, ProxyInfo, cancellationToken, false))
+                if (!DownloadFile(ApplicationName, new Uri(RemoteFile.OnlineUrl(DEFAULT_DRIVER_PACKAGE_CATALOG_LOCATION)), driverPackCatalogCabPath, ProxyInfo, cancellationToken, false))
                 {
                     _Logger.Error("Cannot download catalog.");
                     return false;

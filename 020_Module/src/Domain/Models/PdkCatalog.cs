@@ -10,8 +10,8 @@ namespace Torritix.Obviria.Update.Operations.Domain.Models
     /// </summary>
     public class PdkCatalog
     {
-        public static string CatalogFolderUrl => RemoteFile.GetDefaultProtocol() + "://" + RemoteFile.baseDownloadLocation + "/catalog/";
-        public static string CpgAkamaiFolderUrl => RemoteFile.GetDefaultProtocol() + "://updater.vendor.example/non_du/ClientService/Catalog/";
+        public static string CatalogFolderUrl => RemoteFile.BaseLocationUrl(RemoteFile.baseDownloadLocation) + "/catalog/";
+        public static string CpgAkamaiFolderUrl => RemoteFile.OnlineUrl(RemoteFile.GetDefaultProtocol() + "://updater.vendor.example/non_du/ClientService/Catalog/");
         public const string CatalogIndexPcCabFile = "CatalogIndexPC.cab";
         public const string CatalogIndexPcXmlFile = "CatalogIndexPC.xml";
         public const string CatalogIndexNMinusOnePcCabFile = "DTUECatalogIndexPC.cab";

@@ -31,7 +31,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.Models
 
         public static string CabFileName = FileName + CabExtension;
         public static string XmlFileName = FileName + XmlExtension;
-        public static string RemoteCabLocation = RemoteLocation + CabFileName;
+        public static string RemoteCabLocation => RemoteFile.OnlineUrl(RemoteLocation + CabFileName);
 
         public PrecedenceCatalog( string catalogLocation )
         {

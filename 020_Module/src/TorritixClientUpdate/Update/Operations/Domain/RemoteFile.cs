@@ -25,7 +25,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
       protected static readonly int FileExtractionProgressReportInterval = 5000; // ms
       public const string DEFAULT_BASE_DOWNLOAD_LOCATION = "downloads.example";
-      public static String baseDownloadLocation = DEFAULT_BASE_DOWNLOAD_LOCATION;
+      public static String baseDownloadLocation = OnlineBaseLocation(DEFAULT_BASE_DOWNLOAD_LOCATION);
       protected static bool ProxyFallbackToDirectConnection = false;
       public static bool _ProxyFallbackToDirectConnection = false;
       private static String ExpandExePath
@@ -536,13 +536,39 @@ namespace Torritix.Obviria.Update.Operations.Domain
             else
             {
                _Logger.Debug("download location passed by API is not a FQDN. Setting back to default");
-               baseDownloadLocation = DEFAULT_BASE_DOWNLOAD_LOCATION;
+               baseDownloadLocation = OnlineBaseLocation(DEFAULT_BASE_DOWNLOAD_LOCATION);
             }
          }
          else
          {
             _Logger.Debug("download location passed by API is null. BASE_DOWNLOAD_LOCATION set to " + baseDownloadLocation);
          }
+      }
+
+      /// <summary>
+      /// The vendor's online base location: the first entry of GlobalCfg.OnlineBaseLocations (a host, a URL or a
+      /// folder; pointed at this machine for a try), or the code's own host when that setting is empty.
+      /// </summary>
+      public static string OnlineBaseLocation(string codeLocation)
+      {
+         return Torritix.Obviria.ServiceShell.Core.Configuration.GlobalCfg.OnlineBaseLocations?.FirstOrDefault(location => !string.IsNullOrWhiteSpace(location))?.TrimEnd('/', '\\') ?? codeLocation;
+      }
+
+      /// <summary>
+      /// The URL of a base location without its final separator: a host gets the default protocol, a URL or a folder stays.
+      /// </summary>
+      public static string BaseLocationUrl(string location)
+      {
+         return location.Contains("://") || Path.IsPathRooted(location) ? location.TrimEnd('/', '\\') : GetDefaultProtocol() + "://" + location;
+      }
+
+      /// <summary>
+      /// A URL the code names on the vendor's host, moved to the online base location (same path).
+      /// </summary>
+      public static string OnlineUrl(string codeUrl)
+      {
+         var uri = new Uri(codeUrl);
+         return BaseLocationUrl(OnlineBaseLocation(uri.Host)) + uri.AbsolutePath;
       }
 
       public static bool CompareBaseDownloadLocation()

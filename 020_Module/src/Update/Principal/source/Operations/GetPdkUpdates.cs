@@ -121,7 +121,7 @@ namespace Torritix.Obviria.Update.Operations
             {
                 /* Set the base download location for domain models to access, this will be
                  * reset when the operation completes (inside the `finally` block) */
-                Domain.RemoteFile.baseDownloadLocation = "downloads.torritix.com";
+                Domain.RemoteFile.baseDownloadLocation = Domain.RemoteFile.OnlineBaseLocation("downloads.torritix.com");
                 if (ExtendedParameters.CheckExtendedParamsExists(_ExtendedParameters))
                 {
                     object BaseDownloadLocation = ExtendedParameters.GetValidExtendedParameter("BASE_DOWNLOAD_LOCATION", _ExtendedParameters);
@@ -236,7 +236,7 @@ namespace Torritix.Obviria.Update.Operations
             finally
             {
                 /* Reset the base download location */
-                Domain.RemoteFile.baseDownloadLocation = "downloads.torritix.com";
+                Domain.RemoteFile.baseDownloadLocation = Domain.RemoteFile.OnlineBaseLocation("downloads.torritix.com");
                 /* Reset the INV tool path and version */
                 InventoryCollector.DRIVER_IMAGE_PATH = string.Empty;
                 InventoryCollector.DRIVER_IMAGE_VERSION = string.Empty;

@@ -105,7 +105,7 @@ namespace Torritix.Obviria.Update.Operations
 
                 bool suppressNotifications = false;
                 bool suspendBitlocker = (bool)Settings.General.SuspendBitLocker;
-                RemoteFile.baseDownloadLocation = "updates.vendor.example";
+                RemoteFile.baseDownloadLocation = RemoteFile.OnlineBaseLocation("updates.vendor.example");
                 bool isAutoResume = false;
 
                 if (ExtendedParameters.CheckExtendedParamsExists(_ExtendedParameters))
@@ -503,7 +503,7 @@ namespace Torritix.Obviria.Update.Operations
             }
             finally
             {
-                RemoteFile.baseDownloadLocation = "updates.vendor.example";
+                RemoteFile.baseDownloadLocation = RemoteFile.OnlineBaseLocation("updates.vendor.example");
 
                 try
                 {
