@@ -44,7 +44,6 @@ namespace Torritix.Tests.Online
                         $"GlobalCfg.OnlineBaseLocations = new[] {{ \"{server.BaseUri}\" }};\n");
                     shell.Start();
                     var client = shell.CreateInDomain<ScanApplyClient>("online-client");
-                    client.Configure(shell.Port, shell.Install);
 
                     // (first: on this host, without WMI, the mandatory scan learns the system ID from an existing inventory)
                     Assert.Equal(new[] { "159 BIOS: ISV01" }, client.ScanIsv());

@@ -60,10 +60,10 @@ namespace Torritix.Tests.Shell
         [Fact]
         public void ResultExceptionAndCancellationCrossTheAppDomain()
         {
-            var domain = AppDomain.CreateDomain("marshal-test", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            var domain = TestShell.NewDomain("marshal-test");
             try
             {
-                var worker = (RemoteWorker)domain.CreateInstanceAndUnwrap(typeof(RemoteWorker).Assembly.FullName, typeof(RemoteWorker).FullName);
+                var worker = TestShell.CreateIn<RemoteWorker>(domain);
 
                 Assert.Equal("ping from marshal-test", MarshalTask.CallProxyAsync<string>(CancellationToken.None, (bridge, token) => worker.Echo(bridge, token, "ping")).Result);
 
@@ -89,10 +89,10 @@ namespace Torritix.Tests.Shell
         [Fact]
         public void ObjectOwnedAcrossTheAppDomainIsReleasedWithItsOwner()
         {
-            var domain = AppDomain.CreateDomain("owner-test", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            var domain = TestShell.NewDomain("owner-test");
             try
             {
-                var worker = (RemoteWorker)domain.CreateInstanceAndUnwrap(typeof(RemoteWorker).Assembly.FullName, typeof(RemoteWorker).FullName);
+                var worker = TestShell.CreateIn<RemoteWorker>(domain);
                 var owner = new Owner();
                 var making = Task.Run(() => worker.MakeDependent(owner));
                 Assert.True(making.Wait(TimeSpan.FromSeconds(30)), "registering with the owner across the AppDomain hung");

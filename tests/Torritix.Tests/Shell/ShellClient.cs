@@ -19,5 +19,23 @@ namespace Torritix.Tests.Shell
             CommonCfg.NetTcpPort = port;
             ServiceCfg.InstallPath = installPath;
         }
+
+        /// <summary>The name of the exception the call ended with (the task's inner one), or "none".</summary>
+        public static string Outcome(Action action)
+        {
+            try
+            {
+                action();
+                return "none";
+            }
+            catch (AggregateException ex)
+            {
+                return ex.InnerException.GetType().Name;
+            }
+            catch (Exception ex)
+            {
+                return ex.GetType().Name;
+            }
+        }
     }
 }

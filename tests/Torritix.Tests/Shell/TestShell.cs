@@ -188,6 +188,7 @@ namespace Torritix.Tests.Shell
             var domain = NewDomain(name);
             _Domains.Add(domain);
             var instance = CreateIn<T>(domain);
+            // (by the type: Mono's `as` on a proxy of another AppDomain gives null)
             if (typeof(ShellClient).IsAssignableFrom(typeof(T)))
             {
                 ((ShellClient)(object)instance).Configure(Port, Install);

@@ -547,11 +547,13 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
       /// <summary>
       /// The vendor's online base location: the first entry of GlobalCfg.OnlineBaseLocations (a host, a URL or a
-      /// folder; pointed at this machine for a try), or the code's own host when that setting is empty.
+      /// folder; pointed at this machine for a try), or the code's own host when that setting is empty. An HTTPS URL
+      /// (the default protocol) gives its host, as the code writes it.
       /// </summary>
       public static string OnlineBaseLocation(string codeLocation)
       {
-         return Torritix.Obviria.ServiceShell.Core.Configuration.GlobalCfg.OnlineBaseLocations?.FirstOrDefault(location => !string.IsNullOrWhiteSpace(location))?.TrimEnd('/', '\\') ?? codeLocation;
+         string location = Torritix.Obviria.ServiceShell.Core.Configuration.GlobalCfg.OnlineBaseLocations?.FirstOrDefault(entry => !string.IsNullOrWhiteSpace(entry))?.TrimEnd('/', '\\');
+         return location == null ? codeLocation : location.StartsWith(HTTPS + "://", StringComparison.OrdinalIgnoreCase) ? location.Substring(HTTPS.Length + 3) : location;
       }
 
       /// <summary>
