@@ -1,5 +1,3 @@
-// Needs the client assembly: the test project references build/ObveLia/ObveLia.csproj and defines CLIENT_TESTS.
-#if CLIENT_TESTS
 using System;
 using System.IO;
 using Serialize.Linq.Extensions;
@@ -121,4 +119,3 @@ namespace Torritix.Tests.Client
         }
     }
 }
-#endif
