@@ -85,8 +85,7 @@ namespace Torritix.Obviria.Update
     [DataContract]
     public enum LogFormat
     {
-        [EnumMember] Plain = 0,
-        [EnumMember] Xml
+        [EnumMember] Plain = 0
     }
 
     /// <summary>
@@ -95,7 +94,6 @@ namespace Torritix.Obviria.Update
     [DataContract]
     public enum PackageType
     {
-        [EnumMember] Any = 0,
-        [EnumMember] Application
+        [EnumMember] Any = 0
     }
 }
