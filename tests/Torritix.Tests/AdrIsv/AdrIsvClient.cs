@@ -34,6 +34,21 @@ namespace Torritix.Tests.AdrIsv
             }
         }
 
+        /// <summary>
+        /// The ISV scan, then ApplyAndLockISVUpdates of the devices it found: "componentId name: release IDs" of each
+        /// device, then "release ID=code" of each update applied.
+        /// </summary>
+        public string[] ScanApplyAndLockIsv()
+        {
+            using (var client = Open())
+            {
+                var devices = client.GetApplicableISVUpdatesDataAsync(CancellationToken.None, null).GetAwaiter().GetResult().IsvUpdates;
+                var applied = client.ApplyAndLockISVUpdatesAsync(devices, CancellationToken.None, false, null).GetAwaiter().GetResult();
+                return devices.Select(device => device.ComponentId + " " + device.Name + ": " + string.Join(",", device.Updates.Select(update => update.ReleaseId)))
+                              .Concat(applied.UpdateComponentApplyResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code)).ToArray();
+            }
+        }
+
         /// <summary>"Id|Description" of each ISV lock.</summary>
         public string[] GetISVLocks()
         {

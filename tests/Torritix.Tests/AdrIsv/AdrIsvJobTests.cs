@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using Torritix.Tests.Shell;
@@ -8,7 +7,8 @@ using Xunit;
 namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
-    /// Driver restore and ISV locks through the running shell (UpdateClient → IUpdate → AdrOperation / IgnoreList).
+    /// Driver restore and ISV apply and locks through the running shell (UpdateClient → IUpdate → AdrOperation /
+    /// GetIsvUpdates, ApplyIsvUpdateOperation / IgnoreList).
     /// </summary>
     public class AdrIsvJobTests : IClassFixture<AdrIsvShell>
     {
@@ -45,17 +45,32 @@ namespace Torritix.Tests.AdrIsv
         }
 
         /// <summary>
-        /// The module's ISV scan finds the ISV update of the catalog served on this machine (HTTPS, localhost) for a
-        /// device of the collector's inventory; ApplyIsvUpdateOperation downloads, checks and runs it (DUP stand-in)
-        /// and locks the device (runner process on the shell's registry). Through the shell GetISVLocks lists that
-        /// lock beside the ones set before, UnlockISVComponent removes it and UnlockAllISVComponents the rest.
+        /// Through the shell and UpdateClient: the ISV scan reads the ISV catalog from the online base location (an http
+        /// server on this machine) and finds its update for a device of the collector's inventory; ApplyAndLockISVUpdates
+        /// downloads it from the catalog's base location, checks size, hash and signature, runs it (DUP stand-in) and
+        /// locks the device. GetISVLocks lists that lock beside the ones set before, UnlockISVComponent removes it and
+        /// UnlockAllISVComponents the rest.
         /// </summary>
         [Fact]
         public void IsvUpdateIsAppliedLockedListedAndUnlocked()
         {
-            var output = RunIsvRunner();
-            Assert.Contains("device 159 BIOS ISV01", output);
-            Assert.Contains("result ISV01 Success", output);
+            var package = Path.Combine(_Shell.Served, "ISV01.exe");
+            ShellTestFiles.Run(Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "DupInstaller", "make-test-package.sh"), $"0 \"{package}\"");
+            string hash;
+            using (var sha = SHA256.Create())
+            using (var stream = File.OpenRead(package))
+            {
+                hash = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty);
+            }
+            var catalogFolder = Path.Combine(_Shell.Root, "isv-catalog");
+            Directory.CreateDirectory(catalogFolder);
+            File.WriteAllText(Path.Combine(catalogFolder, "ISVCatalogPC.xml"),
+                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AdrIsv", "ISVCatalogPC.xml"))
+                    .Replace("baseLocation=\"localhost\"", $"baseLocation=\"{_Shell.OnlineBase}\"")
+                    .Replace("size=\"SIZE\"", $"size=\"{new FileInfo(package).Length}\"").Replace(">SHA256<", $">{hash}<"));
+            ShellTestFiles.Run("sh", $"-c \"cd '{catalogFolder}' && gcab -c '{Path.Combine(_Shell.Served, "ISVCatalogPC.cab")}' ISVCatalogPC.xml\"");
+
+            Assert.Equal(new[] { "159 BIOS: ISV01", "ISV01=Success" }, _Shell.Client.ScanApplyAndLockIsv());
 
             Assert.Equal(new[] { "4660|ISV Audio", "4661|ISV Camera", "159|BIOS" }, _Shell.Client.GetISVLocks());
 
@@ -64,69 +79,6 @@ namespace Torritix.Tests.AdrIsv
 
             _Shell.Client.UnlockAllISVComponents();
             Assert.Empty(_Shell.Client.GetISVLocks());
-        }
-
-        /// <summary>
-        /// Serves the ISV catalog (CAB) and a maker-signed DUP package (exit code 0) over HTTPS with a certificate of the
-        /// test root (trusted for the runner's TLS in its own HOME), then runs Data/AdrIsv/IsvRunner.cs.txt.
-        /// </summary>
-        private string RunIsvRunner()
-        {
-            var root = _Shell.Root;
-            var served = Path.Combine(root, "served");
-            Directory.CreateDirectory(Path.Combine(served, "catalog"));
-            Directory.CreateDirectory(Path.Combine(served, "ISV"));
-            var package = Path.Combine(served, "ISV", "ISV01.exe");
-            ShellTestFiles.Run(Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "DupInstaller", "make-test-package.sh"), $"0 \"{package}\"");
-            string hash;
-            using (var sha = SHA256.Create())
-            using (var stream = File.OpenRead(package))
-            {
-                hash = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty);
-            }
-            var catalogFolder = Path.Combine(root, "isv-catalog");
-            Directory.CreateDirectory(catalogFolder);
-            File.WriteAllText(Path.Combine(catalogFolder, "ISVCatalogPC.xml"),
-                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AdrIsv", "ISVCatalogPC.xml"))
-                    .Replace("size=\"SIZE\"", $"size=\"{new FileInfo(package).Length}\"").Replace(">SHA256<", $">{hash}<"));
-            ShellTestFiles.Run("sh", $"-c \"cd '{catalogFolder}' && gcab -c '{Path.Combine(served, "catalog", "ISVCatalogPC.cab")}' ISVCatalogPC.xml\"");
-
-            var home = Path.Combine(root, "home");
-            var realHome = Environment.GetEnvironmentVariable("HOME");
-            ShellTestFiles.Run("sh", "-c \"" +
-                $"set -e; cd '{root}'; CA='{realHome}/.torritix-test-signing'; " +
-                "openssl req -newkey rsa:2048 -nodes -sha256 -subj /CN=localhost -keyout tls.key -out tls.csr 2>/dev/null; " +
-                "printf 'basicConstraints=CA:FALSE\\nextendedKeyUsage=serverAuth\\nsubjectAltName=DNS:localhost,IP:127.0.0.1\\n' > tls.ext; " +
-                "openssl x509 -req -in tls.csr -CA $CA/root.crt -CAkey $CA/root.key -CAcreateserial -sha256 -days 2 -extfile tls.ext -out tls.crt 2>/dev/null; " +
-                "openssl pkcs12 -export -legacy -in tls.crt -inkey tls.key -out tls.pfx -passout pass:test; " +
-                $"mkdir -p '{home}/.config/.mono/new-certs/Trust'; cp -r '{realHome}/.config/.mono/certs' '{home}/.config/.mono/'; " +
-                $"cp $CA/root.crt '{home}/.config/.mono/new-certs/Trust/'$(openssl x509 -hash -noout -in $CA/root.crt).0\"");
-
-            var runner = Path.Combine(_Shell.Install, "IsvRunner.exe");
-            ShellTestFiles.Run("mcs", $"-r:\"{Path.Combine(_Shell.Install, "Torritix.Obviria.Framework.dll")}\" -out:\"{runner}\" \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AdrIsv", "IsvRunner.cs.txt")}\"");
-            File.WriteAllText(runner + ".config", "<?xml version=\"1.0\"?><configuration><appSettings>" +
-                $"<add key=\"PlatinumConnectionUrl\" value=\"{_Shell.TelemetryUrl}\" /></appSettings></configuration>");
-            var startInfo = new ProcessStartInfo("mono", $"\"{runner}\" \"{served}\" \"{Path.Combine(root, "tls.pfx")}\" test")
-            {
-                UseShellExecute = false,
-                WorkingDirectory = _Shell.Install,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            startInfo.EnvironmentVariables["HOME"] = home;
-            startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = _Shell.Registry;
-            startInfo.EnvironmentVariables["TORRITIX_DATA_PATH"] = Path.Combine(root, "runner-data");
-            startInfo.EnvironmentVariables["PATH"] = Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "expand") + ":" + Environment.GetEnvironmentVariable("PATH");
-            using (var process = Process.Start(startInfo))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEndAsync();
-                if (!process.WaitForExit(120000))
-                {
-                    process.Kill();
-                }
-                return output.Result + error.Result;
-            }
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace Torritix.Tests.Online
         }
 
         /// <summary>Packs the text as the named XML file into a CAB (gcab), unsigned.</summary>
-        private static string MakeCab(string root, string name, string text, string cab)
+        internal static string MakeCab(string root, string name, string text, string cab)
         {
             var folder = Path.Combine(root, "cab-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);

@@ -53,7 +53,7 @@ namespace Torritix.Tests.Operations
             Assert.False(File.Exists(marker));
         }
 
-        private static string BuildPlugin(string root)
+        internal static string BuildPlugin(string root)
         {
             var folder = Directory.CreateDirectory(Path.Combine(root, "plugin")).FullName;
             var source = Path.Combine(ShellTestFiles.RepositoryRoot, "stubs", "TestUpdatePlugin");
@@ -65,7 +65,7 @@ namespace Torritix.Tests.Operations
             return target;
         }
 
-        private static string Sign(string plugin, string folder)
+        internal static string Sign(string plugin, string folder)
         {
             Directory.CreateDirectory(folder);
             var target = Path.Combine(folder, Path.GetFileName(plugin));
@@ -74,7 +74,7 @@ namespace Torritix.Tests.Operations
             return target;
         }
 
-        private static void Register(string registry, string name, string location)
+        internal static void Register(string registry, string name, string location)
         {
             var key = $@"HKEY_LOCAL_MACHINE\SOFTWARE\TORRITIX\UpdatePlugins\{name}";
             var script = $"Microsoft.Win32.Registry.SetValue(@\"{key}\", \"Location\", @\"{location}\"); " +

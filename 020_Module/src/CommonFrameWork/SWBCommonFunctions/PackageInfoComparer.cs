@@ -264,7 +264,7 @@ namespace Torritix.Obviria.Update.Operations
             {
                 baseFull += Path.DirectorySeparatorChar;
             }
-            return fullPath.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
+            return (fullPath + Path.DirectorySeparatorChar).StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
