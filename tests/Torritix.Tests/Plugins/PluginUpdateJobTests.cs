@@ -51,10 +51,9 @@ namespace Torritix.Tests.Plugins
             var scan = _Shell.Client.Scan();
             Assert.Equal("Success", scan[0]);
             Assert.Equal("SABIOS,SADRVA,SADRVB,SADRVC,TSTPLG01", scan[1]);
+            Assert.Contains($"'{plugin}' plugin cannot be loaded because the signature is not valid", ScanApplyShell.ReadShared(_Shell.ServiceLog));
 
             var answers = _Shell.Client.DownloadAndApply();
-            File.WriteAllText("/tmp/plugin8-service.log", ScanApplyShell.ReadShared(_Shell.ServiceLog)); // DEBUG
-            File.WriteAllText("/tmp/plugin8-answers.txt", string.Join("\n", answers)); // DEBUG
             Assert.Contains("TSTPLG01=NoError", answers[0].Split(' '));
             Assert.Contains("TSTPLG01=Success", answers[1].Split(' '));
             var marker = Directory.GetFiles(_Shell.Host.Root, "TestUpdatePlugin.installed", SearchOption.AllDirectories).Single();

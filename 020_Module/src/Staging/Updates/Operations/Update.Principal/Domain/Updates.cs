@@ -206,14 +206,14 @@ namespace Torritix.Obviria.Update.Operations.Domain
             try
             {
                 string canonicalizedFullPath = Path.GetFullPath(fullPath);
-                if (!canonicalizedFullPath.EndsWith("\\"))
+                if (!canonicalizedFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    canonicalizedFullPath += "\\";
+                    canonicalizedFullPath += Path.DirectorySeparatorChar.ToString();
                 }
                 string canonicalizedBasePath = Path.GetFullPath(basePath);
-                if (!canonicalizedBasePath.EndsWith("\\"))
+                if (!canonicalizedBasePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    canonicalizedBasePath += "\\";                                    
+                    canonicalizedBasePath += Path.DirectorySeparatorChar.ToString();                                    
                 }                                                
 
                 bool result = canonicalizedFullPath.StartsWith(canonicalizedBasePath);
