@@ -270,14 +270,16 @@ namespace Torritix.GUI.Core.Constants
         InventoryCollector
     }
 
-    /// <summary>The level of an activity log / update history entry (the service writes Information for info entries).</summary>
+    /// <summary>The level of an activity log / update history entry (the service's activity entries are Normal or Diagnostic).</summary>
     public enum LogLevel
     {
         Debug,
         Info,
         Warn,
         Error,
-        Fatal
+        Fatal,
+        Normal,
+        Diagnostic
     }
 
     /// <summary>The exit codes of the client when it ends after an unattended run.</summary>

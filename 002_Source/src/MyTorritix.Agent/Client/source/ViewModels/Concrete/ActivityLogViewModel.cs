@@ -89,7 +89,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         private bool searchFilter(XElement logEntry, int filterTime)
         {
             var retVal = false;
-            if (logEntry.Element("level").Value == LogLevel.Info.ToString() &&
+            if (logEntry.Element("level").Value == LogLevel.Normal.ToString() &&
                 DateTime.TryParse((string)logEntry.Element("timestamp"), out DateTime actualTime))
             {
 
