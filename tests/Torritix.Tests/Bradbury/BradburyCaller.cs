@@ -15,6 +15,7 @@ using Torritix.Obviria.Configuration.Provider;
 using Torritix.Obviria.Configuration.Storage;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.UserSettings.Configuration;
+using Torritix.Tests.Shell;
 
 namespace Torritix.Tests.Bradbury
 {
@@ -87,12 +88,12 @@ namespace Torritix.Tests.Bradbury
         public string[] GetInstalledComponentList(string app) => _Api.GetInstalledComponentListAsync("installed-" + app, App(app)).Result.ToArray();
 
         /// <summary>The name of the exception the call ended with, or "none".</summary>
-        public string Cancel(string app) => Outcome(() => _Api.CancelCurrentOperationAsync("cancel-" + app, App(app)).Wait());
+        public string Cancel(string app) => ShellClient.Outcome(() => _Api.CancelCurrentOperationAsync("cancel-" + app, App(app)).Wait());
 
         public string RegisterForSelfUpdate(string app) =>
-            Outcome(() => _Api.RegisterForSelfUpdate("register-" + app, App(app), new SelfUpdateClient { AppName = app, ComponentID = "C1" }).Wait());
+            ShellClient.Outcome(() => _Api.RegisterForSelfUpdate("register-" + app, App(app), new SelfUpdateClient { AppName = app, ComponentID = "C1" }).Wait());
 
-        public string UnRegisterForSelfUpdate(string app) => Outcome(() => _Api.UnRegisterForSelfUpdate("unregister-" + app, App(app), "C1").Wait());
+        public string UnRegisterForSelfUpdate(string app) => ShellClient.Outcome(() => _Api.UnRegisterForSelfUpdate("unregister-" + app, App(app), "C1").Wait());
 
         /// <summary>
         /// Runs a job ("scan", "download" of the scan's updates, "apply" of them) and returns what the progress events
@@ -165,22 +166,5 @@ namespace Torritix.Tests.Bradbury
         }
 
         private static ApplicationInfo App(string name) => new ApplicationInfo { Name = name, Version = "1.0" };
-
-        private static string Outcome(Action action)
-        {
-            try
-            {
-                action();
-                return "none";
-            }
-            catch (AggregateException ex)
-            {
-                return ex.InnerException.GetType().Name;
-            }
-            catch (Exception ex)
-            {
-                return ex.GetType().Name;
-            }
-        }
     }
 }

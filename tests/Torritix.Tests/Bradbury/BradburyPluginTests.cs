@@ -2,9 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Torritix.Tests.ScanApply;
+using Torritix.Tests.Shell;
 using Xunit;
 
 namespace Torritix.Tests.Bradbury
@@ -99,15 +99,14 @@ namespace Torritix.Tests.Bradbury
 
             public SubAgent()
             {
-                var root = Path.GetDirectoryName(_Shell.Data);
-                var shell = (Process)typeof(ScanApplyShell).GetField("_Shell", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_Shell);
+                var shell = _Shell.Host;
                 // the same registry, data folder and port as the shell, read by the caller's domain when it first needs them
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-                Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", _Shell.Data);
-                Environment.SetEnvironmentVariable("TORRITIX_NETTCP_PORT", shell.StartInfo.EnvironmentVariables["TORRITIX_NETTCP_PORT"]);
-                _Domain = AppDomain.CreateDomain("bradbury-caller", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-                Caller = (BradburyCaller)_Domain.CreateInstanceAndUnwrap(typeof(BradburyCaller).Assembly.FullName, typeof(BradburyCaller).FullName);
-                Caller.Start(Path.Combine(root, "install"));
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", shell.Registry);
+                Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", shell.Data);
+                Environment.SetEnvironmentVariable("TORRITIX_NETTCP_PORT", shell.Port.ToString());
+                _Domain = TestShell.NewDomain("bradbury-caller");
+                Caller = TestShell.CreateIn<BradburyCaller>(_Domain);
+                Caller.Start(shell.Install);
                 Caller.GiveTelemetryConsent();
             }
 

@@ -10,24 +10,17 @@ using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Update;
 using Torritix.Tests.Operations;
+using Torritix.Tests.Shell;
 
 namespace Torritix.Tests.Jobs7
 {
     /// <summary>
     /// A client application of the running shell (in the client AppDomain): each call goes through UpdateClient.
     /// </summary>
-    public class ClientSide : MarshalByRefObject
+    public class ClientSide : ShellClient
     {
         private readonly List<string> _Notifications = new List<string>();
         private bool _LoggerConfigured;
-
-        public void Configure(int port, string installPath)
-        {
-            ConfigManager.Configure(typeof(CommonCfg), new CacheProvider(new MemoryStorage()));
-            ConfigManager.Configure(typeof(ServiceCfg), new CacheProvider(new MemoryStorage()));
-            CommonCfg.NetTcpPort = port;
-            ServiceCfg.InstallPath = installPath;
-        }
 
         public DateTime GetLastCheck(string app)
         {
@@ -110,7 +103,7 @@ namespace Torritix.Tests.Jobs7
             using (var otherClient = Open(other))
             {
                 // a custom catalog needs an administrator (Update.RaiseExceptionForNonAdminUser)
-                seen.Add("scan with catalog: " + Exception(() => ownerClient.GetApplicableUpdatesDataAsync(System.Threading.CancellationToken.None, null, catalogLocation: catalog).GetAwaiter().GetResult()));
+                seen.Add("scan with catalog: " + Outcome(() => ownerClient.GetApplicableUpdatesDataAsync(System.Threading.CancellationToken.None, null, catalogLocation: catalog).GetAwaiter().GetResult()));
 
                 var service = (IUpdate)OperationsTestKit.CallPrivate(ownerClient, "GetChannel");
                 var id = service.GetApplicableUpdatesIncludeIsvIgnoreData(new ApplicationInfo(owner, "1.0"), null, null, catalog);
@@ -125,10 +118,10 @@ namespace Torritix.Tests.Jobs7
                 seen.Add("progress seen: " + reports.Any(id));
                 seen.Add("request of: " + otherClient.GetCurrentOperationRequest().ApplicationName);
 
-                seen.Add("second operation: " + Exception(() => otherClient.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait()));
-                seen.Add("cancel by other: " + Exception(() => otherClient.CancelCurrentOperation()));
-                seen.Add("cancel by owner: " + Exception(() => ownerClient.CancelCurrentOperation()));
-                seen.Add("end: " + Exception(() => following.GetAwaiter().GetResult()));
+                seen.Add("second operation: " + Outcome(() => otherClient.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait()));
+                seen.Add("cancel by other: " + Outcome(() => otherClient.CancelCurrentOperation()));
+                seen.Add("cancel by owner: " + Outcome(() => ownerClient.CancelCurrentOperation()));
+                seen.Add("end: " + Outcome(() => following.GetAwaiter().GetResult()));
                 seen.Add("canceled: " + service.GetOperationProgress(id).IsCanceled);
             }
             return seen.ToArray();
@@ -150,7 +143,7 @@ namespace Torritix.Tests.Jobs7
                     return new[]
                     {
                         "state: " + monitor.CurrentServiceState,
-                        "operation: " + Exception(() => client.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait()),
+                        "operation: " + Outcome(() => client.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait()),
                     };
                 }
                 finally
@@ -165,24 +158,7 @@ namespace Torritix.Tests.Jobs7
         {
             using (var client = Open(app))
             {
-                return Exception(() => client.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait());
-            }
-        }
-
-        private static string Exception(Action action)
-        {
-            try
-            {
-                action();
-                return "none";
-            }
-            catch (AggregateException ex)
-            {
-                return ex.InnerException.GetType().Name;
-            }
-            catch (Exception ex)
-            {
-                return ex.GetType().Name;
+                return Outcome(() => client.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait());
             }
         }
 

@@ -24,9 +24,6 @@ namespace Torritix.Tests.ScanApply
         private readonly TestShell _Host = new TestShell();
         private readonly string _Root;
 
-        /// <summary>The mono-service process (BradburyPluginTests.SubAgent reads its port from it).</summary>
-        private readonly Process _Shell;
-
         public ScanApplyShell()
         {
             _Root = _Host.Root;
@@ -42,7 +39,6 @@ namespace Torritix.Tests.ScanApply
             _Host.Variables["TORRITIX_DUP_RECORD"] = DupRecord;
             _Host.AddExpandToPath();
             _Host.Start();
-            _Shell = _Host.Process;
             Client = _Host.CreateInDomain<ScanApplyClient>("scanapply-client");
         }
 
