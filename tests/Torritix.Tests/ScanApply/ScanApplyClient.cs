@@ -53,6 +53,16 @@ namespace Torritix.Tests.ScanApply
             }
         }
 
+        /// <summary>Result type, system ID and whether devices were found, of GetInventoryData.</summary>
+        public string Inventory()
+        {
+            using (var client = Open())
+            {
+                var inventory = (Wait(client.GetInventoryDataAsync(CancellationToken.None, null)) as InventoryData)?.Inventory;
+                return inventory == null ? "no inventory" : inventory.System.SystemId.ToString("X4") + ":" + (inventory.DeviceList.Count > 0);
+            }
+        }
+
         public bool IsTorritixCatalogSupported()
         {
             return Follow<IsTorritixCatalogSupportedResult>(service => service.IsTorritixCatalogSupported(_Application, null)).IsSupported;

@@ -36,6 +36,7 @@ namespace Torritix.Tests.ScanApply
             Assert.Contains("USED_SCAN_CACHING", cached[2]);
             Assert.Equal("SABIOS,SADRVA,SADRVB,SADRVC", client.ScanIncludingIsvIgnore());
             Assert.True(client.IsTorritixCatalogSupported());
+            Assert.Equal(ScanApplyShell.SYSTEM_ID + ":True", client.Inventory());
 
             // an unsigned catalog is refused (not secure), as is a catalog that is not there
             _Shell.Seed(_Shell.UnsignedCatalog);
