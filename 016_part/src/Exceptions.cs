@@ -9,7 +9,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient.Exceptions
         private Exception _exception;
         public ExceptionReachedEventArgs(object original)
         {
-            _exception = original as Exception ?? (Exception)original?.GetType().GetProperty("Exception")?.GetValue(original);
+            _exception = (Exception)original;
         }
 
 

@@ -104,7 +104,7 @@ namespace Torritix.Pla.P1.MessageClient
     }
 
     /// <summary>The queue folder is missing and can't be made.</summary>
-    public class FolderPathException : Exception
+    public class FolderPathException : ExceptionReachedEventArgs
     {
         public FolderPathException(string message, Exception inner = null) : base(message, inner)
         {
@@ -112,7 +112,7 @@ namespace Torritix.Pla.P1.MessageClient
     }
 
     /// <summary>The proxy of the configuration can't be used.</summary>
-    public class ProxySettingException : Exception
+    public class ProxySettingException : ExceptionReachedEventArgs
     {
         public ProxySettingException(string message, Exception inner = null) : base(message, inner)
         {
@@ -120,7 +120,7 @@ namespace Torritix.Pla.P1.MessageClient
     }
 
     /// <summary>The server refused the client by policy.</summary>
-    public class ServicePolicyException : Exception
+    public class ServicePolicyException : ExceptionReachedEventArgs
     {
         public ServicePolicyException(string message, Exception inner = null) : base(message, inner)
         {
@@ -347,7 +347,7 @@ namespace Torritix.Pla.P1.MessageClient
         private void Raise(Exception e)
         {
             Log(3, e.ToString());
-            ExceptionEvent?.Invoke(this, new ExceptionReachedEventArgs(e));
+            ExceptionEvent?.Invoke(this, e as ExceptionReachedEventArgs ?? new ExceptionReachedEventArgs(e.Message, e));
         }
 
         /// <summary>Writes a line to the SDK log in FolderPath\Logs, rolling files by the SDKLogConfig limits.</summary>
@@ -397,14 +397,11 @@ namespace Torritix.Pla.P1.MessageClient
 
 namespace Torritix.Pla.P1.MessageClient.Exceptions
 {
-    /// <summary>Carries an error the client met.</summary>
-    public class ExceptionReachedEventArgs : EventArgs
+    /// <summary>An error the client met, as its exception event hands it on (the client's own errors are of this type).</summary>
+    public class ExceptionReachedEventArgs : Exception
     {
-        public ExceptionReachedEventArgs(Exception exception)
+        public ExceptionReachedEventArgs(string message, Exception inner = null) : base(message, inner)
         {
-            Exception = exception;
         }
-
-        public Exception Exception { get; }
     }
 }

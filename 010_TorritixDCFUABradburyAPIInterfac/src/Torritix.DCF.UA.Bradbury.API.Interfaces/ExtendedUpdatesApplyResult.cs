@@ -20,7 +20,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
             return _ExtendedResults.TryGetValue(key, out result);
         }
 
-        [DataMember(Name = "UpdateComponentApplyResultList", IsRequired = false)]
+        [DataMember(Name = "ExtensibleUpdateComponentApplyResultList", IsRequired = false)]
         public List<ExtensibleUpdateComponentApplyResult> UpdateComponentApplyResultList { get; set; }
 
         public ExtendedUpdatesApplyResult(List<ExtensibleUpdateComponentApplyResult> extensibleUpdateComponentApplyResultList, ExtendedApplicableUpdatesData validationScanResult, bool isRebootRequired) : base(isRebootRequired)

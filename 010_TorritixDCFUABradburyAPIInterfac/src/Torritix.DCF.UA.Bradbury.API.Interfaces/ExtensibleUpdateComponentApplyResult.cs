@@ -9,7 +9,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     [Serializable]
     public class ExtensibleUpdateComponentApplyResult
     {
-        [DataMember(Name = "Code", IsRequired = false)]
+        [DataMember(Name = "ExtensibleCodeInt", IsRequired = false)]
         private int ExtensibleCodeInt { get; set; }
 
         [DataMember(Name = "UpdateComponent", IsRequired = false)]

@@ -152,7 +152,10 @@ namespace Torritix.Obviria.Configuration
             OperationStarted,
 
             /// <summary>An operation ended (payload: id;name).</summary>
-            OperationStopped
+            OperationStopped,
+
+            /// <summary>The name the telemetry relay sends <see cref="DTPTelemetryEvent"/> under.</summary>
+            DTP_TELEMETRY_EVENT = DTPTelemetryEvent
         }
 
         #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Torritix.Obviria.ServiceShell.Core;
 
 namespace Torritix.Obviria.FrameworkCore.ApplicationModel
 {

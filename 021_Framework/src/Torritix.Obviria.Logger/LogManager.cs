@@ -32,11 +32,6 @@ namespace Torritix.Obviria.Logger
         #region Properties
 
         /// <summary>
-        /// Logger factory for callers that hold the manager as an object.
-        /// </summary>
-        public static ILogFactory Instance { get; } = new LogFactory();
-
-        /// <summary>
         /// True (default): a failure of an appender is reported on the standard error stream and the trace.
         /// False: such failures are ignored silently (set while the program shuts down).
         /// </summary>
@@ -197,29 +192,6 @@ namespace Torritix.Obviria.Logger
             }
         }
 
-        private sealed class LogFactory : ILogFactory
-        {
-            public ILog GetLogger(Type type)
-            {
-                return LogManager.GetLogger(type);
-            }
-
-            public ILog GetLogger(string name)
-            {
-                return LogManager.GetLogger(name);
-            }
-        }
-
         #endregion
-    }
-
-    /// <summary>
-    /// Hands out loggers (<see cref="LogManager.Instance"/>).
-    /// </summary>
-    public partial interface ILogFactory
-    {
-        ILog GetLogger(Type type);
-
-        ILog GetLogger(string name);
     }
 }

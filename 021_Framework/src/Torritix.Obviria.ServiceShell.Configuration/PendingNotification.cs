@@ -39,12 +39,6 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>No reminder.</summary>
         None = 0,
 
-        /// <summary>Fifteen minutes.</summary>
-        FifteenMinutes = 15,
-
-        /// <summary>Thirty minutes.</summary>
-        ThirtyMinutes = 30,
-
         /// <summary>Fifty-five minutes.</summary>
         FiftyFiveMinutes = 55
     }

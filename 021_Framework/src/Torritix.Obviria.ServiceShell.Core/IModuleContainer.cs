@@ -45,18 +45,4 @@ namespace Torritix.Obviria.ServiceShell.Core
 
         bool Unregister(Guid token);
     }
-
-    /// <summary>
-    /// A container created inside a module's AppDomain that loads and unloads the module there.
-    /// </summary>
-    public partial interface IEmbeddedModuleContainer
-    {
-        string ModulePathName { get; }
-
-        Guid ModuleGuid { get; }
-
-        bool Load(string modulePathName, int maxLoadTime);
-
-        void Unload(FrameworkCore.ApplicationModel.ModuleUnloadReason unloadReason);
-    }
 }

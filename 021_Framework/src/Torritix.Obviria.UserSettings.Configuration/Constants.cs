@@ -157,9 +157,6 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// </summary>
         public enum ScheduleModeOption
         {
-            /// <summary>Manual only.</summary>
-            ManualUpdatesOnly = 0,
-
             /// <summary>At start-up.</summary>
             StartupOnly = 1,
 

@@ -154,7 +154,7 @@ namespace Torritix.Obviria.Update
             UpdateComponent = updateComponent;
         }
 
-        [DataMember]
+        [DataMember(Name = "ExtensibleCodeInt")]
         public ExtensibleApplyResultCode Code { get; protected set; }
 
         [DataMember]
@@ -180,7 +180,7 @@ namespace Torritix.Obviria.Update
             ValidationScanResult = scanResults;
         }
 
-        [DataMember]
+        [DataMember(Name = "ExtensibleUpdateComponentApplyResultList")]
         public List<ExtensibleUpdateComponentApplyResult> UpdateComponentApplyResultList { get; set; }
 
         [DataMember]

@@ -107,11 +107,6 @@ namespace Torritix.Obviria.UpdateClient
             return Call(service => service.GetInstalledComponentList(_ApplicationInfo));
         }
 
-        public PendingInstallUpdatesData GetPendingInstallUpdates()
-        {
-            return Call(service => service.GetPendingInstallUpdates(_ApplicationInfo));
-        }
-
         /// <summary>
         /// The activity log entries of this application in the time range (UTF-16 XML).
         /// </summary>
@@ -131,11 +126,6 @@ namespace Torritix.Obviria.UpdateClient
         public CustomNotificationXML GetCustomNotificationDetails()
         {
             return Call(service => service.GetCustomNotificationDetails());
-        }
-
-        public void ExecuteCustomNotificationCommand(Dictionary<string, string> commandsList)
-        {
-            Call(service => service.ExecuteCustomNotificationCommand(commandsList));
         }
 
         public bool RegisterForSelfUpdate(SelfUpdateClient client)

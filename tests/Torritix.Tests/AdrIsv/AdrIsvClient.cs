@@ -7,11 +7,12 @@ using Torritix.Tests.Shell;
 namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
-    /// A client application of the running shell (in its own AppDomain): each call goes through UpdateClient.
+    /// A client application of the running shell (in its own AppDomain): each call goes through UpdateClient, the ISV ones
+    /// through IUpdate (ShellClient.CallService).
     /// </summary>
     public class AdrIsvClient : ShellClient
     {
-        private const string APP = "AdrIsvTests";
+        private static readonly ApplicationInfo Application = new ApplicationInfo("AdrIsvTests", "1.0");
 
         /// <summary>
         /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|reboot" or
@@ -42,8 +43,8 @@ namespace Torritix.Tests.AdrIsv
         {
             using (var client = Open())
             {
-                var devices = client.GetApplicableISVUpdatesDataAsync(CancellationToken.None, null).GetAwaiter().GetResult().IsvUpdates;
-                var applied = client.ApplyAndLockISVUpdatesAsync(devices, CancellationToken.None, false, null).GetAwaiter().GetResult();
+                var devices = Follow<ApplicableIsvUpdatesData>(client, service => service.GetApplicableISVUpdatesData(Application)).IsvUpdates;
+                var applied = Follow<ISVUpdatesApplyResult>(client, service => service.ApplyAndLockISVUpdates(Application, devices));
                 return devices.Select(device => device.ComponentId + " " + device.Name + ": " + string.Join(",", device.Updates.Select(update => update.ReleaseId)))
                               .Concat(applied.UpdateComponentApplyResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code)).ToArray();
             }
@@ -54,7 +55,7 @@ namespace Torritix.Tests.AdrIsv
         {
             using (var client = Open())
             {
-                return client.GetISVLocks().Select(item => item.Id + "|" + item.Description).ToArray();
+                return CallService(client, service => service.GetISVLocks()).Select(item => item.Id + "|" + item.Description).ToArray();
             }
         }
 
@@ -63,7 +64,11 @@ namespace Torritix.Tests.AdrIsv
         {
             using (var client = Open())
             {
-                client.UnlockISVComponent(client.GetISVLocks().Single(item => item.Id == id));
+                CallService(client, service =>
+                {
+                    service.UnlockISVComponent(service.GetISVLocks().Single(item => item.Id == id));
+                    return id;
+                });
             }
         }
 
@@ -71,13 +76,17 @@ namespace Torritix.Tests.AdrIsv
         {
             using (var client = Open())
             {
-                client.UnlockAllISVComponents();
+                CallService(client, service =>
+                {
+                    service.UnlockAllISVComponents();
+                    return 0;
+                });
             }
         }
 
         private static Torritix.Obviria.UpdateClient.UpdateClient Open()
         {
-            return new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo(APP, "1.0"));
+            return new Torritix.Obviria.UpdateClient.UpdateClient(Application);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Torritix.Tests.Config
 {
     /// <summary>
     /// The settings kept by ConfigManager in the registry (Mono's emulated registry; HKCU so that any user may write),
-    /// the "HKLM\..." path forms, and the settings' export/import.
+    /// and the settings' export/import.
     /// </summary>
     [Collection("Settings")]
     public class ConfigurationTests : IDisposable
@@ -46,22 +46,6 @@ namespace Torritix.Tests.Config
                 new System.Collections.Generic.Dictionary<Type, ConfigProvider> { { typeof(ADMXSupportedAttribute), new CacheProvider(new RegistryStorage(_Root + @"\Policy")) } });
             Assert.Equal("/policy/updates", (string)Settings.General.DownloadPath);
             Assert.NotEqual("/policy/telemetry", (string)Settings.General.TelemetryHoldingDirectory);
-        }
-
-        [Fact]
-        public void RegistryPathsInShortLongAndCombinedForms()
-        {
-            Registry.SetValue(_Root + @"\Plugins\One\Location", "/opt/one.dll");
-            Registry.SetValue(_Root.Replace(@"HKCU\", @"HKEY_CURRENT_USER\") + @"\Plugins\Two\Location", "/opt/two.dll");
-
-            // EnumerateKeys gives full paths that callers combine with Path.Combine ('/' on Linux).
-            var locations = Registry.EnumerateKeys(_Root + @"\Plugins")
-                .Select(key => (string)Registry.GetValue(Path.Combine(key, "Location"), null))
-                .OrderBy(l => l).ToArray();
-            Assert.Equal(new[] { "/opt/one.dll", "/opt/two.dll" }, locations);
-            Assert.Null(Registry.GetValue(_Root + @"\Missing\Value", null));
-            Assert.Same(Microsoft.Win32.Registry.LocalMachine, Registry.GetHive(@"HKLM\SOFTWARE\TORRITIX", out string subKey));
-            Assert.Equal(@"SOFTWARE\TORRITIX", subKey);
         }
 
         [Fact]

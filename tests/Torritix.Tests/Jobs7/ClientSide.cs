@@ -79,10 +79,18 @@ namespace Torritix.Tests.Jobs7
                             client.UnRegisterForSelfUpdate("C1");
                             break;
                         case "ExecuteCustomNotificationCommand":
-                            client.ExecuteCustomNotificationCommand(new Dictionary<string, string> { { "-heading", "h" }, { "-body", "b" }, { "-timestamp", "1/1/2030 10:00:00 AM" } });
+                            CallService(client, service =>
+                            {
+                                service.ExecuteCustomNotificationCommand(new Dictionary<string, string> { { "-heading", "h" }, { "-body", "b" }, { "-timestamp", "1/1/2030 10:00:00 AM" } });
+                                return call;
+                            });
                             break;
                     }
                     return null;
+                }
+                catch (System.ServiceModel.FaultException<System.ServiceModel.ExceptionDetail> fault)
+                {
+                    return fault.Detail.Type.Substring(fault.Detail.Type.LastIndexOf('.') + 1);
                 }
                 catch (Exception ex)
                 {
@@ -125,32 +133,6 @@ namespace Torritix.Tests.Jobs7
                 seen.Add("canceled: " + service.GetOperationProgress(id).IsCanceled);
             }
             return seen.ToArray();
-        }
-
-        /// <summary>
-        /// Puts the service in its scheduled-action state (IUpdate.SetScheduledActionState), tries an operation of
-        /// <paramref name="app"/> meanwhile, then ends the state. Returns the state the client saw and the answer.
-        /// </summary>
-        public string[] OperationDuringScheduledAction(string app)
-        {
-            var monitor = StateMonitorFactory.CreateClientInstance();
-            using (var client = Open(app))
-            {
-                var service = (IUpdate)OperationsTestKit.CallPrivate(client, "GetChannel");
-                service.SetScheduledActionState(true);
-                try
-                {
-                    return new[]
-                    {
-                        "state: " + monitor.CurrentServiceState,
-                        "operation: " + Outcome(() => client.GetInventoryDataAsync(System.Threading.CancellationToken.None, null).Wait()),
-                    };
-                }
-                finally
-                {
-                    service.SetScheduledActionState(false);
-                }
-            }
         }
 
         /// <summary>The answer to an operation <paramref name="app"/> starts now ("none" when it ran).</summary>

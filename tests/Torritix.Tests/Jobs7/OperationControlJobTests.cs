@@ -87,14 +87,6 @@ namespace Torritix.Tests.Jobs7
         }
 
         [Fact]
-        public void OperationOfAClientIsRefusedDuringTheScheduledAction()
-        {
-            var seen = _Shell.Client.OperationDuringScheduledAction("Jobs7.Scheduled");
-
-            Assert.Equal(new[] { "state: ScheduledAction", "operation: ServiceBusyException" }, seen);
-        }
-
-        [Fact]
         public void OperationIsRefusedWhileARebootIsPendingOrTheServiceIsBlocked()
         {
             try

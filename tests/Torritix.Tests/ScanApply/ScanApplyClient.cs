@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Tests.Shell;
 
@@ -46,11 +45,8 @@ namespace Torritix.Tests.ScanApply
         /// <summary>"component ID name: release IDs" of each device of GetApplicableISVUpdatesData (used by the Online tests).</summary>
         public string[] ScanIsv()
         {
-            using (var client = Open())
-            {
-                return Wait(client.GetApplicableISVUpdatesDataAsync(CancellationToken.None, null)).IsvUpdates
-                       .Select(device => device.ComponentId + " " + device.Name + ": " + Ids(device.Updates)).ToArray();
-            }
+            return Follow<ApplicableIsvUpdatesData>(service => service.GetApplicableISVUpdatesData(_Application)).IsvUpdates
+                   .Select(device => device.ComponentId + " " + device.Name + ": " + Ids(device.Updates)).ToArray();
         }
 
         /// <summary>Result type, system ID and whether devices were found, of GetInventoryData.</summary>
@@ -87,7 +83,7 @@ namespace Torritix.Tests.ScanApply
                 var updates = Wait(client.GetApplicableUpdatesDataAsync(CancellationToken.None, null)).PdkUpdates;
                 var download = Wait(client.DownloadUpdatesAsync(updates, CancellationToken.None, null));
                 var apply = Wait(client.ApplyUpdatesAsync(updates, CancellationToken.None, false, null));
-                var pending = client.GetPendingInstallUpdates();
+                var pending = CallService(client, service => service.GetPendingInstallUpdates(_Application));
                 return new[]
                 {
                     "download: " + string.Join(" ", download.UpdateComponentDownloadResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code).OrderBy(item => item)),
@@ -104,23 +100,8 @@ namespace Torritix.Tests.ScanApply
         {
             using (var client = Open())
             {
-                client.GetLastCheck(); // registers the update module with the shell when it is not loaded
-                IUpdate service;
-                using (ServiceFactoryPool.Get("Torritix.Obviria.Update").Create(out service))
-                {
-                    start(service);
-                    return Wait(client.MonitorCurrentOperationProgressAsync<T>(null, CancellationToken.None));
-                }
+                return Follow<T>(client, start);
             }
-        }
-
-        private static T Wait<T>(System.Threading.Tasks.Task<T> task)
-        {
-            if (!task.Wait(TimeSpan.FromSeconds(120)))
-            {
-                throw new TimeoutException("The operation did not end");
-            }
-            return task.Result;
         }
 
         private static string Ids(IEnumerable<TorritixUpdatePackageInfo> updates)

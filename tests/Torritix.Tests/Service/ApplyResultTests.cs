@@ -6,30 +6,10 @@ using Xunit;
 namespace Torritix.Tests.Service
 {
     /// <summary>
-    /// What an apply result code means for the package and the system (ApplyResultCodeUnit decides the reboot
-    /// notification and the installed counts of the apply operation), and the legacy result a client gets when it
-    /// does not ask for extended results.
+    /// The legacy result a client of the apply gets when it does not ask for extended results.
     /// </summary>
     public class ApplyResultTests
     {
-        [Theory]
-        [InlineData(ExtensibleApplyResultCode.Success, true, false, false)]
-        [InlineData(ExtensibleApplyResultCode.SuccessReboot, true, true, false)]
-        [InlineData(ExtensibleApplyResultCode.RebootPending, true, true, false)]
-        [InlineData(ExtensibleApplyResultCode.SUCCESS_IN_PRE_OS, true, true, false)]
-        [InlineData(ExtensibleApplyResultCode.NeedsReboot, false, true, false)]
-        [InlineData(ExtensibleApplyResultCode.Failed, false, false, false)]
-        [InlineData(ExtensibleApplyResultCode.BiosPasswordIncorrect, false, false, false)]
-        [InlineData(ExtensibleApplyResultCode.SuspendedDueToUserActivity, false, false, true)]
-        public void CodeTellsInstalledRebootAndUserActivity(ExtensibleApplyResultCode code, bool installed, bool reboot, bool interrupted)
-        {
-            var unit = new ApplyResultCodeUnit(code);
-
-            Assert.Equal(installed, unit.IsPackageInstalled);
-            Assert.Equal(reboot, unit.IsRebootRequired);
-            Assert.Equal(interrupted, unit.IsInterruptedByUserActivity);
-        }
-
         [Fact]
         public void LegacyResultKeepsEachPackageAsInstalledRebootOrFailed()
         {

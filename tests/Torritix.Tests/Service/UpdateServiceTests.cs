@@ -151,11 +151,12 @@ namespace Torritix.Tests.Service
             public string[] Call()
             {
                 var answers = new List<string>();
-                using (var client = new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo("Torritix.Tests", "1.0")))
+                var application = new ApplicationInfo("Torritix.Tests", "1.0");
+                using (var client = new Torritix.Obviria.UpdateClient.UpdateClient(application))
                 {
                     answers.Add("GetLastCheck:" + client.GetLastCheck().ToString("o"));
                     answers.Add("GetInstalledComponentList:" + client.GetInstalledComponentList().Count);
-                    answers.Add("GetPendingInstallUpdates:" + (client.GetPendingInstallUpdates() == null ? "null" : "data"));
+                    answers.Add("GetPendingInstallUpdates:" + (CallService(client, service => service.GetPendingInstallUpdates(application)) == null ? "null" : "data"));
 
                     using (var other = new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo("Torritix.Tests.Other", "1.0")))
                     {

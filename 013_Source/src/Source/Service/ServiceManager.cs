@@ -150,7 +150,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
                     }
                 }
             }
-            var result = PreReqForActivate(Torritix.Obviria.ServiceShell.Core.Constants.Service.Name, TimeSpan.FromSeconds(Constants.ServiceTriggerTimeout));
+            var result = PreReqForActivate(Asimov.ServiceShell.Core.Constants.Service.Name, TimeSpan.FromSeconds(Constants.ServiceTriggerTimeout));
             switch (result)
             {
                 case ActivateResult.Succeeded:
@@ -178,7 +178,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
                 _IsWaitingForDisabledService = true;
             }
 
-            using (var controller = new ServiceController(Torritix.Obviria.ServiceShell.Core.Constants.Service.Name))
+            using (var controller = new ServiceController(Asimov.ServiceShell.Core.Constants.Service.Name))
             {
                 var startMode = (int)ServiceProperties.Start;
                 if (Enum.IsDefined(typeof(ServiceStartup), startMode) && startMode != (int)ServiceStartup.Disabled)
@@ -195,7 +195,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
             try
             {
                 var query = new EventQuery();
-                query.QueryString = string.Format("SELECT * FROM __InstanceModificationEvent within {0} WHERE targetinstance isa 'Win32_Service' and TargetInstance.name = '{1}' and PreviousInstance.StartMode != TargetInstance.StartMode", WmiPollingInterval, Torritix.Obviria.ServiceShell.Core.Constants.Service.Name);
+                query.QueryString = string.Format("SELECT * FROM __InstanceModificationEvent within {0} WHERE targetinstance isa 'Win32_Service' and TargetInstance.name = '{1}' and PreviousInstance.StartMode != TargetInstance.StartMode", WmiPollingInterval, Asimov.ServiceShell.Core.Constants.Service.Name);
 
                 using (var watcher = new ManagementEventWatcher(query))
                 {
@@ -231,7 +231,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
             var lastDisabledTime = DateTime.Now;
             try
             {
-                var queryString = $"*[System/Provider/@Name='{eventProvider}'][System/EventID='{Constants.ServiceStatusChangeEventId}'][EventData/Data='{Torritix.Obviria.ServiceShell.Core.Constants.Service.Name}']";
+                var queryString = $"*[System/Provider/@Name='{eventProvider}'][System/EventID='{Constants.ServiceStatusChangeEventId}'][EventData/Data='{Asimov.ServiceShell.Core.Constants.Service.Name}']";
                 EventLogQuery eventQuery = new EventLogQuery(Constants.System, PathType.LogName, queryString);
                 eventQuery.ReverseDirection = true;
                 using (EventLogReader logReader = new EventLogReader(eventQuery))
@@ -255,7 +255,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
             try
             {
                 _Logger.Warn($"Service has been disabled for more than {DisabledServiceTimeout} minutes. Enabling the service...");
-                string config = $"config {Torritix.Obviria.ServiceShell.Core.Constants.Service.Name} start=delayed-auto";
+                string config = $"config {Asimov.ServiceShell.Core.Constants.Service.Name} start=delayed-auto";
 
                 IExecutionOperation exec = ExecutionFactory.CreateExecution(ServiceControlExe, config, true, true);
                 exec.Start();
@@ -263,7 +263,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
                 if (exec.ExitCode == 0)
                 {
                     _Logger.Info($"The startup type of the service has been changed to Automatic Delayed Start. Starting the service...");
-                    var start = $"start {Torritix.Obviria.ServiceShell.Core.Constants.Service.Name}";
+                    var start = $"start {Asimov.ServiceShell.Core.Constants.Service.Name}";
                     IExecutionOperation execStart = ExecutionFactory.CreateExecution(ServiceControlExe, start, true, true);
                     execStart.Start();
                     if (execStart.ExitCode == 0)

@@ -5,7 +5,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy.Service
 {
     public static class ServiceStorage
     {
-        private static readonly string REGISTRY_STORAGE_SERVICE_LOCATION = $@"HKLM\SYSTEM\CurrentControlSet\Services\{Torritix.Obviria.ServiceShell.Core.Constants.Service.Name}";
+        private static readonly string REGISTRY_STORAGE_SERVICE_LOCATION = $@"HKLM\SYSTEM\CurrentControlSet\Services\{Asimov.ServiceShell.Core.Constants.Service.Name}";
 
         public static RegistryStorage ServiceRegistryStorage { get { return new RegistryStorage(REGISTRY_STORAGE_SERVICE_LOCATION); } }
 

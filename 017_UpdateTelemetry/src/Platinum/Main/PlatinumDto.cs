@@ -22,7 +22,7 @@ bool result = false;
 
 try
 {                        
-string telemetryEvents = ServiceStateMonitor.SSMNotificationTypes.DTPTelemetryEvent.ToString() + ";" + Json.SerializeJSON<DTPTelemetryEvents>(this);
+string telemetryEvents = ServiceStateMonitor.SSMNotificationTypes.DTP_TELEMETRY_EVENT.ToString() + ";" + Json.SerializeJSON<DTPTelemetryEvents>(this);
 
 _monitor.SendNotification(telemetryEvents);
 

@@ -9,17 +9,6 @@ namespace Torritix.Obviria.Logger.Appender
     {
         private readonly List<LoggingEvent> _Events = new List<LoggingEvent>();
 
-        /// <summary>
-        /// The events kept so far.
-        /// </summary>
-        public LoggingEvent[] GetEvents()
-        {
-            lock (_Events)
-            {
-                return _Events.ToArray();
-            }
-        }
-
         protected override void Append(LoggingEvent loggingEvent)
         {
             lock (_Events)

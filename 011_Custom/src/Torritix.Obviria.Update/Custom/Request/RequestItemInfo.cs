@@ -81,7 +81,7 @@ namespace Torritix.Obviria.Update.Custom
         /// <param name="metadata">The request file metadata derived from an enumeration.</param>
         /// <param name="fileSize">The size of the file.</param>
         /// <exception cref="ArgumentNullException"><paramref name="requestUri"/> or <paramref name="filePathName"/> is <see langword="null"/></exception>
-        public RequestItemInfo(Uri requestUri, string filePathName, WebCredential credential, Hash hash, IRequestMetadata metadata, long fileSize)
+        public RequestItemInfo(Uri requestUri, string filePathName, WebCredential credential = null, Hash hash = null, IRequestMetadata metadata = null, long fileSize = 0L)
         {
             UniqueID = Guid.NewGuid();
             RequestUri = requestUri ?? throw new ArgumentNullException(nameof(requestUri));

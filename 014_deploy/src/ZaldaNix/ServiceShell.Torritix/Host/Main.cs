@@ -165,7 +165,6 @@ namespace Torritix.Obviria.ServiceShell
 
                     serviceHost.AddServiceEndpoint(typeof(IModuleContainer), endpointInfo.Binding, endpointInfo.EndpointAddress);
                 }
-                _ServiceHost = serviceHost;
 
                 // Validate all service modules in ".\Service" folder
                 if (ServiceCfg.RegisterAllModulesUponStartup)

@@ -39,7 +39,7 @@ namespace Torritix.Obviria.ServiceShell
 
             ServiceInstaller.Description = "Container for the torritix service modules";
             ServiceInstaller.DisplayName = "Torritix Service Shell";
-            ServiceInstaller.ServiceName = "TorritixClientManagementService";
+            ServiceInstaller.ServiceName = "Main";
 
             Installers.AddRange(new System.Configuration.Install.Installer[] {
             this.ServiceProcessInstaller,

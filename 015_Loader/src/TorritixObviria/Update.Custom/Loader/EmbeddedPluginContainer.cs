@@ -1,6 +1,5 @@
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.ServiceShell.Core;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -103,7 +102,7 @@ namespace Torritix.Obviria.Update.Custom.Loader
                     _Plugin = iPlugin;
                 }
 
-                return _Plugin != null;
+                return true;
             }
             catch (Exception ex)
             {

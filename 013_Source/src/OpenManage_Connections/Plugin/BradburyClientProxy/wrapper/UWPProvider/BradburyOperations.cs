@@ -153,30 +153,30 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                 BradburyPluginProxyService.ServiceManager.CheckServiceAvailability();
                 if (IsRebootNeeded(_monitor.CurrentServiceState))
                 {
-                    throw new AsimovUpdate.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new Asimov.Update.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (IsSelfUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovFrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
+                    throw new Asimov.FrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (IsChainedUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovFrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
+                    throw new Asimov.FrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (_monitor.IsBlocked)
                 {
-                    throw new AsimovFrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new Asimov.FrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (_monitor.IsBusy)
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovUpdate.ServiceBusyException("Service currently busy." +
+                    throw new Asimov.Update.ServiceBusyException("Service currently busy." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
@@ -330,30 +330,30 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
 
                 if (IsRebootNeeded(_monitor.CurrentServiceState))
                 {
-                    throw new AsimovUpdate.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new Asimov.Update.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (IsSelfUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovFrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
+                    throw new Asimov.FrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (IsChainedUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovFrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
+                    throw new Asimov.FrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (_monitor.IsBlocked)
                 {
-                    throw new AsimovFrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new Asimov.FrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (_monitor.IsBusy)
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovUpdate.ServiceBusyException("Service currently busy." +
+                    throw new Asimov.Update.ServiceBusyException("Service currently busy." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
@@ -511,30 +511,30 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                 BradburyPluginProxyService.ServiceManager.CheckServiceAvailability();
                 if (IsRebootNeeded(_monitor.CurrentServiceState))
                 {
-                    throw new AsimovUpdate.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new Asimov.Update.RebootPendingException($"A reboot is pending to apply the previous update. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (IsSelfUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovFrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
+                    throw new Asimov.FrameworkCore.SelfUpdateException("Service is blocked for applying self update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (IsChainedUpdate(_monitor.CurrentServiceState))
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovFrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
+                    throw new Asimov.FrameworkCore.ChainedUpdateException("Service is blocked for applying chained update." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
                 if (_monitor.IsBlocked)
                 {
-                    throw new AsimovFrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
+                    throw new Asimov.FrameworkCore.ServiceBlockedException($"Service is blocked for OOBE or Starting or Stopping or ShuttingDown. CurrentServiceState: {_monitor.CurrentServiceState} Owner: {appInfo.Name} Version: {appInfo.Version}");
                 }
                 if (_monitor.IsBusy)
                 {
                     string errorMessage = GetProgress(clientRequestID, _pc);
-                    throw new AsimovUpdate.ServiceBusyException("Service currently busy." +
+                    throw new Asimov.Update.ServiceBusyException("Service currently busy." +
                        $" \r\nCurrentServiceState: {_monitor.CurrentServiceState}" +
                        $" \r\nOperationProgressDetails -> {errorMessage} \r\n");
                 }
@@ -851,7 +851,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                     case AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateAvailable:
                         if (e?.Content != null)
                         {
-                            string[] contentPayload = e.Content.Split(new char[] { ';' }, 2);
+                            string[] contentPayload = e.Content.Split(new char[] { ';' });
                             if (string.Equals(AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateAvailable.ToString(),
                                           contentPayload[0],
                                           StringComparison.InvariantCultureIgnoreCase))
