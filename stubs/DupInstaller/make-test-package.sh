@@ -5,6 +5,8 @@
 # then signs it with stubs/signing/sign.sh as the maker ("signer", default) or someone else ("other"), or not ("none").
 set -eu
 CODE=${1:?exit code}; OUT=${2:?output file}; WHO=${3:-signer}
+[[ "$CODE" =~ ^[0-9]+$ && "$CODE" -le 255 ]] || { echo "exit code must be 0..255: $CODE" >&2; exit 2; }
+mkdir -p "$(dirname "$OUT")"
 HERE=$(cd "$(dirname "$0")" && pwd)
 EXE=${DUP_STUB_EXE:-$HERE/bin/Debug/DupInstaller.exe}
 [ -f "$EXE" ] || (cd "$HERE" && dotnet build -nologo -v q -o "$HERE/bin/Debug" DupInstaller.csproj >/dev/null)
