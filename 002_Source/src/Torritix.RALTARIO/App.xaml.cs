@@ -422,7 +422,7 @@ namespace Torritix.RALTARIO
             ConfigManager.Configure(typeof(CommonCfg), new FirstReadLastWriteSelector(
                 new XmlFileStorage(storageCfgPath)));
 
-            ConfigManager.Configure(typeof(RALTARIOCfg), new FirstReadLastWriteSelector(
+            ConfigManager.Configure(typeof(ClientCfg), new FirstReadLastWriteSelector(
                 new XmlFileStorage(storageDcuCfgPath)));
 
             // Configure the service so all client and model updates are composible.
@@ -572,7 +572,7 @@ namespace Torritix.RALTARIO
                     _Logger.Debug("No Splash");
                 }
 
-                var manufacturerName = Torritix.Obviria.ServiceShell.Configuration.SystemManufacturer.GetSystemManufacturerViaService();
+                var manufacturerName = Asimov.ServiceShell.Configuration.SystemManufacturer.GetSystemManufacturerViaService();
 
                 if (manufacturerName == Torritix.Obviria.UserSettings.Configuration.Constants.Manufacturer.Torritix || manufacturerName == Torritix.Obviria.UserSettings.Configuration.Constants.Manufacturer.Unknown)
                 {

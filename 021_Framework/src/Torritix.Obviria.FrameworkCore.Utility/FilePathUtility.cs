@@ -39,7 +39,12 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             RemoteNotAllowed = 5,
 
             /// <summary>The path is relative where an absolute one is needed.</summary>
-            RelativePath = 6
+            RelativePath = 6,
+
+            /// <summary>The names the client's views give <see cref="OK"/>.</summary>
+            Valid = OK,
+            Success = OK,
+            Ok = OK,
         }
 
         #endregion

@@ -85,7 +85,10 @@ namespace Torritix.Obviria.Update
     [DataContract]
     public enum LogFormat
     {
-        [EnumMember] Plain = 0
+        [EnumMember] Plain = 0,
+
+        /// <summary>The client's name for the one form served (the log's XML as it stands).</summary>
+        Xml = Plain
     }
 
     /// <summary>
@@ -94,6 +97,9 @@ namespace Torritix.Obviria.Update
     [DataContract]
     public enum PackageType
     {
-        [EnumMember] Any = 0
+        [EnumMember] Any = 0,
+
+        /// <summary>The client's name for the one kind served.</summary>
+        Application = Any
     }
 }

@@ -59,5 +59,11 @@ namespace Torritix.App.Core.Configuration
             get { return _ConfigHandler.Get<int>(30, nameof(ActivityLogDateRangeValue)); }
             set { _ConfigHandler.Set(value, nameof(ActivityLogDateRangeValue)); }
         }
+
+        /// <summary>The feedback page, as the Mock side bar reads it: the one of <see cref="DCUCfg.FeedbackURL"/>.</summary>
+        public static ConfigValue<string> FeedbackURL
+        {
+            get { return DCUCfg.FeedbackURL; }
+        }
     }
 }

@@ -80,7 +80,9 @@ namespace Torritix.GUI.Core.Constants
         INSTALLING_UPDATES,
         DOWNLOADING_DRIVERSCAB,
         EXTRACTING_DRIVERSCAB,
-        VALIDATING_DRIVERSCAB
+        VALIDATING_DRIVERSCAB,
+        DetermineUpdates = DETERMINING,
+        Standby = NONE
     }
 
     /// <summary>How an operation finished.</summary>
@@ -96,7 +98,10 @@ namespace Torritix.GUI.Core.Constants
         CANCELLEDAFTERINSTALL,
         ACCESSDENIED,
         NETWORK_NOT_AVAILABLE,
-        UpdateOSNotFound
+        UpdateOSNotFound,
+        Success = SUCCESS,
+        ACCESSOR_DENIED = ACCESSDENIED,
+        OS_NOT_FOUND = UpdateOSNotFound
     }
 
     /// <summary>The tabs of the settings dialog.</summary>
@@ -106,7 +111,9 @@ namespace Torritix.GUI.Core.Constants
         Proxy,
         ScheduledUpdatesTab,
         UpdateFilterTab,
-        AdvancedDriverRestoreTab
+        AdvancedDriverRestoreTab,
+        General = GeneralTab,
+        GENERAL_SETTINGS = GeneralTab
     }
 
     /// <summary>The kinds of application error the views report.</summary>
@@ -119,7 +126,7 @@ namespace Torritix.GUI.Core.Constants
         NotFound,
         LogsExportFailed,
         SettingsExportError,
-        SettingsImportError
+        GENERIC = Generic
     }
 
     /// <summary>The elements of an update history / activity log entry (XML element names).</summary>
@@ -154,7 +161,8 @@ namespace Torritix.GUI.Core.Constants
         Complete,
         Skipped,
         Reboot,
-        BIOSRebootPending
+        BIOSRebootPending,
+        Completed = Complete
     }
 
     /// <summary>The date ranges of the activity log view; the value is the number of days shown.</summary>
@@ -175,7 +183,9 @@ namespace Torritix.GUI.Core.Constants
         TABLET,
         SERVER,
         DesktopPostSales,
-        NOTEBOOK
+        NOTEBOOK,
+        Desktop = DESKTOP,
+        Server = SERVER
     }
 
     /// <summary>How urgent an update is; the catalog's words map to these values.</summary>
@@ -185,7 +195,13 @@ namespace Torritix.GUI.Core.Constants
         CRITICAL,
         SECURITY,
         RECOMMENDED,
-        OPTIONAL
+        OPTIONAL,
+        Urgent = CRITICAL,
+        Critical = CRITICAL,
+        Security = SECURITY,
+        Recommended = RECOMMENDED,
+        Normal = RECOMMENDED,
+        Optional = OPTIONAL
     }
 
     /// <summary>The kind of an update.</summary>
@@ -200,7 +216,12 @@ namespace Torritix.GUI.Core.Constants
         Firmware,
         EMBEDDED_FIRMWARE,
         Utility,
-        PatchUpgrade
+        PatchUpgrade,
+        UNKNOWN = Unknown,
+        APPLICATION = Application,
+        DRIVER = Driver,
+        FIRMWARE = Firmware,
+        UTILITY = Utility
     }
 
     /// <summary>The kind of driver package in the restore list.</summary>

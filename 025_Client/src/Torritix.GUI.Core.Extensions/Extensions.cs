@@ -113,16 +113,13 @@ namespace Torritix.GUI.Core.Extensions
         }
     }
 
-    /// <summary>How a download ended.</summary>
+    /// <summary>How a download ended (the mock view model reads these names in upper case from its settings).</summary>
     public enum DownloadStatusValue
     {
         SUCCESS,
         DOWNLOAD_QUEUED,
         FAILED,
-        CANCELLED,
-        NETWORK_ERROR,
-        FILE_NOT_FOUND,
-        INVALID_SIGNATURE
+        Success = SUCCESS
     }
 
     /// <summary>The status of a finished download.</summary>

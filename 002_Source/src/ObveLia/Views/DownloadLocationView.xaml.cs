@@ -29,7 +29,7 @@ namespace Torritix.RALTARIO.Views
 
         public void SetFocus()
         {
-            if (App.Current.ViewModelLocator.SettingsViewModel.SelectedTab == Torritix.GUI.Core.Constants.SettingsTab.GeneralTab)
+            if (App.Current.ViewModelLocator.SettingsViewModel.SelectedTab == Torritix.GUI.Core.Constants.SettingsTab.General)
             {
                 SetFocusEventHandler(null,null);
             }

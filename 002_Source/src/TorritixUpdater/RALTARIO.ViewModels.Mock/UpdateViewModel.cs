@@ -210,7 +210,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
         {
             Task.Factory.StartNew(() =>
             {
-                CheckForUpdatesFinish(FinishStatus.SUCCESS);
+                CheckForUpdatesFinish(FinishStatus.Success);
             });
         }
 
@@ -331,7 +331,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
             string driverLibraryResult = ConfigurationManager.AppSettings["VerifyDriverLibraryResult"];
             VerifyDriverLibraryResult result = (VerifyDriverLibraryResult)Enum.Parse(typeof(VerifyDriverLibraryResult), driverLibraryResult);
 
-            completeCallback(result, (string)Torritix.Obviria.UserSettings.Configuration.Settings.AdvancedDriverRestore.CabPath);
+            completeCallback(result, (string)Asimov.UserSettings.Configuration.Settings.AdvancedDriverRestore.CabPath);
         }
 
         protected override void DriverLibraryExtract(string path, DriverLibraryExtractComplete completeCallback, FatalError errorCallback)
@@ -403,7 +403,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
                         }
                         else
                         {
-                            di.State = DriverUpdateState.Complete;
+                            di.State = DriverUpdateState.Completed;
                         }
                     }
                     _restoreDriverStateChangeCallback(di);
@@ -474,7 +474,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
         {
             Task.Factory.StartNew(() =>
             {
-                RestoreFinished(FinishStatus.SUCCESS);
+                RestoreFinished(FinishStatus.Success);
             });
         }
     }

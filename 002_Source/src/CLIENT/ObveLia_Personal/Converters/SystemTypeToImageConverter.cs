@@ -20,9 +20,9 @@ namespace Torritix.RALTARIO.Converters
                 string key = string.Empty;
                 switch (sysType)
                 {
-                    case SystemType.DESKTOP:
+                    case SystemType.Desktop:
                     case SystemType.DesktopPostSales:
-                    case SystemType.SERVER:
+                    case SystemType.Server:
                         key = "ImageTorritixDesktop";
                         break;
                     default:

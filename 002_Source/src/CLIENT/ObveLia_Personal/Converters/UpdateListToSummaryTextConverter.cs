@@ -59,7 +59,7 @@ namespace Torritix.RALTARIO.Converters
                     int total = selected.Count;
                     switch ((ComponentUrgencyType)parameter)
                     {
-                        case ComponentUrgencyType.OPTIONAL:
+                        case ComponentUrgencyType.Optional:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);
@@ -75,7 +75,7 @@ namespace Torritix.RALTARIO.Converters
                                 result = string.Format(App.LoadResource<string>("localOptionalUpdatesFormat2"), total, cnt);
                             }
                             break;
-                        case ComponentUrgencyType.RECOMMENDED:
+                        case ComponentUrgencyType.Normal:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);
@@ -91,7 +91,7 @@ namespace Torritix.RALTARIO.Converters
                                 result = string.Format(App.LoadResource<string>("localRecommendedUpdatesFormat2"), total, cnt);
                             }
                             break;
-                        case ComponentUrgencyType.SECURITY:
+                        case ComponentUrgencyType.Security:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);
@@ -107,7 +107,7 @@ namespace Torritix.RALTARIO.Converters
                                 result = string.Format(App.LoadResource<string>("localSecurityUpdatesFormat2"), total, cnt);
                             }
                             break;
-                        case ComponentUrgencyType.CRITICAL:
+                        case ComponentUrgencyType.Critical:
                             if (total > 0)
                             {
                                 long size = this.GetSize(selected);

@@ -60,7 +60,7 @@ namespace Torritix.RALTARIO.Views
         public void SetFocus()
         {
             if (App.Current.ViewModelLocator.SettingsViewModel.SelectedTab
-                == GUI.Core.Constants.SettingsTab.GeneralTab)
+                == GUI.Core.Constants.SettingsTab.GENERAL_SETTINGS)
             {
                 SetFocusEventHandler(null, null);
                 return;

@@ -452,7 +452,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             string errorMessage;
             FilePathUtility.PathValidationResult validateResult = FilePathUtility.ValidateDirectoryPath(path, out errorMessage);
-            return (validateResult == FilePathUtility.PathValidationResult.OK);
+            return (validateResult == FilePathUtility.PathValidationResult.Ok);
         }
 
         /// <summary>

@@ -3009,7 +3009,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 return;
             }
-            if (status.Status == DownloadStatusValue.SUCCESS)
+            if (status.Status == DownloadStatusValue.Success)
             {
                 PostRestoreDownloadDriverCabComplete(localFilePath);
             }
@@ -3526,7 +3526,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 List<string> updateTypeSelected = new List<string>();
                 if ((bool)Settings.UpdateFilter.UpdateType.IsApplicationSelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.Application.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.APPLICATION.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsBiosSelected)
                 {
@@ -3534,20 +3534,20 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsDriverSelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.Driver.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.DRIVER.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsFirmwareSelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.Firmware.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.FIRMWARE.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsUpdateTypeOtherSelected)
                 {
                     updateTypeSelected.Add(ComponentUpdateType.EMBEDDED_FIRMWARE.ToString());
-                    updateTypeSelected.Add(ComponentUpdateType.Unknown.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.UNKNOWN.ToString());
                 }
                 if ((bool)Settings.UpdateFilter.UpdateType.IsUtilitySelected)
                 {
-                    updateTypeSelected.Add(ComponentUpdateType.Utility.ToString());
+                    updateTypeSelected.Add(ComponentUpdateType.UTILITY.ToString());
                 }
 
                 // Filter By Device Category

@@ -253,16 +253,16 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
                 switch (_component.Criticality.Value)
                 {
                     case "2":
-                        return ComponentUrgencyType.OPTIONAL;
+                        return ComponentUrgencyType.Optional;
 
                     case "1":
-                        return ComponentUrgencyType.RECOMMENDED;
+                        return ComponentUrgencyType.Recommended;
 
                     case "3":
                         return ComponentUrgencyType.Unknown;
 
                     case "4":
-                        return ComponentUrgencyType.CRITICAL;
+                        return ComponentUrgencyType.Urgent;
 
                     default:
                         return ComponentUrgencyType.Unknown;

@@ -33,7 +33,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
             this.OsLanguageSetting = Thread.CurrentThread.CurrentUICulture.Name;
 
             this.FeedbackLinkUrl = string.Format(
-                Torritix.App.Core.Configuration.DCUCfg.FeedbackURL,
+                Torritix.App.Core.Configuration.RALTARIOCfg.FeedbackURL,
                 this.AppLanguageId,
                 this.Version,
                 this.ModelName,

@@ -83,7 +83,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         /// </summary>
         protected override async void PostOsNotFound()
         {
-            await Task.Factory.StartNew(() => RestoreFinished(FinishStatus.UpdateOSNotFound));
+            await Task.Factory.StartNew(() => RestoreFinished(FinishStatus.OS_NOT_FOUND));
         }
 
         /// <summary>
@@ -195,14 +195,14 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         _cancelInProgress = false;
                         CancelMaintenanceOperation_Callback();
                     }
-                    else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(ex, out _))
+                    else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(ex, out _))
                     {
                         _logger.Warn("Operation Canceled due to insufficient authorization");
                         cancelOperationCompleted = true;
                         DoCancelMaintenanceOperation();
                         _cancelInProgress = false;
                         CancelMaintenanceOperation_Callback();
-                        CheckForUpdatesFinish(FinishStatus.ACCESSDENIED);
+                        CheckForUpdatesFinish(FinishStatus.ACCESSOR_DENIED);
                     }
                     else
                     {
@@ -229,7 +229,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             }
             else
             {
-                App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.Generic, alert: true);
+                App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.GENERIC, alert: true);
                 CheckForUpdatesFinish(FinishStatus.FAILED);
             }
         }
@@ -431,7 +431,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     CancelMaintenanceOperation_Callback();
                     LockAutoRestartOption = false;
                 }
-                else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(ex, out _))
+                else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(ex, out _))
                 {
                     _logger.Warn("Operation Canceled due to insufficient authorization");
                     cancelOperationCompleted = true;
@@ -459,10 +459,10 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
                 InstallUpdatesFinished(FinishStatus.NETWORK_NOT_AVAILABLE);
             }
-            else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(exception, out _))
+            else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(exception, out _))
             {
                 _logger.Warn("Operation Canceled due to insufficient authorization");
-                InstallUpdatesFinished(FinishStatus.ACCESSDENIED);
+                InstallUpdatesFinished(FinishStatus.ACCESSOR_DENIED);
             }
             else
             {
@@ -617,7 +617,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         cancelOperationCompleted = true;
                         DoCancelRestoreOperation();
                     }
-                    else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(ex, out _))
+                    else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(ex, out _))
                     {
                         _logger.Warn("Operation Canceled due to insufficient authorization");
                         OnAdvanceDriverRestoreFailed(ex);
@@ -645,10 +645,10 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
                 RestoreFinished(FinishStatus.NETWORK_NOT_AVAILABLE);
             }
-            else if (ExceptionUtility.CheckExceptionType<Torritix.Obviria.FrameworkCore.AccessDeniedException>(exception, out _))
+            else if (ExceptionUtility.CheckExceptionType<Asimov.FrameworkCore.AccessDeniedException>(exception, out _))
             {
                 _logger.Error("Not enough privileges for ADR operation with current config");
-                RestoreFinished(FinishStatus.ACCESSDENIED);
+                RestoreFinished(FinishStatus.ACCESSOR_DENIED);
             }
             else
             {

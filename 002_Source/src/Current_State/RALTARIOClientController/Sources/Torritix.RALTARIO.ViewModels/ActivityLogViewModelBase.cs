@@ -22,7 +22,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private DelegateCommand<Torritix_Window> _exportCommand;
         private string _activityExportPathValidationMessage = string.Empty;
 
-        protected readonly Torritix.Obviria.Logger.ILog _logger = Torritix.Obviria.Logger.LogManager.GetLogger(typeof(ActivityLogViewModelBase));
+        protected readonly Asimov.Logger.ILog _logger = Asimov.Logger.LogManager.GetLogger(typeof(ActivityLogViewModelBase));
         
         public List<LogEntryItem> LogDetail
         {

@@ -25,7 +25,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private string _driverLibraryLocationValidationMessage;
         private DelegateCommand<Torritix_Window> _browseCabPath;
-        private readonly Torritix.Obviria.Logger.ILog _logger = Torritix.Obviria.Logger.LogManager.GetLogger(typeof(AdvancedDriverRestoreSettingsViewModelBase));
+        private readonly Asimov.Logger.ILog _logger = Asimov.Logger.LogManager.GetLogger(typeof(AdvancedDriverRestoreSettingsViewModelBase));
         public string DriverLibraryLocationValidationMessage
         {
             get
@@ -203,7 +203,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 else
                 {
                     string reason;
-                    bool validPath = FilePathUtility.ValidateFilePath(CabPath, out reason, false, "", true, true) == FilePathUtility.PathValidationResult.OK;
+                    bool validPath = FilePathUtility.ValidateFilePath(CabPath, out reason, false, "", true, true) == FilePathUtility.PathValidationResult.Valid;
                     if (!validPath)
                     {
                         DriverLibraryLocationValidationMessage = App.LoadResource<string>("localInvalidDriverLibraryLocationWarning");

@@ -130,8 +130,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
         public bool ValidateDownloadLocation()
         {
             string reason;
-            var result = Torritix.Obviria.FrameworkCore.Utility.FilePathUtility.ValidateDirectoryPath(DownloadPath, out reason, false, null, true);
-            if (result != Torritix.Obviria.FrameworkCore.Utility.FilePathUtility.PathValidationResult.OK)
+            var result = Asimov.FrameworkCore.Utility.FilePathUtility.ValidateDirectoryPath(DownloadPath, out reason, false, null, true);
+            if (result != Asimov.FrameworkCore.Utility.FilePathUtility.PathValidationResult.Valid)
             {
                 DownloadPathValidationMessage = App.LoadResource<string>(Loc.LocalizationResources.LocalInaccessibleFolderLocation);
                 return false;

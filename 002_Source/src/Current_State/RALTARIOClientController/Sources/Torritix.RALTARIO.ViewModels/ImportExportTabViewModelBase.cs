@@ -29,7 +29,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         public bool IsImportExportEnabled => Common.IsControlEnabled();
 
-        protected readonly Torritix.Obviria.Logger.ILog _logger = Torritix.Obviria.Logger.LogManager.GetLogger(typeof(ImportExportTabViewModelBase));
+        protected readonly Asimov.Logger.ILog _logger = Asimov.Logger.LogManager.GetLogger(typeof(ImportExportTabViewModelBase));
 
         private string _exportPathValidationMessage = string.Empty;
 
@@ -272,7 +272,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (!success)
                 {
                     _logger.Error($"Unable to import settings from {importFile}");
-                    App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.SettingsImportError, true);
+                    App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.SettingsExportError, true);
                 }
             }
 

@@ -410,7 +410,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                             
                 switch (returnCode)
                 {
-                    case FilePathUtility.PathValidationResult.OK:
+                    case FilePathUtility.PathValidationResult.Success:
                         {
                             // Detect input errors like |,*,?,//
                             string catalogFileName = Path.GetFileNameWithoutExtension(CustomCatalogPath);

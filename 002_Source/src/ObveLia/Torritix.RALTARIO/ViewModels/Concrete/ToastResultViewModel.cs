@@ -7,11 +7,11 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
     using System.Windows;
     using System.Windows.Interop;
 
-    using Torritix.Obviria.Configuration;
-    using Torritix.Obviria.Logger;
-    using Torritix.Obviria.Update;
-    using Torritix.Obviria.UpdateClient;
-    using Torritix.Obviria.UserSettings.Configuration;
+    using Asimov.Configuration;
+    using Asimov.Logger;
+    using Asimov.Update;
+    using Asimov.UpdateClient;
+    using Asimov.UserSettings.Configuration;
     using Torritix.App.Core;
     using Torritix.App.Core.Utilities;
     using GUI.Core;
@@ -149,20 +149,20 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         CancellationToken downloadUpdateCancelToken = default(CancellationToken);
                         UpdatesDownloadResult downloadResult = null;
-                        Torritix.Obviria.Update.OperationProgress status = default(Torritix.Obviria.Update.OperationProgress);
-                        Action<Torritix.Obviria.Update.OperationProgress> downloadProgressReportCallback = new Action<Torritix.Obviria.Update.OperationProgress>((argument) =>
+                        Asimov.Update.OperationProgress status = default(Asimov.Update.OperationProgress);
+                        Action<Asimov.Update.OperationProgress> downloadProgressReportCallback = new Action<Asimov.Update.OperationProgress>((argument) =>
                         {
                             status = argument;
                             _logger.Info(string.Format("Download completion : {0}", status.Completion * 100));
                         });
 
-                        var downloadUpdateProgress = new System.Progress<Torritix.Obviria.Update.OperationProgress>();
+                        var downloadUpdateProgress = new System.Progress<Asimov.Update.OperationProgress>();
                         downloadUpdateProgress.ProgressChanged += (sender, updatedStatus) =>
                         {
                             downloadProgressReportCallback(updatedStatus);
                         };
 
-                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                        new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                         {
                             downloadResult = T.DownloadUpdatesAsync(_availableUpdates, downloadUpdateCancelToken, downloadUpdateProgress).Result;
                         }));
@@ -189,19 +189,19 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 ExtendedApplicableUpdatesData applicableUpdates = null;
                 CancellationToken determineUpdateCancelToken = default(CancellationToken);
 
-                Torritix.Obviria.Update.OperationProgress status = default(Torritix.Obviria.Update.OperationProgress);
-                Action<Torritix.Obviria.Update.OperationProgress> determineProgressReportCallback = new Action<Torritix.Obviria.Update.OperationProgress>((argument) =>
+                Asimov.Update.OperationProgress status = default(Asimov.Update.OperationProgress);
+                Action<Asimov.Update.OperationProgress> determineProgressReportCallback = new Action<Asimov.Update.OperationProgress>((argument) =>
                 {
                     status = argument;
                     _logger.Info(string.Format("Stage : {0} Completion {1}", status.Stage, status.Completion * 100));
                 });
-                var determineUpdateProgress = new System.Progress<Torritix.Obviria.Update.OperationProgress>();
+                var determineUpdateProgress = new System.Progress<Asimov.Update.OperationProgress>();
                 determineUpdateProgress.ProgressChanged += (sender, updatedStatus) =>
                 {
                     determineProgressReportCallback(updatedStatus);
                 };
 
-                new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                 {
                     applicableUpdates = T.GetApplicableUpdatesDataAsync(determineUpdateCancelToken, determineUpdateProgress, updateView.GetFilterCriteria()).Result;
                 }));
@@ -211,7 +211,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 if (applicableUpdates != null && applicableUpdates.PdkUpdates != null)
                 {
-                    updateView.Activity = ActivityState.DETERMINING;
+                    updateView.Activity = ActivityState.DetermineUpdates;
                     updateView.UpdatesFromService = applicableUpdates.PdkUpdates;
 
                     updateView.DetermineUpdates_Complete(updateView.MapComponentInfoList(applicableUpdates.PdkUpdates), true);
@@ -274,7 +274,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             catch (Exception exception)
             {
                 _logger.Error("Error Occurred", exception);
-                updateView.Activity = ActivityState.NONE;
+                updateView.Activity = ActivityState.Standby;
                 updateView.State = GUIUpdateProcessState.ApplyUpdatesInProgress;
                 App.Current.CanShowMainWindow = true;
             }
@@ -317,19 +317,19 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         CancellationToken installUpdateCancelToken = default(CancellationToken);
                         bool autoReboot = false;
                         ExtendedUpdatesApplyResult applyResult = null;
-                        Torritix.Obviria.Update.OperationProgress status = default(Torritix.Obviria.Update.OperationProgress);
-                        Action<Torritix.Obviria.Update.OperationProgress> installProgressReportCallback = new Action<Torritix.Obviria.Update.OperationProgress>((argument) =>
+                        Asimov.Update.OperationProgress status = default(Asimov.Update.OperationProgress);
+                        Action<Asimov.Update.OperationProgress> installProgressReportCallback = new Action<Asimov.Update.OperationProgress>((argument) =>
                         {
                             status = argument;
                             _logger.Info(string.Format("Stage : {0}", status.Stage));
                         });
-                        var installUpdateProgress = new System.Progress<Torritix.Obviria.Update.OperationProgress>();
+                        var installUpdateProgress = new System.Progress<Asimov.Update.OperationProgress>();
                         installUpdateProgress.ProgressChanged += (sender, updatedStatus) =>
                         {
                             installProgressReportCallback(updatedStatus);
                         };
 
-                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                        new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                         {
                             if (Settings.Schedule.AutomationMode == Constants.AutomationModes.Timer && Settings.Schedule.SystemRestartDeferral)
                             {
@@ -503,7 +503,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             try
             {
                 CustomNotificationXML customNotification = new CustomNotificationXML();
-                new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
+                new ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(new Action<UpdateClient>((T) =>
                 {
                     customNotification = T.GetCustomNotificationDetails();
                 }));

@@ -39,7 +39,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 instanceHandler.ExecuteClient(
                     T =>
                     {
-                        using (var mstream = T.GetActivityLog(timeRange, Language.English, LogFormat.Plain, PackageType.Any))
+                        using (var mstream = T.GetActivityLog(timeRange, Language.English, LogFormat.Xml, PackageType.Application))
                         using (var streamReader = new StreamReader(mstream, Encoding.Unicode))
                         {
                             logContent = streamReader.ReadToEnd();
@@ -149,7 +149,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         instanceHandler.ExecuteClient(
                             T =>
                             {
-                                using (var mstream = T.GetActivityLog(timeRange, Language.English, LogFormat.Plain, PackageType.Any))
+                                using (var mstream = T.GetActivityLog(timeRange, Language.English, LogFormat.Xml, PackageType.Application))
                                 using (var streamReader = new StreamReader(mstream, Encoding.Unicode))
                                 {
                                     File.WriteAllText(dialog.FileName, streamReader.ReadToEnd(), Encoding.Unicode);
