@@ -1296,6 +1296,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
             switch (operationProgress.Stage)
             {
                 case ProgressStage.StartOfOperation:
+                case ProgressStage.CheckForUpdates:
+                case ProgressStage.GetUpdateListStart:
                     Activity = ActivityState.UPDATE_INVENTORYCOLLECTOR;
                     ProgressText = App.LoadResource<string>("localInitializing");
                     ProgressIsIndeterminate = true;
@@ -1314,6 +1316,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     break;
                 case ProgressStage.ScanSystem:
+                case ProgressStage.GetUpdateListInventory:
+                case ProgressStage.Scan:
+                case ProgressStage.ScanningForUpdates:
                     Activity = ActivityState.SCANNING;
                     ProgressText = App.LoadResource<string>("localScanningSystem");
                     ProgressIsIndeterminate = false;
@@ -1326,6 +1331,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     ProgressValue = operationProgress.Completion * 100.00f;
                     break;
                 case ProgressStage.DetermineUpdates:
+                case ProgressStage.GetUpdateListProcessing:
+                case ProgressStage.DoneApplicationCheck:
                     Activity = ActivityState.DETERMINING;
                     ProgressText = App.LoadResource<string>("localDetermineUpdates");
                     ProgressIsIndeterminate = false;
@@ -1338,6 +1345,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     break;
                 case ProgressStage.DownloadUpdates:
+                case ProgressStage.DownloadingUpdates:
+                case ProgressStage.DownloadContent:
                     Activity = ActivityState.DOWNLOADING_UPDATES;
                     ProgressIsIndeterminate = false;
                     ProgressMinimum = 0.00f;
@@ -1349,6 +1358,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     break;
                 case ProgressStage.BackupConfiguration:
+                case ProgressStage.PreExecute:
                     InstallingStatus = App.LoadResource<string>("localCreatingRestorePoint").TrimEnd('.');
                     ProgressText = App.LoadResource<string>("localCreatingRestorePoint");
                     ProgressIsIndeterminate = true;
@@ -1358,6 +1368,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     break;
                 case ProgressStage.InstallUpdates:
+                case ProgressStage.Execute:
                     Activity = ActivityState.INSTALLING_UPDATES;
                     ProgressIsIndeterminate = true;
                     InstallingStatus = string.Format(App.LoadResource<string>("localInstallingUpdates"), operationProgress.CurrentItem, operationProgress.TotalItem);

@@ -263,7 +263,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         {
                             UpdateProgress(status, true);
                         }
-                        else if (status.IsCancellationRequested && !status.IsCanceled && status.Stage == Torritix.Obviria.Update.ProgressStage.Install)
+                        else if (status.IsCancellationRequested && !status.IsCanceled && (status.Stage == Torritix.Obviria.Update.ProgressStage.Install || status.Stage == Torritix.Obviria.Update.ProgressStage.Execute))
                         {
                             int totalItem = status.TotalItem;
                             int currentItem = status.CurrentItem;
