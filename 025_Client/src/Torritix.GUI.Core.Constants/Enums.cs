@@ -50,15 +50,57 @@ namespace Torritix.GUI.Core.Constants
         GUIUpdateObsoleted
     }
 
-    /// <summary>The states of the tool bar / tray as the update view moves through an operation; ordered by progress.</summary>
+    /// <summary>
+    /// The states of the tool bar / tray as the update view moves through an operation, ordered by progress; the
+    /// toasts parse the update view's <see cref="GUIUpdateProcessState"/> names into it and compare.
+    /// </summary>
     public enum GUIVisualState
     {
+        StartOver,
+        GUIUpdateObsoleted,
+        Blocking_Message,
+        Blocking_Exit,
+        Maintenance_Initializing,
+        Maintenance_Detecting,
+        ScanningSystem,
+        DETECT_CONFIG,
         UpdatesAvailable,
         UpdatesGotDetermined,
+        Maintenance_ScanResult,
+        Maintenance_NoUpdatesAvailable,
+        Maintenance_SelectUpdates,
+        DOWNLOAD,
+        Maintenance_Update_Downloading,
+        Maintenance_Update_DownloadError,
+        Maintenance_Update_Ready,
+        INSTALLER,
+        INSTALL,
+        INSTALLING,
+        Maintenance_Update_Installing,
+        ApplyUpdatesInProgress,
+        Maintenance_Update_Failed,
+        Maintenance_Update_Error,
         Required,
+        Maintenance_Update_RestartRequired,
+        Maintenance_SystemRestartPending,
+        SystemRestartDialog,
+        Maintenance_Complete,
         ApplyUpdatesSuccessful,
         Updated,
-        SystemRebootSuccessful
+        SystemRebootSuccessful,
+        RESTORE_DRIVER,
+        AdvancedDriverRestore_ChangeDefaultPath,
+        AdvancedDriverRestore_ScanningSystem,
+        AdvancedDriverRestore_LocatingDriverCab,
+        AdvancedDriverRestore_DownloadingDriverCab,
+        AdvancedDriverRestore_DownloadError,
+        AdvancedDriverRestore_ExtractingDriverCab,
+        AdvancedDriverRestore_ValidatingDriverCab,
+        AdvancedDriverRestore_Processing,
+        AdvancedDriverRestore_Complete_NoRestartRequired,
+        AdvancedDriverRestore_Complete_RestartRequired,
+        AdvancedDriverRestore_Error,
+        Blocking_AdvancedDriverRestore
     }
 
     /// <summary>What the client is doing in an operation.</summary>

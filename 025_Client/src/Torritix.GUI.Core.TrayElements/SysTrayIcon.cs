@@ -11,6 +11,10 @@ namespace Torritix.GUI.Core.TrayElements
     /// </summary>
     public partial class SysTrayIcon : IDisposable
     {
+        /// <summary>Raised on the balloon element when its balloon is shown.</summary>
+        public static readonly RoutedEvent BalloonShowingEvent =
+            EventManager.RegisterRoutedEvent("BalloonShowing", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(SysTrayIcon));
+
         /// <summary>Raised on the balloon element before its balloon closes.</summary>
         public static readonly RoutedEvent BalloonClosingEvent =
             EventManager.RegisterRoutedEvent("BalloonClosing", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(SysTrayIcon));
@@ -72,6 +76,7 @@ namespace Torritix.GUI.Core.TrayElements
             _balloon.HorizontalOffset = workArea.Right - balloon.DesiredSize.Width - 2;
             _balloon.VerticalOffset = workArea.Bottom - balloon.DesiredSize.Height - 2;
             _balloon.IsOpen = true;
+            balloon.RaiseEvent(new RoutedEventArgs(BalloonShowingEvent, balloon));
 
             _closeTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(timeout ?? DEFAULT_TIMEOUT) };
             _closeTimer.Tick += (s, e) => CloseBalloon();
