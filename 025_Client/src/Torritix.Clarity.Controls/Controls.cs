@@ -16,10 +16,7 @@ namespace Torritix.Clarity.Controls
     /// <summary>Tool tip styles of the Clarity tool tip.</summary>
     public enum TorritixToolTipType
     {
-        Standard,
-        Information,
-        Warning,
-        Error
+        Standard
     }
 
     /// <summary>Header bar of a Clarity window: shows the window title and lets the user drag the window.</summary>

@@ -20,10 +20,7 @@ namespace Torritix.Clarity.Controls
     /// <summary>Corner preference of a window on Windows 11.</summary>
     public enum DWM_WINDOW_CORNER_PREFERENCE
     {
-        DWMWCP_DEFAULT = 0,
-        DWMWCP_DONOTROUND = 1,
-        DWMWCP_ROUND = 2,
-        DWMWCP_ROUNDSMALL = 3
+        DWMWCP_ROUND = 2
     }
 
     [StructLayout(LayoutKind.Sequential)]

@@ -11,7 +11,6 @@ namespace Torritix.Clarity.MVVM
     {
         private readonly Action _execute;
         private readonly Func<Boolean> _canExecute;
-        private EventHandler _canExecuteChanged;
 
         public DelegateCommand(Action executeMethod)
             : this(executeMethod, null, false)
@@ -44,7 +43,6 @@ namespace Torritix.Clarity.MVVM
                 {
                     CommandManager.RequerySuggested += value;
                 }
-                _canExecuteChanged += value;
             }
             remove
             {
@@ -52,7 +50,6 @@ namespace Torritix.Clarity.MVVM
                 {
                     CommandManager.RequerySuggested -= value;
                 }
-                _canExecuteChanged -= value;
             }
         }
 
@@ -64,11 +61,6 @@ namespace Torritix.Clarity.MVVM
         public void Execute()
         {
             _execute();
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            _canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         Boolean ICommand.CanExecute(Object parameter)
@@ -87,7 +79,6 @@ namespace Torritix.Clarity.MVVM
     {
         private readonly Action<T> _execute;
         private readonly Func<T, Boolean> _canExecute;
-        private EventHandler _canExecuteChanged;
 
         public DelegateCommand(Action<T> executeMethod)
             : this(executeMethod, null, false)
@@ -120,7 +111,6 @@ namespace Torritix.Clarity.MVVM
                 {
                     CommandManager.RequerySuggested += value;
                 }
-                _canExecuteChanged += value;
             }
             remove
             {
@@ -128,7 +118,6 @@ namespace Torritix.Clarity.MVVM
                 {
                     CommandManager.RequerySuggested -= value;
                 }
-                _canExecuteChanged -= value;
             }
         }
 
@@ -140,11 +129,6 @@ namespace Torritix.Clarity.MVVM
         public void Execute(T parameter)
         {
             _execute(parameter);
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            _canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         Boolean ICommand.CanExecute(Object parameter)

@@ -333,16 +333,12 @@ namespace Torritix.GUI.Core.Constants
         InventoryCollector
     }
 
-    /// <summary>The level of an activity log / update history entry (the service's activity entries are Normal or Diagnostic).</summary>
+    /// <summary>The level of an update history entry (Info, Error) or of a user-level activity log entry (Normal).</summary>
     public enum LogLevel
     {
-        Debug,
         Info,
-        Warn,
         Error,
-        Fatal,
-        Normal,
-        Diagnostic
+        Normal
     }
 
     /// <summary>The exit codes of the client when it ends after an unattended run.</summary>
@@ -378,7 +374,6 @@ namespace Torritix.GUI.Core.Constants
     /// <summary>The values of the Process element of an update history entry (which operation installed it).</summary>
     public enum LogDataProcess
     {
-        Update,
         AdvDrvRestore
     }
 }

@@ -142,11 +142,6 @@ namespace Torritix.GUI.Core.Extensions
     /// <summary>The progress of installing the selected updates.</summary>
     public partial class UpdatesProgress
     {
-        public int CurrentUpdate { get; set; }
-
-        public int TotalUpdates { get; set; }
-
-        public string UpdateName { get; set; }
     }
 
     /// <summary>One entry of the activity log or of the update history.</summary>
