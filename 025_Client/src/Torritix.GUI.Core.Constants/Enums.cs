@@ -50,15 +50,57 @@ namespace Torritix.GUI.Core.Constants
         GUIUpdateObsoleted
     }
 
-    /// <summary>The states of the tool bar / tray as the update view moves through an operation; ordered by progress.</summary>
+    /// <summary>
+    /// The states of the tool bar / tray as the update view moves through an operation, ordered by progress; the
+    /// toasts parse the update view's <see cref="GUIUpdateProcessState"/> names into it and compare.
+    /// </summary>
     public enum GUIVisualState
     {
+        StartOver,
+        GUIUpdateObsoleted,
+        Blocking_Message,
+        Blocking_Exit,
+        Maintenance_Initializing,
+        Maintenance_Detecting,
+        ScanningSystem,
+        DETECT_CONFIG,
         UpdatesAvailable,
         UpdatesGotDetermined,
+        Maintenance_ScanResult,
+        Maintenance_NoUpdatesAvailable,
+        Maintenance_SelectUpdates,
+        DOWNLOAD,
+        Maintenance_Update_Downloading,
+        Maintenance_Update_DownloadError,
+        Maintenance_Update_Ready,
+        INSTALLER,
+        INSTALL,
+        INSTALLING,
+        Maintenance_Update_Installing,
+        ApplyUpdatesInProgress,
+        Maintenance_Update_Failed,
+        Maintenance_Update_Error,
         Required,
+        Maintenance_Update_RestartRequired,
+        Maintenance_SystemRestartPending,
+        SystemRestartDialog,
+        Maintenance_Complete,
         ApplyUpdatesSuccessful,
         Updated,
-        SystemRebootSuccessful
+        SystemRebootSuccessful,
+        RESTORE_DRIVER,
+        AdvancedDriverRestore_ChangeDefaultPath,
+        AdvancedDriverRestore_ScanningSystem,
+        AdvancedDriverRestore_LocatingDriverCab,
+        AdvancedDriverRestore_DownloadingDriverCab,
+        AdvancedDriverRestore_DownloadError,
+        AdvancedDriverRestore_ExtractingDriverCab,
+        AdvancedDriverRestore_ValidatingDriverCab,
+        AdvancedDriverRestore_Processing,
+        AdvancedDriverRestore_Complete_NoRestartRequired,
+        AdvancedDriverRestore_Complete_RestartRequired,
+        AdvancedDriverRestore_Error,
+        Blocking_AdvancedDriverRestore
     }
 
     /// <summary>What the client is doing in an operation.</summary>
@@ -80,7 +122,9 @@ namespace Torritix.GUI.Core.Constants
         INSTALLING_UPDATES,
         DOWNLOADING_DRIVERSCAB,
         EXTRACTING_DRIVERSCAB,
-        VALIDATING_DRIVERSCAB
+        VALIDATING_DRIVERSCAB,
+        DetermineUpdates = DETERMINING,
+        Standby = NONE
     }
 
     /// <summary>How an operation finished.</summary>
@@ -96,7 +140,10 @@ namespace Torritix.GUI.Core.Constants
         CANCELLEDAFTERINSTALL,
         ACCESSDENIED,
         NETWORK_NOT_AVAILABLE,
-        UpdateOSNotFound
+        UpdateOSNotFound,
+        Success = SUCCESS,
+        ACCESSOR_DENIED = ACCESSDENIED,
+        OS_NOT_FOUND = UpdateOSNotFound
     }
 
     /// <summary>The tabs of the settings dialog.</summary>
@@ -106,7 +153,9 @@ namespace Torritix.GUI.Core.Constants
         Proxy,
         ScheduledUpdatesTab,
         UpdateFilterTab,
-        AdvancedDriverRestoreTab
+        AdvancedDriverRestoreTab,
+        General = GeneralTab,
+        GENERAL_SETTINGS = GeneralTab
     }
 
     /// <summary>The kinds of application error the views report.</summary>
@@ -119,7 +168,7 @@ namespace Torritix.GUI.Core.Constants
         NotFound,
         LogsExportFailed,
         SettingsExportError,
-        SettingsImportError
+        GENERIC = Generic
     }
 
     /// <summary>The elements of an update history / activity log entry (XML element names).</summary>
@@ -154,7 +203,8 @@ namespace Torritix.GUI.Core.Constants
         Complete,
         Skipped,
         Reboot,
-        BIOSRebootPending
+        BIOSRebootPending,
+        Completed = Complete
     }
 
     /// <summary>The date ranges of the activity log view; the value is the number of days shown.</summary>
@@ -175,7 +225,9 @@ namespace Torritix.GUI.Core.Constants
         TABLET,
         SERVER,
         DesktopPostSales,
-        NOTEBOOK
+        NOTEBOOK,
+        Desktop = DESKTOP,
+        Server = SERVER
     }
 
     /// <summary>How urgent an update is; the catalog's words map to these values.</summary>
@@ -185,7 +237,13 @@ namespace Torritix.GUI.Core.Constants
         CRITICAL,
         SECURITY,
         RECOMMENDED,
-        OPTIONAL
+        OPTIONAL,
+        Urgent = CRITICAL,
+        Critical = CRITICAL,
+        Security = SECURITY,
+        Recommended = RECOMMENDED,
+        Normal = RECOMMENDED,
+        Optional = OPTIONAL
     }
 
     /// <summary>The kind of an update.</summary>
@@ -200,7 +258,12 @@ namespace Torritix.GUI.Core.Constants
         Firmware,
         EMBEDDED_FIRMWARE,
         Utility,
-        PatchUpgrade
+        PatchUpgrade,
+        UNKNOWN = Unknown,
+        APPLICATION = Application,
+        DRIVER = Driver,
+        FIRMWARE = Firmware,
+        UTILITY = Utility
     }
 
     /// <summary>The kind of driver package in the restore list.</summary>
@@ -270,16 +333,12 @@ namespace Torritix.GUI.Core.Constants
         InventoryCollector
     }
 
-    /// <summary>The level of an activity log / update history entry (the service's activity entries are Normal or Diagnostic).</summary>
+    /// <summary>The level of an update history entry (Info, Error) or of a user-level activity log entry (Normal).</summary>
     public enum LogLevel
     {
-        Debug,
         Info,
-        Warn,
         Error,
-        Fatal,
-        Normal,
-        Diagnostic
+        Normal
     }
 
     /// <summary>The exit codes of the client when it ends after an unattended run.</summary>
@@ -315,7 +374,6 @@ namespace Torritix.GUI.Core.Constants
     /// <summary>The values of the Process element of an update history entry (which operation installed it).</summary>
     public enum LogDataProcess
     {
-        Update,
         AdvDrvRestore
     }
 }

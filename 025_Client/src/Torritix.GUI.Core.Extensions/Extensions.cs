@@ -113,16 +113,13 @@ namespace Torritix.GUI.Core.Extensions
         }
     }
 
-    /// <summary>How a download ended.</summary>
+    /// <summary>How a download ended (the mock view model reads these names in upper case from its settings).</summary>
     public enum DownloadStatusValue
     {
         SUCCESS,
         DOWNLOAD_QUEUED,
         FAILED,
-        CANCELLED,
-        NETWORK_ERROR,
-        FILE_NOT_FOUND,
-        INVALID_SIGNATURE
+        Success = SUCCESS
     }
 
     /// <summary>The status of a finished download.</summary>
@@ -145,11 +142,6 @@ namespace Torritix.GUI.Core.Extensions
     /// <summary>The progress of installing the selected updates.</summary>
     public partial class UpdatesProgress
     {
-        public int CurrentUpdate { get; set; }
-
-        public int TotalUpdates { get; set; }
-
-        public string UpdateName { get; set; }
     }
 
     /// <summary>One entry of the activity log or of the update history.</summary>
