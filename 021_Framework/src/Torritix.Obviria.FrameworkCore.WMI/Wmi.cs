@@ -63,20 +63,33 @@ namespace Torritix.Obviria.FrameworkCore.WMI
     /// </summary>
     public static partial class OperatingSystemInfo
     {
-        /// <summary>The version ("10.0.19045" on Windows, the kernel's elsewhere).</summary>
+        /// <summary>
+        /// The version ("10.0.19045" on Windows, the kernel's elsewhere): Win32_OperatingSystem's, as Environment.OSVersion
+        /// tells Windows 10 and later apart only for applications that declare them; Environment.OSVersion's without WMI.
+        /// </summary>
         public static string GetOSVersion()
         {
-            return Environment.OSVersion.Version.ToString();
+            var instance = Wmi.Query("Win32_OperatingSystem").FirstOrDefault();
+            using (instance)
+            {
+                return instance?["Version"] as string ?? Environment.OSVersion.Version.ToString();
+            }
         }
     }
 
-    internal static class Wmi
+    /// <summary>
+    /// WMI queries that answer no instances where WMI is missing (Mono's System.Management throws NotImplementedException),
+    /// the namespace or the class is not there.
+    /// </summary>
+    public static class Wmi
     {
-        internal static List<ManagementObject> Query(string className)
+        /// <summary>The instances of the class in the namespace (root\cimv2 when none is given).</summary>
+        public static List<ManagementObject> Query(string className, string scope = null)
         {
             try
             {
-                using (var searcher = new ManagementObjectSearcher("SELECT * FROM " + className))
+                using (var searcher = scope == null ? new ManagementObjectSearcher("SELECT * FROM " + className)
+                                                    : new ManagementObjectSearcher(scope, "SELECT * FROM " + className))
                 using (var results = searcher.Get())
                 {
                     return results.Cast<ManagementObject>().ToList();

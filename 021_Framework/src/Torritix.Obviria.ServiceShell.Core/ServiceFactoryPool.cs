@@ -1,33 +1,58 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.ServiceModel;
+using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
 
 namespace Torritix.Obviria.ServiceShell.Core
 {
     /// <summary>
-    /// Client side of the module container: finds a registered module by name and makes channels to its services.
+    /// Client side of the module container: finds a module by name and makes channels to its services. A module the
+    /// shell has not loaded is registered on request from the shell's Service folder, for the update module's clients
+    /// (UpdateClient) and for the modules' own calls alike.
     /// </summary>
     public static partial class ServiceFactoryPool
     {
-        private static readonly Dictionary<string, ServiceFactory> _Factories =
-            new Dictionary<string, ServiceFactory>(StringComparer.OrdinalIgnoreCase);
+        #region Logger
+
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(ServiceFactoryPool));
+
+        #endregion
+
+        #region Constants
+
+        /// <summary>The shell's folder of modules, under its install folder.</summary>
+        public const string SERVICE_FOLDER = "Service";
+
+        /// <summary>Seconds the shell may take to load a module registered on request.</summary>
+        private const int MODULE_REGISTRATION_TIME = 60;
+
+        #endregion
+
+        #region Methods
 
         /// <summary>
-        /// Channel factory of the registered module of that name (asks the shell's module container once a name).
-        /// Throws when the shell cannot be reached or the module is not registered.
+        /// Channel factory of the module of that name (see <see cref="Request"/>). Throws when the shell cannot be
+        /// reached or the module is not registered.
         /// </summary>
         public static ServiceFactory Get(string moduleName)
         {
-            lock (_Factories)
+            var descriptor = Request(moduleName);
+            if (descriptor == null)
             {
-                if (_Factories.TryGetValue(moduleName, out var factory))
-                {
-                    return factory;
-                }
+                throw new InvalidOperationException($"Module '{moduleName}' is not registered");
             }
 
-            ServiceFactoryDescriptor descriptor;
+            return new ServiceFactory(descriptor);
+        }
+
+        /// <summary>
+        /// Asks the shell's module container for the module of that name (its file name without extension); when the
+        /// shell has not loaded it, registers <see cref="GetModulePathName"/> (unregistered by the shell once idle).
+        /// Null when the module cannot be registered; throws when the shell cannot be reached.
+        /// </summary>
+        public static ServiceFactoryDescriptor Request(string moduleName)
+        {
             var endpoint = BindingEndpointFactory.Create(BindingEndpointFactory.MODULE_CONTAINER, null, binding =>
             {
                 binding.OpenTimeout = ServiceCfg.ModuleContainer.OpenTimeout;
@@ -40,8 +65,16 @@ namespace Torritix.Obviria.ServiceShell.Core
                 var moduleContainer = channelFactory.CreateChannel();
                 try
                 {
-                    descriptor = moduleContainer.Request(moduleName);
+                    var descriptor = moduleContainer.Request(moduleName);
+                    if (descriptor == null)
+                    {
+                        var modulePathName = GetModulePathName(moduleName);
+                        _Logger.Info($"Registering the module '{modulePathName}'");
+                        descriptor = moduleContainer.Register(modulePathName, true, MODULE_REGISTRATION_TIME)
+                                     ?? moduleContainer.Request(moduleName);
+                    }
                     ((IClientChannel)moduleContainer).Close();
+                    return descriptor;
                 }
                 catch (Exception)
                 {
@@ -49,20 +82,23 @@ namespace Torritix.Obviria.ServiceShell.Core
                     throw;
                 }
             }
-
-            if (descriptor == null)
-            {
-                throw new InvalidOperationException($"Module '{moduleName}' is not registered");
-            }
-
-            var created = new ServiceFactory(descriptor);
-            lock (_Factories)
-            {
-                _Factories[moduleName] = created;
-            }
-
-            return created;
         }
+
+        /// <summary>
+        /// The module's file in the shell's Service folder: &lt;InstallPath&gt;/Service/&lt;moduleName&gt;.dll, under
+        /// <see cref="ServiceCfg.InstallPath"/> or, when that is not set, under this assembly's folder (the shell's).
+        /// </summary>
+        public static string GetModulePathName(string moduleName)
+        {
+            string installPath = ServiceCfg.InstallPath;
+            if (string.IsNullOrWhiteSpace(installPath))
+            {
+                installPath = Path.GetDirectoryName(typeof(ServiceFactoryPool).Assembly.Location);
+            }
+            return Path.Combine(installPath, SERVICE_FOLDER, moduleName + ".dll");
+        }
+
+        #endregion
     }
 
     /// <summary>

@@ -21,8 +21,9 @@ namespace Torritix.Obviria.UpdateClient
     /// Client of the update service (<see cref="IUpdate"/>) for one application.
     /// </summary>
     /// <remarks>
-    /// Finds the update module through the service shell's module container (by its GUID), registering the
-    /// module file when the shell has not loaded it yet (auto-unregistered by the shell once idle), and calls
+    /// Finds the update module through the service shell's module container (<see cref="ServiceFactoryPool.Request"/>:
+    /// by its name, registering the module file when the shell has not loaded it yet, auto-unregistered by the shell
+    /// once idle), and calls
     /// the service over the binding the shell uses (<see cref="BindingEndpointFactory"/>). The operations start
     /// on the service and are followed by polling their progress until they end; the result is then fetched.
     /// </remarks>
@@ -39,11 +40,11 @@ namespace Torritix.Obviria.UpdateClient
         /// <summary>GUID of the update module (the module assembly's GuidAttribute).</summary>
         public static readonly Guid MODULE_GUID = new Guid("6f1d3f0e-2b1c-4b59-9a8e-3c4d2a7e5b10");
 
-        /// <summary>File name of the update module in the shell's Service folder.</summary>
-        public const string MODULE_FILE_NAME = "Torritix.Obviria.Update.dll";
+        /// <summary>Name of the update module (its file name without extension).</summary>
+        public const string MODULE_NAME = "Torritix.Obviria.Update";
 
-        /// <summary>Seconds the shell may take to load the module.</summary>
-        private const int MODULE_REGISTRATION_TIME = 60;
+        /// <summary>File name of the update module in the shell's Service folder.</summary>
+        public const string MODULE_FILE_NAME = MODULE_NAME + ".dll";
 
         /// <summary>Interval between two progress polls of a running operation.</summary>
         private static readonly TimeSpan POLL_INTERVAL = TimeSpan.FromMilliseconds(500);
@@ -65,27 +66,6 @@ namespace Torritix.Obviria.UpdateClient
         public UpdateClient(ApplicationInfo applicationInfo)
         {
             _ApplicationInfo = applicationInfo ?? throw new ArgumentNullException(nameof(applicationInfo));
-        }
-
-        #endregion
-
-        #region Properties
-
-        /// <summary>
-        /// Path of the update module file the client registers with the shell when the shell has not loaded it:
-        /// the Service folder under <see cref="ServiceCfg.InstallPath"/>, or under this assembly's folder.
-        /// </summary>
-        public static string ModulePathName
-        {
-            get
-            {
-                string installPath = ServiceCfg.InstallPath;
-                if (string.IsNullOrWhiteSpace(installPath))
-                {
-                    installPath = Path.GetDirectoryName(typeof(UpdateClient).Assembly.Location);
-                }
-                return Path.Combine(installPath, "Service", MODULE_FILE_NAME);
-            }
         }
 
         #endregion
@@ -397,43 +377,14 @@ namespace Torritix.Obviria.UpdateClient
         /// </summary>
         private static string FindServiceAddress()
         {
-            var endpoint = BindingEndpointFactory.Create(BindingEndpointFactory.MODULE_CONTAINER, null, binding =>
+            var descriptor = ServiceFactoryPool.Request(MODULE_NAME);
+            string address = null;
+            if (descriptor?.TypeToEndpointMap == null
+                || !descriptor.TypeToEndpointMap.TryGetValue(typeof(IUpdate).FullName, out address))
             {
-                binding.OpenTimeout = ServiceCfg.ModuleContainer.OpenTimeout;
-                binding.CloseTimeout = ServiceCfg.ModuleContainer.CloseTimeout;
-                binding.ReceiveTimeout = ServiceCfg.ModuleContainer.ReceiveTimeout;
-                binding.SendTimeout = ServiceCfg.ModuleContainer.SendTimeout;
-            });
-
-            using (var factory = new ChannelFactory<IModuleContainer>(endpoint.Binding, new EndpointAddress(endpoint.EndpointAddress)))
-            {
-                var container = factory.CreateChannel();
-                try
-                {
-                    var descriptor = container.Request(MODULE_GUID);
-                    if (descriptor == null)
-                    {
-                        var modulePathName = ModulePathName;
-                        _Logger.Info($"Registering the update module '{modulePathName}'");
-                        descriptor = container.Register(modulePathName, true, MODULE_REGISTRATION_TIME)
-                                     ?? container.Request(MODULE_GUID);
-                    }
-                    ((IClientChannel)container).Close();
-
-                    string address = null;
-                    if (descriptor?.TypeToEndpointMap == null
-                        || !descriptor.TypeToEndpointMap.TryGetValue(typeof(IUpdate).FullName, out address))
-                    {
-                        throw new InvalidOperationException("The update service is not available: the update module could not be registered");
-                    }
-                    return address;
-                }
-                catch (Exception)
-                {
-                    ((IClientChannel)container).Abort();
-                    throw;
-                }
+                throw new InvalidOperationException("The update service is not available: the update module could not be registered");
             }
+            return address;
         }
 
         /// <summary>

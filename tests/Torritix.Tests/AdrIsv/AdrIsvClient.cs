@@ -14,8 +14,8 @@ namespace Torritix.Tests.AdrIsv
         private const string APP = "AdrIsvTests";
 
         /// <summary>
-        /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|reboot" or
-        /// the exception's "Type|message".
+        /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|drivers" (the names
+        /// of the drivers installed from the pack) or the exception's "Type|message".
         /// </summary>
         public string ApplyDriverRestore(string cabFilePath = null)
         {
@@ -25,7 +25,7 @@ namespace Torritix.Tests.AdrIsv
                 {
                     var result = client.ApplyDriverRestoreAsync(CancellationToken.None, null, false,
                                                                 cabFilePath: cabFilePath == null ? null : new Uri(cabFilePath)).GetAwaiter().GetResult();
-                    return $"{result.GetType().Name}|{result.IsRebootRequired}";
+                    return $"{result.GetType().Name}|{string.Join(",", result.UpdatedDriverList.Select(driver => driver.DeviceName))}";
                 }
                 catch (Exception ex)
                 {

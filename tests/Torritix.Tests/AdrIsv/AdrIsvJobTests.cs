@@ -7,8 +7,8 @@ using Xunit;
 namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
-    /// Driver restore and ISV apply and locks through the running shell (UpdateClient → IUpdate → AdrOperation /
-    /// GetIsvUpdates, ApplyIsvUpdateOperation / IgnoreList).
+    /// ISV apply and locks through the running shell (UpdateClient → IUpdate → GetIsvUpdates, ApplyIsvUpdateOperation /
+    /// IgnoreList).
     /// </summary>
     public class AdrIsvJobTests : IClassFixture<AdrIsvShell>
     {
@@ -17,31 +17,6 @@ namespace Torritix.Tests.AdrIsv
         public AdrIsvJobTests(AdrIsvShell shell)
         {
             _Shell = shell;
-        }
-
-        /// <summary>
-        /// The configured driver pack is fetched, its signature checked, extracted with expand and its Manifest.xml read;
-        /// WMI gives no system model under Mono, so the pack is refused as not for this system (the answer the code
-        /// gives when the host says no). An unsigned pack is refused before extraction; a pack named by the client
-        /// needs an administrator (no caller identity over NetTcp).
-        /// </summary>
-        [Fact]
-        public void DriverRestoreRunsFromTheConfiguredCab()
-        {
-            var pack = Path.Combine(_Shell.Root, "pack");
-            LayOutDriverPack(pack);
-            var unsigned = Path.Combine(_Shell.Root, "DriverPack.unsigned.cab");
-            ShellTestFiles.Run("sh", $"-c \"cd '{pack}' && gcab -c '{unsigned}' Manifest.xml Win10/x64/Audio/RID01/testaudio.inf\"");
-            ShellTestFiles.Sign(unsigned, _Shell.DriverPack);
-
-            var restore = _Shell.Client.ApplyDriverRestore();
-            Assert.StartsWith("InvalidDriverPackageException|", restore);
-            Assert.DoesNotContain("manifest", restore);
-
-            Assert.StartsWith("AccessDeniedException|", _Shell.Client.ApplyDriverRestore(_Shell.DriverPack));
-
-            File.Copy(unsigned, _Shell.DriverPack, true);
-            Assert.Equal("Exception|CAB/DUP file is not signed.", _Shell.Client.ApplyDriverRestore());
         }
 
         /// <summary>
@@ -79,18 +54,6 @@ namespace Torritix.Tests.AdrIsv
 
             _Shell.Client.UnlockAllISVComponents();
             Assert.Empty(_Shell.Client.GetISVLocks());
-        }
-
-        /// <summary>
-        /// A driver pack as the vendor ships it: Manifest.xml and the drivers under OS type / arch / category / release.
-        /// </summary>
-        internal static void LayOutDriverPack(string folder)
-        {
-            var source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AdrIsv");
-            var release = Path.Combine(folder, "Win10", "x64", "Audio", "RID01");
-            Directory.CreateDirectory(release);
-            File.Copy(Path.Combine(source, "Manifest.xml"), Path.Combine(folder, "Manifest.xml"), true);
-            File.Copy(Path.Combine(source, "testaudio.inf"), Path.Combine(release, "testaudio.inf"), true);
         }
     }
 }

@@ -6,14 +6,18 @@ using Torritix.Tests.Shell;
 namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
-    /// The service shell under mono-service from a copy of the build (signed update module in Service/, the expand
-    /// stand-in on its PATH), with settings written before the start through the product's own configuration classes
+    /// The service shell under mono-service from a copy of the build (signed update module and WindowsManagement.Principal
+    /// in Service/, the expand stand-in on its PATH, the system ID of Data/AdrIsv/Manifest.xml for the WMI and inventory
+    /// collector stand-ins), with settings written before the start through the product's own configuration classes
     /// (Mono's `csharp`, as an administrator would): the driver pack to restore from, two ISV locks and the online base
     /// location (an http server on this machine serving the ISV catalog and package).
     /// A client AppDomain calls it through UpdateClient.
     /// </summary>
     public sealed class AdrIsvShell : IDisposable
     {
+        /// <summary>System ID of this machine for the stand-ins (the system of Data/AdrIsv/Manifest.xml).</summary>
+        public const string SYSTEM_ID = "0A1B";
+
         private readonly TestShell _Shell = new TestShell();
         private readonly LocalHttpServer _Server;
 
@@ -21,6 +25,8 @@ namespace Torritix.Tests.AdrIsv
         {
             var install = _Shell.Install;
             _Shell.InstallUpdateModule();
+            _Shell.InstallWindowsManagementModule();
+            _Shell.Variables["INVCOLPC_SYSTEM_ID"] = SYSTEM_ID;
             // the inventory collector stand-in, signed, where the module looks for it (ServiceCfg.InstallPath)
             _Shell.InstallCollector(install);
             _Shell.UseTelemetryServer();

@@ -21,7 +21,7 @@ namespace Torritix.Tests.AdrIsv
             var folder = ShellTestFiles.NewFolder();
             try
             {
-                AdrIsvJobTests.LayOutDriverPack(folder);
+                DriverRestoreJobTests.LayOutDriverPack(folder);
                 var manifest = XmlSerialized.LoadFromFile<DriverLibraryManifest>(Path.Combine(folder, "Manifest.xml"));
 
                 var releases = manifest.GetDriverReleases(folder, System("0A1B", "10.0", "x64"), "Board 0A1B", out string root);

@@ -40,6 +40,8 @@ namespace Torritix.Tests.Shell
             {
                 File.Copy(file, Path.Combine(Install, Path.GetFileName(file)));
             }
+            // the WMI stand-in beside ServiceShell.exe, as build/ServiceShell lays it out
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WmiStandIn", "System.Management.dll"), Path.Combine(Install, "System.Management.dll"));
             Port = GetFreePort();
         }
 
@@ -81,6 +83,12 @@ namespace Torritix.Tests.Shell
             ShellTestFiles.Sign(Path.Combine(Install, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME),
                                 Path.Combine(Service, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "LogEntries.xsd"), Path.Combine(Service, "Assets", "LogEntries.xsd"));
+        }
+
+        /// <summary>Signs a copy of the built WindowsManagement.Principal module into the Service folder.</summary>
+        public void InstallWindowsManagementModule()
+        {
+            ShellTestFiles.Sign(Path.Combine(Install, "WindowsManagement.Principal.dll"), Path.Combine(Service, "WindowsManagement.Principal.dll"));
         }
 
         /// <summary>Compiles the inventory collector stand-in (stubs/InvColPC) and signs it into each folder as InvColPC.exe.</summary>
