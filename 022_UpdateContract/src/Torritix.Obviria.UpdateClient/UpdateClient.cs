@@ -37,9 +37,6 @@ namespace Torritix.Obviria.UpdateClient
 
         #region Constants
 
-        /// <summary>GUID of the update module (the module assembly's GuidAttribute).</summary>
-        public static readonly Guid MODULE_GUID = new Guid("6f1d3f0e-2b1c-4b59-9a8e-3c4d2a7e5b10");
-
         /// <summary>Name of the update module (its file name without extension).</summary>
         public const string MODULE_NAME = "Torritix.Obviria.Update";
 

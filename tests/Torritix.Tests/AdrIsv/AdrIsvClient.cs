@@ -53,35 +53,26 @@ namespace Torritix.Tests.AdrIsv
         /// <summary>"Id|Description" of each ISV lock.</summary>
         public string[] GetISVLocks()
         {
-            using (var client = Open())
-            {
-                return CallService(client, service => service.GetISVLocks()).Select(item => item.Id + "|" + item.Description).ToArray();
-            }
+            return CallService(service => service.GetISVLocks()).Select(item => item.Id + "|" + item.Description).ToArray();
         }
 
         /// <summary>Unlocks the listed component of that ID.</summary>
         public void UnlockISVComponent(string id)
         {
-            using (var client = Open())
+            CallService(service =>
             {
-                CallService(client, service =>
-                {
-                    service.UnlockISVComponent(service.GetISVLocks().Single(item => item.Id == id));
-                    return id;
-                });
-            }
+                service.UnlockISVComponent(service.GetISVLocks().Single(item => item.Id == id));
+                return id;
+            });
         }
 
         public void UnlockAllISVComponents()
         {
-            using (var client = Open())
+            CallService(service =>
             {
-                CallService(client, service =>
-                {
-                    service.UnlockAllISVComponents();
-                    return 0;
-                });
-            }
+                service.UnlockAllISVComponents();
+                return 0;
+            });
         }
 
         private static Torritix.Obviria.UpdateClient.UpdateClient Open()

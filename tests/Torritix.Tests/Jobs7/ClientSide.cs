@@ -79,7 +79,7 @@ namespace Torritix.Tests.Jobs7
                             client.UnRegisterForSelfUpdate("C1");
                             break;
                         case "ExecuteCustomNotificationCommand":
-                            CallService(client, service =>
+                            CallService(service =>
                             {
                                 service.ExecuteCustomNotificationCommand(new Dictionary<string, string> { { "-heading", "h" }, { "-body", "b" }, { "-timestamp", "1/1/2030 10:00:00 AM" } });
                                 return call;

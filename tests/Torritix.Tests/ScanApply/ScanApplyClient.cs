@@ -83,7 +83,7 @@ namespace Torritix.Tests.ScanApply
                 var updates = Wait(client.GetApplicableUpdatesDataAsync(CancellationToken.None, null)).PdkUpdates;
                 var download = Wait(client.DownloadUpdatesAsync(updates, CancellationToken.None, null));
                 var apply = Wait(client.ApplyUpdatesAsync(updates, CancellationToken.None, false, null));
-                var pending = CallService(client, service => service.GetPendingInstallUpdates(_Application));
+                var pending = CallService(service => service.GetPendingInstallUpdates(_Application));
                 return new[]
                 {
                     "download: " + string.Join(" ", download.UpdateComponentDownloadResultList.Select(item => item.UpdateComponent.ReleaseId + "=" + item.Code).OrderBy(item => item)),

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using Torritix.Obviria.ServiceShell;
-using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Tests.Shell;
 using Xunit;
@@ -106,20 +105,21 @@ namespace Torritix.Tests.Service
                 var answers = new List<string>();
                 using (var client = new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo("Torritix.Tests", "1.0")))
                 {
-                    client.GetLastCheck();
-                    var service = OpenUpdateService();
-                    service.SetScheduledActionState(true);
-                    try
+                    CallService(service =>
                     {
-                        answers.Add("during:" + Run(() => client.GetInventoryDataAsync(CancellationToken.None, null).Result));
-                        answers.Add("scheduled:" + Run(() => client.GetApplicableUpdatesDataAsync(CancellationToken.None, null, null, null, null,
-                                                                  new Dictionary<string, object> { { "IS_SCHEDULED_ACTION", true } }).Result));
-                    }
-                    finally
-                    {
-                        service.SetScheduledActionState(false);
-                        ((System.ServiceModel.IClientChannel)service).Close();
-                    }
+                        service.SetScheduledActionState(true);
+                        try
+                        {
+                            answers.Add("during:" + Run(() => client.GetInventoryDataAsync(CancellationToken.None, null).Result));
+                            answers.Add("scheduled:" + Run(() => client.GetApplicableUpdatesDataAsync(CancellationToken.None, null, null, null, null,
+                                                                      new Dictionary<string, object> { { "IS_SCHEDULED_ACTION", true } }).Result));
+                        }
+                        finally
+                        {
+                            service.SetScheduledActionState(false);
+                        }
+                        return answers;
+                    });
                     answers.Add("after:" + Run(() => client.GetInventoryDataAsync(CancellationToken.None, null).Result));
                 }
                 return answers.ToArray();
@@ -137,17 +137,6 @@ namespace Torritix.Tests.Service
                 }
             }
 
-            /// <summary>
-            /// A plain channel to the update service (for the calls UpdateClient does not make).
-            /// </summary>
-            private static IUpdate OpenUpdateService()
-            {
-                var endpoint = BindingEndpointFactory.Create(BindingEndpointFactory.MODULE_CONTAINER, null, null);
-                var container = new System.ServiceModel.ChannelFactory<IModuleContainer>(endpoint.Binding, new System.ServiceModel.EndpointAddress(endpoint.EndpointAddress)).CreateChannel();
-                var address = container.Request(Torritix.Obviria.UpdateClient.UpdateClient.MODULE_GUID).TypeToEndpointMap[typeof(IUpdate).FullName];
-                return new System.ServiceModel.ChannelFactory<IUpdate>(endpoint.Binding, new System.ServiceModel.EndpointAddress(address)).CreateChannel();
-            }
-
             public string[] Call()
             {
                 var answers = new List<string>();
@@ -156,7 +145,7 @@ namespace Torritix.Tests.Service
                 {
                     answers.Add("GetLastCheck:" + client.GetLastCheck().ToString("o"));
                     answers.Add("GetInstalledComponentList:" + client.GetInstalledComponentList().Count);
-                    answers.Add("GetPendingInstallUpdates:" + (CallService(client, service => service.GetPendingInstallUpdates(application)) == null ? "null" : "data"));
+                    answers.Add("GetPendingInstallUpdates:" + (CallService(service => service.GetPendingInstallUpdates(application)) == null ? "null" : "data"));
 
                     using (var other = new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo("Torritix.Tests.Other", "1.0")))
                     {

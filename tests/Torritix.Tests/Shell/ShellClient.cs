@@ -25,13 +25,11 @@ namespace Torritix.Tests.Shell
         }
 
         /// <summary>
-        /// Calls IUpdate on a lease of the update module's channel (ServiceFactoryPool), as the README's tries call the
-        /// operations UpdateClient has no method for; the client registers the module first when the shell has not
-        /// loaded it.
+        /// Calls IUpdate on a lease of the update module's channel (ServiceFactoryPool, which registers the module when
+        /// the shell has not loaded it), as the README's tries call the operations UpdateClient has no method for.
         /// </summary>
-        public static T CallService<T>(Torritix.Obviria.UpdateClient.UpdateClient client, Func<IUpdate, T> call)
+        public static T CallService<T>(Func<IUpdate, T> call)
         {
-            client.GetLastCheck();
             IUpdate service;
             using (ServiceFactoryPool.Get("Torritix.Obviria.Update").Create(out service))
             {
@@ -43,7 +41,7 @@ namespace Torritix.Tests.Shell
         public static T Follow<T>(Torritix.Obviria.UpdateClient.UpdateClient client, Func<IUpdate, Guid> start)
             where T : OperationResult
         {
-            return CallService(client, service =>
+            return CallService(service =>
             {
                 start(service);
                 return Wait(client.MonitorCurrentOperationProgressAsync<T>(null, CancellationToken.None));
