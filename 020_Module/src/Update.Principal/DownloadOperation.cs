@@ -138,7 +138,7 @@ namespace Torritix.Obviria.Update.Operations
                     _Logger.Info(string.Format("[{0}] {1}, {2}, {3}", i + 1, applicableUpdates[i].ReleaseId, applicableUpdates[i].Name, applicableUpdates[i].VendorVersion));
                 }
 
-                if (extendedApplicableUpdatesData.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.Success)
+                if (extendedApplicableUpdatesData.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.ScanSuccessful)
                 {
                     _Logger.Info(string.Format("Invalid Updates [{0}]", invalidUpdates.Count));
 

@@ -59,7 +59,7 @@ namespace Torritix.Obviria.Update.Operations
         {
             using (var scheduler = Scheduler.Scheduler.CreateScheduler((string)ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath))
             {
-                scheduler.RegisterOneTimeEvent(ClientApplicationInfo.GetAppInfo().Name, (int)ServiceEvents.CustomNotificationAvailable, CustomNotificationTimeStamp);
+                scheduler.RegisterOneTimeEvent(ClientApplicationInfo.GetAppInfo().Name, (int)ServiceEvent.CustomNotificationAvailable, CustomNotificationTimeStamp);
             }
         }
 

@@ -500,13 +500,13 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             try
             {
-                if (baseLocation.Contains("://"))
+                if (baseLocation.Contains("://") && baseLocation.Equals(RemoteFile.OnlineBaseLocation(null)))
                 {
-                    // a URL (an online base location of GlobalCfg.OnlineBaseLocations) keeps its own protocol
+                    // the online base location set in GlobalCfg.OnlineBaseLocations, a URL, keeps its own protocol
                     return new Uri(baseLocation.TrimEnd('/') + "/");
                 }
                 string validFolderPath = null;
-                if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath, true) == FilePathUtility.PathValidationResult.OK
+                if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath, true) == FilePathUtility.PathValidationResult.IsValid
                     && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))
                 {
                     Uri uri = new Uri(baseLocation.TrimEnd('\\') + @"\");
@@ -708,7 +708,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             Updates.AbortIfCanceled(appName, cancellationToken, null);
             string expandedPath = null;
             bool isRemote = false, isUnc = false;
-            if (FilePathUtility.ValidateFilePath(catalogPath, ref expandedPath, ref isRemote, ref isUnc, true, new[] { ".xml", ".cab" }, exc => _Logger.Warn(exc.Message), false) == FilePathUtility.PathValidationResult.OK)
+            if (FilePathUtility.ValidateFilePath(catalogPath, ref expandedPath, ref isRemote, ref isUnc, true, new[] { ".xml", ".cab" }, exc => _Logger.Warn(exc.Message), false) == FilePathUtility.PathValidationResult.IsValid)
             {
                 Updates.AbortIfCanceled(appName, cancellationToken, null);
                 if (isRemote)
@@ -1171,7 +1171,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
 
             string validFolderPath;
-            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.OK
+            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.IsValid
                 && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))
             {
                 manifest.BaseLocation = baseLocation;
@@ -1219,7 +1219,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 baseLocation = Path.GetDirectoryName(localCatalogPath);
             }
             string validFolderPath;
-            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.OK
+            if (FilePathUtility.ValidateDirectoryPath(baseLocation, out validFolderPath) == FilePathUtility.PathValidationResult.IsValid
                 && string.Equals(baseLocation, validFolderPath, StringComparison.OrdinalIgnoreCase))
             {
                 _Logger.Debug(@"'baseLocation' is a valid folderPath with value: [" + baseLocation + @"]");

@@ -20,5 +20,10 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
         /// The process exits.
         /// </summary>
         ProcessExit = 2,
+
+        /// <summary>
+        /// The module is removed (the update module unloads its plugins after an apply).
+        /// </summary>
+        Uninstall = 3,
     }
 }

@@ -16,12 +16,19 @@ namespace Torritix.Obviria.FrameworkCore.Utility
         #region Nested
 
         /// <summary>
-        /// Result of a path check.
+        /// Result of a path check. IsValid, Valid and PathValid are the names callers use for OK (they stand where
+        /// Enum.ToString still gives OK).
         /// </summary>
         public enum PathValidationResult
         {
+            IsValid = OK,
+
             /// <summary>The path is valid.</summary>
             OK = 0,
+
+            Valid = OK,
+
+            PathValid = OK,
 
             /// <summary>The path is empty or malformed.</summary>
             InvalidPath = 1,

@@ -221,10 +221,10 @@ namespace Torritix.Obviria.ServiceShell.Configuration
             /// <summary>
             /// Path of the precedence catalog; empty for the online one.
             /// </summary>
-            public static ConfigValue<string> PrecedenceCatalogFile
+            public static string PrecedenceCatalogFile
             {
                 get { return _ConfigHandler.Get<string>(string.Empty, nameof(PrecedenceCatalogFile)); }
-                set { _ConfigHandler.Set(value, nameof(PrecedenceCatalogFile)); }
+                set { _ConfigHandler.Set<string>(value, nameof(PrecedenceCatalogFile)); }
             }
         }
 

@@ -7,11 +7,15 @@ namespace Torritix.Obviria.Transfer
     /// </summary>
     public static partial class ProtocolMapper
     {
+        /// <summary>
+        /// The protocol of a URI (Https is the name some callers use for HTTPS).
+        /// </summary>
         public enum ProtocolType
         {
             UNKNOWN,
             HTTP,
             HTTPS,
+            Https = HTTPS,
             FILE,
             FTP
         }

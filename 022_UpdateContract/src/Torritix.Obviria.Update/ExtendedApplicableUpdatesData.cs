@@ -33,18 +33,27 @@ namespace Torritix.Obviria.Update
         #region Codes
 
         /// <summary>
-        /// Outcome of a scan. Numbers 0..9 and int.MaxValue are those of the Bradbury client copy.
+        /// Outcome of a scan. Numbers 0..9 and int.MaxValue are those of the Bradbury client copy. The second names
+        /// are those other operations set or read for a code; each stands where Enum.ToString (a binary search over
+        /// the declared values) still gives the first name.
         /// </summary>
         public enum ScanReturnCodes
         {
+            ScanSuccessful = Success,
             Success = 0,
+            SUCCESSFUL_WITH_UPDATES = Success,
             NoSystemID = 1,
             NoCatalogAvailable = 2,
+            NO_CATALOGS_AVAILABLE = NoCatalogAvailable,
+            NO_SUPPORTED_CATALOG_ERROR = NoCatalogSupportSystem,
             NoCatalogSupportSystem = 3,
             NoCatalogSupportSystemEnvironment = 4,
+            InventoryFailure = InventoryFailed,
             InventoryFailed = 5,
             CatalogDownloadError = 6,
+            CATALOG_RETRIEVAL_ERROR = CatalogDownloadError,
             AllResultsRemovedByFilters = 7,
+            ApplicabilityFilterRemovedAll = AllResultsRemovedByFilters,
             InventoryApplicabileFilterRemovedAll = 8,
             /// <summary>The inventory XML was refused (an ApplicationException/XmlException of the scan, detailed by
             /// the ExtendedAuxiliaryScanCodes); the Bradbury copy's INVALID_INVENTORY_XML.</summary>
@@ -57,7 +66,8 @@ namespace Torritix.Obviria.Update
         }
 
         /// <summary>
-        /// Auxiliary scan flags (bits 0..25 as in the Bradbury client copy).
+        /// Auxiliary scan flags (bits 0..25 as in the Bradbury client copy). A second name for a flag stands before
+        /// it, so that Enum.ToString gives the first name.
         /// </summary>
         [Flags]
         public enum AuxiliaryScanCodes : uint
@@ -65,16 +75,20 @@ namespace Torritix.Obviria.Update
             NO_ERROR = 0,
             IndexCatalogDownload = 1u << 0,
             IndexCatalogExtract = 1u << 1,
+            NOT_SUPPORTED_ON_CATALOG_XML_POSSIBLE = CouldNotFindSystem,
             CouldNotFindSystem = 1u << 2,
             CatalogDownload = 1u << 3,
             CatalogExtract = 1u << 4,
             CustomCatalogDownload = 1u << 5,
             CATALOG_DATA_ERROR = 1u << 6,
+            MACHINE_NOT_SUPPORTED_BY_CATALOG_XML = CatalogForSystemInvalid,
             CatalogForSystemInvalid = 1u << 7,
             BadCollectorManifest = 1u << 8,
+            MalformedInventoryFile = FailedInventoryValidation,
             FailedInventoryValidation = 1u << 9,
             DownloadFailure = 1u << 10,
             CatalogNotSecure = 1u << 11,
+            CATALOG_LOCATION_UNKNOWN = CatalogBaseLocationIdentificationFailed,
             CatalogBaseLocationIdentificationFailed = 1u << 12,
             USED_SCAN_CACHING = 1u << 13,
             PrecedenceCatalogFailure = 1u << 14,
@@ -89,6 +103,7 @@ namespace Torritix.Obviria.Update
             NoApplicableComponentsFound = 1u << 23,
             UnableToDownloadUpdates = 1u << 24,
             FIPSCompliant = 1u << 25,
+            CATALOG_MISMATCH = CatalogHashValueInvalid,
             CatalogHashValueInvalid = 1u << 26,
             NoSecureSoftwareComponents = 1u << 27,
             RemoveInsecureComponents = 1u << 28,

@@ -6,14 +6,19 @@ using System.Runtime.Serialization;
 namespace Torritix.Obviria.Update
 {
     /// <summary>
-    /// Outcome of installing one update package.
+    /// Outcome of installing one update package. The members without [EnumMember] are the other names the
+    /// operations use for a code; each stands where Enum.ToString (a binary search over the declared values) still
+    /// gives the contract's name.
     /// </summary>
     [DataContract]
     [Serializable]
     public enum ExtensibleApplyResultCode
     {
         [EnumMember] Success = 0,
-        [EnumMember] SuccessReboot,
+        Reboot = SuccessReboot,
+        SuccessRebootRequired = SuccessReboot,
+        SUCCESS_REQUIRES_REBOOT = SuccessReboot,
+        [EnumMember] SuccessReboot = 1,
         [EnumMember] RebootPending,
         [EnumMember] SuccessAgentRestartRequired,
         [EnumMember] SUCCESS_IN_PRE_OS,
@@ -21,9 +26,12 @@ namespace Torritix.Obviria.Update
         [EnumMember] NeedsReboot,
         [EnumMember] NeedsSelfUpdateToAgentInstall,
         [EnumMember] Failed,
+        Failure = Failed,
+        FAILURE = Failed,
         [EnumMember] Skipped,
         [EnumMember] Unattempted,
         [EnumMember] CaughtUserCancellation,
+        CANCEL = CaughtUserCancellation,
         [EnumMember] SuspendedDueToUserActivity,
         [EnumMember] SystemSuspended,
         [EnumMember] NotApplicable,
@@ -33,6 +41,7 @@ namespace Torritix.Obviria.Update
         [EnumMember] NMinusIndexCatalogDowngradeNotAllowed,
         [EnumMember] DownloadError,
         [EnumMember] FileNotFoundError,
+        FILENOTFOUND_ERROR = FileNotFoundError,
         [EnumMember] FileAccessDeniedError,
         [EnumMember] HashValidationFailedError,
         [EnumMember] SignatureValidationFailedError,

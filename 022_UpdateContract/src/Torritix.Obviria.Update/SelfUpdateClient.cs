@@ -4,13 +4,15 @@ using System.Runtime.Serialization;
 namespace Torritix.Obviria.Update
 {
     /// <summary>
-    /// What the service does when a self-update of a registered application is available.
+    /// What the service does when a self-update of a registered application is available: run the callback the
+    /// application registered. The registration names it StartDUCP (it keeps the callback), the scan that finds the
+    /// update ExecuteCustomUpdater (it runs the callback): one action.
     /// </summary>
     [DataContract]
     public enum UpdateAction
     {
         [EnumMember] StartDUCP = 0,
-        [EnumMember] ExecuteCustomUpdater
+        [EnumMember] ExecuteCustomUpdater = StartDUCP
     }
 
     /// <summary>

@@ -5,23 +5,30 @@ using System.Runtime.Serialization;
 namespace Torritix.Obviria.Update
 {
     /// <summary>
-    /// Outcome of downloading one update package.
+    /// Outcome of downloading one update package. The members without [EnumMember] are the other names the
+    /// operations use for a code; each stands where Enum.ToString (a binary search over the declared values) still
+    /// gives the contract's name.
     /// </summary>
     [DataContract]
     [Serializable]
     public enum DownloadResultCode
     {
+        Success = NoError,
         [EnumMember] NoError = 0,
+        Succeeded = NoError,
         [EnumMember] Canceled,
         [EnumMember] Paused,
         [EnumMember] SuspendedDownloading,
         [EnumMember] SuspendedDueToUserActivity,
         [EnumMember] FileDownloadError,
+        DownloadError = FileDownloadError,
         [EnumMember] ErrorLocatingPayload,
         [EnumMember] ErrorCopyingFileFromCache,
         [EnumMember] PackageValidationFailure,
         [EnumMember] FileContentInvalid,
+        HashValidationFailed = FileContentInvalid,
         [EnumMember] FileSignatureInvalid,
+        SignatureValidationFailed = FileSignatureInvalid,
         [EnumMember] PasswordMissingAdminIssue,
         [EnumMember] NotOnLocalSystemOrCatalog,
         [EnumMember] NMinusIndexCatalogDowngradeNotAllowed

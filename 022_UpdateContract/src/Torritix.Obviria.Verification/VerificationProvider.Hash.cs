@@ -6,12 +6,15 @@ namespace Torritix.Obviria.Verification
 {
     /// <summary>
     /// Hash algorithms a catalog or manifest names, in ascending strength (code picks the strongest by value).
+    /// Md5 and Sha256 are the names some callers use (they stand where Enum.ToString still gives MD5 and SHA256).
     /// </summary>
     public enum HashType
     {
+        Md5 = MD5,
         MD5 = 0,
         SHA1 = 1,
         SHA256 = 2,
+        Sha256 = SHA256,
         SHA384 = 3,
         SHA512 = 4
     }

@@ -17,4 +17,14 @@ namespace Torritix.Obviria.Scheduler
         /// <summary>A custom notification is due.</summary>
         CustomNotificationAvailable = 5
     }
+
+    /// <summary>
+    /// The custom notification event under the name UpdateCustomNotification registers it with (same id as
+    /// <see cref="ServiceEvents.CustomNotificationAvailable"/>).
+    /// </summary>
+    public enum ServiceEvent
+    {
+        /// <summary>A custom notification is due.</summary>
+        CustomNotificationAvailable = ServiceEvents.CustomNotificationAvailable
+    }
 }

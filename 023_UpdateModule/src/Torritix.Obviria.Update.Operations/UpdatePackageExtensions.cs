@@ -30,6 +30,23 @@ namespace Torritix.Obviria.Update.Operations
         }
 
         /// <summary>
+        /// True for a 3.x DUP (<see cref="Domain.Updates.Is3XDup"/>), as the exit-code mapping calls it.
+        /// </summary>
+        public static bool Is3XDup(this TorritixUpdatePackageInfo package)
+        {
+            return Domain.Updates.Is3XDup(package);
+        }
+
+        /// <summary>
+        /// The log file a DUP writes by default (<see cref="Domain.Updates.DefaultLogPath"/>), as the exit-code mapping
+        /// calls it.
+        /// </summary>
+        public static string DefaultLogPath(this TorritixUpdatePackageInfo package)
+        {
+            return Domain.Updates.DefaultLogPath(package);
+        }
+
+        /// <summary>
         /// Removes the items that match from the list and returns them, in their order.
         /// </summary>
         public static List<T> MoveAll<T>(this List<T> list, Predicate<T> match)

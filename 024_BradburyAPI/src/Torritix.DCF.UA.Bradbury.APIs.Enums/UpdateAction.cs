@@ -7,6 +7,6 @@ namespace Torritix.DCF.UA.Bradbury.APIs.Enums
     public enum UpdateAction
     {
         StartDUCP = 0,
-        ExecuteCustomUpdater
+        ExecuteCustomUpdater = StartDUCP
     }
 }

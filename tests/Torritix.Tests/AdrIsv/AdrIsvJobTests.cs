@@ -66,7 +66,7 @@ namespace Torritix.Tests.AdrIsv
             Directory.CreateDirectory(catalogFolder);
             File.WriteAllText(Path.Combine(catalogFolder, "ISVCatalogPC.xml"),
                 File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AdrIsv", "ISVCatalogPC.xml"))
-                    .Replace("baseLocation=\"localhost\"", $"baseLocation=\"{_Shell.OnlineBase}\"")
+                    .Replace("baseLocation=\"localhost\"", $"baseLocation=\"{_Shell.OnlineBase.Authority}\"")
                     .Replace("size=\"SIZE\"", $"size=\"{new FileInfo(package).Length}\"").Replace(">SHA256<", $">{hash}<"));
             ShellTestFiles.Run("sh", $"-c \"cd '{catalogFolder}' && gcab -c '{Path.Combine(_Shell.Served, "ISVCatalogPC.cab")}' ISVCatalogPC.xml\"");
 

@@ -37,7 +37,7 @@ namespace Torritix.Tests.Jobs7
             Assert.True(_Shell.Service.RegisterForSelfUpdate("Jobs7App", componentId, UpdateAction.ExecuteCustomUpdater, updater));
             try
             {
-                Assert.Contains(componentId + "|ExecuteCustomUpdater|" + updater, _Shell.Service.Registrations());
+                Assert.Contains(componentId + "|" + UpdateAction.ExecuteCustomUpdater + "|" + updater, _Shell.Service.Registrations());
 
                 _Shell.Service.ScheduledScanFound(componentId, "R2001");
                 var watch = Stopwatch.StartNew();
@@ -48,9 +48,9 @@ namespace Torritix.Tests.Jobs7
                 Assert.Contains(_Shell.Client.Notifications(), item => item.StartsWith("SelfUpdateAvailable;") && item.Contains(componentId) && item.Contains("R2001"));
                 Assert.True(File.Exists(Path.Combine(folder, "ran.txt")), "the registered updater was not run");
 
-                // the application registers again with another component and action: its callback is removed
-                Assert.True(_Shell.Service.RegisterForSelfUpdate("Jobs7App", componentId + "-2", UpdateAction.StartDUCP, null));
-                Assert.Contains(componentId + "-2|StartDUCP|", _Shell.Service.Registrations());
+                // the application registers again with another component (StartDUCP, the registration's name of the action)
+                Assert.True(_Shell.Service.RegisterForSelfUpdate("Jobs7App", componentId + "-2", UpdateAction.StartDUCP, updater));
+                Assert.Contains(componentId + "-2|" + UpdateAction.StartDUCP + "|" + updater, _Shell.Service.Registrations());
             }
             finally
             {

@@ -162,7 +162,7 @@ namespace Torritix.Obviria.Update.Operations
                 {
                     AbortWithException(new Exception("Driver file does not exist."), CleanUpWorkingFolder);
                 }
-                else if (result != FilePathUtility.PathValidationResult.OK)
+                else if (result != FilePathUtility.PathValidationResult.Valid)
                 {
                     AbortWithException(new Exception("Driver file is not a valid path."), CleanUpWorkingFolder);
                 }
@@ -320,7 +320,7 @@ namespace Torritix.Obviria.Update.Operations
                 GetDriverPkgHashInfo(driverPackage, out driverPkgHashType, out driverPkgHash);
 
                 //MD5 type shouldn't be used with FIPS mode enabled.
-                if (!CatalogDomain.IsMd5Supported() && driverPkgHashType == HashType.MD5)
+                if (!CatalogDomain.IsMd5Supported() && driverPkgHashType == HashType.Md5)
                 {
                     AbortWithException(new Exception("Unverified driver package."), CleanUpWorkingFolder);
                 }
@@ -345,7 +345,7 @@ namespace Torritix.Obviria.Update.Operations
 
         private void GetDriverPkgHashInfo(DriverPackage driverPackage, out HashType driverPkgHashType, out string driverPkgHash)
         {
-            driverPkgHashType = HashType.MD5;
+            driverPkgHashType = HashType.Md5;
             driverPkgHash = driverPackage != null ? driverPackage.Md5HashValue : null;
 
             if (driverPackage != null)
@@ -504,7 +504,7 @@ namespace Torritix.Obviria.Update.Operations
             _DriverLibraryInstaller.InstallAll(progress =>
             {
                 AbortIfCanceled(cancellationToken, CleanUpWorkingFolder);
-                UpdateStage(progress.Index, progress.Total, progress.Driver.DeviceDescription, skipStageProcessing: true);
+                UpdateStage(progress.Index, progress.Total, progress.Driver.DeviceDescription, true);
 
                 LogPropertyDictionary logDetails = new LogPropertyDictionary()
                                                    {

@@ -169,10 +169,10 @@ namespace Torritix.Obviria.Update.Operations
 
                             foreach (var itemInfo in extGroup.RequestItemList)
                             {
-                                ResponseState responseState = ResponseState.Failed;
+                                ResponseState responseState = ResponseState.NotFound;
                                 if (itemInfo.IsValid(pluginHood.PluginContext) && File.Exists(itemInfo.FilePathName))
                                 {
-                                    responseState = ResponseState.Succeeded;
+                                    responseState = ResponseState.Found;
                                 }
 
                                 // Convert to PF format and add to plugin response list
@@ -254,7 +254,7 @@ namespace Torritix.Obviria.Update.Operations
                                                 string variableMessage = $"Installed (requires reboot) {extGroup.RequestItemList.Count} files for Plugin - '{pfUpdate.Description}' Pluginid - '{pfUpdate.PluginId}' Group - '{extGroup.Description}' Groupid - '{extGroup.UniqueID}'";
                                                 _Logger.Info(variableMessage);
                                                 _Logger.ActivityNormal(ApplicationName, variableMessage, null, nameof(InstallPluginUpdates));
-                                                result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.SuccessReboot, pfUpdate));
+                                                result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.SuccessRebootRequired, pfUpdate));
                                                 doneList.Add((Guid)pfUpdate.PluginId);
                                             }
                                             else
@@ -289,7 +289,7 @@ namespace Torritix.Obviria.Update.Operations
                     catch (Exception e)
                     {
                         _Logger.Info($"### Exception of type {e.GetType().FullName} was thrown ###\r\n{e}");
-                        result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Failed, update));
+                        result.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Failure, update));
                     }
                 }
             }

@@ -110,7 +110,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             string actualHash = FileHashes[fileName];
             Logger.Debug("Demo Mode: Checking against hash: " + actualHash);
 
-            return VerificationProvider.VerifyHash(updateDupFile, actualHash, HashType.SHA256);
+            return VerificationProvider.VerifyHash(updateDupFile, actualHash, HashType.Sha256);
         }
 
         private static bool IsValidDemoCabLocation(string demoResourceLocation)

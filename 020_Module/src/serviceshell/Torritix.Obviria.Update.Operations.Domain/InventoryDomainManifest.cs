@@ -749,7 +749,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             string message = string.Empty;
 
-            if (Transfer.ProtocolMapper.GetProtocolType(uri) != Transfer.ProtocolMapper.ProtocolType.HTTPS)
+            if (Transfer.ProtocolMapper.GetProtocolType(uri) != Transfer.ProtocolMapper.ProtocolType.Https)
             {
                 message = string.Format("URI is not having HTTPS protocol: {0}", uri);
 

@@ -14,9 +14,20 @@ namespace Torritix.Obviria.Update.Custom
         /// </summary>
         Succeeded,
         /// <summary>
+        /// The names the update operations use for <see cref="Succeeded"/>.
+        /// </summary>
+        Found = Succeeded,
+        Success = Succeeded,
+        Downloaded = Succeeded,
+        /// <summary>
         /// Retrieval failed.
         /// </summary>
         Failed,
+        /// <summary>
+        /// The names the update operations use for <see cref="Failed"/>.
+        /// </summary>
+        NotFound = Failed,
+        Failure = Failed,
         /// <summary>
         /// Retrieval cancelled.
         /// </summary>

@@ -96,7 +96,7 @@ namespace Torritix.Obviria.Update.Operations
 						{
 							_Logger.Error("Error verifying Package '" + current.Name + "'");
 							_Logger.Error(e.Message, e);
-							results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FileNotFoundError, current));
+							results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FILENOTFOUND_ERROR, current));
 							continue;
 						}
 						_Logger.Info("Verifying package signature: " + SecureFilePath);
@@ -112,7 +112,7 @@ namespace Torritix.Obviria.Update.Operations
 					catch (Exception ex)
 					{
 						_Logger.Error("Installation failed. Could not secure the payload", ex);
-						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FileNotFoundError, current));
+						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FILENOTFOUND_ERROR, current));
 						continue;
 					}
 				}
@@ -155,7 +155,7 @@ namespace Torritix.Obviria.Update.Operations
 					string message = string.Concat("Operation canceled by user. Package '", current.Name, "' will not be installed");
 					_Logger.ActivityNormal(ApplicationName, message, null, "Install");
 					_Logger.Info(message);
-					results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.CaughtUserCancellation, current));
+					results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.CANCEL, current));
 					continue;
 				}
 
@@ -220,7 +220,7 @@ namespace Torritix.Obviria.Update.Operations
 					catch (Exception ex)
 					{
 						_Logger.Error(ex.ToString(), ex);
-						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FileNotFoundError, current));
+						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FILENOTFOUND_ERROR, current));
 						continue;
 					}
 				}
@@ -231,7 +231,7 @@ namespace Torritix.Obviria.Update.Operations
 					{
 						_Logger.Warn("Install, Failed '" + current.Name + "' [" + (string.IsNullOrWhiteSpace(SecureFilePath) ? current.File : SecureFilePath) + "], error making demo DUP");
 						_Logger.ActivityNormal(ApplicationName, "Failed to install '" + current.Name + "', error making demo DUP", null, "Install");
-						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Failed, current));
+						results.Add(new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.FAILURE, current));
 						Updates.TryDeleteFile(current.File);
 						continue;
 					}
@@ -348,7 +348,7 @@ namespace Torritix.Obviria.Update.Operations
 					results.Add(applyResult);
 
 					// Check for _REQUIRES_REBOOT status and set service state for pending reboot and reboot time.
-					if (applyResult.Code == ExtensibleApplyResultCode.SuccessReboot)
+					if (applyResult.Code == ExtensibleApplyResultCode.SUCCESS_REQUIRES_REBOOT)
 					{
 						_Monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.RequiredRebootPending;
 						ServiceCfg.RequiredRebootPending = BootTime.GetUtcBootTime(false);

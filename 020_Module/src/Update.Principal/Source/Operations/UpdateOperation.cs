@@ -451,9 +451,9 @@ namespace Torritix.Obviria.Update.Operations
                         var appName = Path.GetFileName(regKeyPath);
                         _Logger.Info($"Checking self update notification for {appName}");
 
-                        var componentID = Registry.GetValue(regKeyPath + @"\ComponentID", null) as string;
-                        var updateAction = (UpdateAction)Registry.GetValue(regKeyPath + @"\UpdateAction", null);
-                        var executableCallback = Registry.GetValue(regKeyPath + @"\Callback", null) as string;
+                        var componentID = Registry.GetValue(Path.Combine(regKeyPath, "ComponentID"), null) as string;
+                        var updateAction = (UpdateAction)Registry.GetValue(Path.Combine(regKeyPath, "UpdateAction"), null);
+                        var executableCallback = Registry.GetValue(Path.Combine(regKeyPath, "Callback"), null) as string;
 
                         var matchingAppUpdate = appUpdates.Where(update => !string.IsNullOrWhiteSpace(update.ComponentIdMatchingInventory) && update.ComponentIdMatchingInventory.Equals(componentID));
                         if (matchingAppUpdate != null && matchingAppUpdate.Any())

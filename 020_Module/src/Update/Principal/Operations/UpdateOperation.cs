@@ -89,7 +89,7 @@ namespace Torritix.Obviria.Update.Operations
 
         private Boolean IsDupArgumentError(TorritixUpdatePackageInfo package, Int32 exitCode)
         {
-            if (Updates.Is3XDup(package))
+            if (package.Is3XDup())
             {
                 if (exitCode == 10 || exitCode == 11)
                 {
@@ -167,7 +167,7 @@ namespace Torritix.Obviria.Update.Operations
                     }
                 default:
                     // if exitCode = 9 and its 3X, system reboot needed
-                    if (Updates.Is3XDup(package) && exitCode == 9)
+                    if (package.Is3XDup() && exitCode == 9)
                     {
                         return ExtensibleApplyResultCode.SuccessReboot;
                     }
@@ -239,7 +239,7 @@ namespace Torritix.Obviria.Update.Operations
         private String ReadLogFile(TorritixUpdatePackageInfo package)
         {
             var result = String.Empty;
-            var path = Updates.DefaultLogPath(package);
+            var path = package.DefaultLogPath();
 
             if (!String.IsNullOrWhiteSpace(path) && File.Exists(path))
             {

@@ -77,7 +77,7 @@ namespace Torritix.Obviria.Update.Operations
 
             if (string.IsNullOrEmpty(inventoryPath))
             {
-                results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.InventoryFailed);
+                results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.InventoryFailure);
                 //Start and Finish Stage 2 (Preparing Update)
                 EnterStage(ProgressStage.GetUpdateListProcessing, null, skipStageProcessing);
                 ExitStage(ProgressStage.GetUpdateListProcessing,skipStageProcessing);

@@ -118,7 +118,7 @@ namespace Torritix.Obviria.Update.Operations
             else if (!Enum.IsDefined(typeof(UpdateAction), client.UpdateAction))
                 sbError.AppendLine("Update Action is not defined.");
   
-            if (client.UpdateAction == UpdateAction.ExecuteCustomUpdater)
+            if (client.UpdateAction == UpdateAction.StartDUCP)
             {
                 if (string.IsNullOrWhiteSpace(client.Callback))
                     sbError.AppendLine("Callback uri is missing.");
@@ -146,7 +146,7 @@ namespace Torritix.Obviria.Update.Operations
             {
                 appName = key;
                 _Logger.Debug("appName path " + appName + " exists in Registry");
-                string compID = Storage.Registry.GetValue(key + @"\ComponentID", null) as string;
+                string compID = Storage.Registry.GetValue(System.IO.Path.Combine(key, "ComponentID"), null) as string;
                 if (compID == componentId)
                 {
                     isCompIdExists = true;
@@ -164,7 +164,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <returns>bool</returns>
         static bool IsLocalPath(string p)
         {
-            if (p.StartsWith("http://"))
+            if (p.StartsWith("http:\\"))
             {
                 return false;
             }
@@ -202,7 +202,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <param name="registryValueKind"></param>
         static void SetValue(string path, string key, object value, RegistryValueKind registryValueKind)
         {
-            Storage.Registry.SetValue(path + @"\" + key, value, registryValueKind);
+            Storage.Registry.SetValue(System.IO.Path.Combine(path, key), value, registryValueKind);
         }
 
         /// <summary>
@@ -215,14 +215,14 @@ namespace Torritix.Obviria.Update.Operations
             // create value-Component ID
             SetValue(regPath, "ComponentID", client.ComponentID, RegistryValueKind.String);
             // Delete existing callback value if update action is not specified or any update action apart from DUCP.
-            if (Storage.Registry.KeyExists(regPath + @"\Callback"))
+            if (Storage.Registry.KeyExists(System.IO.Path.Combine(regPath, "Callback")))
             {
-                Storage.Registry.DeleteKey(regPath + @"\Callback");
+                Storage.Registry.DeleteKey(System.IO.Path.Combine(regPath, "Callback"));
             }
             // create value - Action
             SetValue(regPath, "UpdateAction", client.UpdateAction, RegistryValueKind.DWord);
             // create value - Cb
-            if (client.UpdateAction == UpdateAction.ExecuteCustomUpdater)
+            if (client.UpdateAction == UpdateAction.StartDUCP)
             {
                 SetValue(regPath, "Callback", client.Callback, RegistryValueKind.String);
             }

@@ -35,7 +35,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.Models
 
         public PrecedenceCatalog( string catalogLocation )
         {
-            string precCatalogLocation = ServiceCfg.PrecedenceDemoMode.PrecedenceCatalogFile;
+            var precCatalogLocation = ServiceCfg.PrecedenceDemoMode.PrecedenceCatalogFile;
 
             if ( string.IsNullOrEmpty ( precCatalogLocation ) )
             {

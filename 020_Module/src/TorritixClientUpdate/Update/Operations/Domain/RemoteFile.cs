@@ -78,7 +78,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                return false; 
             }
          }
-         if (remote.IsFile && FilePathUtility.ValidateFilePath(remote.ToString(), out string filepath, false, null, true, true) != FilePathUtility.PathValidationResult.OK)
+         if (remote.IsFile && FilePathUtility.ValidateFilePath(remote.ToString(), out string filepath, false, null, true, true) != FilePathUtility.PathValidationResult.PathValid)
          {
             LogManager.CustomLog(customLogger, _Logger,
                logger => logger.Info($"Skipping the download of {remote} as it is invalid/restricted path."));
@@ -546,13 +546,16 @@ namespace Torritix.Obviria.Update.Operations.Domain
       }
 
       /// <summary>
-      /// The vendor's online base location: the first entry of GlobalCfg.OnlineBaseLocations (a host, a URL or a
-      /// folder; pointed at this machine for a try), or the code's own host when that setting is empty. An HTTPS URL
-      /// (the default protocol) gives its host, as the code writes it.
+      /// The vendor's online base location: the first entry of GlobalCfg.OnlineBaseLocations when that setting is
+      /// set (a host, a URL or a folder; pointed at this machine for a try), else the code's own host. The setting's
+      /// default (the vendor's domains, which the scans compare with) moves nothing. An HTTPS URL (the default
+      /// protocol) gives its host, as the code writes it.
       /// </summary>
       public static string OnlineBaseLocation(string codeLocation)
       {
-         string location = Torritix.Obviria.ServiceShell.Core.Configuration.GlobalCfg.OnlineBaseLocations?.FirstOrDefault(entry => !string.IsNullOrWhiteSpace(entry))?.TrimEnd('/', '\\');
+         string[] setLocations = Torritix.Obviria.Configuration.ConfigManager.GetHandler(typeof(Torritix.Obviria.ServiceShell.Core.Configuration.GlobalCfg))
+            .Get<string[]>(null, nameof(Torritix.Obviria.ServiceShell.Core.Configuration.GlobalCfg.OnlineBaseLocations)).Value;
+         string location = setLocations?.FirstOrDefault(entry => !string.IsNullOrWhiteSpace(entry))?.TrimEnd('/', '\\');
          return location == null ? codeLocation : location.StartsWith(HTTPS + "://", StringComparison.OrdinalIgnoreCase) ? location.Substring(HTTPS.Length + 3) : location;
       }
 

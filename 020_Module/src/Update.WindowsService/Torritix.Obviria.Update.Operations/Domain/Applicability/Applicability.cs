@@ -288,7 +288,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                 {
                                     if (RemoteFile.Download(appName, requestItem.RequestUri, requestItem.FilePathName, proxyInfo, cancellationToken))
                                     {
-                                        downloadStatus = ResponseState.Succeeded;
+                                        downloadStatus = ResponseState.Downloaded;
                                     }
                                 };
 
@@ -743,7 +743,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         {
                             LegacyDCU.Common.VersionCompareResult compareVendorVersion = LegacyDCU.Common.Versioning.VersionCompare(currentItem.VendorVersion, finalPluginList[i].VendorVersion);
 
-                            if (compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual && compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual)
+                            if (compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual && compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionMatch)
                             {
                                 if (compareVendorVersion == LegacyDCU.Common.VersionCompareResult.VersionGreater)
                                 {

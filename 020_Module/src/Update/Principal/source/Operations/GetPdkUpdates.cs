@@ -200,7 +200,7 @@ namespace Torritix.Obviria.Update.Operations
                     if (countAfterFilter == 0)
                     {
                         _Logger.Info($"All results were removed by filtering");
-                        resultExtended.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.AllResultsRemovedByFilters);
+                        resultExtended.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.ApplicabilityFilterRemovedAll);
                     }
                     else if (InventoryUpdateCountAfterFilter == 0 && InventoryUpdateCountBeforeFilter > 0)
                     {

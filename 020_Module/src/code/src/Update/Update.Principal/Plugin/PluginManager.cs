@@ -73,7 +73,7 @@ namespace Torritix.Obviria.Update.Plugin
 
             foreach (String subkeyName in Registry.EnumerateKeys(REG_UPDATE_PLUGINS))
             {
-                String location = Registry.GetValue(subkeyName + "\\" + REG_VALUE_Location, null) as String;
+                String location = Registry.GetValue(Path.Combine(subkeyName, REG_VALUE_Location), null) as String;
 
                 if (!String.IsNullOrEmpty(location) && (String.Compare(location, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase) == 0))
                 {
@@ -83,7 +83,7 @@ namespace Torritix.Obviria.Update.Plugin
                     }
                     else if (!(_LocationPluginHoodMap.ContainsKey(location)))
                     {
-                        var groupString = Registry.GetValue(subkeyName + "\\" + REG_VALUE_Group, null) as String;
+                        var groupString = Registry.GetValue(Path.Combine(subkeyName, REG_VALUE_Group), null) as String;
                         var pluginGroup = String.IsNullOrEmpty(groupString) ? PluginGroup.Local : (PluginGroup)Enum.Parse(typeof(PluginGroup), groupString);
 
                         if (pluginGroup == Group)

@@ -52,9 +52,9 @@ namespace Torritix.Obviria.Update.Plugin
         {
             if (!IsValid(context, filePathName))
             {
-                responseState = ResponseState.Failed; // not a file we'll accept
+                responseState = ResponseState.Failure; // not a file we'll accept
             }
-            else if ((hash != null) && (responseState == ResponseState.Succeeded))
+            else if ((hash != null) && (responseState == ResponseState.Success))
             {
                 HashAlgorithm hashAlgorithm;
 

@@ -190,7 +190,7 @@ namespace Torritix.Obviria.Update.Operations
                     ExitStage(ProgressStage.DownloadContent);
                 }
 
-                if (downloadResults.Any(result => result.Code == DownloadResultCode.NoError))
+                if (downloadResults.Any(result => result.Code == DownloadResultCode.Success))
                 {
                     if (downloadResults.Any(result => !result.UpdateComponent.ComponentType.Equals(ComponentType.Bios) && !result.UpdateComponent.ComponentType.Equals(ComponentType.Firmware)))
                     {
@@ -344,7 +344,7 @@ namespace Torritix.Obviria.Update.Operations
                         _Logger.Info("Clearing the PDK applicability cache.");
 
                         pdkCache.GetData()?.LocalPluginManager?.UnloadAsync(
-                                                                            unloadReason: ModuleUnloadReason.Normal,
+                                                                            unloadReason: ModuleUnloadReason.Uninstall,
                                                                             cancellationToken: CancellationToken.None).ConfigureAwait(false);
                         pdkCache.ClearCache();
 
@@ -370,7 +370,7 @@ namespace Torritix.Obviria.Update.Operations
                     var mandatoryUpdatesReboot =
                         operationResult.UpdateComponentApplyResultList.Any(
                         item =>
-                        item.Code == ExtensibleApplyResultCode.SuccessReboot &&
+                        item.Code == ExtensibleApplyResultCode.Reboot &&
                         mandatoryUpdateSetIds.Contains(item.UpdateComponent.ReleaseId));
                     if (!Constants.Client.IsSupportAssistClient(ApplicationName) && mandatoryUpdatesReboot)
                     {
@@ -445,7 +445,7 @@ namespace Torritix.Obviria.Update.Operations
                             {
                                 if (prescribedDupUpdatesSet.FirstOrDefault(
                                     mandatoryUpdate => mandatoryUpdate.ReleaseId == item.UpdateComponent.ReleaseId) != null &&
-                                    item.Code == ExtensibleApplyResultCode.SuccessReboot)
+                                    item.Code == ExtensibleApplyResultCode.Reboot)
                                 {
                                     ScheduleARebootOrNotifyIfNeeded(true, true, false, true, false);
                                     notifyUser = false;

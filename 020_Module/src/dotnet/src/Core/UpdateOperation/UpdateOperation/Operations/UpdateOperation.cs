@@ -34,7 +34,7 @@ namespace Torritix.Obviria.Update.Operations
         protected ExtendedUpdatesApplyResult Apply(List<UpdateComponentDownloadResult> downloadResult, CancellationToken cancellationToken, ExtendedApplicableUpdatesData validationScanResults = null, PluginManager globalPluginManager = null, bool isBitLockerSuspensionRequested = false, Uri catalogUri = null, bool isCustomCatalogUsed = false, bool isNMinusOneIndexCatalogUsed = false)
         {
             var applyResults = new List<ExtensibleUpdateComponentApplyResult>();
-            var downloadErrors = downloadResult.Where(results => results.Code != DownloadResultCode.NoError)
+            var downloadErrors = downloadResult.Where(results => results.Code != DownloadResultCode.Succeeded)
                 .Select(result => result).ToList();
 
             if (downloadErrors?.Count > 0)
@@ -60,16 +60,16 @@ namespace Torritix.Obviria.Update.Operations
                         case DownloadResultCode.ErrorLocatingPayload:
                             resultCode = ExtensibleApplyResultCode.FileNotFoundError;
                             break;
-                        case DownloadResultCode.FileContentInvalid:
+                        case DownloadResultCode.HashValidationFailed:
                             resultCode = ExtensibleApplyResultCode.HashValidationFailedError;
                             break;
-                        case DownloadResultCode.FileSignatureInvalid:
+                        case DownloadResultCode.SignatureValidationFailed:
                             resultCode = ExtensibleApplyResultCode.SignatureValidationFailedError;
                             break;
                         case DownloadResultCode.ErrorCopyingFileFromCache:
                             resultCode = ExtensibleApplyResultCode.FileAccessDeniedError;
                             break;
-                        case DownloadResultCode.FileDownloadError:
+                        case DownloadResultCode.DownloadError:
                             resultCode = ExtensibleApplyResultCode.DownloadError;
                             break;
                         case DownloadResultCode.NotOnLocalSystemOrCatalog:
@@ -87,7 +87,7 @@ namespace Torritix.Obviria.Update.Operations
                 }
             }
 
-            var packages = downloadResult.Where(results => results.Code == DownloadResultCode.NoError)
+            var packages = downloadResult.Where(results => results.Code == DownloadResultCode.Succeeded)
                 .Select(package => package.UpdateComponent).ToList();
 
             // Check for updateDependency of each update and remove if pre-requisite isn't met
@@ -181,7 +181,7 @@ namespace Torritix.Obviria.Update.Operations
 
                         selfUpdateInstalledReleaseIdSet.Add(item.ReleaseId);
                         ServiceCfg.UpdateScheduler.SelfUpdateInstalledReleaseIdArray = selfUpdateInstalledReleaseIdSet.ToArray();
-                        applyResult.AddRange(Install(new List<TorritixUpdatePackageInfo>() { item }, cancellationToken, isCustomCatalogUsed, isNMinusOneIndexCatalogUsed, false, false));
+                        applyResult = Install(new List<TorritixUpdatePackageInfo>() { item }, cancellationToken, isCustomCatalogUsed, isNMinusOneIndexCatalogUsed, false, false);
                     }
 
                     var installedSelfUpdates = selfUpdates.Where(item => selfUpdateInstalledReleaseIdSet.Contains(item.ReleaseId)).ToList();
@@ -213,7 +213,7 @@ namespace Torritix.Obviria.Update.Operations
                     }
                     
 
-                    var successResult = applyResult.Where(item => item.Code == ExtensibleApplyResultCode.Success || item.Code == ExtensibleApplyResultCode.SuccessReboot || item.Code == ExtensibleApplyResultCode.SuccessAgentRestartRequired).ToList();
+                    var successResult = applyResult.Where(item => item.Code == ExtensibleApplyResultCode.Success || item.Code == ExtensibleApplyResultCode.SuccessRebootRequired || item.Code == ExtensibleApplyResultCode.SuccessAgentRestartRequired).ToList();
                     applyResults.AddRange(successResult.Select(item => (new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Success, item.UpdateComponent))));
 
                     var otherResult = applyResult.Except(successResult);

@@ -511,8 +511,8 @@ namespace Torritix.Obviria.Update.Operations
         private static void SetNoCatalogResult(ExtendedApplicableUpdatesData results, string systemId)
         {
             if (results.TestAnyAuxiliaryFlags(
-                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CouldNotFindSystem |
-                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogForSystemInvalid))
+                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.NOT_SUPPORTED_ON_CATALOG_XML_POSSIBLE |
+                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.MACHINE_NOT_SUPPORTED_BY_CATALOG_XML))
             {
                 if (results.GetFailedCatalogList()?.Count > 0)
                 {
@@ -523,22 +523,22 @@ namespace Torritix.Obviria.Update.Operations
                     }
                     else
                     {
-                        results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.NoCatalogAvailable);
+                        results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.NO_CATALOGS_AVAILABLE);
                         _Logger.Warn("System ID " + systemId + " is not supported by available catalog(s)");
                     }
                 }
                 else
                 {
-                    results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.NoCatalogSupportSystem);
+                    results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.NO_SUPPORTED_CATALOG_ERROR);
                     _Logger.Warn("System ID " + systemId + " is not supported by any catalog");
                 }
             }
             else if (results.TestAnyAuxiliaryFlags(
-                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogHashValueInvalid |
-                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogBaseLocationIdentificationFailed |
+                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CATALOG_MISMATCH |
+                ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CATALOG_LOCATION_UNKNOWN |
                 ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CATALOG_DATA_ERROR))
             {
-                results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.CatalogDownloadError);
+                results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.CATALOG_RETRIEVAL_ERROR);
             }
             else
             {
@@ -571,7 +571,7 @@ namespace Torritix.Obviria.Update.Operations
                 results.AddFailedTorritixUpdatePackageInfo(update);
             }
             );
-            results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.Success);
+            results.SetScanResultCode(ExtendedApplicableUpdatesData.ScanReturnCodes.SUCCESSFUL_WITH_UPDATES);
             results.SetScanAuxiliaryFlags(ExtendedApplicableUpdatesData.AuxiliaryScanCodes.USED_SCAN_CACHING);
             results.SetIsBKCCompliant(applicabilityCacheData.IsBKCCompliant);
         }

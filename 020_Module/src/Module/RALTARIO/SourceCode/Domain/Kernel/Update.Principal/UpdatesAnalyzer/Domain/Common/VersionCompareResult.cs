@@ -4,6 +4,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common
     {
         VersionLesser   = 0,
         VersionEqual    = 1,
+        VersionMatch    = VersionEqual,
         VersionGreater  = 2
     }
 }

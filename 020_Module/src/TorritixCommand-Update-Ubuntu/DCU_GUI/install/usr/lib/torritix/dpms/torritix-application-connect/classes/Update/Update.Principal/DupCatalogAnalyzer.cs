@@ -217,7 +217,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
                     _Logger.Info( "Invalid inventory data found " +
                                   Models.InventoryCatalog.FilePath );
                     results.SetScanAuxiliaryFlags( ExtendedApplicableUpdatesData.AuxiliaryScanCodes
-                        .FailedInventoryValidation );
+                        .MalformedInventoryFile );
                     return new List<SoftwareComponent>();
                 }
 
