@@ -42,7 +42,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <param name="extendedParameters">The extendedParameters(retryCount,resumeRequestId)</param>
         /// <param name="invocationName">Name of the invocation.</param>
         public DownloadOperation(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> updateComponents, PluginManager globalPluginManager, ProxyInfo proxyInfo = null, System.Uri catalogUri = null, Dictionary<string, object> extendedParameters=null, [CallerMemberName] string invocationName = null)
-            : base(new OperationRequest(applicationInfo, invocationName), proxyInfo, extendedParameters)
+            : base(new OperationRequest(applicationInfo, invocationName), proxyInfo)
         {
             if (updateComponents == null)
             {

@@ -26,7 +26,6 @@ using Torritix.Obviria.Transfer;
 using Torritix.Obviria.UpdateTelemetry.Platinum;
 using Torritix.Obviria.UserActivityMonitor;
 using Torritix.Obviria.UserSettings.Configuration;
-using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.Verification;
 using Torritix.Obviria.WindowsManagement;
 using Environment = System.Environment;

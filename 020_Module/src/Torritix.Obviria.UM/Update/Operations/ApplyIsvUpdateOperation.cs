@@ -13,7 +13,7 @@ namespace Torritix.Obviria.Update.Operations
         public ApplyIsvUpdateOperation(ApplicationInfo applicationInfo, List<IsvDevice> updateComponents,
             ProxyInfo proxyInfo = null, Dictionary<string, object> extendedParameters = null,
             [System.Runtime.CompilerServices.CallerMemberName] string invocationName = null)
-            :base(new UpdatesApplyRequest(applicationInfo, invocationName, new List<TorritixUpdatePackageInfo>(), false, extendedParameters), proxyInfo, extendedParameters)
+            :base(new UpdatesApplyRequest(applicationInfo, invocationName, new List<TorritixUpdatePackageInfo>(), false, extendedParameters), proxyInfo)
         {
             _UpdateComponents = updateComponents;
             _Monitor.BusyCategory = Configuration.ServiceStateMonitor.OperationCategory.UpdateIsv;

@@ -13,7 +13,6 @@ using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
 using Torritix.Obviria.UserSettings.Configuration;
-using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Serialize.Linq.Nodes;
@@ -47,7 +46,7 @@ namespace Torritix.Obviria.Update.Operations
             bool extendedResults = false,
             [CallerMemberName] string invocationName = null)
             : base(new UpdatesApplyRequest(applicationInfo, invocationName, updateComponents, rebootConsent, extendedParameters),
-                proxyInfo, extendedParameters)
+                proxyInfo)
         {
             if (updateComponents == null)
             {
