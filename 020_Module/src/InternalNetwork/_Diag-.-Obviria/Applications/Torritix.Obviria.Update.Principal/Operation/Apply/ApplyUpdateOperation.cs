@@ -13,7 +13,6 @@ using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
 using Torritix.Obviria.UserSettings.Configuration;
-using static Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Serialize.Linq.Nodes;
@@ -47,7 +46,7 @@ namespace Torritix.Obviria.Update.Operations
             bool extendedResults = false,
             [CallerMemberName] string invocationName = null)
             : base(new UpdatesApplyRequest(applicationInfo, invocationName, updateComponents, rebootConsent, extendedParameters),
-                proxyInfo, extendedParameters)
+                proxyInfo)
         {
             if (updateComponents == null)
             {
@@ -190,7 +189,7 @@ namespace Torritix.Obviria.Update.Operations
                     ExitStage(ProgressStage.DownloadContent);
                 }
 
-                if (downloadResults.Any(result => result.Code == DownloadResultCode.NoError))
+                if (downloadResults.Any(result => result.Code == DownloadResultCode.Success))
                 {
                     if (downloadResults.Any(result => !result.UpdateComponent.ComponentType.Equals(ComponentType.Bios) && !result.UpdateComponent.ComponentType.Equals(ComponentType.Firmware)))
                     {
@@ -344,7 +343,7 @@ namespace Torritix.Obviria.Update.Operations
                         _Logger.Info("Clearing the PDK applicability cache.");
 
                         pdkCache.GetData()?.LocalPluginManager?.UnloadAsync(
-                                                                            unloadReason: ModuleUnloadReason.Normal,
+                                                                            unloadReason: ModuleUnloadReason.Uninstall,
                                                                             cancellationToken: CancellationToken.None).ConfigureAwait(false);
                         pdkCache.ClearCache();
 
@@ -370,7 +369,7 @@ namespace Torritix.Obviria.Update.Operations
                     var mandatoryUpdatesReboot =
                         operationResult.UpdateComponentApplyResultList.Any(
                         item =>
-                        item.Code == ExtensibleApplyResultCode.SuccessReboot &&
+                        item.Code == ExtensibleApplyResultCode.Reboot &&
                         mandatoryUpdateSetIds.Contains(item.UpdateComponent.ReleaseId));
                     if (!Constants.Client.IsSupportAssistClient(ApplicationName) && mandatoryUpdatesReboot)
                     {
@@ -445,7 +444,7 @@ namespace Torritix.Obviria.Update.Operations
                             {
                                 if (prescribedDupUpdatesSet.FirstOrDefault(
                                     mandatoryUpdate => mandatoryUpdate.ReleaseId == item.UpdateComponent.ReleaseId) != null &&
-                                    item.Code == ExtensibleApplyResultCode.SuccessReboot)
+                                    item.Code == ExtensibleApplyResultCode.Reboot)
                                 {
                                     ScheduleARebootOrNotifyIfNeeded(true, true, false, true, false);
                                     notifyUser = false;
