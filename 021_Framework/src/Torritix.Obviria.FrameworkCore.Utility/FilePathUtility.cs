@@ -16,8 +16,8 @@ namespace Torritix.Obviria.FrameworkCore.Utility
         #region Nested
 
         /// <summary>
-        /// Result of a path check. IsValid, Valid and PathValid are the names callers use for OK (they stand where
-        /// Enum.ToString still gives OK).
+        /// Result of a path check. IsValid, Valid, PathValid, Success and Ok are the names callers use for OK (they
+        /// stand where Enum.ToString still gives OK).
         /// </summary>
         public enum PathValidationResult
         {
@@ -48,8 +48,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             /// <summary>The path is relative where an absolute one is needed.</summary>
             RelativePath = 6,
 
-            /// <summary>The names the client's views give <see cref="OK"/>.</summary>
-            Valid = OK,
+            /// <summary>Names the client's views give <see cref="OK"/>.</summary>
             Success = OK,
             Ok = OK,
         }
