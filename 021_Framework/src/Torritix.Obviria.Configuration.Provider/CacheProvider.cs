@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Configuration.Provider
     /// Reads each value once from its storage and keeps it; a written value is kept and written to the storage.
     /// <see cref="ConfigProvider.Refresh"/> (or a new cache context, see ConfigManager.CreateCache) reads the storage again.
     /// </summary>
-    public partial class CacheProvider : ConfigProvider
+    public class CacheProvider : ConfigProvider
     {
         #region Fields
 
@@ -90,7 +90,7 @@ namespace Torritix.Obviria.Configuration.Provider
     /// <summary>
     /// A <see cref="CacheProvider"/> that writes every value through to its storage at once (the form the clients use).
     /// </summary>
-    public partial class WriteThroughCacheProvider : CacheProvider
+    public class WriteThroughCacheProvider : CacheProvider
     {
         /// <summary>
         /// Creates a write-through cache over a storage.
@@ -104,7 +104,7 @@ namespace Torritix.Obviria.Configuration.Provider
     /// Reads a value from the first storage that holds it and writes to the last storage; keeps nothing in memory,
     /// so each read sees what another process wrote.
     /// </summary>
-    public partial class FirstReadLastWriteSelector : ConfigProvider
+    public class FirstReadLastWriteSelector : ConfigProvider
     {
         #region Constructors
 

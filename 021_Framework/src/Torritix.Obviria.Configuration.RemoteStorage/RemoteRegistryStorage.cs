@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Configuration.RemoteStorage
     /// <summary>
     /// The registry storage as a client process reaches it: the same keys as the service's <see cref="RegistryStorage"/>.
     /// </summary>
-    public partial class RemoteRegistryStorage : RegistryStorage
+    public class RemoteRegistryStorage : RegistryStorage
     {
         /// <summary>
         /// Creates the storage over a root key.

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Configuration.Storage
     /// <summary>
     /// Keeps configuration values in memory only (the storage of a class that was never configured).
     /// </summary>
-    public partial class MemoryStorage : ConfigStorage
+    public class MemoryStorage : ConfigStorage
     {
         private readonly Dictionary<string, object> _Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 

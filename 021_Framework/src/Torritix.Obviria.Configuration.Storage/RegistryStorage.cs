@@ -11,7 +11,7 @@ namespace Torritix.Obviria.Configuration.Storage
     /// a nested configuration class is a sub key. Under Mono the registry is the file emulation of
     /// Microsoft.Win32.Registry (MONO_REGISTRY_PATH).
     /// </summary>
-    public partial class RegistryStorage : ConfigStorage
+    public class RegistryStorage : ConfigStorage
     {
         #region Constructors
 

@@ -11,7 +11,7 @@ namespace Torritix.Obviria.Configuration.Storage
     /// <c>&lt;Configuration&gt;&lt;Value path="General" name="X" type="Int32"&gt;1&lt;/Value&gt;&lt;/Configuration&gt;</c>.
     /// A relative file name is taken relative to the application's folder.
     /// </summary>
-    public partial class XmlFileStorage : ConfigStorage
+    public class XmlFileStorage : ConfigStorage
     {
         #region Fields
 

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Configuration
     /// Converts configuration values to the plain forms storages keep (int, long, string, string[], byte[])
     /// and back to the type a property declares.
     /// </summary>
-    public static partial class ConfigConvert
+    public static class ConfigConvert
     {
         /// <summary>
         /// The form a storage keeps for a value.

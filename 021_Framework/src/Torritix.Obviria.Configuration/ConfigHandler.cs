@@ -11,7 +11,7 @@ namespace Torritix.Obviria.Configuration
     /// <see cref="ConfigManager.Configure"/>. A property marked with an attribute for which a precedence provider
     /// was configured is read from that provider first.
     /// </summary>
-    public sealed partial class ConfigHandler
+    public sealed class ConfigHandler
     {
         #region Fields
 

@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Configuration
     /// through a <see cref="ConfigHandler"/>) to their providers. A nested class uses the provider of the nearest
     /// configured class that encloses it, its values kept under the path of the nested class names.
     /// </summary>
-    public static partial class ConfigManager
+    public static class ConfigManager
     {
         #region Nested
 

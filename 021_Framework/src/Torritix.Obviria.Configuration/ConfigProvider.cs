@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Configuration
     /// Gives a configuration class its values: reads and writes them in one or more <see cref="ConfigStorage"/>s,
     /// with or without a cache.
     /// </summary>
-    public abstract partial class ConfigProvider
+    public abstract class ConfigProvider
     {
         /// <summary>
         /// Reads a value in its stored form; false when no storage holds it.

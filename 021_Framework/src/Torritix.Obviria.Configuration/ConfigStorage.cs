@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Configuration
     /// A place where configuration values are kept: names grouped by a relative path ("" for the root,
     /// "General\Proxy" for nested groups). Values are kept in the plain forms of <see cref="ConfigConvert"/>.
     /// </summary>
-    public abstract partial class ConfigStorage
+    public abstract class ConfigStorage
     {
         /// <summary>
         /// Reads a value; false when it is not stored.

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Configuration
     /// Converts implicitly from and to its value type, so a property reads and assigns as a plain value.
     /// </summary>
     /// <typeparam name="T">type of the value</typeparam>
-    public sealed partial class ConfigValue<T> : IEquatable<ConfigValue<T>>
+    public sealed class ConfigValue<T> : IEquatable<ConfigValue<T>>
     {
         #region Constructors
 

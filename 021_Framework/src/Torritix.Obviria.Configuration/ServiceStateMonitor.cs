@@ -13,7 +13,7 @@ namespace Torritix.Obviria.Configuration
     /// <see cref="StateChangedEvent"/>, <see cref="ProgressChangedEvent"/>, <see cref="NotificationEvent"/>,
     /// <see cref="ServiceAvailableEvent"/> and <see cref="HeartbeatEvent"/> when it changes.
     /// </summary>
-    public sealed partial class ServiceStateMonitor : IDisposable
+    public sealed class ServiceStateMonitor : IDisposable
     {
         #region Nested
 
@@ -783,7 +783,7 @@ namespace Torritix.Obviria.Configuration
     /// Gives each application domain its <see cref="ServiceStateMonitor"/>: the service side writes the state, a client
     /// instance also polls it and raises the monitor's events.
     /// </summary>
-    public static partial class StateMonitorFactory
+    public static class StateMonitorFactory
     {
         private static readonly object _Sync = new object();
         private static ServiceStateMonitor _Instance;

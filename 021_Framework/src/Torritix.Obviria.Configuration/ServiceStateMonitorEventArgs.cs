@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Configuration
     /// <summary>
     /// A change of the service's state.
     /// </summary>
-    public partial class ServiceStateChangedEventArgs : EventArgs
+    public class ServiceStateChangedEventArgs : EventArgs
     {
         /// <summary>Creates the event data.</summary>
         public ServiceStateChangedEventArgs(long sequence, ServiceStateMonitor.ServiceStates priorState, ServiceStateMonitor.ServiceStates newState, DateTime transitionTime, bool scheduledAction)
@@ -36,7 +36,7 @@ namespace Torritix.Obviria.Configuration
     /// <summary>
     /// The progress of the service's current operation.
     /// </summary>
-    public partial class OperationProgressChangedEventArgs : EventArgs
+    public class OperationProgressChangedEventArgs : EventArgs
     {
         /// <summary>Number of the progress report (grows with each report).</summary>
         public long ProgressSequence { get; set; }
@@ -93,7 +93,7 @@ namespace Torritix.Obviria.Configuration
     /// <summary>
     /// A notification the service broadcast to its clients ("Type;payload").
     /// </summary>
-    public partial class NotificationEventArgs : EventArgs
+    public class NotificationEventArgs : EventArgs
     {
         /// <summary>Creates the event data.</summary>
         public NotificationEventArgs(string content)
@@ -108,7 +108,7 @@ namespace Torritix.Obviria.Configuration
     /// <summary>
     /// A heartbeat of the running service.
     /// </summary>
-    public partial class HeartbeatEventArgs : EventArgs
+    public class HeartbeatEventArgs : EventArgs
     {
         /// <summary>Creates the event data.</summary>
         public HeartbeatEventArgs(long heartbeatCount)

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// module; unloading unloads the container and then the domain.
     /// </summary>
     /// <typeparam name="T">Container created inside the module's AppDomain</typeparam>
-    public abstract partial class AppDomainModuleContainer<T> : CustomLifetimeMarshalByRefObject
+    public abstract class AppDomainModuleContainer<T> : CustomLifetimeMarshalByRefObject
         where T : CustomLifetimeMarshalByRefObject, IEmbeddedModuleContainer, new()
     {
         #region Fields

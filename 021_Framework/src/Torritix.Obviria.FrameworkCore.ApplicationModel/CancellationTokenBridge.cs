@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// Hands a cancellation token of the caller's AppDomain to another AppDomain: the other side gets a token of
     /// its own that is cancelled when the caller's token is.
     /// </summary>
-    public partial class CancellationTokenBridge : CustomLifetimeMarshalByRefObject
+    public class CancellationTokenBridge : CustomLifetimeMarshalByRefObject
     {
         private readonly CancellationToken _CancellationToken;
 

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// A MarshalByRefObject that lives, across AppDomain boundaries, until it is scheduled for release rather than
     /// until a lease runs out. An object created with an owner is released together with its owner.
     /// </summary>
-    public abstract partial class CustomLifetimeMarshalByRefObject : MarshalByRefObject
+    public abstract class CustomLifetimeMarshalByRefObject : MarshalByRefObject
     {
         private readonly object _Sync = new object();
 

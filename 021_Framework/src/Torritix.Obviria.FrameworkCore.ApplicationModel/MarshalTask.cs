@@ -8,7 +8,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// Runs a task-returning call in another AppDomain: the caller's side (CallProxyAsync) hands a task bridge and
     /// a cancellation token bridge to the other side, which (CallActualAsync) runs the real call and completes the bridge.
     /// </summary>
-    public static partial class MarshalTask
+    public static class MarshalTask
     {
         /// <summary>
         /// Caller's side: returns the task that the other AppDomain completes.

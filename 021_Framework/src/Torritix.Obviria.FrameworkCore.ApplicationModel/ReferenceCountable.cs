@@ -6,7 +6,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// <summary>
     /// A reference count that starts at one and calls its release action when it drops to zero.
     /// </summary>
-    public partial interface IReferenceCountable
+    public interface IReferenceCountable
     {
         /// <summary>
         /// Adds a reference; returns the new count.
@@ -22,7 +22,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// <summary>
     /// Reference count of an object of type T.
     /// </summary>
-    public partial class ReferenceCountable<T> : IReferenceCountable
+    public class ReferenceCountable<T> : IReferenceCountable
     {
         private readonly Action<object> _ReleaseAction;
 

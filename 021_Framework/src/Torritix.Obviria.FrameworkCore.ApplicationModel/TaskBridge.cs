@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// Carries the outcome of a task run in another AppDomain back to the caller's task: created in the caller's
     /// domain, completed (by reference) from the other one.
     /// </summary>
-    public partial class TaskBridge : CustomLifetimeMarshalByRefObject
+    public class TaskBridge : CustomLifetimeMarshalByRefObject
     {
         private readonly TaskCompletionSource<object> _Completion =
             new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -39,7 +39,7 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
     /// <summary>
     /// Carries the result of a task run in another AppDomain back to the caller's task.
     /// </summary>
-    public partial class TaskBridge<T> : CustomLifetimeMarshalByRefObject
+    public class TaskBridge<T> : CustomLifetimeMarshalByRefObject
     {
         private readonly TaskCompletionSource<T> _Completion =
             new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.FrameworkCore.Collections
     /// <summary>
     /// A dictionary that enumerates its entries in the order they were added.
     /// </summary>
-    public partial class OrderedDictionary<TKey, TValue> : IDictionary<TKey, TValue>
+    public class OrderedDictionary<TKey, TValue> : IDictionary<TKey, TValue>
     {
         private readonly Dictionary<TKey, TValue> _Values;
         private readonly List<TKey> _Order = new List<TKey>();
@@ -140,7 +140,7 @@ namespace Torritix.Obviria.FrameworkCore.Collections
     /// <summary>
     /// Array helpers.
     /// </summary>
-    public static partial class ArrayEx
+    public static class ArrayEx
     {
         /// <summary>
         /// Compares two arrays element by element, then by length: 0 when equal, negative when left sorts first.

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.FrameworkCore.IO
     /// Runs code as the user of another process (e.g. the logged on user's explorer.exe), through its access token.
     /// Windows only: elsewhere opening the token throws (DllNotFoundException), as the Windows call fails when refused.
     /// </summary>
-    public sealed partial class ImpersonationContext
+    public sealed class ImpersonationContext
     {
         private const uint TOKEN_QUERY = 0x0008;
         private const uint TOKEN_DUPLICATE = 0x0002;

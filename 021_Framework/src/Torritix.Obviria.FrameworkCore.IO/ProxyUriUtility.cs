@@ -5,7 +5,7 @@ namespace Torritix.Obviria.FrameworkCore.IO
     /// <summary>
     /// Builds the address of a custom proxy from the server and port of the settings.
     /// </summary>
-    public static partial class ProxyUriUtility
+    public static class ProxyUriUtility
     {
         /// <summary>
         /// Results of <see cref="MakeProxyUri"/>.

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
     /// <summary>
     /// Extensions of sequences.
     /// </summary>
-    public static partial class System_Collections_IEnumerable
+    public static class System_Collections_IEnumerable
     {
         /// <summary>
         /// The items' texts joined by the separator (empty for a null sequence).

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
     /// <summary>
     /// Exception helpers.
     /// </summary>
-    public static partial class System_Exception
+    public static class System_Exception
     {
         /// <summary>
         /// Throws the exception again keeping its original stack trace; declared to return it so that callers can

@@ -5,7 +5,7 @@ namespace Torritix.Obviria.FrameworkCore.Serialization
     /// <summary>
     /// JSON serialization (Newtonsoft.Json, which also honours DataContract/DataMember attributes).
     /// </summary>
-    public static partial class Json
+    public static class Json
     {
         /// <summary>The object as JSON.</summary>
         public static string SerializeJSON<T>(T value)

@@ -10,14 +10,14 @@ namespace Torritix.Obviria.FrameworkCore.Storage
     /// A value is named by the last segment of its path. Both '\' and '/' separate the segments, so paths built
     /// with Path.Combine on any platform are understood.
     /// </summary>
-    public static partial class Registry
+    public static class Registry
     {
         #region Nested
 
         /// <summary>
         /// Well known registry paths of the update service.
         /// </summary>
-        public static partial class RegistryPath
+        public static class RegistryPath
         {
             /// <summary>Applications registered for self-update notification.</summary>
             public const string RegisteredUpdatePackages = @"HKLM\SOFTWARE\TORRITIX\UpdateService\Service\UpdateRegistration";

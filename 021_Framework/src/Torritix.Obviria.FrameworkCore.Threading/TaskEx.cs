@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
     /// <summary>
     /// Task helpers.
     /// </summary>
-    public static partial class TaskEx
+    public static class TaskEx
     {
         /// <summary>A completed task.</summary>
         public static Task CompletedTask

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
     /// <summary>
     /// A block of unmanaged (HGlobal) memory, freed on dispose when owned; converts to its address.
     /// </summary>
-    public partial class HGlobalBuffer : IDisposable
+    public class HGlobalBuffer : IDisposable
     {
         private readonly bool _Owned;
 
@@ -76,7 +76,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
     /// <summary>
     /// A zero terminated UTF-16 string in unmanaged memory.
     /// </summary>
-    public partial class HGlobalString : HGlobalBuffer
+    public class HGlobalString : HGlobalBuffer
     {
         /// <summary>Allocates the string.</summary>
         public HGlobalString(string text) : base(Encoding.Unicode.GetBytes((text ?? string.Empty) + "\0"))
@@ -87,7 +87,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
     /// <summary>
     /// A structure in unmanaged memory.
     /// </summary>
-    public partial class HGlobalStructure<T> : HGlobalBuffer where T : struct
+    public class HGlobalStructure<T> : HGlobalBuffer where T : struct
     {
         /// <summary>Allocates a copy of the structure.</summary>
         public HGlobalStructure(ref T value) : base(Marshal.SizeOf(typeof(T)))
@@ -110,7 +110,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
     /// <summary>
     /// An array of structures in unmanaged memory.
     /// </summary>
-    public partial class HGlobalStructureArray<T> : HGlobalBuffer where T : struct
+    public class HGlobalStructureArray<T> : HGlobalBuffer where T : struct
     {
         private static readonly int ItemSize = Marshal.SizeOf(typeof(T));
 
@@ -149,7 +149,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
     /// <summary>
     /// The result of a Win32 call that answers a BOOL, with the last error taken at once.
     /// </summary>
-    public partial struct NativeResult
+    public struct NativeResult
     {
         /// <summary>Takes the result and the last Win32 error.</summary>
         public NativeResult(bool succeeded)

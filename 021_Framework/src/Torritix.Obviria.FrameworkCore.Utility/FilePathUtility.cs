@@ -11,7 +11,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
     /// TORRITIX_DATA_PATH, or by default the user's local application data folder (e.g. /root/.local/share).
     /// TORRITIX_DATA_PATH, when set, is taken on Windows as well.
     /// </summary>
-    public static partial class FilePathUtility
+    public static class FilePathUtility
     {
         #region Nested
 

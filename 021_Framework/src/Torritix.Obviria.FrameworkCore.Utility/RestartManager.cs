@@ -9,7 +9,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
     /// Finds the processes that hold a file open, through the Windows Restart Manager (rstrtmgr.dll). Where it is
     /// missing (Mono on Linux) the call throws DllNotFoundException, as the Windows call throws when it fails.
     /// </summary>
-    public static partial class RestartManager
+    public static class RestartManager
     {
         private const int ERROR_MORE_DATA = 234;
         private const int CCH_RM_MAX_APP_NAME = 255;

@@ -12,7 +12,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
     /// administrators, read and execute for users, nothing inherited. Where the host has no ACLs (Mono on Linux
     /// throws PlatformNotSupportedException) the folder is created and left to the host's file permissions.
     /// </summary>
-    public static partial class SecureFileUtility
+    public static class SecureFileUtility
     {
         #region Fields
 

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.FrameworkCore.WMI
     /// Win32_OperatingSystem. Where WMI is missing (Mono: NotImplementedException) the properties are null,
     /// the answer the callers take when WMI gives none.
     /// </summary>
-    public sealed partial class OperatingSystem : IDisposable
+    public sealed class OperatingSystem : IDisposable
     {
         private readonly ManagementObject _Instance;
 
@@ -35,7 +35,7 @@ namespace Torritix.Obviria.FrameworkCore.WMI
     /// <summary>
     /// Win32_ComputerSystem.
     /// </summary>
-    public sealed partial class ComputerSystem
+    public sealed class ComputerSystem
     {
         private ComputerSystem(ManagementObject instance)
         {
@@ -61,7 +61,7 @@ namespace Torritix.Obviria.FrameworkCore.WMI
     /// <summary>
     /// The operating system's version.
     /// </summary>
-    public static partial class OperatingSystemInfo
+    public static class OperatingSystemInfo
     {
         /// <summary>
         /// The version ("10.0.19045" on Windows, the kernel's elsewhere): Win32_OperatingSystem's, as Environment.OSVersion

@@ -11,7 +11,7 @@ namespace Torritix.Obviria.FrameworkCore.Xml
     /// violations (tolerated, not thrown) and a document cut short (e.g. an
     /// activity log whose root element is not closed yet): at a read error it closes the elements still open and ends.
     /// </summary>
-    public partial class TolerantXmlTextReader : XmlReader
+    public class TolerantXmlTextReader : XmlReader
     {
         #region Fields
 

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// The caller may not do what it asked (e.g. change a value outside its access window, or an admin-only call).
     /// </summary>
     [Serializable]
-    public partial class AccessDeniedException : UnauthorizedAccessException
+    public class AccessDeniedException : UnauthorizedAccessException
     {
         /// <summary>Creates the exception.</summary>
         public AccessDeniedException() : base("Access denied.")
@@ -33,7 +33,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// Helpers to examine exceptions.
     /// </summary>
-    public static partial class ExceptionUtility
+    public static class ExceptionUtility
     {
         /// <summary>
         /// Whether the exception, or one it wraps (inner or aggregated, at any depth), is a T; message is that exception's message.

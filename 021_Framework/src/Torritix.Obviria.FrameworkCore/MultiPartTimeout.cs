@@ -6,7 +6,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// One timeout shared by the steps of a sequence: each step waits at most what is left of it.
     /// </summary>
-    public partial class MultiPartTimeout
+    public class MultiPartTimeout
     {
         private readonly TimeSpan _Total;
         private readonly Stopwatch _Elapsed = Stopwatch.StartNew();
@@ -46,7 +46,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// Conversions of <see cref="SizeExtension"/>.
     /// </summary>
-    public static partial class SizeExtensionConversion
+    public static class SizeExtensionConversion
     {
         /// <summary>Number of bytes of one unit.</summary>
         public static long ToByteMultiplier(this SizeExtension unit)

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// Extensions of any value.
     /// </summary>
-    public static partial class ObjectEx
+    public static class ObjectEx
     {
         /// <summary>
         /// Hands the value to a function and answers its result, so that conversions read left to right

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// The service refuses operations for now (it is starting, stopping or updating itself).
     /// </summary>
     [Serializable]
-    public partial class ServiceBlockedException : InvalidOperationException
+    public class ServiceBlockedException : InvalidOperationException
     {
         /// <summary>Id of the pseudo operation whose progress a client sees while the service is blocked.</summary>
         public static readonly Guid SERVICE_BLOCKED_GUID = new Guid("5a0b3b57-6d51-4c2c-9a52-0f2b7f3f6d10");
@@ -72,7 +72,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// The service is blocked by its self-update.
     /// </summary>
     [Serializable]
-    public partial class SelfUpdateException : ServiceBlockedException
+    public class SelfUpdateException : ServiceBlockedException
     {
         /// <summary>Creates the exception with a message.</summary>
         public SelfUpdateException(string message) : base(message)
@@ -89,7 +89,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// The service is blocked by the update chained to its self-update (after its restart).
     /// </summary>
     [Serializable]
-    public partial class ChainedUpdateException : ServiceBlockedException
+    public class ChainedUpdateException : ServiceBlockedException
     {
         /// <summary>Creates the exception with a message.</summary>
         public ChainedUpdateException(string message) : base(message)

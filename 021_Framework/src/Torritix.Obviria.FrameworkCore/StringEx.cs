@@ -11,7 +11,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// String helpers of the logs.
     /// </summary>
-    public static partial class StringEx
+    public static class StringEx
     {
         /// <summary>
         /// Removes the characters that XML (and so the XML logs) cannot hold; keeps tabs and line breaks.
@@ -74,7 +74,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// Conversions.
     /// </summary>
-    public static partial class ConvertEx
+    public static class ConvertEx
     {
         /// <summary>
         /// The bytes as upper case hexadecimal digits.
@@ -88,7 +88,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// Version parsing that accepts what vendors write (e.g. "10.0.19045", "A08.1", "1.2.3-beta").
     /// </summary>
-    public static partial class VersionEx
+    public static class VersionEx
     {
         /// <summary>
         /// The version made of the first (up to four) numbers of the text; throws FormatException when it holds none.
@@ -130,7 +130,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// SecureString conversions.
     /// </summary>
-    public static partial class SecureStringUtil
+    public static class SecureStringUtil
     {
         /// <summary>The secure string's characters (empty for null).</summary>
         public static string ConvertSecureStringToString(this SecureString secure)

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// A value changing (or changed) from <see cref="Previous"/> to <see cref="Next"/>.
     /// </summary>
     [Serializable]
-    public partial class ValueChangeEventArgs<T> : EventArgs
+    public class ValueChangeEventArgs<T> : EventArgs
     {
         /// <summary>Creates the event data.</summary>
         public ValueChangeEventArgs(T previous, T next)
@@ -31,7 +31,7 @@ namespace Torritix.Obviria.FrameworkCore
     /// <summary>
     /// Changes a field and reports the change.
     /// </summary>
-    public static partial class ChangeEvent
+    public static class ChangeEvent
     {
         /// <summary>
         /// Sets the field to the value; when it differs, calls changing before and changed after the change.

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Interop
     /// <summary>
     /// Win32 constants and structures shared by the API declarations.
     /// </summary>
-    public static partial class Global
+    public static class Global
     {
         /// <summary>
         /// NAMED_PIPE_EVENT_GUID: trigger subtype of a service started when a client connects to a named pipe.

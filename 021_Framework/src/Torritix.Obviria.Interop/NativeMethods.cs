@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Interop
     /// <summary>
     /// advapi32.dll: service configuration, tokens, processes.
     /// </summary>
-    public static partial class AdvAPI
+    public static class AdvAPI
     {
         public const uint SERVICE_CONFIG_TRIGGER_INFO = 8;
 
@@ -47,7 +47,7 @@ namespace Torritix.Obviria.Interop
     /// <summary>
     /// kernel32.dll.
     /// </summary>
-    public static partial class Kernel
+    public static class Kernel
     {
         [DllImport("kernel32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -57,7 +57,7 @@ namespace Torritix.Obviria.Interop
     /// <summary>
     /// userenv.dll: environment blocks of a user.
     /// </summary>
-    public static partial class UserEnv
+    public static class UserEnv
     {
         [DllImport("userenv.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -71,7 +71,7 @@ namespace Torritix.Obviria.Interop
     /// <summary>
     /// wtsapi32.dll: terminal sessions.
     /// </summary>
-    public static partial class WtsAPI
+    public static class WtsAPI
     {
         public static readonly IntPtr WTS_CURRENT_SERVER_HANDLE = IntPtr.Zero;
 

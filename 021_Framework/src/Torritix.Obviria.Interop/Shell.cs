@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Interop
     /// <summary>
     /// shlwapi.dll path functions, written in managed code (the same answers on every host).
     /// </summary>
-    public static partial class Shell
+    public static class Shell
     {
         private static readonly Regex URL_SCHEME = new Regex(@"^[A-Za-z][A-Za-z0-9+.\-]+:", RegexOptions.Compiled);
 

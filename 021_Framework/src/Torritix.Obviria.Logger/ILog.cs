@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Logger
     /// <summary>
     /// A named logger: writes messages at the standard levels to the appenders of its repository.
     /// </summary>
-    public partial interface ILog
+    public interface ILog
     {
         /// <summary>
         /// Name of the logger (the full name of the type it was created for).
@@ -27,7 +27,7 @@ namespace Torritix.Obviria.Logger
     /// <summary>
     /// A logger that accepts a prepared logging event (custom levels and properties, e.g. activity log entries).
     /// </summary>
-    public partial interface ILogCustom
+    public interface ILogCustom
     {
         /// <summary>
         /// Sends the event to the appenders of the logger's repository.

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Logger
     /// A log level: a value for ordering (filters compare values) and a name written to the logs.
     /// </summary>
     [Serializable]
-    public sealed partial class LogLevel : IComparable<LogLevel>, IEquatable<LogLevel>
+    public sealed class LogLevel : IComparable<LogLevel>, IEquatable<LogLevel>
     {
         #region Standard levels
 

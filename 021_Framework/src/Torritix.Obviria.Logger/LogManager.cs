@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Logger
     /// selects it); named repositories (GetNamedLogger/ConfigureNamedLogger) keep their own appenders apart.
     /// State is per AppDomain: each module domain configures its own logging.
     /// </summary>
-    public static partial class LogManager
+    public static class LogManager
     {
         #region Fields
 

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Logger
     /// <summary>
     /// Read access to the properties of a logging event, in the order they were added.
     /// </summary>
-    public partial interface ILogPropertyDictionary : IEnumerable<KeyValuePair<string, object>>
+    public interface ILogPropertyDictionary : IEnumerable<KeyValuePair<string, object>>
     {
         /// <summary>
         /// The value of the property, or null when it is not set.
@@ -23,7 +23,7 @@ namespace Torritix.Obviria.Logger
     /// Named properties of a logging event (e.g. ApplicationName, MemberName, Data of an activity entry).
     /// </summary>
     [Serializable]
-    public partial class LogPropertyDictionary : ILogPropertyDictionary
+    public class LogPropertyDictionary : ILogPropertyDictionary
     {
         private readonly List<KeyValuePair<string, object>> _Items = new List<KeyValuePair<string, object>>();
 

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Logger
     /// <summary>
     /// One message sent to a logger: level, message, exception, logger name, properties and time (UTC).
     /// </summary>
-    public partial class LoggingEvent
+    public class LoggingEvent
     {
         private static string _ServiceVersion;
 

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
     /// <summary>
     /// The client application of this product (Torritix Command | Update) as it names itself to the service.
     /// </summary>
-    public static partial class ClientApplicationInfo
+    public static class ClientApplicationInfo
     {
         /// <summary>Name shown for the application.</summary>
         public const string AppDisplayName = ClientNames.DCU;

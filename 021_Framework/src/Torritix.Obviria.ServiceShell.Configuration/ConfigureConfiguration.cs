@@ -11,7 +11,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
     /// Binds the service's configuration classes to their registry keys; run in every process and application
     /// domain that reads them (the shell, each module's domain, the Bradbury sub-agent).
     /// </summary>
-    public static partial class ConfigureConfiguration
+    public static class ConfigureConfiguration
     {
         #region Constants
 

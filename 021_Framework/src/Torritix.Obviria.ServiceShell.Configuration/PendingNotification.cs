@@ -8,7 +8,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
     /// <summary>
     /// A notification for a client application that could not be shown yet (kept in ServiceCfg.UpdateScheduler.PendingNotification).
     /// </summary>
-    public partial class PendingNotification
+    public class PendingNotification
     {
         /// <summary>
         /// Creates a pending notification.

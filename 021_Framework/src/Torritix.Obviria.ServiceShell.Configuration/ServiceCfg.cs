@@ -188,7 +188,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Demo mode: the service answers from prepared files.
         /// </summary>
-        public static partial class DemoMode
+        public static class DemoMode
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(DemoMode));
 
@@ -214,7 +214,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Precedence catalog used instead of the online one.
         /// </summary>
-        public static partial class PrecedenceDemoMode
+        public static class PrecedenceDemoMode
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(PrecedenceDemoMode));
 
@@ -231,7 +231,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Applicability (scan result) caching.
         /// </summary>
-        public static partial class Applicability
+        public static class Applicability
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Applicability));
 
@@ -248,7 +248,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// WCF timeouts of the services a module hosts.
         /// </summary>
-        public static partial class Service
+        public static class Service
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Service));
 
@@ -292,7 +292,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// WCF timeouts of the shell's module container endpoint.
         /// </summary>
-        public static partial class ModuleContainer
+        public static class ModuleContainer
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(ModuleContainer));
 
@@ -336,7 +336,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Module loader settings.
         /// </summary>
-        public static partial class Loader
+        public static class Loader
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Loader));
 
@@ -353,7 +353,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Service side settings.
         /// </summary>
-        public static partial class Settings
+        public static class Settings
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Settings));
 
@@ -370,7 +370,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Telemetry state.
         /// </summary>
-        public static partial class Eventing
+        public static class Eventing
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Eventing));
 
@@ -414,7 +414,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Best known configuration (BKC) state.
         /// </summary>
-        public static partial class BestKnownCfg
+        public static class BestKnownCfg
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(BestKnownCfg));
 
@@ -449,7 +449,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// User names seen by the service (obfuscated in the logs).
         /// </summary>
-        public static partial class UserNameTracking
+        public static class UserNameTracking
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(UserNameTracking));
 
@@ -483,7 +483,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         /// <summary>
         /// Scheduled (automatic) update state.
         /// </summary>
-        public static partial class UpdateScheduler
+        public static class UpdateScheduler
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(UpdateScheduler));
 
@@ -661,7 +661,7 @@ namespace Torritix.Obviria.ServiceShell.Configuration
             /// <summary>
             /// The client application that receives the scheduler's notifications.
             /// </summary>
-            public static partial class ApplicationInfo
+            public static class ApplicationInfo
             {
                 private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(ApplicationInfo));
 

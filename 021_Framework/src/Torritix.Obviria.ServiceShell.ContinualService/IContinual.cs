@@ -7,7 +7,7 @@ namespace Torritix.Obviria.ServiceShell.ContinualService
     /// <summary>
     /// A service of a module that runs for as long as the module is loaded (started on load, stopped on unload).
     /// </summary>
-    public partial interface IContinual
+    public interface IContinual
     {
         Task StartAsync(IProgress<float> progress, CancellationToken cancellationToken);
 

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Channels.ValidatedNamedPipe
     /// Security checks of the caller of a service operation: the caller's rights (the Windows identity the
     /// channel carries) and the calling process that announced itself on its session (main module, initial sequence).
     /// </summary>
-    public static partial class ValidatedNamedPipeInit
+    public static class ValidatedNamedPipeInit
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(ValidatedNamedPipeInit));
 

@@ -5,7 +5,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
     /// <summary>
     /// Global settings of the service (HKLM\SOFTWARE\TORRITIX\UpdateService\Common).
     /// </summary>
-    public static partial class GlobalCfg
+    public static class GlobalCfg
     {
         private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(GlobalCfg));
 

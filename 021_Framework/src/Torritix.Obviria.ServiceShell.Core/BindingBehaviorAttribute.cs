@@ -9,7 +9,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// </summary>
     [AttributeUsage(AttributeTargets.Interface, Inherited = false)]
     [Serializable]
-    public sealed partial class BindingBehaviorAttribute : Attribute
+    public sealed class BindingBehaviorAttribute : Attribute
     {
         /// <summary>
         /// Transfer mode of the endpoint (buffered by default; streamed for contracts that pass large streams).

@@ -15,7 +15,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <see cref="CommonCfg.NetTcpPort"/>; other endpoints (those of modules, each in an AppDomain of its own)
     /// take a free port each.
     /// </summary>
-    public static partial class BindingEndpointFactory
+    public static class BindingEndpointFactory
     {
         /// <summary>
         /// Name of the shell's module container endpoint.
@@ -94,7 +94,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <summary>
     /// A binding and the address to use it at.
     /// </summary>
-    public sealed partial class BindingEndpoint
+    public sealed class BindingEndpoint
     {
         public BindingEndpoint(Binding binding, Uri endpointAddress)
         {

@@ -3,12 +3,12 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <summary>
     /// Names of the service shell.
     /// </summary>
-    public static partial class Constants
+    public static class Constants
     {
         /// <summary>
         /// The Windows service.
         /// </summary>
-        public static partial class Service
+        public static class Service
         {
             /// <summary>
             /// Name the service is installed and controlled under (Main.ServiceName).

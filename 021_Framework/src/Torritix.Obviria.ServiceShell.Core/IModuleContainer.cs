@@ -8,7 +8,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// services) and request the endpoints of registered ones.
     /// </summary>
     [ServiceContract(Namespace = "http://torritix.com/obviria/serviceshell")]
-    public partial interface IModuleContainer
+    public interface IModuleContainer
     {
         /// <summary>
         /// Loads the module (when it is not loaded yet) and adds a reference to it.
@@ -39,7 +39,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <summary>
     /// Management of the modules inside the shell's process.
     /// </summary>
-    public partial interface IModuleManager
+    public interface IModuleManager
     {
         ServiceFactoryDescriptor Register(string assemblyPathName, bool autoUnregister, int maxRegTime);
 

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <summary>
     /// Adds a message inspector to the dispatcher of the endpoint it is added to.
     /// </summary>
-    public partial class MessageInspectorBehavior : IEndpointBehavior
+    public class MessageInspectorBehavior : IEndpointBehavior
     {
         private readonly IDispatchMessageInspector _Inspector;
 

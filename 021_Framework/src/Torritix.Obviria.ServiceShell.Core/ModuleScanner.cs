@@ -16,7 +16,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <see cref="IContinual"/>) and the provider role it declares ([assembly: AssemblyMetadata("ModuleType", "…")]).
     /// Loads the assembly into the current AppDomain: run it in the module's (or a throw-away) AppDomain.
     /// </summary>
-    public partial class ModuleScanner : MarshalByRefObject
+    public class ModuleScanner : MarshalByRefObject
     {
         #region Fields
 
@@ -155,7 +155,7 @@ namespace Torritix.Obviria.ServiceShell.Core
         /// <summary>
         /// A WCF service class of the module and its contracts.
         /// </summary>
-        public sealed partial class ServiceInfo
+        public sealed class ServiceInfo
         {
             public ServiceInfo(Type classType, IReadOnlyList<ServiceContractInfo> contractInfoList)
             {
@@ -171,7 +171,7 @@ namespace Torritix.Obviria.ServiceShell.Core
         /// <summary>
         /// A service contract and what it declares for its binding.
         /// </summary>
-        public sealed partial class ServiceContractInfo
+        public sealed class ServiceContractInfo
         {
             public ServiceContractInfo(Type interfaceType, BindingBehaviorAttribute bindingBehavior)
             {

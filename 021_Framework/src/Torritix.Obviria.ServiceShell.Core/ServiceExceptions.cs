@@ -4,7 +4,7 @@ namespace Torritix.Obviria.ServiceShell.Core
 {
     /// <summary>The update service is not installed on the system.</summary>
     [Serializable]
-    public partial class ServiceNotInstalledException : InvalidOperationException
+    public class ServiceNotInstalledException : InvalidOperationException
     {
         public ServiceNotInstalledException()
             : this(Constants.Service.Name)
@@ -22,7 +22,7 @@ namespace Torritix.Obviria.ServiceShell.Core
 
     /// <summary>The update service is installed but disabled.</summary>
     [Serializable]
-    public partial class ServiceDisabledException : InvalidOperationException
+    public class ServiceDisabledException : InvalidOperationException
     {
         public ServiceDisabledException()
             : this(Constants.Service.Name)

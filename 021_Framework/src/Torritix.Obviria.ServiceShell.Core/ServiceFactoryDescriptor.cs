@@ -10,7 +10,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// </summary>
     [Serializable]
     [DataContract(Namespace = "http://torritix.com/obviria/serviceshell")]
-    public partial class ServiceFactoryDescriptor
+    public class ServiceFactoryDescriptor
     {
         [DataMember]
         public Guid Token { get; set; }

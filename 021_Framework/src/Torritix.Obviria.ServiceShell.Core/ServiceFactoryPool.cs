@@ -11,7 +11,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// shell has not loaded is registered on request from the shell's Service folder, for the update module's clients
     /// (UpdateClient) and for the modules' own calls alike.
     /// </summary>
-    public static partial class ServiceFactoryPool
+    public static class ServiceFactoryPool
     {
         #region Logger
 
@@ -104,7 +104,7 @@ namespace Torritix.Obviria.ServiceShell.Core
     /// <summary>
     /// Makes channels to the services of a registered module.
     /// </summary>
-    public sealed partial class ServiceFactory
+    public sealed class ServiceFactory
     {
         public ServiceFactory(ServiceFactoryDescriptor descriptor)
         {

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// Constants.Client.IsX(...) after "using Torritix.Obviria.UserSettings.Configuration;"; a file that wants the nested
     /// types unqualified writes "using static Torritix.Obviria.UserSettings.Configuration.Constants;".
     /// </summary>
-    public static partial class Constants
+    public static class Constants
     {
         #region Client
 
@@ -18,7 +18,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// The client applications of the update service, known by the application name they pass in ApplicationInfo.
         /// A configuration class as well (its values beside the user settings).
         /// </summary>
-        public static partial class Client
+        public static class Client
         {
             /// <summary>Torritix Command | Update, the commercial client (RALTARIO).</summary>
             public const string DCU = "Torritix Command | Update";
@@ -230,7 +230,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// <summary>
         /// System manufacturers the client tells apart.
         /// </summary>
-        public static partial class Manufacturer
+        public static class Manufacturer
         {
             /// <summary>The vendor.</summary>
             public const string Torritix = "Torritix Inc.";
@@ -242,12 +242,12 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// <summary>
         /// Notifications (toasts) of the client.
         /// </summary>
-        public static partial class Toast
+        public static class Toast
         {
             /// <summary>
             /// Names of the toasts.
             /// </summary>
-            public static partial class ToastName
+            public static class ToastName
             {
                 /// <summary>Updates are ready to download.</summary>
                 public const string DownloadReady = "DownloadReady";

@@ -16,7 +16,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// <summary>
         /// General settings.
         /// </summary>
-        public static partial class General
+        public static class General
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(General));
 
@@ -209,7 +209,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
             /// <summary>
             /// Proxy of the downloads.
             /// </summary>
-            public static partial class CustomProxySettings
+            public static class CustomProxySettings
             {
                 private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(CustomProxySettings));
 
@@ -266,7 +266,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
                 /// <summary>
                 /// Proxy credentials.
                 /// </summary>
-                public static partial class ProxyAuthentication
+                public static class ProxyAuthentication
                 {
                     private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(ProxyAuthentication));
 
@@ -296,7 +296,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// <summary>
         /// Scheduled (automatic) update.
         /// </summary>
-        public static partial class Schedule
+        public static class Schedule
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Schedule));
 
@@ -464,7 +464,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// <summary>
         /// Which updates are offered.
         /// </summary>
-        public static partial class UpdateFilter
+        public static class UpdateFilter
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(UpdateFilter));
 
@@ -481,7 +481,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
             /// <summary>
             /// Filter by urgency.
             /// </summary>
-            public static partial class RecommendedLevel
+            public static class RecommendedLevel
             {
                 private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(RecommendedLevel));
 
@@ -529,7 +529,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
             /// <summary>
             /// Filter by type.
             /// </summary>
-            public static partial class UpdateType
+            public static class UpdateType
             {
                 private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(UpdateType));
 
@@ -597,7 +597,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
             /// <summary>
             /// Filter by device category.
             /// </summary>
-            public static partial class DeviceCategory
+            public static class DeviceCategory
             {
                 private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(DeviceCategory));
 
@@ -676,7 +676,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
         /// <summary>
         /// Advanced driver restore (ADR).
         /// </summary>
-        public static partial class AdvancedDriverRestore
+        public static class AdvancedDriverRestore
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(AdvancedDriverRestore));
 

@@ -11,7 +11,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// <summary>
     /// Registry keys of the user settings and of the administrative template (ADMX) policy that overrides them.
     /// </summary>
-    public static partial class SettingsStorage
+    public static class SettingsStorage
     {
         /// <summary>Key of the user settings.</summary>
         public const string SETTINGS_REGISTRY_LOCATION = @"HKLM\SOFTWARE\TORRITIX\UpdateService\Clients\CommandUpdate\Preferences\Settings";
@@ -37,14 +37,14 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// from the policy key first (ConfigManager.Configure with a provider for this attribute).
     /// </summary>
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false, Inherited = false)]
-    public sealed partial class ADMXSupportedAttribute : Attribute
+    public sealed class ADMXSupportedAttribute : Attribute
     {
     }
 
     /// <summary>
     /// Tells whether an administrative template (ADMX) policy is configured on this machine.
     /// </summary>
-    public static partial class AdmxHelper
+    public static class AdmxHelper
     {
         /// <summary>
         /// Whether the ADMX policy key exists and holds a value or a sub key.
@@ -65,7 +65,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// Binds <see cref="Settings"/> to the registry: the service reads through a cache refreshed for each operation,
     /// a client writes each change through at once. The ADMX policy, when configured, takes precedence.
     /// </summary>
-    public static partial class SettingsConfiguration
+    public static class SettingsConfiguration
     {
         /// <summary>
         /// Binds the settings with cache providers (the service).
@@ -93,12 +93,12 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// <summary>
     /// Settings for tests and diagnostics (beside the user settings).
     /// </summary>
-    public static partial class MiscSettings
+    public static class MiscSettings
     {
         /// <summary>
         /// Test switches.
         /// </summary>
-        public static partial class Test
+        public static class Test
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Test));
 
@@ -128,7 +128,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// <summary>
     /// Settings of the client's own logs.
     /// </summary>
-    public static partial class ClientShellCfg
+    public static class ClientShellCfg
     {
         private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(ClientShellCfg));
 

@@ -11,7 +11,7 @@ namespace Torritix.Obviria.UserSettings.Configuration
     /// Reads a settings file written by <see cref="Settings.Export"/>:
     /// <c>&lt;Configuration version=".."&gt;&lt;Group Name="General"&gt;&lt;Property Name="DownloadPath"&gt;&lt;Value&gt;..&lt;/Value&gt;</c>.
     /// </summary>
-    public partial class XmlImporter
+    public class XmlImporter
     {
         #region Constants
 

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.WindowsManagement
     /// "WindowsManagement.Principal" module: one instance per installed update.
     /// </summary>
     [ServiceContract]
-    public partial interface IUpdateEvents
+    public interface IUpdateEvents
     {
         /// <summary>Creates (or replaces) the instance of an update's install event.</summary>
         [OperationContract]
@@ -18,7 +18,7 @@ namespace Torritix.Obviria.WindowsManagement
     /// The PenetrationRate class of the root\Torritix\PlatformUpdateEvents WMI namespace (one instance).
     /// </summary>
     [ServiceContract]
-    public partial interface IPenetrationRate
+    public interface IPenetrationRate
     {
         /// <summary>The current rate, or null when no instance exists.</summary>
         [OperationContract]
@@ -33,7 +33,7 @@ namespace Torritix.Obviria.WindowsManagement
     /// The NonComplianceList class of the root\Torritix\PlatformUpdateEvents WMI namespace (one instance).
     /// </summary>
     [ServiceContract]
-    public partial interface INonComplianceList
+    public interface INonComplianceList
     {
         /// <summary>The current list, or null when no instance exists.</summary>
         [OperationContract]

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.WindowsManagement
 {
     /// <summary>Win32_ComputerSystem.</summary>
     [ServiceContract]
-    public partial interface IComputerSystem
+    public interface IComputerSystem
     {
         [OperationContract]
         ComputerSystemModel Get();
@@ -16,7 +16,7 @@ namespace Torritix.Obviria.WindowsManagement
 
     /// <summary>Win32_BIOS.</summary>
     [ServiceContract]
-    public partial interface IWin32_BIOS
+    public interface IWin32_BIOS
     {
         [OperationContract]
         Win32_BIOSModel Get();
@@ -24,7 +24,7 @@ namespace Torritix.Obviria.WindowsManagement
 
     /// <summary>Win32_OperatingSystem.</summary>
     [ServiceContract]
-    public partial interface IWin32_OperatingSystem
+    public interface IWin32_OperatingSystem
     {
         [OperationContract]
         Win32_OperatingSystemModel Get();
@@ -36,14 +36,14 @@ namespace Torritix.Obviria.WindowsManagement
 
     /// <summary>Win32_SystemEnclosure.</summary>
     [ServiceContract]
-    public partial interface IWin32_SystemEnclosure
+    public interface IWin32_SystemEnclosure
     {
         [OperationContract]
         Win32_SystemEnclosureModel[] Get();
     }
 
     [DataContract]
-    public partial class ComputerSystemModel
+    public class ComputerSystemModel
     {
         [DataMember] public string Manufacturer { get; set; }
         [DataMember] public string Model { get; set; }
@@ -53,14 +53,14 @@ namespace Torritix.Obviria.WindowsManagement
     }
 
     [DataContract]
-    public partial class Win32_BIOSModel
+    public class Win32_BIOSModel
     {
         [DataMember] public string SMBIOSBIOSVersion { get; set; }
         [DataMember] public string SerialNumber { get; set; }
     }
 
     [DataContract]
-    public partial class Win32_OperatingSystemModel
+    public class Win32_OperatingSystemModel
     {
         [DataMember] public string Caption { get; set; }
         [DataMember] public string OSArchitecture { get; set; }
@@ -74,7 +74,7 @@ namespace Torritix.Obviria.WindowsManagement
     }
 
     [DataContract]
-    public partial class Win32_SystemEnclosureModel
+    public class Win32_SystemEnclosureModel
     {
         /// <summary>SMBIOS chassis types.</summary>
         public enum ChassisTypesValues : ushort

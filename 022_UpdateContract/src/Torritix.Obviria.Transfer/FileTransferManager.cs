@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Transfer
     /// <summary>
     /// Gives the file transfer manager of an application (one per application ID).
     /// </summary>
-    public static partial class FileTransferManagerFactory
+    public static class FileTransferManagerFactory
     {
         private static readonly Dictionary<string, IFileTransferManager> _Managers = new Dictionary<string, IFileTransferManager>(StringComparer.OrdinalIgnoreCase);
 
@@ -34,7 +34,7 @@ namespace Torritix.Obviria.Transfer
     /// Background-style transfer manager: operations run on their own task and are polled for their status
     /// (http, https, ftp through WebRequest; file and UNC paths by copy).
     /// </summary>
-    public partial class WebRequestFileTransferManager : IFileTransferManager
+    public class WebRequestFileTransferManager : IFileTransferManager
     {
         private readonly string _AppID;
         private readonly List<ITransferOperation> _Operations = new List<ITransferOperation>();
@@ -107,7 +107,7 @@ namespace Torritix.Obviria.Transfer
     /// Foreground download: runs a transfer operation to its end, calling the interrupt function each second.
     /// Returns WebExceptionStatus.Success when the file was written.
     /// </summary>
-    public partial class HttpWebRequestFileTransferManager : IHttpWebRequestFileTransferManager
+    public class HttpWebRequestFileTransferManager : IHttpWebRequestFileTransferManager
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(HttpWebRequestFileTransferManager));
         private const uint SHORT_TIMEOUT = 30;

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Transfer
     /// <summary>
     /// Downloads over HTTP(S) or FTP with WebRequest; a retry resumes at the bytes already written (Range).
     /// </summary>
-    internal partial class HttpFileTransferOperation : WebRequestFileTransferOperation
+    internal class HttpFileTransferOperation : WebRequestFileTransferOperation
     {
         public HttpFileTransferOperation(Uri remoteUri, string localPathName, string appID) : base(remoteUri, localPathName, appID) { }
 
@@ -65,7 +65,7 @@ namespace Torritix.Obviria.Transfer
     /// <summary>
     /// Copies a file from a local or network (UNC) path.
     /// </summary>
-    internal partial class SMBFileTransferOperation : WebRequestFileTransferOperation
+    internal class SMBFileTransferOperation : WebRequestFileTransferOperation
     {
         public SMBFileTransferOperation(Uri remoteUri, string localPathName, string appID) : base(remoteUri, localPathName, appID) { }
 

@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Transfer
     /// <summary>
     /// Maps a URI to the transfer protocol that serves it.
     /// </summary>
-    public static partial class ProtocolMapper
+    public static class ProtocolMapper
     {
         /// <summary>
         /// The protocol of a URI (Https is the name some callers use for HTTPS).

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Transfer
     /// A transfer refused by the server (HTTP/FTP status code and description).
     /// </summary>
     [Serializable]
-    public partial class TransferException : Exception
+    public class TransferException : Exception
     {
         public TransferException(string message, int statusCode) : base(message)
         {

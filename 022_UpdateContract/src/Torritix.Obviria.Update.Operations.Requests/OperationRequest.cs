@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Update.Operations.Requests
     [KnownType(typeof(UpdatesApplyRequest))]
     [KnownType(typeof(DriverRestoreRequest))]
     [Serializable]
-    public partial class OperationRequest
+    public class OperationRequest
     {
         public OperationRequest(ApplicationInfo applicationInfo, string invocationName)
         {
@@ -35,7 +35,7 @@ namespace Torritix.Obviria.Update.Operations.Requests
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class UpdatesApplyRequest : OperationRequest
+    public class UpdatesApplyRequest : OperationRequest
     {
         public UpdatesApplyRequest(
             ApplicationInfo applicationInfo,
@@ -62,7 +62,7 @@ namespace Torritix.Obviria.Update.Operations.Requests
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class DriverRestoreRequest : OperationRequest
+    public class DriverRestoreRequest : OperationRequest
     {
         public DriverRestoreRequest(
             ApplicationInfo applicationInfo,

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ApplicableUpdatesData")]
     [Serializable]
-    public partial class ApplicableUpdatesData : OperationResult
+    public class ApplicableUpdatesData : OperationResult
     {
         public ApplicableUpdatesData() { }
 
@@ -27,7 +27,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ApplicableIsvUpdatesData")]
     [Serializable]
-    public partial class ApplicableIsvUpdatesData : OperationResult
+    public class ApplicableIsvUpdatesData : OperationResult
     {
         public ApplicableIsvUpdatesData() { }
 
@@ -45,7 +45,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "IsTorritixCatalogSupportedResult")]
     [Serializable]
-    public partial class IsTorritixCatalogSupportedResult : OperationResult
+    public class IsTorritixCatalogSupportedResult : OperationResult
     {
         public IsTorritixCatalogSupportedResult() { }
 
@@ -63,7 +63,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "InventoryData")]
     [Serializable]
-    public partial class InventoryData : OperationResult
+    public class InventoryData : OperationResult
     {
         public InventoryData() { }
 

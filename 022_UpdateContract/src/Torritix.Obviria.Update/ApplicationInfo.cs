@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ApplicationInfo")]
     [Serializable]
-    public partial class ApplicationInfo : IEquatable<ApplicationInfo>
+    public class ApplicationInfo : IEquatable<ApplicationInfo>
     {
         public ApplicationInfo() { }
 

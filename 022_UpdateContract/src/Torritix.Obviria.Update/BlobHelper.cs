@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// Wraps a secret (BIOS password, web credential) in a blob keyed by a caller's key: AES-256-CBC with a key
     /// derived from the key text (SHA-256) and a random IV; the blob is Base64(IV + cipher text).
     /// </summary>
-    public static partial class BlobHelper
+    public static class BlobHelper
     {
         public static string CreateBlob(string text, string key)
         {

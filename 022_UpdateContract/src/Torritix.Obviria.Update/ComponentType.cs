@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ComponentTypeValue")]
     [Serializable]
-    public partial class ComponentTypeValue
+    public class ComponentTypeValue
     {
         [DataMember(Name = "Value")]
         public string Value { get; set; }
@@ -31,7 +31,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ComponentType")]
     [Serializable]
-    public partial class ComponentType : IEquatable<ComponentType>
+    public class ComponentType : IEquatable<ComponentType>
     {
         public static readonly ComponentType Bios = new ComponentType("BIOS", "BIOS");
         public static readonly ComponentType Driver = new ComponentType("DRVR", "Driver");
@@ -109,7 +109,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "CategoryValue")]
     [Serializable]
-    public partial class CategoryValue
+    public class CategoryValue
     {
         [DataMember(Name = "Value")]
         public string Value { get; set; }
@@ -132,7 +132,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "Category")]
     [Serializable]
-    public partial class Category : IEquatable<Category>
+    public class Category : IEquatable<Category>
     {
         public static readonly Category Bios = new Category("BI", "BIOS");
         public static readonly Category Firmware = new Category("FW", "Firmware");

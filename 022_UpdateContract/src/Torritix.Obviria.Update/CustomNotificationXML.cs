@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class CustomNotificationXML
+    public class CustomNotificationXML
     {
         [DataMember] public string heading;
 

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class DriverInstallResult
+    public class DriverInstallResult
     {
         public DriverInstallResult()
         {
@@ -37,7 +37,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class DriverRestoreApplyResult : ApplyOperationResult
+    public class DriverRestoreApplyResult : ApplyOperationResult
     {
         public DriverRestoreApplyResult()
         {

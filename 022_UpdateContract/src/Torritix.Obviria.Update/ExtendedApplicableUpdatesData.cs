@@ -15,7 +15,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ExtendedApplicableUpdatesData")]
     [Serializable]
-    public partial class ExtendedApplicableUpdatesData : ApplicableUpdatesData
+    public class ExtendedApplicableUpdatesData : ApplicableUpdatesData
     {
         #region constant key
         private const string SCAN_RETURN_CODE = "SCAN_RETURN_CODE";

@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update
     /// The extended parameters a client may pass with an operation: only the known names, each with its value type.
     /// A known boolean may also come as the text "true"/"false" (e.g. from the command line).
     /// </summary>
-    public static partial class ExtendedParameters
+    public static class ExtendedParameters
     {
         private static readonly Dictionary<string, Type> _KnownParameters = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
         {

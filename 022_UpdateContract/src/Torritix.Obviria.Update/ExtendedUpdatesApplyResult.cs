@@ -58,7 +58,7 @@ namespace Torritix.Obviria.Update
     /// <summary>
     /// Reads what an <see cref="ExtensibleApplyResultCode"/> means for the package and the system.
     /// </summary>
-    public partial struct ApplyResultCodeUnit
+    public struct ApplyResultCodeUnit
     {
         private readonly ExtensibleApplyResultCode _Code;
 
@@ -151,7 +151,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class ExtensibleUpdateComponentApplyResult
+    public class ExtensibleUpdateComponentApplyResult
     {
         public ExtensibleUpdateComponentApplyResult()
         {
@@ -175,7 +175,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class ExtendedUpdatesApplyResult : ApplyOperationResult
+    public class ExtendedUpdatesApplyResult : ApplyOperationResult
     {
         public ExtendedUpdatesApplyResult()
         {
@@ -246,7 +246,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class UpdateComponentApplyResult
+    public class UpdateComponentApplyResult
     {
         public UpdateComponentApplyResult(ApplyResultCode code, TorritixUpdatePackageInfo updateComponent)
         {
@@ -266,7 +266,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class UpdatesApplyResult : ApplyOperationResult
+    public class UpdatesApplyResult : ApplyOperationResult
     {
         public UpdatesApplyResult(List<UpdateComponentApplyResult> updateComponentApplyResultList, bool isRebootRequired)
             : base(isRebootRequired)
@@ -283,7 +283,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class ISVUpdateComponentApplyResult
+    public class ISVUpdateComponentApplyResult
     {
         public ISVUpdateComponentApplyResult(ExtensibleApplyResultCode code, TorritixUpdatePackageInfo updateComponent)
         {
@@ -303,7 +303,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class ISVUpdatesApplyResult : ApplyOperationResult
+    public class ISVUpdatesApplyResult : ApplyOperationResult
     {
         public ISVUpdatesApplyResult(List<ISVUpdateComponentApplyResult> updateComponentApplyResultList, bool isRebootRequired)
             : base(isRebootRequired)

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ISVCertification")]
     [Serializable]
-    public partial class ISVCertification
+    public class ISVCertification
     {
         [DataMember(Name = "Name")]
         public string Name { get; protected set; }
@@ -48,7 +48,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ISVProduct")]
     [Serializable]
-    public partial class ISVProduct
+    public class ISVProduct
     {
         [DataMember(Name = "ProductID")]
         public uint ProductID { get; protected set; }

@@ -14,7 +14,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [ServiceContract]
     [ServiceKnownType(nameof(UpdateKnownTypes.GetKnownTypes), typeof(UpdateKnownTypes))]
-    public partial interface IUpdate
+    public interface IUpdate
     {
         #region Logs and state
 

@@ -12,12 +12,12 @@ namespace Torritix.Obviria.Update
     /// was installed or failed before; a failed update is offered again for retry until it failed
     /// Settings.General.MaxRetryAttempts times. Kept in ServiceCfg (UpdateHistory, IsvLockList).
     /// </summary>
-    public static partial class IgnoreList
+    public static class IgnoreList
     {
         private static readonly object _Sync = new object();
 
         /// <summary>One release ID's install history.</summary>
-        public partial class Entry
+        public class Entry
         {
             public string ReleaseId { get; set; }
             public bool Succeeded { get; set; }

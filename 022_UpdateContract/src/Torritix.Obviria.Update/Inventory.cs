@@ -10,7 +10,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "Inventory")]
     [Serializable]
-    public partial class Inventory
+    public class Inventory
     {
         public Inventory() { }
 
@@ -33,7 +33,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "InventorySystem")]
     [Serializable]
-    public partial class InventorySystem
+    public class InventorySystem
     {
         public InventorySystem() { }
 
@@ -62,7 +62,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "InventoryOperatingSystem")]
     [Serializable]
-    public partial class InventoryOperatingSystem
+    public class InventoryOperatingSystem
     {
         public InventoryOperatingSystem() { }
 
@@ -85,7 +85,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "InventoryApplication")]
     [Serializable]
-    public partial class InventoryApplication
+    public class InventoryApplication
     {
         public InventoryApplication() { }
 
@@ -116,7 +116,7 @@ namespace Torritix.Obviria.Update
     [KnownType(typeof(InventoryApplicationComponentDevice))]
     [KnownType(typeof(InventoryExtensionDevice))]
     [Serializable]
-    public abstract partial class InventoryDevice
+    public abstract class InventoryDevice
     {
         protected InventoryDevice() { Application = new List<InventoryApplication>(); }
 
@@ -133,7 +133,7 @@ namespace Torritix.Obviria.Update
     /// <summary>A system component identified by its component ID (BIOS, embedded controller...).</summary>
     [DataContract(Name = "InventoryComponentDevice")]
     [Serializable]
-    public partial class InventoryComponentDevice : InventoryDevice
+    public class InventoryComponentDevice : InventoryDevice
     {
         public InventoryComponentDevice() { }
 
@@ -151,7 +151,7 @@ namespace Torritix.Obviria.Update
     /// <summary>A PCI device (vendor/device and sub-IDs, bus location).</summary>
     [DataContract(Name = "InventoryPciDevice")]
     [Serializable]
-    public partial class InventoryPciDevice : InventoryDevice
+    public class InventoryPciDevice : InventoryDevice
     {
         public InventoryPciDevice() { }
 
@@ -180,7 +180,7 @@ namespace Torritix.Obviria.Update
     /// <summary>An ACPI/PnP device.</summary>
     [DataContract(Name = "InventoryAcpiPnpDevice")]
     [Serializable]
-    public partial class InventoryAcpiPnpDevice : InventoryDevice
+    public class InventoryAcpiPnpDevice : InventoryDevice
     {
         public InventoryAcpiPnpDevice() { }
 
@@ -205,7 +205,7 @@ namespace Torritix.Obviria.Update
     /// <summary>A DCH software component (softwareComponentClassID).</summary>
     [DataContract(Name = "InventorySoftwareComponentDevice")]
     [Serializable]
-    public partial class InventorySoftwareComponentDevice : InventoryDevice
+    public class InventorySoftwareComponentDevice : InventoryDevice
     {
         public InventorySoftwareComponentDevice() { }
 
@@ -221,7 +221,7 @@ namespace Torritix.Obviria.Update
     /// <summary>A DCH hardware support app (packageFamilyName).</summary>
     [DataContract(Name = "InventoryApplicationComponentDevice")]
     [Serializable]
-    public partial class InventoryApplicationComponentDevice : InventoryDevice
+    public class InventoryApplicationComponentDevice : InventoryDevice
     {
         public InventoryApplicationComponentDevice() { }
 
@@ -237,7 +237,7 @@ namespace Torritix.Obviria.Update
     /// <summary>A DCH extension driver (extensionID).</summary>
     [DataContract(Name = "InventoryExtensionDevice")]
     [Serializable]
-    public partial class InventoryExtensionDevice : InventoryDevice
+    public class InventoryExtensionDevice : InventoryDevice
     {
         public InventoryExtensionDevice() { }
 

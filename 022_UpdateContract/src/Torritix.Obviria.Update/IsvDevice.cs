@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "IsvDevice")]
     [Serializable]
-    public partial class IsvDevice
+    public class IsvDevice
     {
         public IsvDevice() { }
 
@@ -46,7 +46,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "IsvDriver")]
     [Serializable]
-    public partial class IsvDriver
+    public class IsvDriver
     {
         public IsvDriver() { }
 
@@ -65,7 +65,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ISVComponent")]
     [Serializable]
-    public partial class ISVComponent
+    public class ISVComponent
     {
         public ISVComponent() { }
 

@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Update
     /// </remarks>
     [DataContract]
     [Serializable]
-    public partial class OperationProgress
+    public class OperationProgress
     {
         #region Constructors
 

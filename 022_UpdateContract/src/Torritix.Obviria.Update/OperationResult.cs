@@ -15,7 +15,7 @@ namespace Torritix.Obviria.Update
     [DataContract]
     [KnownType(nameof(GetKnownTypes))]
     [Serializable]
-    public partial class OperationResult
+    public class OperationResult
     {
         public OperationResult()
         {
@@ -32,7 +32,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class ApplyOperationResult : OperationResult
+    public class ApplyOperationResult : OperationResult
     {
         public ApplyOperationResult()
         {
@@ -51,7 +51,7 @@ namespace Torritix.Obviria.Update
     /// Known types of the update contract: the results and requests passed through their base types and the
     /// values the extended parameter and result dictionaries carry.
     /// </summary>
-    public static partial class UpdateKnownTypes
+    public static class UpdateKnownTypes
     {
         private static readonly Lazy<Type[]> _KnownTypes = new Lazy<Type[]>(() =>
         {

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class PendingInstallUpdatesData
+    public class PendingInstallUpdatesData
     {
         public PendingInstallUpdatesData(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> pendingInstallUpdates, Uri catalogUri = null)
         {

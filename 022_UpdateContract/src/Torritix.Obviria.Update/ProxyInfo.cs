@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ProxyInfo")]
     [Serializable]
-    public partial class ProxyInfo
+    public class ProxyInfo
     {
         [DataMember(Name = "Address")]
         public Uri Address { get; set; }
@@ -25,7 +25,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "ProxyCredential")]
     [Serializable]
-    public partial class ProxyCredential
+    public class ProxyCredential
     {
         [DataMember(Name = "Domain")]
         public string Domain { get; set; }

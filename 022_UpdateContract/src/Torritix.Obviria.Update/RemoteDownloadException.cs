@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update
     /// Thrown when a remote file (catalog, package, collector) cannot be downloaded: the host or proxy is unreachable.
     /// </summary>
     [Serializable]
-    public partial class RemoteDownloadException : Exception
+    public class RemoteDownloadException : Exception
     {
         public RemoteDownloadException()
             : base("The remote file could not be downloaded.")

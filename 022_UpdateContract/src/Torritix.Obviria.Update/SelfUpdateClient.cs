@@ -20,7 +20,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class SelfUpdateClient
+    public class SelfUpdateClient
     {
         [DataMember] public string AppName { get; set; }
 

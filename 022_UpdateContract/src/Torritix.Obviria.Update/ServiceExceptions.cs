@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Update
     /// Thrown when an operation is refused because the service is running another one.
     /// </summary>
     [Serializable]
-    public partial class ServiceBusyException : InvalidOperationException
+    public class ServiceBusyException : InvalidOperationException
     {
         public ServiceBusyException()
             : base("The service is busy with another operation.")
@@ -51,7 +51,7 @@ namespace Torritix.Obviria.Update
     /// Thrown when an operation is refused because the system must be restarted first.
     /// </summary>
     [Serializable]
-    public partial class RebootPendingException : InvalidOperationException
+    public class RebootPendingException : InvalidOperationException
     {
         public RebootPendingException()
             : base("A reboot is pending.")

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Update
     /// The view of an update package a client's scan filter (Expression&lt;Predicate&lt;SoftwareComponentFilter&gt;&gt;,
     /// sent as a Serialize.Linq ExpressionNode) is evaluated against.
     /// </summary>
-    public partial class SoftwareComponentFilter
+    public class SoftwareComponentFilter
     {
         public SoftwareComponentFilter() { }
 

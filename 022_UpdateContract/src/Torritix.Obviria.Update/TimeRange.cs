@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial struct TimeRange
+    public struct TimeRange
     {
         public TimeRange(DateTime from, DateTime to)
         {
@@ -37,7 +37,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public sealed partial class Language : IEquatable<Language>
+    public sealed class Language : IEquatable<Language>
     {
         public static readonly Language English = new Language("en-US");
 

@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "TorritixUpdatePackageInfo")]
     [Serializable]
-    public partial class TorritixUpdatePackageInfo
+    public class TorritixUpdatePackageInfo
     {
         #region Constructors
 

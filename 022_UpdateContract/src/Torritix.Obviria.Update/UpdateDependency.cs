@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract(Name = "UpdateDependency")]
     [Serializable]
-    public partial class UpdateDependency
+    public class UpdateDependency
     {
         [DataMember(Name = "Requires", IsRequired = false)]
         public List<Guid> Requires { get; protected set; }

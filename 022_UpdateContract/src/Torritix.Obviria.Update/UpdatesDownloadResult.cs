@@ -39,7 +39,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class UpdateComponentDownloadResult
+    public class UpdateComponentDownloadResult
     {
         public UpdateComponentDownloadResult(DownloadResultCode code, TorritixUpdatePackageInfo updateComponent)
         {
@@ -59,7 +59,7 @@ namespace Torritix.Obviria.Update
     /// </summary>
     [DataContract]
     [Serializable]
-    public partial class UpdatesDownloadResult : OperationResult
+    public class UpdatesDownloadResult : OperationResult
     {
         public UpdatesDownloadResult()
         {

@@ -27,7 +27,7 @@ namespace Torritix.Obviria.UpdateClient
     /// the service over the binding the shell uses (<see cref="BindingEndpointFactory"/>). The operations start
     /// on the service and are followed by polling their progress until they end; the result is then fetched.
     /// </remarks>
-    public partial class UpdateClient : IDisposable
+    public class UpdateClient : IDisposable
     {
         #region Logger
 

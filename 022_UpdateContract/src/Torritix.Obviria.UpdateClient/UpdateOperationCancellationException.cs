@@ -7,7 +7,7 @@ namespace Torritix.Obviria.UpdateClient
     /// Thrown by <see cref="UpdateClient"/> when the operation it waits for was canceled on the service.
     /// </summary>
     [Serializable]
-    public partial class UpdateOperationCancellationException : OperationCanceledException
+    public class UpdateOperationCancellationException : OperationCanceledException
     {
         public UpdateOperationCancellationException()
             : base("The update operation was canceled.")

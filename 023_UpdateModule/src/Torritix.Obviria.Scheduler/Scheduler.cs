@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Scheduler
     /// one-time events, each an application id, an event id and the time it is due. One line per event:
     /// "appId|eventId|due time (round-trip format, UTC)".
     /// </summary>
-    public partial class Scheduler : IDisposable
+    public class Scheduler : IDisposable
     {
         #region Fields
 
@@ -32,7 +32,7 @@ namespace Torritix.Obviria.Scheduler
         /// <summary>
         /// One registered one-time event.
         /// </summary>
-        public sealed partial class OneTimeEvent
+        public sealed class OneTimeEvent
         {
             public OneTimeEvent(string appId, int eventId, DateTime dueTime)
             {

@@ -13,7 +13,7 @@ namespace Torritix.Obviria.ServiceShell.Notifications
     /// applications. A notification goes out through the service state monitor to the clients listening in the
     /// user's session; with no user logged on to the console it is deferred (the caller keeps it pending).
     /// </summary>
-    public static partial class AppNotifications
+    public static class AppNotifications
     {
         #region Fields
 

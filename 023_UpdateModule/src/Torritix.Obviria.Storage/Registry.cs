@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Storage
     /// Hashes of the catalogs registered in the settings (CustomCatalogPaths), compared by CatalogDomain with the
     /// hashes stored when the catalogs were registered.
     /// </summary>
-    public static partial class Registry
+    public static class Registry
     {
         /// <summary>
         /// SHA-256 (upper-case hex) of each registered catalog that is a local file; others are left out.

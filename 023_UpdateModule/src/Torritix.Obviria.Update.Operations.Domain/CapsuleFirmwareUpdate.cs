@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
     /// UEFI capsule firmware updates: a BIOS/firmware SoftwareComponent may carry a capsule payload that is used
     /// instead of the DUP when the platform accepts capsule updates.
     /// </summary>
-    public static partial class CapsuleFirmwareUpdate
+    public static class CapsuleFirmwareUpdate
     {
         private const string CAPSULE_FILE_TYPE = "capsule";
 

@@ -8,12 +8,12 @@ namespace Torritix.Obviria.Update.Operations.Domain
     /// <summary>
     /// The hashes registered for the custom catalogs (path → SHA-256 hex), kept as JSON in ServiceCfg.CatalogHashValues.
     /// </summary>
-    public partial class CatalogHashData
+    public class CatalogHashData
     {
         public Dictionary<string, string> CatalogHashValues { get; set; } = new Dictionary<string, string>();
     }
 
-    internal static partial class CatalogHashDataOperations
+    internal static class CatalogHashDataOperations
     {
         /// <summary>True when no catalog hash is registered.</summary>
         public static bool IsEmpty

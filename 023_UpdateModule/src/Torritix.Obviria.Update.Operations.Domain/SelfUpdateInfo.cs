@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
     /// How a self-update package was run (kept over the service restart it causes, for telemetry).
     /// </summary>
     [DataContract(Name = "SelfUpdateInfo")]
-    public partial class SelfUpdateInfo
+    public class SelfUpdateInfo
     {
         public SelfUpdateInfo() { }
 
@@ -29,7 +29,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
     /// The self-update packages in progress (ServiceCfg.Eventing.SelfUpdateInfo, as JSON).
     /// </summary>
     [DataContract(Name = "SelfUpdateInfoList")]
-    public partial class SelfUpdateInfoList
+    public class SelfUpdateInfoList
     {
         public SelfUpdateInfoList() { SelfUpdatePackages = new List<SelfUpdateInfo>(); }
 

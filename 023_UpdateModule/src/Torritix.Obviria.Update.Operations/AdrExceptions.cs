@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Update.Operations
     /// Thrown by the driver restore (AdrOperation) when no driver pack of the catalog fits this system.
     /// </summary>
     [Serializable]
-    public partial class SystemNotSupportedException : Exception
+    public class SystemNotSupportedException : Exception
     {
         public SystemNotSupportedException(string message) : base(message)
         {
@@ -23,7 +23,7 @@ namespace Torritix.Obviria.Update.Operations
     /// DriverLibraryInstaller's validation).
     /// </summary>
     [Serializable]
-    public partial class InvalidDriverPackageException : Exception
+    public class InvalidDriverPackageException : Exception
     {
         public InvalidDriverPackageException(string message) : base(message)
         {

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Update.Operations
     /// What an installed BIOS update leaves for the telemetry sent after the reboot (kept as JSON in
     /// ServiceCfg.Eventing.BiosUpdatedInfo).
     /// </summary>
-    internal sealed partial class BiosUpdatedInfo
+    internal sealed class BiosUpdatedInfo
     {
         public BiosUpdatedInfo(string applicationName, string applicationVersion, string biosVersion, string releaseId, int exitCode,
             string executionArguments, string systemId, string cyclesTakenInCurrentInstallAttempt, string currentInstallAttemptNumber)

@@ -12,7 +12,7 @@ namespace Torritix.Obviria.Update.Operations
     /// installed on this system (ServiceCfg.BestKnownCfg.NotInstalledBkcUpdatesJson, a JSON array of
     /// {ReleaseId, ComponentType}) and the penetration rate of the last scan or apply.
     /// </summary>
-    internal static partial class BkcList
+    internal static class BkcList
     {
         #region Fields
 
@@ -27,7 +27,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <summary>
         /// One BKC update not installed.
         /// </summary>
-        internal sealed partial class NotInstalledBkc
+        internal sealed class NotInstalledBkc
         {
             public string ReleaseId { get; set; }
             public string ComponentType { get; set; }

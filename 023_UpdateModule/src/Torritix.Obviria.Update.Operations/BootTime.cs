@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update.Operations
     /// The time (UTC, whole seconds) the system last started. An apply that needs a reboot records it
     /// (ServiceCfg.RequiredRebootPending): a later, different boot time means the reboot happened.
     /// </summary>
-    internal static partial class BootTime
+    internal static class BootTime
     {
         private static DateTime? _Cached;
 

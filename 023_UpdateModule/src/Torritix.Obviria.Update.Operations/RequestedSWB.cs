@@ -23,7 +23,7 @@ namespace Torritix.Obviria.Update.Operations
     /// A requested update (by release ID) and, once validated, why it is not applicable.
     /// </summary>
     [DataContract(Name = "RequestedSWB")]
-    public partial class RequestedSWB
+    public class RequestedSWB
     {
         public RequestedSWB() { }
 
@@ -42,7 +42,7 @@ namespace Torritix.Obviria.Update.Operations
     /// <summary>
     /// The updates requested by the current apply: the scan's analyzers mark in place those they drop and why.
     /// </summary>
-    public static partial class ListOfRequestedSWB
+    public static class ListOfRequestedSWB
     {
         private static List<RequestedSWB> _RequestedSWBs = new List<RequestedSWB>();
 

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Update.Operations
     /// (Torritix.DCF.UA.Bradbury.API.Models.SelfUpdateNotificationInfo), which parses it.
     /// </summary>
     [DataContract(Name = "SelfUpdateNotificationInfo")]
-    internal sealed partial class SelfUpdateNotificationInfo : EventArgs
+    internal sealed class SelfUpdateNotificationInfo : EventArgs
     {
         public SelfUpdateNotificationInfo(string componentID, string appVersion, string releaseID)
         {

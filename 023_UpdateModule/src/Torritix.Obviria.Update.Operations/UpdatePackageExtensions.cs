@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Update.Operations
     /// <summary>
     /// Package and list helpers the update operations call as extensions.
     /// </summary>
-    internal static partial class UpdatePackageExtensions
+    internal static class UpdatePackageExtensions
     {
         /// <summary>
         /// True for an audio driver (its category is "Audio"): while it installs the service pauses the

@@ -7,7 +7,7 @@ namespace Torritix.Obviria.Update.Plugin
     /// cross back by reference to the service's domain, where <see cref="ProgressChanged"/> is raised.
     /// </summary>
     /// <typeparam name="T">The plugin's progress information (serializable).</typeparam>
-    public partial class MarshalProgress<T> : MarshalByRefObject, IProgress<T>
+    public class MarshalProgress<T> : MarshalByRefObject, IProgress<T>
     {
         #region Properties and events
 

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.UserActivityMonitor
     /// Detects user activity (full-screen application, presentation) through the shell's user notification state.
     /// Where the host cannot tell (no shell32, as under Mono), no activity is reported.
     /// </summary>
-    public partial class UserActivity
+    public class UserActivity
     {
         #region Fields
 

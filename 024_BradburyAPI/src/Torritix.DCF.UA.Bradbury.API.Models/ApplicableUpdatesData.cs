@@ -5,7 +5,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// <summary>
     /// The updates a scan found (mirror of Torritix.Obviria.Update.ApplicableUpdatesData, mapped by JSON).
     /// </summary>
-    public partial class ApplicableUpdatesData
+    public class ApplicableUpdatesData
     {
         public List<TorritixUpdatePackageInfo> PdkUpdates { get; set; }
     }

@@ -3,7 +3,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// <summary>
     /// The application calling the API (mirror of Torritix.Obviria.Update.ApplicationInfo, mapped by JSON).
     /// </summary>
-    public partial class ApplicationInfo
+    public class ApplicationInfo
     {
         public string Name { get; set; }
 

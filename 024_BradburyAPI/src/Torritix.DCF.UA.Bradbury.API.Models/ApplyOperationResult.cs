@@ -8,7 +8,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// </summary>
     [DataContract(Name = "ApplyOperationResult")]
     [Serializable]
-    public partial class ApplyOperationResult
+    public class ApplyOperationResult
     {
         public ApplyOperationResult()
         {

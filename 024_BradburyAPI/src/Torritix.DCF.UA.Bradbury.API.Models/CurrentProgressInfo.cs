@@ -5,7 +5,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// <summary>
     /// Answer of CheckServiceStateAsync: the service's version and state, the progress of the operation it runs, or the error.
     /// </summary>
-    public partial class CurrentProgressInfo
+    public class CurrentProgressInfo
     {
         public bool IsSuccess { get; set; }
 

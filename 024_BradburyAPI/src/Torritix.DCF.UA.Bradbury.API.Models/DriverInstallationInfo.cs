@@ -3,7 +3,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// <summary>
     /// Progress of the item being downloaded or installed.
     /// </summary>
-    public partial class DriverInstallationInfo
+    public class DriverInstallationInfo
     {
         public long BytesDownloaded { get; set; }
 

@@ -3,7 +3,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// <summary>
     /// Why a request failed: the exception type, its message, and whether a retry with other input may succeed.
     /// </summary>
-    public partial class ErrorInfo
+    public class ErrorInfo
     {
         public string Code { get; set; }
 

@@ -7,7 +7,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     /// One update package (mirror of Torritix.Obviria.Update.TorritixUpdatePackageInfo, mapped by JSON both ways: a package
     /// a scan returned goes back unchanged to download and apply).
     /// </summary>
-    public partial class TorritixUpdatePackageInfo
+    public class TorritixUpdatePackageInfo
     {
         public Guid Identifier { get; set; }
 
@@ -79,7 +79,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     }
 
     /// <summary>Type of a component: Value is the catalog's code (BIOS, DRVR, FRMW, APAC), Name its display name.</summary>
-    public partial class ComponentType
+    public class ComponentType
     {
         public string Value { get; set; }
 
@@ -87,7 +87,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     }
 
     /// <summary>Category of a component: Value is the catalog's code, Name its display name.</summary>
-    public partial class Category
+    public class Category
     {
         public string Value { get; set; }
 

@@ -9,7 +9,7 @@ namespace Torritix.App.Core.Configuration
     /// Machine-wide settings of the client, kept in the registry (and, when the ADMX policy is installed, in its
     /// policy key for the ADMX-supported ones).
     /// </summary>
-    public static partial class DCUCfg
+    public static class DCUCfg
     {
         /// <summary>The registry key of the client's settings.</summary>
         public const string REGISTRY_STORAGE_CFG_LOCATION = @"HKLM\SOFTWARE\TORRITIX\UpdateService\Clients\CommandUpdate\Preferences\CFG";

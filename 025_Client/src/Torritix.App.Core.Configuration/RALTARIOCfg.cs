@@ -7,7 +7,7 @@ namespace Torritix.App.Core.Configuration
     /// <summary>
     /// Per-user preferences of the RALTARIO client (kept by the configuration system; the client's Client.cfg).
     /// </summary>
-    public static partial class RALTARIOCfg
+    public static class RALTARIOCfg
     {
         private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(RALTARIOCfg));
 

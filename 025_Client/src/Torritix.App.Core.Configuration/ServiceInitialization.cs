@@ -6,7 +6,7 @@ using Torritix.Obviria.ServiceShell.Configuration;
 namespace Torritix.App.Core.Configuration
 {
     /// <summary>Gives the client read access to the service's configuration.</summary>
-    public static partial class ServiceInitialization
+    public static class ServiceInitialization
     {
         /// <summary>The registry key of the service's configuration.</summary>
         public const string SERVICE_REGISTRY_STORAGE_CFG_LOCATION = "HKLM\\SOFTWARE\\TORRITIX\\UpdateService\\Service";

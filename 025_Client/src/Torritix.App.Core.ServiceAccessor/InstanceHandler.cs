@@ -10,7 +10,7 @@ namespace Torritix.App.Core.ServiceAccessor
     /// Runs a piece of client code against the update service: opens an UpdateClient for the application, runs the
     /// code and closes the client again.
     /// </summary>
-    public partial class InstanceHandler
+    public class InstanceHandler
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(InstanceHandler));
         private readonly ApplicationInfo _applicationInfo;

@@ -9,7 +9,7 @@ namespace Torritix.App.Core.ServiceAccessor
     /// Calls a contract T of a service module (through the module's ServiceFactory), trying again a number of times
     /// when the call fails; the last failure is thrown.
     /// </summary>
-    public partial class ServiceHandler<T>
+    public class ServiceHandler<T>
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(ServiceHandler<T>));
         private static readonly TimeSpan _RetryDelay = TimeSpan.FromSeconds(1);

@@ -13,7 +13,7 @@ namespace Torritix.App.Core.UpdateFilters
     /// recommendation levels, update types and device categories (the same rule the update view applies to the
     /// updates it lists).
     /// </summary>
-    public static partial class UpdateFilters
+    public static class UpdateFilters
     {
         /// <summary>Catalog component types that have their own check box; any other type is "other".</summary>
         private static readonly string[] _KnownTypes = { "BIOS", "DRVR", "FRMW", "APAC", "UTIL" };

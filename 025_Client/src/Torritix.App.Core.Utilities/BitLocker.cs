@@ -9,7 +9,7 @@ namespace Torritix.App.Core.Utilities
     /// The BitLocker state of the system drive, read from WMI (Win32_EncryptableVolume). Where WMI is not
     /// available the call throws and the callers take BitLocker as off.
     /// </summary>
-    public static partial class BitLocker
+    public static class BitLocker
     {
         private const string SCOPE = @"root\CIMV2\Security\MicrosoftVolumeEncryption";
 

@@ -5,7 +5,7 @@ using Torritix.Obviria.Update;
 namespace Torritix.App.Core.Utilities
 {
     /// <summary>Writes the outcome of a scan to the client's log.</summary>
-    public static partial class ScanUtil
+    public static class ScanUtil
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(ScanUtil));
 

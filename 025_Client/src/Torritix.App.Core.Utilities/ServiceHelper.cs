@@ -7,7 +7,7 @@ using Torritix.Obviria.ServiceShell.Core;
 namespace Torritix.App.Core.Utilities
 {
     /// <summary>Asks Windows about the update service.</summary>
-    public static partial class ServiceHelper
+    public static class ServiceHelper
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(ServiceHelper));
 

@@ -20,7 +20,7 @@ namespace Torritix.Clarity.Controls
     }
 
     /// <summary>Header bar of a Clarity window: shows the window title and lets the user drag the window.</summary>
-    public partial class Torritix_WindowHeader : ContentControl
+    public class Torritix_WindowHeader : ContentControl
     {
         public Torritix_WindowHeader()
         {
@@ -36,47 +36,47 @@ namespace Torritix.Clarity.Controls
     }
 
     /// <summary>Clarity push button.</summary>
-    public partial class Torritix_Button : Button
+    public class Torritix_Button : Button
     {
     }
 
     /// <summary>Clarity button showing an icon only.</summary>
-    public partial class Torritix_IconButton : Button
+    public class Torritix_IconButton : Button
     {
     }
 
     /// <summary>Clarity text box.</summary>
-    public partial class Torritix_TextBox : TextBox
+    public class Torritix_TextBox : TextBox
     {
     }
 
     /// <summary>Clarity check box.</summary>
-    public partial class Torritix_CheckBox : CheckBox
+    public class Torritix_CheckBox : CheckBox
     {
     }
 
     /// <summary>Clarity radio button.</summary>
-    public partial class Torritix_RadioButton : RadioButton
+    public class Torritix_RadioButton : RadioButton
     {
     }
 
     /// <summary>Clarity combo box.</summary>
-    public partial class Torritix_ComboBox : ComboBox
+    public class Torritix_ComboBox : ComboBox
     {
     }
 
     /// <summary>Clarity expander.</summary>
-    public partial class Torritix_Expander : Expander
+    public class Torritix_Expander : Expander
     {
     }
 
     /// <summary>Clarity scroll viewer.</summary>
-    public partial class Torritix_ScrollViewer : ScrollViewer
+    public class Torritix_ScrollViewer : ScrollViewer
     {
     }
 
     /// <summary>Clarity progress bar.</summary>
-    public partial class Torritix_ProgressBar : ProgressBar
+    public class Torritix_ProgressBar : ProgressBar
     {
     }
 
@@ -84,7 +84,7 @@ namespace Torritix.Clarity.Controls
     /// Clarity list view that remembers the column it is sorted by (SortBy) and the direction (SortDirection);
     /// clicking a column header sorts by that column, clicking it again reverses the direction.
     /// </summary>
-    public partial class Torritix_ListView : ListView
+    public class Torritix_ListView : ListView
     {
         public static readonly DependencyProperty SortByProperty =
             DependencyProperty.Register("SortBy", typeof(String), typeof(Torritix_ListView), new FrameworkPropertyMetadata(String.Empty));

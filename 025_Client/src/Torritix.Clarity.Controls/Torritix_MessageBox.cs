@@ -11,7 +11,7 @@ namespace Torritix.Clarity.Controls
     /// Message box drawn as a Clarity window: a heading, a message and the buttons asked for.
     /// The button texts, title and icon are set once by the application (from its localized resources).
     /// </summary>
-    public static partial class Torritix_MessageBox
+    public static class Torritix_MessageBox
     {
         public static String DefaultTitle { get; set; }
 
@@ -111,7 +111,7 @@ namespace Torritix.Clarity.Controls
     }
 
     /// <summary>Message box whose body ends with a link the user can open.</summary>
-    public static partial class Torritix_MessageBoxWithLink
+    public static class Torritix_MessageBoxWithLink
     {
         public static MessageBoxResult ShowMessageWithLink(String heading, String messageBeforeLink, String messageAfterLink, String link,
                                                            MessageBoxButton button, MessageBoxImage icon)

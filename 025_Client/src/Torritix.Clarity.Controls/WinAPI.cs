@@ -59,7 +59,7 @@ namespace Torritix.Clarity.Controls
     }
 
     /// <summary>The user32/dwmapi calls of the Clarity window.</summary>
-    public static partial class WinAPI
+    public static class WinAPI
     {
         [DllImport("user32.dll")]
         public static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);

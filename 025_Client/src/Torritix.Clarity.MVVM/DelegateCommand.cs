@@ -7,7 +7,7 @@ namespace Torritix.Clarity.MVVM
     /// Command that calls delegates. Unless automatic requery is disabled, WPF asks CanExecute again whenever
     /// the CommandManager suggests it.
     /// </summary>
-    public partial class DelegateCommand : ICommand
+    public class DelegateCommand : ICommand
     {
         private readonly Action _execute;
         private readonly Func<Boolean> _canExecute;
@@ -75,7 +75,7 @@ namespace Torritix.Clarity.MVVM
     }
 
     /// <summary>Command that calls delegates with the command parameter converted to T.</summary>
-    public partial class DelegateCommand<T> : ICommand
+    public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> _execute;
         private readonly Func<T, Boolean> _canExecute;

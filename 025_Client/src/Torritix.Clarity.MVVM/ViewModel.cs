@@ -8,7 +8,7 @@ namespace Torritix.Clarity.MVVM
     /// <summary>
     /// Base of the Clarity view models: raises PropertyChanged for the properties it sets.
     /// </summary>
-    public abstract partial class ViewModel : INotifyPropertyChanged
+    public abstract class ViewModel : INotifyPropertyChanged
     {
         /// <summary>Raised when a property of the view model changes; an empty name means all properties.</summary>
         public event PropertyChangedEventHandler PropertyChanged;
@@ -61,7 +61,7 @@ namespace Torritix.Clarity.MVVM
     }
 
     /// <summary>Extensions of the Clarity view models.</summary>
-    public static partial class ViewModelExtensions
+    public static class ViewModelExtensions
     {
         /// <summary>Tells the views of a view model known by its interface that all its properties may have changed.</summary>
         public static void RaiseAllPropertiesChanged(this INotifyPropertyChanged viewModel)

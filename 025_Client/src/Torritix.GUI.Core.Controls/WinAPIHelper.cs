@@ -5,7 +5,7 @@ using Torritix.Clarity.Controls;
 namespace Torritix.GUI.Core.Controls
 {
     /// <summary>Window procedure hooks of the client's frameless windows.</summary>
-    public static partial class WinAPIHelper
+    public static class WinAPIHelper
     {
         private const int WM_GETMINMAXINFO = 0x0024;
         private const uint MONITOR_DEFAULTTONEAREST = 0x00000002;

@@ -8,7 +8,7 @@ using System.Xml.Linq;
 namespace Torritix.GUI.Core.Converters
 {
     /// <summary>Shows a number of bytes (number or numeric string) as B, KB, MB, GB or TB.</summary>
-    public partial class ByteSizeConverter : IValueConverter
+    public class ByteSizeConverter : IValueConverter
     {
         private static readonly string[] _Units = { "B", "KB", "MB", "GB", "TB" };
 
@@ -36,7 +36,7 @@ namespace Torritix.GUI.Core.Converters
     }
 
     /// <summary>Turns the data element of a log entry into name/value pairs.</summary>
-    public static partial class XmlToDictionaryConverter
+    public static class XmlToDictionaryConverter
     {
         /// <summary>
         /// Each child element becomes an entry (element name, text); an element holding further elements is

@@ -11,7 +11,7 @@ namespace Torritix.GUI.Core.Events
     /// Watches the BitLocker state of the system drive (every few seconds) and calls the handler when it changes,
     /// until disposed or the application exits.
     /// </summary>
-    public partial class BitLockerStatusWatcher : IDisposable
+    public class BitLockerStatusWatcher : IDisposable
     {
         private static readonly TimeSpan _Interval = TimeSpan.FromSeconds(5);
         private readonly OnBitLockerStatusChangedEventHandler _handler;

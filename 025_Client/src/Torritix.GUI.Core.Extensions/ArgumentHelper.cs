@@ -17,7 +17,7 @@ namespace Torritix.GUI.Core.Extensions
     /// Reads the command line of a notification activation in Universal mode:
     /// "dcu.centennial" followed by the action (Create, Execute, Recreate) and its parameters.
     /// </summary>
-    public static partial class ArgumentHelper
+    public static class ArgumentHelper
     {
         /// <summary>The schema of the client's notification activations.</summary>
         public const string NOTIFICATION_SCHEMA = "dcu.centennial";

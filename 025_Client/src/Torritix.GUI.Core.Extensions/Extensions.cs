@@ -10,7 +10,7 @@ using LogLevel = Torritix.GUI.Core.Constants.LogLevel;
 namespace Torritix.GUI.Core.Extensions
 {
     /// <summary>Looks up the application's (localized) resources.</summary>
-    public static partial class ResourceLookUps
+    public static class ResourceLookUps
     {
         /// <summary>The localized strings, per culture, under Resources/Localization in the client's assembly.</summary>
         private const string LOCALIZATION_FOLDER = "resources/localization/";
@@ -56,7 +56,7 @@ namespace Torritix.GUI.Core.Extensions
     }
 
     /// <summary>Start-up handling of the application shared by its start paths.</summary>
-    public static partial class AppHandler
+    public static class AppHandler
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(AppHandler));
 
@@ -83,13 +83,13 @@ namespace Torritix.GUI.Core.Extensions
     }
 
     /// <summary>Whether the client shows its window (false when it runs for the command line only).</summary>
-    public static partial class MVVOperatingMode
+    public static class MVVOperatingMode
     {
         public static bool? ShowGUI { get; set; } = true;
     }
 
     /// <summary>The progress of a download of several files.</summary>
-    public partial class DownloadProgress
+    public class DownloadProgress
     {
         public DownloadProgress(int currentDownloads, int totalDownloads, long downloadedBytes, long totalBytes)
         {
@@ -123,7 +123,7 @@ namespace Torritix.GUI.Core.Extensions
     }
 
     /// <summary>The status of a finished download.</summary>
-    public partial class DownloadStatus
+    public class DownloadStatus
     {
         public DownloadStatus(DownloadStatusValue status, string message, int errorCode = 0)
         {
@@ -140,12 +140,12 @@ namespace Torritix.GUI.Core.Extensions
     }
 
     /// <summary>The progress of installing the selected updates.</summary>
-    public partial class UpdatesProgress
+    public class UpdatesProgress
     {
     }
 
     /// <summary>One entry of the activity log or of the update history.</summary>
-    public partial class LogEntry
+    public class LogEntry
     {
         public DateTime Timestamp { get; set; }
 
@@ -159,7 +159,7 @@ namespace Torritix.GUI.Core.Extensions
     }
 
     /// <summary>One line of the system details (a device or software component and its version).</summary>
-    public partial class SystemDetailsEntryItem
+    public class SystemDetailsEntryItem
     {
         public string ComponentType { get; set; }
 

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Torritix.GUI.Core.Interop
 {
     /// <summary>The user32 calls of the client.</summary>
-    public static partial class WinApi
+    public static class WinApi
     {
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]

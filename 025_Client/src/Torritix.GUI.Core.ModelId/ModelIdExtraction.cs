@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 namespace Torritix.GUI.Core.ModelId
 {
     /// <summary>Splits the SMBIOS product name (e.g. "Latitude 7420") into the model name and the model id.</summary>
-    public static partial class ModelIdExtraction
+    public static class ModelIdExtraction
     {
         // The model id is the last word of the product name holding a digit (e.g. 7420, 5550, XPS13-9300).
         private static readonly Regex _ModelId = new Regex(@"\s(?<id>\S*\d\S*)\s*$", RegexOptions.Compiled);

@@ -1,7 +1,7 @@
 namespace Torritix.GUI.Core.Resources.Localization
 {
     /// <summary>Keys of the localized strings shared by the client's views.</summary>
-    public static partial class LocalizationResources
+    public static class LocalizationResources
     {
         /// <summary>Key of the "localDownloadFileLocation" string.</summary>
         public const string LocalDownloadFileLocation = "localDownloadFileLocation";

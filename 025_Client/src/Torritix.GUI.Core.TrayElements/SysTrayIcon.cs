@@ -9,7 +9,7 @@ namespace Torritix.GUI.Core.TrayElements
     /// The client's notification-area icon; shows a WPF element as a balloon in a popup at the bottom right of the
     /// work area, which closes after a timeout (the element can reset the timer or close the balloon itself).
     /// </summary>
-    public partial class SysTrayIcon : IDisposable
+    public class SysTrayIcon : IDisposable
     {
         /// <summary>Raised on the balloon element when its balloon is shown.</summary>
         public static readonly RoutedEvent BalloonShowingEvent =

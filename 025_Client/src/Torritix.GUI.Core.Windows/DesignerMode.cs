@@ -4,7 +4,7 @@ using System.Windows;
 namespace Torritix.GUI.Core.Windows
 {
     /// <summary>Tells whether the code runs inside a XAML designer.</summary>
-    public static partial class DesignerMode
+    public static class DesignerMode
     {
         public static bool IsEnabled
         {

@@ -9,7 +9,7 @@ namespace Torritix.GUI.Core
     /// The classic command line of the client: each argument is an option ("/Name", "-Name" or "Name", any case);
     /// the first one is also the command line result (e.g. OutOfBoxExperience, Automation).
     /// </summary>
-    public static partial class Arguments
+    public static class Arguments
     {
         private static readonly HashSet<string> _Options = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 

@@ -22,7 +22,7 @@ namespace Torritix.GUI.Core
     /// Keeps one instance of the client per user session. The first instance owns a named mutex and listens on a
     /// named pipe; a later instance sends its command line to the first one (ProcessArguments there) and stops.
     /// </summary>
-    public partial class SingleInstance : IDisposable
+    public class SingleInstance : IDisposable
     {
         private static readonly string _Name = "Torritix.RALTARIO." + Environment.UserName;
         private readonly Mutex _mutex;
@@ -182,7 +182,7 @@ namespace Torritix.GUI.Core
 namespace Torritix.GUI.Core.Events
 {
     /// <summary>A command line given to the single instance.</summary>
-    public partial class SingleInstanceEventArgs : System.EventArgs
+    public class SingleInstanceEventArgs : System.EventArgs
     {
         public SingleInstanceEventArgs(bool isInFirstRun, string[] arguments)
         {

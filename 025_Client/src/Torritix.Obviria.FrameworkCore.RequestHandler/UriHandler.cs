@@ -4,13 +4,13 @@ using System.Collections.Generic;
 namespace Torritix.Obviria.FrameworkCore.RequestHandler
 {
     /// <summary>Gives the handler of one URI schema.</summary>
-    public partial interface IUriPathHandlerFactory
+    public interface IUriPathHandlerFactory
     {
         IUriPathHandler GetUriPathHandler(string schema);
     }
 
     /// <summary>Handles the path of a URI (the method to call and its arguments).</summary>
-    public partial interface IUriPathHandler
+    public interface IUriPathHandler
     {
         object Handle(Uri uri);
     }
@@ -19,7 +19,7 @@ namespace Torritix.Obviria.FrameworkCore.RequestHandler
     /// The client's protocol handler: binds a protocol name (e.g. "toasthandler") to the factory of the handlers of
     /// its schemas, and hands a URI of that protocol to its handler.
     /// </summary>
-    public partial class UriHandler
+    public class UriHandler
     {
         private readonly Dictionary<string, IUriPathHandlerFactory> _bindings =
             new Dictionary<string, IUriPathHandlerFactory>(StringComparer.OrdinalIgnoreCase);

@@ -5,7 +5,7 @@ using System.Text;
 namespace Torritix.Obviria.FrameworkCore
 {
     /// <summary>How the application runs.</summary>
-    public static partial class ApplicationRuntime
+    public static class ApplicationRuntime
     {
         private const int APPMODEL_ERROR_NO_PACKAGE = 15700;
 

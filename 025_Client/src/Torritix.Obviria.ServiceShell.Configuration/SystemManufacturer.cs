@@ -7,7 +7,7 @@ using Torritix.Obviria.WindowsManagement;
 namespace Torritix.Obviria.ServiceShell.Configuration
 {
     /// <summary>The maker of the system, as the service reads it.</summary>
-    public static partial class SystemManufacturer
+    public static class SystemManufacturer
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(SystemManufacturer));
 

@@ -1,7 +1,7 @@
 namespace Torritix.RALTARIO.Resources.Localization
 {
     /// <summary>Keys of the client's localized strings (Resources/Localization/Strings*.xaml) used by the settings views.</summary>
-    public static partial class LocalizationResources
+    public static class LocalizationResources
     {
         /// <summary>Key of the "localOverwriteWarningHeading" string.</summary>
         public const string LocalOverwriteWarningHeading = "localOverwriteWarningHeading";

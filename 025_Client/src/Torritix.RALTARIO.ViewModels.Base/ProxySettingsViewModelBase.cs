@@ -11,7 +11,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
     /// The proxy part of the settings dialog: the system (default) proxy or a custom server, port and optional
     /// user name, kept in Settings.General.CustomProxySettings (the password is written by the ProxyView itself).
     /// </summary>
-    public abstract partial class ProxySettingsViewModelBase : ViewModel, IProxySettingsViewModel, IViewModel
+    public abstract class ProxySettingsViewModelBase : ViewModel, IProxySettingsViewModel, IViewModel
     {
         private const int MIN_PORT = 1;
         private const int MAX_PORT = 65535;

@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Logger.Appender
     /// <summary>
     /// Writes to the trace listeners (the debugger's output on Windows).
     /// </summary>
-    public partial class DebugAppender : LogAppender
+    public class DebugAppender : LogAppender
     {
         protected override void Append(LoggingEvent loggingEvent)
         {

@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Logger.Appender
     /// <summary>
     /// Writes to the Windows event log (Application log, source ApplicationName).
     /// </summary>
-    public partial class EventLogAppender : LogAppender
+    public class EventLogAppender : LogAppender
     {
         private const int MAX_MESSAGE_LENGTH = 31839;
 

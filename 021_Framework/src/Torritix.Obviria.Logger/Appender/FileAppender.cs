@@ -11,14 +11,14 @@ namespace Torritix.Obviria.Logger.Appender
     /// model's lock, so other writers (other AppDomains, other processes) can share it. With a layout that has a
     /// header and footer (XML), a new file starts with the header and the footer is kept at its end.
     /// </summary>
-    public partial class FileAppender : LogAppender
+    public class FileAppender : LogAppender
     {
         #region Locking models
 
         /// <summary>
         /// How writers of the same file keep out of each other's way.
         /// </summary>
-        public abstract partial class LockingModelBase
+        public abstract class LockingModelBase
         {
             internal abstract void Run(string path, Action write);
 
@@ -63,7 +63,7 @@ namespace Torritix.Obviria.Logger.Appender
         /// <summary>
         /// Holds the file only while writing; writers of the same process (all its AppDomains) take turns.
         /// </summary>
-        public partial class MinimalLock : LockingModelBase
+        public class MinimalLock : LockingModelBase
         {
             internal override void Run(string path, Action write)
             {
@@ -74,7 +74,7 @@ namespace Torritix.Obviria.Logger.Appender
         /// <summary>
         /// Holds the file only while writing; writers of all processes take turns (a system-wide mutex).
         /// </summary>
-        public partial class InterProcessLock : LockingModelBase
+        public class InterProcessLock : LockingModelBase
         {
             internal override void Run(string path, Action write)
             {

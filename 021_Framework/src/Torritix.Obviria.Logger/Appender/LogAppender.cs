@@ -10,7 +10,7 @@ namespace Torritix.Obviria.Logger.Appender
     /// Writes the events its filters accept, formatted by its layout. A failure of the appender never reaches
     /// the caller of the logger (see <see cref="LogManager.IsExceptionEnabled"/>).
     /// </summary>
-    public abstract partial class LogAppender
+    public abstract class LogAppender
     {
         private readonly object _SyncRoot = new object();
 

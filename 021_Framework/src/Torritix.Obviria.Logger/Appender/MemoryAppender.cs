@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Logger.Appender
     /// <summary>
     /// Keeps the events in memory.
     /// </summary>
-    public partial class MemoryAppender : LogAppender
+    public class MemoryAppender : LogAppender
     {
         private readonly List<LoggingEvent> _Events = new List<LoggingEvent>();
 

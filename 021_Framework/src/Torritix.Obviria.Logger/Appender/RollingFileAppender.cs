@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Logger.Appender
     /// A file appender that rolls the file when it would grow past MaxFileSize: File.(n-1) becomes File.n,
     /// …, File becomes File.1; at most MaxFileCount rolled files are kept.
     /// </summary>
-    public partial class RollingFileAppender : FileAppender
+    public class RollingFileAppender : FileAppender
     {
         /// <summary>
         /// When the file is rolled.

@@ -3,7 +3,7 @@ namespace Torritix.Obviria.Logger.Filter
     /// <summary>
     /// Accepts only events of one level.
     /// </summary>
-    public partial class LevelMatchFilter : LogFilter
+    public class LevelMatchFilter : LogFilter
     {
         public LogLevel LogLevelToMatch { get; set; }
 

@@ -3,7 +3,7 @@ namespace Torritix.Obviria.Logger.Filter
     /// <summary>
     /// Accepts events whose level lies between LogLevelMin and LogLevelMax (both included; an unset bound is open).
     /// </summary>
-    public partial class LevelRangeFilter : LogFilter
+    public class LevelRangeFilter : LogFilter
     {
         public LogLevel LogLevelMin { get; set; }
 

@@ -6,7 +6,7 @@ namespace Torritix.Obviria.Logger.Layout
     /// Turns an event into text. A layout that does not write the exception itself (IgnoresException)
     /// gets it appended by the appender.
     /// </summary>
-    public abstract partial class LogLayout
+    public abstract class LogLayout
     {
         /// <summary>
         /// True when the layout leaves the exception out of its text.

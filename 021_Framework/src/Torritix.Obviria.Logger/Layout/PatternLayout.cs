@@ -5,7 +5,7 @@ namespace Torritix.Obviria.Logger.Layout
     /// <summary>
     /// Text made by the caller's pattern function.
     /// </summary>
-    public partial class PatternLayout : LogLayout
+    public class PatternLayout : LogLayout
     {
         private readonly Func<LoggingEvent, string> _Pattern;
 

@@ -3,7 +3,7 @@ namespace Torritix.Obviria.Logger.Layout
     /// <summary>
     /// "LEVEL - message".
     /// </summary>
-    public partial class SimpleLayout : LogLayout
+    public class SimpleLayout : LogLayout
     {
         public override string Format(LoggingEvent loggingEvent)
         {

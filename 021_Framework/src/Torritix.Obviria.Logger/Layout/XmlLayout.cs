@@ -10,7 +10,7 @@ namespace Torritix.Obviria.Logger.Layout
     /// the declaration (in the file's encoding) and the root's start tag open it, every entry goes before the
     /// root's end tag, which stays last.
     /// </summary>
-    public partial class XmlLayout : LogLayout
+    public class XmlLayout : LogLayout
     {
         private readonly Func<LoggingEvent, XElement> _Element;
 

@@ -11,7 +11,7 @@ namespace Torritix.Obviria.UserSettings.Configuration.Security
     /// Torritix.Obviria.Protection.ProtectionUtil.Unprotect expects, as base64. Under Mono DPAPI is Mono's managed
     /// keystore of the current user.
     /// </summary>
-    public static partial class RemoteSafeguard
+    public static class RemoteSafeguard
     {
         /// <summary>
         /// Starts a use of the safeguard (the settings dialog); DPAPI needs nothing set up.

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.UserSettings.Configuration.Utilities
     /// <summary>
     /// Helpers for the catalog locations of the settings: hosted (pre-signed, expiring) URLs and local file names.
     /// </summary>
-    public static partial class UserSettingsHelperUtility
+    public static class UserSettingsHelperUtility
     {
         /// <summary>
         /// Whether the path is a hosted URL: http(s) with a pre-signed query that expires
