@@ -40,6 +40,7 @@ namespace Torritix.Obviria.Update
         public enum ScanReturnCodes
         {
             ScanSuccessful = Success,
+            COMPLETED = Success,
             Success = 0,
             SUCCESSFUL_WITH_UPDATES = Success,
             NoSystemID = 1,
@@ -54,6 +55,7 @@ namespace Torritix.Obviria.Update
             CATALOG_RETRIEVAL_ERROR = CatalogDownloadError,
             AllResultsRemovedByFilters = 7,
             ApplicabilityFilterRemovedAll = AllResultsRemovedByFilters,
+            NO_APPLICABLE_UPDATES_FOR_ASSESSED_FILTER = InventoryApplicabileFilterRemovedAll,
             InventoryApplicabileFilterRemovedAll = 8,
             /// <summary>The inventory XML was refused (an ApplicationException/XmlException of the scan, detailed by
             /// the ExtendedAuxiliaryScanCodes); the Bradbury copy's INVALID_INVENTORY_XML.</summary>
@@ -82,11 +84,14 @@ namespace Torritix.Obviria.Update
             CustomCatalogDownload = 1u << 5,
             CATALOG_DATA_ERROR = 1u << 6,
             MACHINE_NOT_SUPPORTED_BY_CATALOG_XML = CatalogForSystemInvalid,
+            CatalogInvalid = CatalogForSystemInvalid,
             CatalogForSystemInvalid = 1u << 7,
             BadCollectorManifest = 1u << 8,
             MalformedInventoryFile = FailedInventoryValidation,
             FailedInventoryValidation = 1u << 9,
+            FailedNetworkConnection = DownloadFailure,
             DownloadFailure = 1u << 10,
+            SystemSecurity = CatalogNotSecure,
             CatalogNotSecure = 1u << 11,
             CATALOG_LOCATION_UNKNOWN = CatalogBaseLocationIdentificationFailed,
             CatalogBaseLocationIdentificationFailed = 1u << 12,

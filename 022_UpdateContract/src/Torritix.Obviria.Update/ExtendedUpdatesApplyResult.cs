@@ -7,27 +7,28 @@ namespace Torritix.Obviria.Update
 {
     /// <summary>
     /// Outcome of installing one update package. The members without [EnumMember] are the other names the
-    /// operations use for a code; each stands where Enum.ToString (a binary search over the declared values) still
-    /// gives the contract's name.
+    /// operations and the client use for a code; declared in order of value, each stands where Enum.ToString (a
+    /// binary search over the declared values) still gives the contract's name.
     /// </summary>
     [DataContract]
     [Serializable]
     public enum ExtensibleApplyResultCode
     {
+        SUCCESS = Success,
         [EnumMember] Success = 0,
         Reboot = SuccessReboot,
         SuccessRebootRequired = SuccessReboot,
-        SUCCESS_REQUIRES_REBOOT = SuccessReboot,
         [EnumMember] SuccessReboot = 1,
+        SUCCESS_REQUIRES_REBOOT = SuccessReboot,
+        SUCCESS_IN_PRE_OS = SuccessReboot,
         [EnumMember] RebootPending,
         [EnumMember] SuccessAgentRestartRequired,
-        [EnumMember] SUCCESS_IN_PRE_OS,
         [EnumMember] Info,
         [EnumMember] NeedsReboot,
         [EnumMember] NeedsSelfUpdateToAgentInstall,
-        [EnumMember] Failed,
         Failure = Failed,
         FAILURE = Failed,
+        [EnumMember] Failed = 7,
         [EnumMember] Skipped,
         [EnumMember] Unattempted,
         [EnumMember] CaughtUserCancellation,
@@ -47,7 +48,8 @@ namespace Torritix.Obviria.Update
         [EnumMember] SignatureValidationFailedError,
         [EnumMember] MissingDependencyError,
         [EnumMember] ERR_SOFT_DEPENDENCY_FAILURE,
-        [EnumMember] BiosPasswordIncorrect,
+        ERR_BIOS_PASSWORD_INCORRECT = BiosPasswordIncorrect,
+        [EnumMember] BiosPasswordIncorrect = 25,
         [EnumMember] MISSING_REQUIRED_PASSWORD,
         [EnumMember] BIOS_AUTHFAILURE_FILE,
         [EnumMember] BIOS_AIC_FAILURE,
@@ -80,7 +82,6 @@ namespace Torritix.Obviria.Update
                     case ExtensibleApplyResultCode.SuccessReboot:
                     case ExtensibleApplyResultCode.RebootPending:
                     case ExtensibleApplyResultCode.SuccessAgentRestartRequired:
-                    case ExtensibleApplyResultCode.SUCCESS_IN_PRE_OS:
                     case ExtensibleApplyResultCode.Info:
                         return true;
                     default:
@@ -100,7 +101,6 @@ namespace Torritix.Obviria.Update
                 {
                     case ExtensibleApplyResultCode.SuccessReboot:
                     case ExtensibleApplyResultCode.RebootPending:
-                    case ExtensibleApplyResultCode.SUCCESS_IN_PRE_OS:
                     case ExtensibleApplyResultCode.NeedsReboot:
                         return true;
                     default:

@@ -10,7 +10,6 @@ namespace Torritix.DCF.UA.Bradbury.API.Interfaces.Enums
         SuccessReboot,
         RebootPending,
         SuccessAgentRestartRequired,
-        SUCCESS_IN_PRE_OS,
         Info,
         NeedsReboot,
         NeedsSelfUpdateToAgentInstall,

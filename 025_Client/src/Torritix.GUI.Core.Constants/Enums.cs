@@ -133,15 +133,15 @@ namespace Torritix.GUI.Core.Constants
         SUCCESS,
         WARNING,
         ERROR,
-        FAILED,
         UserFailToCompleteUpdate,
         CANCELLED,
-        USER_CANCELLED,
         CANCELLEDAFTERINSTALL,
         ACCESSDENIED,
-        NETWORK_NOT_AVAILABLE,
         UpdateOSNotFound,
         Success = SUCCESS,
+        FAILED = ERROR,
+        NETWORK_NOT_AVAILABLE = WARNING,
+        USER_CANCELLED = CANCELLED,
         ACCESSOR_DENIED = ACCESSDENIED,
         OS_NOT_FOUND = UpdateOSNotFound
     }

@@ -93,7 +93,8 @@ namespace Torritix.GUI.Core.TrayElements
             }
         }
 
-        /// <summary>Closes the balloon, letting its element know first.</summary>
+        /// <summary>Closes the balloon, letting its element know first; an element that handles the event closes its
+        /// popup itself (after its fade-out).</summary>
         public void CloseBalloon()
         {
             if (_closeTimer != null)
@@ -107,10 +108,14 @@ namespace Torritix.GUI.Core.TrayElements
             }
 
             UIElement element = _balloon.Child;
-            element?.RaiseEvent(new RoutedEventArgs(BalloonClosingEvent, element));
-            _balloon.IsOpen = false;
-            _balloon.Child = null;
-            element?.ClearValue(ParentTaskbarIconProperty);
+            RoutedEventArgs closing = new RoutedEventArgs(BalloonClosingEvent, element);
+            element?.RaiseEvent(closing);
+            if (!closing.Handled)
+            {
+                _balloon.IsOpen = false;
+                _balloon.Child = null;
+                element?.ClearValue(ParentTaskbarIconProperty);
+            }
             _balloon = null;
         }
 

@@ -1,7 +1,6 @@
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Update;
-using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.UpdateClient;
 using Torritix.Obviria.UserSettings.Configuration;
 using static Torritix.Obviria.UserSettings.Configuration.Constants;
@@ -2041,14 +2040,14 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private void DisplayAuxiliaryResult(Torritix.Obviria.Update.ExtendedApplicableUpdatesData extendedApplicableUpdatesData, string scanResult = null)
         {
             // network connection problem
-            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.DownloadFailure))
+            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.FailedNetworkConnection))
             {
                 WarningMessage = Torritix.GUI.Core.Extensions.ResourceLookUps.LoadResource<string>("localNetworkConnectionErrorMessage", (System.Windows.Application)App.Current);
                 return;
             }
 
             // network connection local security
-            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogNotSecure))
+            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.SystemSecurity))
             {
                 AuxilaryScanMessages = Torritix.GUI.Core.Extensions.ResourceLookUps.LoadResource<string>("localScanSystemSecurityError", (System.Windows.Application)App.Current);
                 return;
@@ -2063,7 +2062,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
             // No catalog support system or catalog not compatible with system ie unsupported by catalog.
             // Give preference to the 'Scan Result' in such a scenario instead of the system specific error message (put under 'AuxilaryScanMessages').
-            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogForSystemInvalid))
+            if (extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CatalogInvalid))
             {
                 string noSupportedCatalogResult = Torritix.GUI.Core.Extensions.ResourceLookUps.LoadResource<string>("localScanSystemNotSupportedByAvailableCatalogs", (System.Windows.Application)App.Current);
                 if ((scanResult != null) && (!noSupportedCatalogResult.Equals(scanResult)))
@@ -2219,7 +2218,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     else
                     {
-                        if (extendedApplicableUpdatesData != null && extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.DownloadFailure))
+                        if (extendedApplicableUpdatesData != null && extendedApplicableUpdatesData.TestAnyAuxiliaryFlags(Torritix.Obviria.Update.ExtendedApplicableUpdatesData.AuxiliaryScanCodes.FailedNetworkConnection))
                         {
                             State = GUIUpdateProcessState.Maintenance_Update_Error;
                             _supressEventHandlerStateChanges = true;

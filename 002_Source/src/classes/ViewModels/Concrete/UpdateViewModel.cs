@@ -161,8 +161,8 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         await instanceHandler.ExecuteClientTask(T => data = T.GetApplicableUpdatesDataAsync(tokenSource.Token, progress, GetFilterCriteria()).Result, wrapException: true);
                     }
                     ScanUtil.LogExtendedScanResults(data);
-                    if (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ||
-                        (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.InventoryApplicabileFilterRemovedAll &&
+                    if (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.COMPLETED ||
+                        (data.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.NO_APPLICABLE_UPDATES_FOR_ASSESSED_FILTER &&
                             Settings.UpdateFilter.FilterApplicableMode == FilterApplicableModes.ALL))
                     {
                         UpdatesFromService = ((ApplicableUpdatesData)data).PdkUpdates;
@@ -328,7 +328,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         Dictionary<ComponentInfo, DownloadStatus> faildDict = new Dictionary<ComponentInfo, DownloadStatus>();
                         applyUpdates.UpdateComponentApplyResultList.ForEach(updateResult =>
                         {
-                            if (updateResult.Code == ExtensibleApplyResultCode.Success)
+                            if (updateResult.Code == ExtensibleApplyResultCode.SUCCESS)
                             {
                                 _numberOfInstallSuccessful += 1;
                                 // Add successfully updated component to list
@@ -498,7 +498,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         private bool IsIncorrectPasswordFailedBiosUpdate(ExtensibleUpdateComponentApplyResult updateResult)
         {
             if (updateResult.UpdateComponent.ComponentType == ComponentType.Bios
-                && updateResult.Code == ExtensibleApplyResultCode.BiosPasswordIncorrect)
+                && updateResult.Code == ExtensibleApplyResultCode.ERR_BIOS_PASSWORD_INCORRECT)
             {
                 _logger.Info($"BIOS Update '{updateResult.UpdateComponent.Name}' failed due to incorrect BIOS password.");
                 return true;
