@@ -63,11 +63,11 @@ namespace Torritix.Obviria.FrameworkCore
         }
 
         /// <summary>
-        /// A new line followed by the text when there is text; else an empty string.
+        /// A new line when there is text (the caller appends the text); else an empty string.
         /// </summary>
         public static string InsertNewlineIfStringNotNullOrEmpty(this string text)
         {
-            return string.IsNullOrEmpty(text) ? string.Empty : Environment.NewLine + text;
+            return string.IsNullOrEmpty(text) ? string.Empty : Environment.NewLine;
         }
     }
 

@@ -10,7 +10,7 @@ namespace Torritix.Obviria.Scheduler
     /// <summary>
     /// The service's scheduler storage (ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath): a list of
     /// one-time events, each an application id, an event id and the time it is due. One line per event:
-    /// "appId|eventId|due time (round-trip format, UTC)".
+    /// "eventId|due time (round-trip format, UTC)|appId" (the application id last: it may hold "|").
     /// </summary>
     public class Scheduler : IDisposable
     {
@@ -128,8 +128,8 @@ namespace Torritix.Obviria.Scheduler
                     {
                         Directory.CreateDirectory(directory);
                     }
-                    File.WriteAllLines(_StoragePath, _Events.Select(item => string.Join("|", item.AppId, item.EventId.ToString(CultureInfo.InvariantCulture),
-                        item.DueTime.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture))));
+                    File.WriteAllLines(_StoragePath, _Events.Select(item => string.Join("|", item.EventId.ToString(CultureInfo.InvariantCulture),
+                        item.DueTime.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture), item.AppId)));
                 }
                 _IsDirty = false;
                 return true;
@@ -152,11 +152,11 @@ namespace Torritix.Obviria.Scheduler
                 }
                 foreach (var line in File.ReadAllLines(storagePath))
                 {
-                    var parts = line.Split('|');
-                    if (parts.Length == 3 && int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int eventId)
-                        && DateTime.TryParse(parts[2], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime dueTime))
+                    var parts = line.Split(new[] { '|' }, 3);
+                    if (parts.Length == 3 && int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int eventId)
+                        && DateTime.TryParse(parts[1], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime dueTime))
                     {
-                        events.Add(new OneTimeEvent(parts[0], eventId, dueTime.ToLocalTime()));
+                        events.Add(new OneTimeEvent(parts[2], eventId, dueTime.ToLocalTime()));
                     }
                     else if (!string.IsNullOrWhiteSpace(line))
                     {
