@@ -9,3 +9,6 @@ global using ClientCfg = Torritix.App.Core.Configuration.RALTARIOCfg;
 
 // ToastResultViewModel reaches the instance handler as ServiceAccessor.InstanceHandler from Torritix.App.Core.
 global using ServiceAccessor = Torritix.App.Core.ServiceAccessor;
+
+// The apply request (UpdatesApplyRequest) of the update contract, which the update view model names unqualified.
+global using Torritix.Obviria.Update.Operations.Requests;

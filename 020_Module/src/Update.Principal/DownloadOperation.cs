@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;

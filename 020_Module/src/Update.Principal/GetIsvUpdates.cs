@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Torritix.Obviria.Configuration;

@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;

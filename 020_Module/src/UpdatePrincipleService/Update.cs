@@ -20,7 +20,6 @@ using System.IO;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
 using Serialize.Linq.Nodes;
-using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.FrameworkCore.IO;
 
@@ -217,7 +216,7 @@ namespace Torritix.Obviria.Update
             RaiseExceptionForNonAdminUser(catalogLocation, extendedParameters, proxyInfo);
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 
             return this._OperationContainer
                         .Start(new GetPdkUpdates(_GlobalPluginManager, applicationInfo,
@@ -238,7 +237,7 @@ namespace Torritix.Obviria.Update
             RaiseExceptionForNonAdminUser(null, extendedParameters, proxyInfo);
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 			return this._OperationContainer
                         .Start(new GetPrescribedUpdates(
                             applicationInfo, proxyInfo), false, isScheduledAction);
@@ -290,7 +289,7 @@ namespace Torritix.Obviria.Update
             _Logger.ActivityNormal(applicationInfo.Name, "Downloading updates...");
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 
             return this._OperationContainer
                         .Start(new DownloadOperation(applicationInfo, updateComponents, _GlobalPluginManager, proxyInfo, catalogLocation, extendedParameters ), false, isScheduledAction);
@@ -319,7 +318,7 @@ namespace Torritix.Obviria.Update
             _Logger.ActivityNormal(applicationInfo.Name, $"Applying updates with reboot consent = {rebootConsent}...");
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-			bool isScheduledAction = (bool?)ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
+			bool isScheduledAction = ExtendedParameters.GetValidExtendedParameter("IS_SCHEDULED_ACTION", extendedParameters) == true;
 
             return this._OperationContainer
                         .Start(new ApplyUpdateOperation(applicationInfo,                               

@@ -122,13 +122,7 @@ namespace Torritix.Obviria.Configuration
             Brief,
 
             /// <summary>A minute or two.</summary>
-            Short,
-
-            /// <summary>Minutes.</summary>
-            Medium,
-
-            /// <summary>Long.</summary>
-            Long
+            Short
         }
 
         /// <summary>
@@ -136,6 +130,13 @@ namespace Torritix.Obviria.Configuration
         /// </summary>
         public enum SSMNotificationTypes
         {
+            /// <summary>The name the telemetry relay sends <see cref="DTPTelemetryEvent"/> under (the other names stand
+            /// first, so that Enum.ToString gives the names the service writes).</summary>
+            DTP_TELEMETRY_EVENT = DTPTelemetryEvent,
+
+            /// <summary>The name the Bradbury proxy reads <see cref="SelfUpdateAvailable"/> under.</summary>
+            SelfUpdateNotification = SelfUpdateAvailable,
+
             /// <summary>None.</summary>
             None = 0,
 
@@ -152,10 +153,7 @@ namespace Torritix.Obviria.Configuration
             OperationStarted,
 
             /// <summary>An operation ended (payload: id;name).</summary>
-            OperationStopped,
-
-            /// <summary>The name the telemetry relay sends <see cref="DTPTelemetryEvent"/> under.</summary>
-            DTP_TELEMETRY_EVENT = DTPTelemetryEvent
+            OperationStopped
         }
 
         #endregion

@@ -36,9 +36,10 @@ namespace Torritix.Obviria.Update
         };
 
         /// <summary>
-        /// The value of a known parameter when present and of its type, else null.
+        /// The value of a known parameter when present and of its type, else null (dynamic: callers compare a flag
+        /// with true as it is).
         /// </summary>
-        public static object GetValidExtendedParameter(string name, Dictionary<string, object> extendedParameters)
+        public static dynamic GetValidExtendedParameter(string name, Dictionary<string, object> extendedParameters)
         {
             if (name == null || extendedParameters == null || !_KnownParameters.TryGetValue(name, out var type))
             {
@@ -70,7 +71,7 @@ namespace Torritix.Obviria.Update
         /// <summary>True when the known parameter is present with a valid, non-empty value.</summary>
         public static bool CheckIfValidExtendedParamAndValueExists(string name, Dictionary<string, object> extendedParameters)
         {
-            var value = GetValidExtendedParameter(name, extendedParameters);
+            object value = GetValidExtendedParameter(name, extendedParameters);
             return value != null && !(value is string text && string.IsNullOrWhiteSpace(text));
         }
 

@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using System;
 using System.IO;
 using System.Linq;

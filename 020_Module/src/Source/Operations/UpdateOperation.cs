@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Logger;

@@ -742,7 +742,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
         private static ICOperationInfo DownloadVerifyExtract(
             string appName, ProxyInfo proxyInfo,
             CancellationToken cancellationToken, Uri uri, string downloadPath,
-            long size, Dictionary<Torritix.Obviria.Verification.HashType, string> hashValues,
+            long size, Dictionary<Asimov.Verification.HashType, string> hashValues,
             string extractPath, bool SizeCalculatedfromPayload = false, bool CabExtractionRequired = false, bool isSignedButNotTorritixSigned = false)
         {
             Updates.AbortIfCanceled(appName, cancellationToken);
@@ -1102,7 +1102,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
         /// <param name="isSignedButNotTorritixSigned">When true, the file is checked for a signature by a valid CA
         /// instead of a Torritix signature.</param>
         private static ICOperationInfo VerifyFileIntegrityWithLockRemoval(string localFilePath,
-        Dictionary<Torritix.Obviria.Verification.HashType, string> hashValues, bool onlyHashCHeck = false, bool deleteOnFailure = true, bool isSignedButNotTorritixSigned = false)
+        Dictionary<Asimov.Verification.HashType, string> hashValues, bool onlyHashCHeck = false, bool deleteOnFailure = true, bool isSignedButNotTorritixSigned = false)
         {
             try
             {
@@ -1116,7 +1116,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
         }
         private static ICOperationInfo VerifyFileIntegrity(string localFilePath,
-                    Dictionary<Torritix.Obviria.Verification.HashType, string> hashValues, bool onlyHashCHeck = false, bool deleteOnFailure = true, bool isSignedButNotTorritixSigned = false)
+                    Dictionary<Asimov.Verification.HashType, string> hashValues, bool onlyHashCHeck = false, bool deleteOnFailure = true, bool isSignedButNotTorritixSigned = false)
         {
             if (!FrameworkCore.Utility.FilePathUtility.CheckFileExists(localFilePath))
             {
@@ -1193,7 +1193,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             return GetICOperationInfo(ReturnCode.Succeeded, message);
         }
-        private static Torritix.Obviria.Verification.HashType GetStrongestHashAlgo(Dictionary<Torritix.Obviria.Verification.HashType, string> hashValues)
+        private static Asimov.Verification.HashType GetStrongestHashAlgo(Dictionary<Asimov.Verification.HashType, string> hashValues)
         {
             if (hashValues == null)
             {
@@ -1201,7 +1201,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
 
             // Sort descending
-            List<Torritix.Obviria.Verification.HashType> hashAlgos = hashValues.Keys.ToList();
+            List<Asimov.Verification.HashType> hashAlgos = hashValues.Keys.ToList();
             hashAlgos.Sort();
             hashAlgos.Reverse();
             return hashAlgos.FirstOrDefault();

@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -28,6 +27,7 @@ using Torritix.Obviria.UserActivityMonitor;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Obviria.Verification;
 using Torritix.Obviria.WindowsManagement;
+using Client = Torritix.Obviria.UserSettings.Configuration.Constants.Client;
 using Environment = System.Environment;
 using Exception = System.Exception;
 using ILog = Torritix.Obviria.Logger.ILog;
@@ -38,8 +38,6 @@ using Torritix.Obviria.Update.Operations.Domain;
 
 namespace Torritix.Obviria.Update.Operations
 {
-	using Client = Torritix.Obviria.UserSettings.Configuration.Constants.Client;
-
 	#region UpdateOperation
 	internal abstract partial class UpdateOperation : Operation
 	{

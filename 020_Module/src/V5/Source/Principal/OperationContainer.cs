@@ -2,7 +2,6 @@ using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update.Operations;
-using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.User;
 using Torritix.Obviria.UserSettings.Configuration;
 using System;

@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Verification;

@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Configuration;

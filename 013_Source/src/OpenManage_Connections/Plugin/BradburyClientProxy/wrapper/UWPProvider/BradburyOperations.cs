@@ -848,7 +848,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                         CatalogChangedEventProxy?.Invoke(null, EventArgs.Empty);
                         _Logger.Info("Catalog has been changed, raising CatalogChangedEventProxy event.");
                         break;
-                    case AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateAvailable:
+                    case AsimovConfiguration.ServiceStateMonitor.SSMNotificationTypes.SelfUpdateNotification:
                         if (e?.Content != null)
                         {
                             string[] contentPayload = e.Content.Split(new char[] { ';' });

@@ -1,4 +1,3 @@
-using Torritix.Obviria.Update.Operations.Requests;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
