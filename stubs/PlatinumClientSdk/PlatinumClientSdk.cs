@@ -40,8 +40,6 @@ namespace Torritix.DTM.Client.Platinum
         public string EventTag { get; set; }
 
         public Dictionary<string, string> EventInfo { get; set; }
-
-        public DataClassificationId DataClassification { get; set; }
     }
 
     [Plugin("{42634013-56b7-49ee-a4d6-15f8b83185bb}", "PlatinumClientSdk", Description = "Platinum client SDK (stand-in)")]
@@ -50,7 +48,6 @@ namespace Torritix.DTM.Client.Platinum
     {
         private const string Transmitter = "Recorder";
         private static readonly object _Lock = new object();
-        private static readonly List<RecordedEvent> _Recorded = new List<RecordedEvent>();
         private readonly Dictionary<TransmissionId, TransmissionStatus> _Status = new Dictionary<TransmissionId, TransmissionStatus>();
         private ClientAppId _ClientAppId;
 
@@ -60,18 +57,6 @@ namespace Torritix.DTM.Client.Platinum
 
         public PlatinumClientSdkPlugin(IAgent agent)
         {
-        }
-
-        /// <summary>The events given to the SDK in this process, oldest first.</summary>
-        public static IReadOnlyList<RecordedEvent> RecordedEvents
-        {
-            get
-            {
-                lock (_Lock)
-                {
-                    return _Recorded.ToList();
-                }
-            }
         }
 
         /// <summary>The file each recorded event is written to.</summary>
@@ -96,13 +81,11 @@ namespace Torritix.DTM.Client.Platinum
                 ClientAppId = _ClientAppId,
                 Id = new TransmissionId(Guid.NewGuid()),
                 EventTag = eventTag,
-                EventInfo = eventInfo == null ? new Dictionary<string, string>() : new Dictionary<string, string>(eventInfo),
-                DataClassification = dataClassification
+                EventInfo = eventInfo == null ? new Dictionary<string, string>() : new Dictionary<string, string>(eventInfo)
             };
             var status = new TransmissionStatus { Id = recorded.Id, State = TransmissionState.Transmitted, Transmitter = Transmitter };
             lock (_Lock)
             {
-                _Recorded.Add(recorded);
                 _Status[recorded.Id] = status;
                 File.AppendAllText(RecordFile, $"{DateTime.UtcNow:o}\t{recorded.Id}\t{eventTag}\t{dataClassification}\t" +
                     string.Join(";", recorded.EventInfo.Select(kv => kv.Key + "=" + kv.Value)) + Environment.NewLine);

@@ -34,13 +34,7 @@ namespace Torritix.Obviria.FrameworkCore
         Bytes = 0,
 
         /// <summary>Kilobytes (1024 bytes).</summary>
-        Kilobytes,
-
-        /// <summary>Megabytes (1024 KB).</summary>
-        Megabytes,
-
-        /// <summary>Gigabytes (1024 MB).</summary>
-        Gigabytes
+        Kilobytes
     }
 
     /// <summary>

@@ -4,20 +4,16 @@ using System.Collections.Generic;
 namespace Torritix.Obviria.FrameworkCore
 {
     /// <summary>
-    /// A value changing (or changed) from <see cref="Previous"/> to <see cref="Next"/>.
+    /// A value changing (or changed) to <see cref="Next"/>.
     /// </summary>
     [Serializable]
     public class ValueChangeEventArgs<T> : EventArgs
     {
         /// <summary>Creates the event data.</summary>
-        public ValueChangeEventArgs(T previous, T next)
+        public ValueChangeEventArgs(T next)
         {
-            Previous = previous;
             Next = next;
         }
-
-        /// <summary>The value before.</summary>
-        public T Previous { get; }
 
         /// <summary>The value after.</summary>
         public T Next { get; }
@@ -43,7 +39,7 @@ namespace Torritix.Obviria.FrameworkCore
             bool isChange = !EqualityComparer<T>.Default.Equals(previous, value);
             if (isChange)
             {
-                var args = new ValueChangeEventArgs<T>(previous, value);
+                var args = new ValueChangeEventArgs<T>(value);
                 changing?.Invoke(args);
                 field = value;
                 changed?.Invoke(args);

@@ -40,9 +40,6 @@ namespace Torritix.Obviria.UpdateClient
         /// <summary>Name of the update module (its file name without extension).</summary>
         public const string MODULE_NAME = "Torritix.Obviria.Update";
 
-        /// <summary>File name of the update module in the shell's Service folder.</summary>
-        public const string MODULE_FILE_NAME = MODULE_NAME + ".dll";
-
         /// <summary>Interval between two progress polls of a running operation.</summary>
         private static readonly TimeSpan POLL_INTERVAL = TimeSpan.FromMilliseconds(500);
 

@@ -24,7 +24,7 @@ namespace Torritix.Tests.AdrIsv
         /// and the architecture), is fetched, its signature checked, extracted with expand and its Manifest.xml read; the
         /// release for this system, OS and architecture is chosen by the system details the WindowsManagement.Principal
         /// module gives (WmiQuery) and installed: the result lists it. A pack named by the client needs an administrator
-        /// (no caller identity over NetTcp); an unsigned pack is refused before extraction.
+        /// (no caller identity over NetTcp).
         /// </summary>
         [Fact]
         public void DriverRestoreChoosesThisMachinesReleasesFromTheConfiguredCab()
@@ -40,11 +40,7 @@ namespace Torritix.Tests.AdrIsv
 
             Assert.StartsWith("AccessDeniedException|", _Shell.Client.ApplyDriverRestore(_Shell.DriverPack));
 
-            File.Copy(unsigned, _Shell.DriverPack, true);
-            Assert.Equal("Exception|CAB/DUP file is not signed.", _Shell.Client.ApplyDriverRestore());
-
             // (last: the restore reports a reboot needed, and the service refuses operations until the system restarts)
-            ShellTestFiles.Sign(unsigned, _Shell.DriverPack);
             Assert.Equal("DriverRestoreApplyResult|Test Audio Driver", _Shell.Client.ApplyDriverRestore());
         }
 

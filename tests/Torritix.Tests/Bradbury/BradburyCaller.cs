@@ -40,6 +40,7 @@ namespace Torritix.Tests.Bradbury
         /// <summary>Starts the sub-agent; the update module is found in the Service folder of <paramref name="installPath"/>.</summary>
         public void Start(string installPath)
         {
+            File.Delete(PlatinumClientSdkPlugin.RecordFile);
             _AgentThread = new Thread(BradburyAPISubAgent.StartSubAgent) { IsBackground = true };
             _AgentThread.Start();
             _Api = (IBradburyAPIs)Agent.FindPublishedInterface(typeof(IBradburyAPIs), TimeSpan.FromSeconds(60))
@@ -130,11 +131,11 @@ namespace Torritix.Tests.Bradbury
             return seen.ToArray();
         }
 
-        /// <summary>"tag|key=value,…" of each event the Platinum client SDK plugin was given.</summary>
+        /// <summary>"tag|key=value;…" of each event the Platinum client SDK plugin recorded (time, id, tag, class, values).</summary>
         public string[] PlatinumEvents() =>
-            PlatinumClientSdkPlugin.RecordedEvents
-                                   .Select(e => e.EventTag + "|" + string.Join(",", e.EventInfo.Select(pair => pair.Key + "=" + pair.Value)))
-                                   .ToArray();
+            File.Exists(PlatinumClientSdkPlugin.RecordFile)
+                ? File.ReadAllLines(PlatinumClientSdkPlugin.RecordFile).Select(line => line.Split('\t')).Select(f => f[2] + "|" + f[4]).ToArray()
+                : new string[0];
 
         private string Line(OperationProgressChangedEventArgs e)
         {

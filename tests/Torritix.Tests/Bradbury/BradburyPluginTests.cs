@@ -47,7 +47,7 @@ namespace Torritix.Tests.Bradbury
             for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 20; Thread.Sleep(200))
             {
                 events = Caller.PlatinumEvents();
-                if (events.Any(e => e.StartsWith("ApplicationOneTimePing|") && e.Contains("AppName=" + APP + ",")))
+                if (events.Any(e => e.StartsWith("ApplicationOneTimePing|") && e.Contains("AppName=" + APP + ";")))
                 {
                     return;
                 }

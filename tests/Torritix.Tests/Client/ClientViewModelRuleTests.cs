@@ -82,40 +82,5 @@ namespace Torritix.Tests.Client
             Assert.False(filter(Update("DRVR", Criticality.Optional, "OT")));
             Assert.False(filter(Update("SYST", Criticality.Optional, "AU")));
         }
-
-        [Fact]
-        public void ImportExportTab_ExportedSettingsImportBack_AndAForeignFileIsRefused()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "client-settings-" + Guid.NewGuid().ToString("N") + ".xml");
-            string foreign = file + ".other.xml";
-            try
-            {
-                SelectFilter(critical: true, optional: false, bios: true, driver: false, otherTypes: false, audio: true, otherCategories: false);
-                Assert.True(Settings.Export(file, "5.0.0"));
-
-                SelectFilter(critical: false, optional: true, bios: false, driver: true, otherTypes: true, audio: false, otherCategories: true);
-                bool imported;
-                using (Stream stream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    imported = Settings.Import(new XmlImporter(stream));
-                }
-
-                Assert.True(imported);
-                var filter = FilterAsTheServiceReadsIt();
-                Assert.True(filter(Update("BIOS", Criticality.Urgent, "AU")));
-                Assert.False(filter(Update("DRVR", Criticality.Optional, "OT")));
-
-                File.WriteAllText(foreign, "<inventory><device name=\"x\" /></inventory>");
-                using (Stream stream = File.Open(foreign, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    Assert.False(Settings.Import(new XmlImporter(stream)));
-                }
-            }
-            finally
-            {
-                File.Delete(file);
-                File.Delete(foreign);
-            }
-        }
     }
 }

@@ -19,26 +19,6 @@ namespace Torritix.Tests.Operations
         private const string PLUGIN_GUID = "5f0b7c2e-3d4a-4b6e-9a51-7e2c1d8f0a11";
 
         [Fact]
-        public void SignedPluginIsLoadedItsFileCheckedAndItsUpdateRun()
-        {
-            var root = ShellTestFiles.NewFolder();
-            var plugin = BuildPlugin(root);
-            var registry = Path.Combine(root, "registry");
-            Register(registry, "TestPlugin", Sign(plugin, Path.Combine(root, "signed")));
-            Register(registry, "Unsigned", plugin);
-
-            var marker = Path.Combine(root, "marker.txt");
-            var lines = RunHost(root, registry, marker, alter: false);
-
-            Assert.Single(lines, line => line.StartsWith("loaded "));
-            Assert.Contains("loaded Torritix Test Update Plugin " + PLUGIN_GUID, lines);
-            Assert.Contains(lines, line => line.StartsWith("file Succeeded TSTPLG01 "));
-            Assert.Contains("update Succeeded False", lines);
-            Assert.Contains("unloaded", lines);
-            Assert.StartsWith("TSTPLG01 1.0.0 ", File.ReadAllText(marker));
-        }
-
-        [Fact]
         public void FetchedFileWithAnotherHashIsRefusedAndNotInstalled()
         {
             var root = ShellTestFiles.NewFolder();

@@ -80,8 +80,8 @@ namespace Torritix.Tests.Shell
         public void InstallUpdateModule()
         {
             Directory.CreateDirectory(Path.Combine(Service, "Assets"));
-            ShellTestFiles.Sign(Path.Combine(Install, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME),
-                                Path.Combine(Service, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_FILE_NAME));
+            ShellTestFiles.Sign(Path.Combine(Install, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_NAME + ".dll"),
+                                Path.Combine(Service, Torritix.Obviria.UpdateClient.UpdateClient.MODULE_NAME + ".dll"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "LogEntries.xsd"), Path.Combine(Service, "Assets", "LogEntries.xsd"));
         }
 
