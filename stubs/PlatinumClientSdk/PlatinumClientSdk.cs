@@ -1,6 +1,6 @@
 // Stand-in for the maker's Platinum client SDK plugin of the Unified Agent (plugin {42634013-56b7-49ee-a4d6-15f8b83185bb},
 // publishing IPlatinumClientSdk). The maker's plugin sends each logged event to its telemetry service; this one only
-// records the events it is given (in memory, and one line each in PlatinumClientSdk.events.log beside it) and reports
+// records the events it is given (one line each in PlatinumClientSdk.events.log beside it) and reports
 // them as transmitted by "Recorder".
 using System;
 using System.Collections.Generic;
@@ -28,18 +28,6 @@ namespace Torritix.DTM.Client.Platinum
         Task<TransmissionStatus> GetTransmissionStatusAsync(TransmissionId transmissionId);
 
         Task SubscribeToTransmissionUpdatesAsync(TransmissionId transmissionId);
-    }
-
-    /// <summary>One event given to the SDK.</summary>
-    public sealed class RecordedEvent
-    {
-        public ClientAppId ClientAppId { get; set; }
-
-        public TransmissionId Id { get; set; }
-
-        public string EventTag { get; set; }
-
-        public Dictionary<string, string> EventInfo { get; set; }
     }
 
     [Plugin("{42634013-56b7-49ee-a4d6-15f8b83185bb}", "PlatinumClientSdk", Description = "Platinum client SDK (stand-in)")]
@@ -76,21 +64,15 @@ namespace Torritix.DTM.Client.Platinum
             {
                 throw new InvalidOperationException("The SDK is not initialized.");
             }
-            var recorded = new RecordedEvent
-            {
-                ClientAppId = _ClientAppId,
-                Id = new TransmissionId(Guid.NewGuid()),
-                EventTag = eventTag,
-                EventInfo = eventInfo == null ? new Dictionary<string, string>() : new Dictionary<string, string>(eventInfo)
-            };
-            var status = new TransmissionStatus { Id = recorded.Id, State = TransmissionState.Transmitted, Transmitter = Transmitter };
+            var id = new TransmissionId(Guid.NewGuid());
+            var status = new TransmissionStatus { Id = id, State = TransmissionState.Transmitted, Transmitter = Transmitter };
             lock (_Lock)
             {
-                _Status[recorded.Id] = status;
-                File.AppendAllText(RecordFile, $"{DateTime.UtcNow:o}\t{recorded.Id}\t{eventTag}\t{dataClassification}\t" +
-                    string.Join(";", recorded.EventInfo.Select(kv => kv.Key + "=" + kv.Value)) + Environment.NewLine);
+                _Status[id] = status;
+                File.AppendAllText(RecordFile, $"{DateTime.UtcNow:o}\t{id}\t{eventTag}\t{dataClassification}\t" +
+                    string.Join(";", (eventInfo ?? new Dictionary<string, string>()).Select(kv => kv.Key + "=" + kv.Value)) + Environment.NewLine);
             }
-            return Task.FromResult(recorded.Id);
+            return Task.FromResult(id);
         }
 
         public Task<TransmissionStatus> GetTransmissionStatusAsync(TransmissionId transmissionId)
