@@ -105,7 +105,7 @@ namespace Torritix.Obviria.Update
                     .ContinueWith(
                         (task) => _GlobalPluginManager.UnloadAsync(
                                 FrameworkCore.ApplicationModel.ModuleUnloadReason.ProcessExit, CancellationToken.None))
-                    .Wait();
+                    .Unwrap().Wait();
         }
 
         #endregion

@@ -76,12 +76,13 @@ namespace Torritix.Tests.Shell
                         ((IClientChannel)echo).Close();
                     }
 
-                    // a second registration adds a reference; the last one unloads it
+                    // a second registration adds a reference; the last one unloads it, and its singleton service is disposed
                     Assert.Null(container.Register(signed, false, 60));
                     Assert.True(container.Unregister(registered.Token));
                     Assert.NotNull(container.Request(MODULE_GUID));
                     Assert.True(container.Unregister(registered.Token));
                     Assert.Null(container.Request(MODULE_GUID));
+                    Assert.True(File.Exists(Path.Combine(install, "EchoService.disposed")), "the module's service was not disposed");
                     ((IClientChannel)container).Close();
                 }
 

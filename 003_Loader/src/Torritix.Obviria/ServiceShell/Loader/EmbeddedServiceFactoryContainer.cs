@@ -173,7 +173,13 @@ namespace Torritix.Obviria.ServiceShell.Loader
 
                 var serviceStopTasks = new List<Task>();
                 foreach (var serviceHost in workingServiceHostList)
-                    serviceStopTasks.Add(Task.Run(() => serviceHost.Close()) // Mono: ServiceHostBase.BeginClose throws NullReferenceException
+                    serviceStopTasks.Add(Task.Run(() => // Mono: ServiceHostBase.BeginClose throws NullReferenceException; Close leaves a singleton's InstanceContext open (its service is not disposed)
+                        {
+                            var singletonContexts = serviceHost.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(dispatcher => dispatcher.Endpoints)
+                                .Select(endpoint => endpoint.DispatchRuntime.SingletonInstanceContext).ToList();
+                            serviceHost.Close();
+                            singletonContexts.ForEach(context => context?.Close());
+                        })
                         .ContinueWith(task =>
                         {
                             if (task.IsFaulted) // Suppress any exception
