@@ -17,6 +17,7 @@ namespace Torritix.RALTARIO
     using System.Windows;
     using System.Windows.Interop;
     using System.Windows.Threading;
+    using Clarity;
     using Torritix.App.Core.Configuration;
     using Torritix.App.Core.ServiceAccessor;
     using Torritix.App.Core.Utilities;

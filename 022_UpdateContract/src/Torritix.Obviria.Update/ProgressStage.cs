@@ -4,12 +4,15 @@ namespace Torritix.Obviria.Update
 {
     /// <summary>
     /// The stage an operation of the update service is in; reported through <see cref="OperationProgress.Stage"/>.
+    /// The names in capitals are the client's names of the stages (not data members); each stands where Enum.ToString
+    /// (a binary search over the declared values) still gives the stage's own name.
     /// </summary>
     [DataContract]
     public enum ProgressStage
     {
         [EnumMember] Preparation,
         [EnumMember] Initializing,
+        IMAGE_INGEST = Initializing,
         [EnumMember] Start,
         [EnumMember] StartOfOperation,
         [EnumMember] InventoryCollectorUpdate,
@@ -24,22 +27,28 @@ namespace Torritix.Obviria.Update
         [EnumMember] ScanningForUpdates,
         [EnumMember] ApplyingFilters,
         [EnumMember] DiscoveringApplicability,
+        SCANNING = DiscoveringApplicability,
         [EnumMember] DoneApplicationCheck,
         [EnumMember] DetermineUpdates,
         [EnumMember] Detect,
         [EnumMember] DownloadUpdates,
-        [EnumMember] Download,
+        DOWNLOADING = Download,
+        [EnumMember] Download = 20,
         [EnumMember] DownloadingUpdates,
         [EnumMember] DownloadContent,
         [EnumMember] Verification,
-        [EnumMember] Extracting,
+        APPLY_UPDATES_START_UPDATE = Verification,
+        APPLY_UPDATES_ANALYZING = Extracting,
+        [EnumMember] Extracting = 24,
         [EnumMember] BackupConfiguration,
-        [EnumMember] PreApplyRestorePoint,
+        CREATING_RESTORE_POINT = PreApplyRestorePoint,
+        [EnumMember] PreApplyRestorePoint = 26,
         [EnumMember] InstallUpdates,
         [EnumMember] Apply,
         [EnumMember] PreExecute,
         [EnumMember] Execute,
         [EnumMember] Install,
+        INSTALLING = Install,
         [EnumMember] Planning,
         [EnumMember] IndividualReboot,
         [EnumMember] Finalization,

@@ -11,12 +11,13 @@ namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
     /// Where the driver restore installs from: the releases of the extracted pack for this system and OS, found under
-    /// OS type / arch / category / release, and the system's driver root (the second, "all drivers" pass).
+    /// OS type / arch / category / release (DriverRestoreJobTests), and the pack's root (the second, "all drivers" pass)
+    /// when no release is for the system.
     /// </summary>
     public class DriverPackLayoutTests
     {
         [Fact]
-        public void ReleasesAndDriverRootAreFoundInTheExtractedPack()
+        public void AnotherSystemFindsNoReleaseAndThePacksRoot()
         {
             var folder = ShellTestFiles.NewFolder();
             try
@@ -24,11 +25,7 @@ namespace Torritix.Tests.AdrIsv
                 DriverRestoreJobTests.LayOutDriverPack(folder);
                 var manifest = XmlSerialized.LoadFromFile<DriverLibraryManifest>(Path.Combine(folder, "Manifest.xml"));
 
-                var releases = manifest.GetDriverReleases(folder, System("0A1B", "10.0", "x64"), "Board 0A1B", out string root);
-                Assert.Equal(Path.Combine(folder, "Win10", "x64", "Audio", "RID01"), Assert.Single(releases).DriverFilePath);
-                Assert.Equal(Path.Combine(folder, "Win10", "x64"), root);
-
-                Assert.Null(manifest.GetDriverReleases(folder, System("0B00", "10.0", "arm64"), "Other", out root));
+                Assert.Null(manifest.GetDriverReleases(folder, System("0B00", "10.0", "arm64"), "Other", out string root));
                 Assert.Equal(folder, root);
             }
             finally

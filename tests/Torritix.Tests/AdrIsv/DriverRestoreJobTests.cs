@@ -23,8 +23,8 @@ namespace Torritix.Tests.AdrIsv
         /// The configured driver pack, made for this machine (the system ID the stand-ins report, the kernel's version
         /// and the architecture), is fetched, its signature checked, extracted with expand and its Manifest.xml read; the
         /// release for this system, OS and architecture is chosen by the system details the WindowsManagement.Principal
-        /// module gives (WmiQuery) and installed: the result lists it. A pack named by the client needs an administrator
-        /// (no caller identity over NetTcp).
+        /// module gives (WmiQuery) and reported: the result lists it (no installer runs here: dpinst is left out). A pack
+        /// named by the client needs an administrator (no caller identity over NetTcp).
         /// </summary>
         [Fact]
         public void DriverRestoreChoosesThisMachinesReleasesFromTheConfiguredCab()

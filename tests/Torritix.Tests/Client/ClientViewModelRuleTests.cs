@@ -13,7 +13,7 @@ namespace Torritix.Tests.Client
 {
     /// <summary>
     /// The client's view-model rules that run without WPF: the update filter the client sends with a scan, as the
-    /// service reads it, and the settings export/import of the Import/Export tab.
+    /// service reads it.
     /// </summary>
     [Collection("Settings")]
     public class ClientViewModelRuleTests

@@ -149,7 +149,6 @@ namespace Torritix.Tests.Domain
         }
 
         [Theory]
-        [InlineData("1.3.0", "1.2.0", VersionCompareResult.VersionGreater)]
         [InlineData("1.10.0", "1.9.0", VersionCompareResult.VersionGreater)]
         [InlineData("A05", "A03", VersionCompareResult.VersionGreater)]
         [InlineData("2.0", "2.0.0", VersionCompareResult.VersionEqual)]

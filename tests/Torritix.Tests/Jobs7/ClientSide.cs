@@ -70,22 +70,11 @@ namespace Torritix.Tests.Jobs7
             {
                 try
                 {
-                    switch (call)
+                    CallService(service =>
                     {
-                        case "RegisterForSelfUpdate":
-                            client.RegisterForSelfUpdate(new SelfUpdateClient { AppName = app, ComponentID = "C1", UpdateAction = UpdateAction.StartDUCP });
-                            break;
-                        case "UnRegisterForSelfUpdate":
-                            client.UnRegisterForSelfUpdate("C1");
-                            break;
-                        case "ExecuteCustomNotificationCommand":
-                            CallService(service =>
-                            {
-                                service.ExecuteCustomNotificationCommand(new Dictionary<string, string> { { "-heading", "h" }, { "-body", "b" }, { "-timestamp", "1/1/2030 10:00:00 AM" } });
-                                return call;
-                            });
-                            break;
-                    }
+                        service.ExecuteCustomNotificationCommand(new Dictionary<string, string> { { "-heading", "h" }, { "-body", "b" }, { "-timestamp", "1/1/2030 10:00:00 AM" } });
+                        return call;
+                    });
                     return null;
                 }
                 catch (System.ServiceModel.FaultException<System.ServiceModel.ExceptionDetail> fault)

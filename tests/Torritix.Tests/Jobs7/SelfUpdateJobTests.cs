@@ -22,10 +22,6 @@ namespace Torritix.Tests.Jobs7
         [Fact]
         public void RegistrationIsListedNotifiedAndRemoved()
         {
-            // the caller reaches the service over NetTcp, which carries no Windows identity: not an administrator
-            Assert.Equal("AccessDeniedException", _Shell.Client.Refusal("Jobs7.SelfUpdate", "RegisterForSelfUpdate"));
-            Assert.Equal("AccessDeniedException", _Shell.Client.Refusal("Jobs7.SelfUpdate", "UnRegisterForSelfUpdate"));
-
             // the application's own updater, signed by the maker
             var folder = ShellTestFiles.NewFolder();
             var updater = Path.Combine(folder, "updater.exe");

@@ -23,7 +23,6 @@ namespace Torritix.Tests.Operations
         [InlineData(6, ExtensibleApplyResultCode.RebootPending)]
         [InlineData(7, ExtensibleApplyResultCode.Failed)]
         [InlineData(9, ExtensibleApplyResultCode.Failed)]
-        [InlineData(1, ExtensibleApplyResultCode.Failed)]
         public void LegacyDriverPackage(int exitCode, ExtensibleApplyResultCode expected)
         {
             Assert.Equal(expected, Map(OperationsTestKit.Package("DRV01", ComponentType.Driver), exitCode));

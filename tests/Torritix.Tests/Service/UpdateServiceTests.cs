@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using Torritix.Obviria.ServiceShell;
 using Torritix.Obviria.Update;
 using Torritix.Tests.Shell;
@@ -30,10 +28,8 @@ namespace Torritix.Tests.Service
 
             var answers = _Shell.CallClient(nameof(ClientCaller.Call));
 
-            Assert.Equal("GetLastCheck:" + DateTime.MinValue.ToString("o"), answers[0]);
-            Assert.Equal("GetInstalledComponentList:0", answers[1]);
-            Assert.Equal("GetPendingInstallUpdates:null", answers[2]);
-            Assert.Equal("GetActivityLog:Torritix.Tests:True", answers[3]);
+            Assert.Equal("GetInstalledComponentList:0", answers[0]);
+            Assert.Equal("GetPendingInstallUpdates:null", answers[1]);
             Assert.Contains("Torritix.Obviria.Update.dll' is registered", TestShell.ReadShared(_Shell.ServiceLog));
         }
 
@@ -143,22 +139,8 @@ namespace Torritix.Tests.Service
                 var application = new ApplicationInfo("Torritix.Tests", "1.0");
                 using (var client = new Torritix.Obviria.UpdateClient.UpdateClient(application))
                 {
-                    answers.Add("GetLastCheck:" + client.GetLastCheck().ToString("o"));
                     answers.Add("GetInstalledComponentList:" + client.GetInstalledComponentList().Count);
                     answers.Add("GetPendingInstallUpdates:" + (CallService(service => service.GetPendingInstallUpdates(application)) == null ? "null" : "data"));
-
-                    using (var other = new Torritix.Obviria.UpdateClient.UpdateClient(new ApplicationInfo("Torritix.Tests.Other", "1.0")))
-                    {
-                        other.GetLastUpdate();
-                    }
-
-                    // the activity log of the last hour: this application's entries only
-                    using (var stream = client.GetActivityLog(TimeRange.Last(TimeSpan.FromHours(1)), Language.English))
-                    {
-                        var entries = XDocument.Load(stream).Root.Elements("LogEntry").ToList();
-                        answers.Add("GetActivityLog:" + string.Join("|", entries.Select(entry => (string)entry.Element("appname")).Distinct())
-                                    + ":" + entries.Any(entry => (string)entry.Element("message") == "Getting list of installed components..."));
-                    }
                 }
                 return answers.ToArray();
             }

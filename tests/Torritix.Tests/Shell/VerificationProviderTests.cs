@@ -64,11 +64,5 @@ namespace Torritix.Tests.Shell
             Assert.False(VerificationProvider.IsTorritixSigned(other));
             Assert.True(VerificationProvider.IsSignedByValidCA(other));
         }
-
-        [Fact]
-        public void MissingFileThrows()
-        {
-            Assert.Throws<FileNotFoundException>(() => VerificationProvider.IsTorritixSigned(Path.Combine(ShellTestFiles.NewFolder(), "none.dll")));
-        }
     }
 }

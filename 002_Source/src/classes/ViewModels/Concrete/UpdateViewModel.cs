@@ -263,7 +263,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         {
                             UpdateProgress(status, true);
                         }
-                        else if (status.IsCancellationRequested && !status.IsCanceled && (status.Stage == Torritix.Obviria.Update.ProgressStage.Install || status.Stage == Torritix.Obviria.Update.ProgressStage.Execute))
+                        else if (status.IsCancellationRequested && !status.IsCanceled && (status.Stage == Asimov.Update.ProgressStage.Install || status.Stage == Asimov.Update.ProgressStage.Execute))
                         {
                             int totalItem = status.TotalItem;
                             int currentItem = status.CurrentItem;
@@ -705,13 +705,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 switch (status.Stage)
                 {
-                    case Torritix.Obviria.Update.ProgressStage.Initializing:
+                    case Asimov.Update.ProgressStage.IMAGE_INGEST:
                         ProgressText = App.LoadResource<string>("localLiveUpdate");
                         ProgressIsIndeterminate = true;
                         Activity = ActivityState.DETERMINING_UPDATES;
                         State = GUIUpdateProcessState.RESTORE_DRIVER;
                         break;
-                    case Torritix.Obviria.Update.ProgressStage.DiscoveringApplicability:
+                    case Asimov.Update.ProgressStage.SCANNING:
                         if (readyToProgress == 0)
                         {
                             ProgressIsIndeterminate = true;
@@ -728,7 +728,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         Activity = ActivityState.DETECTING_SYSTEM_CONFIGURATION;
                         State = GUIUpdateProcessState.DETECT_CONFIG;
                         break;
-                    case Torritix.Obviria.Update.ProgressStage.Download:
+                    case Asimov.Update.ProgressStage.DOWNLOADING:
                         ProgressMinimum = 0;
                         ProgressMaximum = 100;
                         _numberOfInstallUpdates = 1;
@@ -749,20 +749,20 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         Activity = ActivityState.DOWNLOADING;
                         State = GUIUpdateProcessState.DOWNLOAD;
                         break;
-                    case Torritix.Obviria.Update.ProgressStage.Verification:
+                    case Asimov.Update.ProgressStage.APPLY_UPDATES_START_UPDATE:
                         ProgressIsIndeterminate = true;
                         Activity = ActivityState.VALIDATING_UPDATES;
                         ProgressText = string.Empty;
                         State = GUIUpdateProcessState.INSTALL;
                         break;
-                    case Torritix.Obviria.Update.ProgressStage.Extracting:
+                    case Asimov.Update.ProgressStage.APPLY_UPDATES_ANALYZING:
                         ProgressIsIndeterminate = true;
                         ProgressText = string.Empty;
                         ProgressText = string.Empty;
                         Activity = ActivityState.ANALYZING;
                         State = GUIUpdateProcessState.INSTALLER;
                         break;
-                    case Torritix.Obviria.Update.ProgressStage.Install:
+                    case Asimov.Update.ProgressStage.INSTALLING:
                         Activity = ActivityState.INSTALLING;
                         ProgressMinimum = 0;
                         State = GUIUpdateProcessState.INSTALLING;
@@ -784,7 +784,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressText = status.ItemName;
                         }
                         break;
-                    case Torritix.Obviria.Update.ProgressStage.PreApplyRestorePoint:
+                    case Asimov.Update.ProgressStage.CREATING_RESTORE_POINT:
                         ProgressText = App.LoadResource<string>("localCreatingRestorePoint");
                         ProgressIsIndeterminate = true;
                         break;
