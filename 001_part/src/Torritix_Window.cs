@@ -197,13 +197,13 @@ namespace Torritix.Clarity.Controls
             Torritix_Window owner = null;
             if (String.IsNullOrEmpty(windowStackId) && Torritix_Window.__defaultWindowStack != null)
             {
-                owner = Torritix_Window.__defaultWindowStack.Peek();
+                owner = Torritix_Window.__defaultWindowStack.Count > 0 ? Torritix_Window.__defaultWindowStack.Peek() : null;
             }
             else
             {
                 if (Torritix_Window.__windowStacks.ContainsKey(windowStackId))
                 {
-                    owner = Torritix_Window.__windowStacks[windowStackId].Peek();
+                    owner = Torritix_Window.__windowStacks[windowStackId].Count > 0 ? Torritix_Window.__windowStacks[windowStackId].Peek() : null;
                 }
             }
             return ShowDialog(owner);
