@@ -62,7 +62,7 @@ namespace Torritix.RALTARIO.Converters
 
         public object Convert(object key, Type targetType, object parameter, CultureInfo culture)
         {
-            string inValue = key.ToString();
+            string inValue = key == null ? null : key.ToString();
             string resourceKey;
             object outValue;
             if (!string.IsNullOrEmpty(inValue))
