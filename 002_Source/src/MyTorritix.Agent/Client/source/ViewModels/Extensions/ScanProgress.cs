@@ -60,7 +60,7 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
                     var nodeName = "InvColProgress";
                     foreach (XmlAttribute attr in xmlDoc.GetElementsByTagName(nodeName)[0].Attributes)
                     {
-                        switch (attr.Name.ToString().ToLower())
+                        switch (attr.Name.ToString().ToLowerInvariant())
                         {
                             case "lang":
                                 Lang = attr.Value;
