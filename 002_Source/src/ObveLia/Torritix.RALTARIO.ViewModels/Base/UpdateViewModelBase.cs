@@ -2314,12 +2314,12 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (_numberOfInstallUpdates > 1)
                 {
                     SelfUpdatePendingWarningMessage = App.LoadResource<string>("localPendingSelfUpdateWithOtherUpdatesWarning");
-                    UpdateResult.IsTickMarkNeeded(_isTickmarkVisible);
+                    UpdateResult?.IsTickMarkNeeded(_isTickmarkVisible);
                 }
                 else
                 {
                     SelfUpdatePendingWarningMessage = App.LoadResource<string>("localPendingSelfUpdateWithNoOtherUpdatesWarning");
-                    UpdateResult.IsTickMarkNeeded(_isTickmarkVisible);
+                    UpdateResult?.IsTickMarkNeeded(_isTickmarkVisible);
                 }
             }
             Activity = ActivityState.NONE;
@@ -2855,6 +2855,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     }
                     else
                     {
+                        _drivercabPackage = _drivercabPackage ?? new Torritix.RALTARIO.ViewModels.Extensions.DriverPackage();
                         _drivercabPackage.Path = Settings.AdvancedDriverRestore.CabPath.ToString();
                         DownloadDriverLibrary(_drivercabPackage, RestoreDownloadDriverCab_Complete, RestoreDownloadDriverCab_Progress, RestoreDownloadDriverCab_Failed);
                     }
@@ -2987,7 +2988,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             if (scanPerformed)
                 mainVM.SystemInventoryChanged(this);
 
-            if (!Settings.AdvancedDriverRestore.CabPath.ToString().Equals("$TORRITIX$", StringComparison.InvariantCultureIgnoreCase))
+            if (Settings.AdvancedDriverRestore.CabPath.ToString().Equals("$TORRITIX$", StringComparison.InvariantCultureIgnoreCase))
             {
                 try
                 {
@@ -3420,7 +3421,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
             if (AvailableUpdates != null)
             {
-                if (State.Equals("Maintenance_Update_Downloading") || State.Equals("Maintenance_Update_Installing"))
+                if (State == GUIUpdateProcessState.Maintenance_Update_Downloading || State == GUIUpdateProcessState.Maintenance_Update_Installing)
                 {
                     if (AvailableUpdates.Count((update) => update.AffectsBitLocker) > 0 && (isBLOpInProgress || isBLEnabled))
                     {
