@@ -358,7 +358,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             string[] cultureCode = CultureInfo.CurrentCulture.Name.Split('-');
             string languageCode = cultureCode[0];
-            string countryCode = cultureCode[1];
+            string countryCode = cultureCode.Length > 1 ? cultureCode[1] : string.Empty;
 
             string url = string.Format(CommonCfg.TorritixSupportInfoUrl, id, languageCode, countryCode);
             try
