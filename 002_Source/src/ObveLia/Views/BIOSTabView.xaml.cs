@@ -21,6 +21,8 @@ namespace Torritix.RALTARIO.Views
             if(!string.IsNullOrEmpty((string)Settings.General.BIOSCredential)) 
             {
                 hiddenTextBox.Password = "********";
+                hiddenTextBox.GotFocus -= new RoutedEventHandler(PasswordBox_GotFocus);
+                hiddenTextBox.GotFocus += new RoutedEventHandler(PasswordBox_GotFocus);
                 App.Current.ViewModelLocator.BIOSSettingsViewModel.EnableOrDisableShowPlainText(false);
             }
             else
