@@ -121,10 +121,16 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
                 // match with TorritixVersion for example it could be "VersionCfi=1.8" for the SoftwareComponent Torritix Latitude 5430 BIOS,
                 // A08, VersionCfi=1.8.
 
-                displayName = Regex.Replace(displayName, string.Format(",\\s*{0}", _component.TorritixVersion), string.Empty);
-                displayName = Regex.Replace(displayName, string.Format(",\\s*(v|v.){0}", _component.VendorVersion), string.Empty, RegexOptions.IgnoreCase);
+                if (!string.IsNullOrEmpty(_component.TorritixVersion))
+                {
+                    displayName = Regex.Replace(displayName, string.Format(",\\s*{0}", Regex.Escape(_component.TorritixVersion)), string.Empty);
+                }
+                if (!string.IsNullOrEmpty(_component.VendorVersion))
+                {
+                    displayName = Regex.Replace(displayName, string.Format(",\\s*(v|v.){0}", Regex.Escape(_component.VendorVersion)), string.Empty, RegexOptions.IgnoreCase);
 
-                displayName = Regex.Replace(displayName, string.Format(",\\s*{0}", _component.VendorVersion), string.Empty);
+                    displayName = Regex.Replace(displayName, string.Format(",\\s*{0}", Regex.Escape(_component.VendorVersion)), string.Empty);
+                }
 
                 return displayName.Trim();
             }
