@@ -1247,7 +1247,17 @@ namespace Torritix.RALTARIO
             if ((bool)Settings.Schedule.DisableNotification && !Current.Universal && !IsMandatoryToasts())
             {
                 _Logger.Info("The notifications are restricted by the operator, toast should not be displayed");
-                Current.Shutdown((int)ExitCode.Normal);
+                bool guiActive = false;
+                Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    guiActive = Current.MainWindow is MainWindow && Current.MainWindow.IsVisible;
+                }));
+
+                if (!guiActive)
+                {
+                    Current.Shutdown((int)ExitCode.Normal);
+                }
+
                 return false;
             }
 
