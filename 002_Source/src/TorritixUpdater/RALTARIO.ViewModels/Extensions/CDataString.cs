@@ -36,6 +36,10 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
             {
                 Value = reader.ReadElementContentAsString() ?? string.Empty;
             }
+            else
+            {
+                reader.Read();
+            }
         }
 
         public void WriteXml(XmlWriter writer)
@@ -63,7 +67,7 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
 
         public override bool Equals(object obj)
         {
-            return Value == (string)obj;
+            return Value == (obj is CDataString ? ((CDataString)obj).Value : (string)obj);
         }
 
         public override int GetHashCode()
