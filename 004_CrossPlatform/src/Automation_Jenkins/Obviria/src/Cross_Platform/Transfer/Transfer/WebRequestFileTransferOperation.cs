@@ -58,7 +58,7 @@ namespace Torritix.Obviria.Transfer
             Guid = Guid.NewGuid();
             _protocolType = ProtocolMapper.GetProtocolType(remoteUri);
             FileInfo _localPathInfo = new FileInfo(LocalPathName);
-            var encodedName = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_localPathInfo.Name + appID));
+            var encodedName = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_localPathInfo.Name + appID)).Replace('/', '_');
             _localTempPath = Path.Combine(_localPathInfo.DirectoryName, encodedName);
             TransferStatus = TransferOperationStatus.Waiting;
         }
