@@ -77,7 +77,7 @@ namespace Torritix.Obviria.User
                 si.cb = Marshal.SizeOf(si);
                 si.dwFlags = Global.STARTF_USESHOWWINDOW;
                 si.wShowWindow = 0;
-                string appToRun = appPath + " " + args;
+                string appToRun = (appPath.StartsWith("\"") ? appPath : "\"" + appPath + "\"") + " " + args;
 
                 var processInfo = new Global.PROCESS_INFORMATION();
 
