@@ -208,7 +208,12 @@ namespace Torritix.Obviria.Execution
             {
                 _process = new Process();
                 ApplyStartInfo();
-                bool success = _process.Start();
+                bool success;
+                lock (_opLock)
+                {
+                    if (Status != ExecutionStatus.Executing) return Status;
+                    success = _process.Start();
+                }
                 if (ExecutionStarted!=null)
                     ExecutionStarted(this, new ExecutionEventArgs(_process));
                 if (success)
@@ -277,7 +282,7 @@ namespace Torritix.Obviria.Execution
 
                 try
                 {
-                    _process.Kill();
+                    if (_process != null) _process.Kill();
                 }
                     // if the previous call does not find a valid running process, it throws a InvalidOperationException
                 catch (Exception exp)
