@@ -17,7 +17,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
 
         public bool TryGetExtendedResult(string key, out object result)
         {
-            return _ExtendedResults.TryGetValue(key, out result);
+            return (_ExtendedResults ?? (_ExtendedResults = new Dictionary<string, object>())).TryGetValue(key, out result);
         }
 
         [DataMember(Name = "ExtensibleUpdateComponentApplyResultList", IsRequired = false)]
