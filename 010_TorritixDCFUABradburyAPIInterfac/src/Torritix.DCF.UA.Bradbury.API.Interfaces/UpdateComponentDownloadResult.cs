@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Torritix.DCF.UA.Bradbury.API.Models
 {
+    [DataContract]
     public class UpdateComponentDownloadResult
     {
         [DataMember(Name = "Code", IsRequired = false)]
