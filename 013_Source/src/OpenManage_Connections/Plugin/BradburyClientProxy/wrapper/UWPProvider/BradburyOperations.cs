@@ -421,7 +421,6 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                     {
                         CancellationTokenSource = tokenSource;
 
-                        _monitor = AsimovConfiguration.StateMonitorFactory.CreateClientInstance();
                         _monitor.StateChangedEvent += MonitorStateChangedEvent;
                         _monitor.ProgressChangedEvent += progressChangedHandler;
 
