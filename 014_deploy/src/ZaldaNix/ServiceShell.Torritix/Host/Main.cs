@@ -132,7 +132,8 @@ namespace Torritix.Obviria.ServiceShell
             }
             finally
             {
-                OnShutdown();
+                if (command == SERVICE_CONTROL_PRESHUTDOWN)
+                    OnShutdown();
             }
         }
 
@@ -247,7 +248,7 @@ namespace Torritix.Obviria.ServiceShell
 
                             if (providerToken == null)
                             {
-                                this._UnregisteredModules.Add(serviceModule.Key, serviceModule.Value);
+                                this._UnregisteredModules.Add(this._UnregisteredModules.Keys.DefaultIfEmpty(-1).Max() + 1, serviceModule.Value);
                             }
                         }
                     }
@@ -346,7 +347,7 @@ namespace Torritix.Obviria.ServiceShell
                 else
                     serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Stopping;
 
-                ((ModuleManager)_ServiceHost.SingletonInstance).UnregisterAll(ModuleUnregisterReason.Stop);
+                ((ModuleManager)_ServiceHost?.SingletonInstance)?.UnregisterAll(ModuleUnregisterReason.Stop);
 
                 if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.SelfUpdateStopping)
                     serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SelfUpdateStopped;
@@ -363,7 +364,7 @@ namespace Torritix.Obviria.ServiceShell
             {
                 StateMonitorFactory.Dispose();
 
-                _ServiceHost.Close();
+                _ServiceHost?.Close();
                 _Logger.Info("ServiceShell stopped");
             }
         }
@@ -380,7 +381,7 @@ namespace Torritix.Obviria.ServiceShell
                 else
                     serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ShuttingDown;
 
-                ((ModuleManager)_ServiceHost.SingletonInstance).UnregisterAll(ModuleUnregisterReason.Shutdown);
+                ((ModuleManager)_ServiceHost?.SingletonInstance)?.UnregisterAll(ModuleUnregisterReason.Shutdown);
 
                 //If updating status
                 if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.SelfUpdateStopping)
@@ -407,7 +408,7 @@ namespace Torritix.Obviria.ServiceShell
 
                 StateMonitorFactory.Dispose();
 
-                _ServiceHost.Close();
+                _ServiceHost?.Close();
                 _Logger.Info("ServiceShell shutdown");
             }
         }
