@@ -77,7 +77,7 @@ namespace Torritix.Tests.Shell
                     }
 
                     // a second registration adds a reference; the last one unloads it, and its singleton service is disposed
-                    Assert.Null(container.Register(signed, false, 60));
+                    Assert.Equal(registered.Token, container.Register(signed, false, 60).Token);
                     Assert.True(container.Unregister(registered.Token));
                     Assert.NotNull(container.Request(MODULE_GUID));
                     Assert.True(container.Unregister(registered.Token));

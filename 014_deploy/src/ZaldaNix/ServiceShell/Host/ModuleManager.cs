@@ -102,6 +102,8 @@ namespace Torritix.Obviria.ServiceShell
                 {
                     containerInfo.AutoUnregisterCount += autoUnregister ? 1 : 0;
                     containerInfo.Container.AddRef();
+
+                    return (containerInfo.Container.FactoryDescriptor);
                 }
 
                 return (null);
@@ -141,9 +143,12 @@ namespace Torritix.Obviria.ServiceShell
                 tokens = this._TokenToPathNameMap.Select(pair => pair.Key).ToList();
             }
 
-            foreach (var token in tokens)
+            lock (this._RootSync)
             {
-                Unregister(unregisterReason, token, 0);
+                foreach (var token in tokens)
+                {
+                    Unregister(unregisterReason, token, 0);
+                }
             }
         }
 
