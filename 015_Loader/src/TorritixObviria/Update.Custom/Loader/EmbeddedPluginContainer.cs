@@ -102,7 +102,7 @@ namespace Torritix.Obviria.Update.Custom.Loader
                     _Plugin = iPlugin;
                 }
 
-                return true;
+                return _Plugin != null;
             }
             catch (Exception ex)
             {
