@@ -343,7 +343,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
                 return;
             }
 
-            if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServicePolicyException"))
+            if (MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServicePolicyException")?.IsInstanceOfType(ex.ExceptionDetails) == true)
             {
                 if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
                 {
