@@ -349,6 +349,11 @@ namespace Torritix.Obviria.Update.Operations.Domain.Legacy_DCU.UpdatesAnalyzer
 
                     bool isAppComponentTypeMatched = String.Equals(invColApp.ComponentType, componentDchDevice.ComponentType, StringComparison.OrdinalIgnoreCase);
 
+                    if (!isAppComponentTypeMatched)
+                    {
+                        continue;
+                    }
+
                     if (!isVersionConsidered || isInboxDriver)
                     {
                         return isAppComponentTypeMatched;
