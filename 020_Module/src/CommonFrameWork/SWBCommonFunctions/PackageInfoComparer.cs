@@ -108,6 +108,7 @@ namespace Torritix.Obviria.Update.Operations
                     if (!possibleList.Any(str => str.Equals(requestedUpdate.DownloadUri.ToString(), StringComparison.OrdinalIgnoreCase)))
                     {
                         _Logger.Info("Invalid Uri provided by client");
+                        return false;
                     }
 
                     var modifiedDownloadUriFunc = possibleList.Where(stringToCheck => stringToCheck.Equals(requestedUpdate.DownloadUri.ToString())).FirstOrDefault();
