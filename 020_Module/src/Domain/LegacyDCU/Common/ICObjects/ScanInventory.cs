@@ -273,6 +273,9 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects
             string componentID
             )
         {
+            if (_systemDevices == null)
+                GetSystemDevices();
+
             if (!string.IsNullOrWhiteSpace(componentID))
             {
                 foreach (InvColDevice device in this._systemDevices)
