@@ -357,8 +357,7 @@ namespace Torritix.Obviria.Update.Operations
                 bool resumePendingUpdates = operationResult.UpdateComponentApplyResultList.Any(result => result.Code == ExtensibleApplyResultCode.SystemSuspended);
 
                 Boolean securityFailure = operationResult.UpdateComponentApplyResultList.Any(
-                    result => result.Code == ExtensibleApplyResultCode.NotApplicableCertificate ||
-                              result.Code == ExtensibleApplyResultCode.NotApplicableTrustedSource);
+                    result => new ApplyResultCodeUnit(result.Code).IsInterruptedByUserActivity);
 
                 _Logger.Info(string.Format("Resume pending updates [{0}]", resumePendingUpdates));
 
