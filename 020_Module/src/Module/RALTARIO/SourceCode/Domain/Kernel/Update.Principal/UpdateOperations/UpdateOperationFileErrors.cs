@@ -8,7 +8,7 @@ namespace Torritix.Obviria.Update.Operations
         NoError = 0,
         DownloadError = 1,
         FileSizeError = 2,
-        HashError = 3,
+        HashError = 8,
         SignatureError = 4
     }
 }
