@@ -41,6 +41,23 @@ namespace Torritix.Tests.Operations
         }
 
         [Fact]
+        public void PackageRequiringTwoDependenciesIsOrderedOnceAfterBoth()
+        {
+            Guid firstId = Guid.NewGuid(), secondId = Guid.NewGuid(), parentId = Guid.NewGuid();
+            var first = OperationsTestKit.Package("FIRST", ComponentType.Driver, isDependency: true, id: firstId,
+                dependencies: new UpdateDependency(new List<Guid>(), new List<Guid> { parentId }, new List<Guid>()));
+            var second = OperationsTestKit.Package("SECOND", ComponentType.Driver, isDependency: true, id: secondId,
+                dependencies: new UpdateDependency(new List<Guid>(), new List<Guid> { parentId }, new List<Guid>()));
+            var parent = OperationsTestKit.Package("PARENT", ComponentType.Application, hasDependency: true, id: parentId,
+                dependencies: new UpdateDependency(new List<Guid> { firstId, secondId }, new List<Guid>(), new List<Guid>()));
+
+            var order = Order(new List<TorritixUpdatePackageInfo> { parent, first, second });
+
+            Assert.Equal(new[] { "FIRST 0", "SECOND 0", "PARENT 1" },
+                order.OrderBy(pair => pair.Value).ThenBy(pair => pair.Key.ReleaseId).Select(pair => pair.Key.ReleaseId + " " + pair.Value).ToArray());
+        }
+
+        [Fact]
         public void EmptyListGivesNoOrderAndNullIsRefused()
         {
             Assert.Empty(Order(new List<TorritixUpdatePackageInfo>()));

@@ -63,7 +63,7 @@ namespace Torritix.Obviria.Update.Operations
 
                         if (dependencyUpdate != null && dependencyUpdate.Count > 0)
                         {
-                            updates = updates.Concat(dependencyUpdate)?.ToDictionary(updatePkg => updatePkg.Key, updateInstallOrder => updateInstallOrder.Value);
+                            updates = updates.Concat(dependencyUpdate.Where(updatePkg => !updates.ContainsKey(updatePkg.Key)))?.ToDictionary(updatePkg => updatePkg.Key, updateInstallOrder => updateInstallOrder.Value);
                         }
                     }
                 }
