@@ -162,9 +162,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             int defaultDelay = (2 * catalogCadence) + 6;
 
             return (IsTorritixUpdate)
-                ? (((int)ServiceCfg.Settings.InstallDelayInDays == -1) ? AssignInstallDelay(defaultDelay) : (int)ServiceCfg.Settings.InstallDelayInDays) == 0 
-                    ? defaultDelay
-                    : 0
+                ? (((int)ServiceCfg.Settings.InstallDelayInDays == -1) ? AssignInstallDelay(defaultDelay) : (int)ServiceCfg.Settings.InstallDelayInDays)
                 : 0;
         }
 
