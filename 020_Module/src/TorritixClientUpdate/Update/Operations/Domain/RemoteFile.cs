@@ -597,17 +597,17 @@ namespace Torritix.Obviria.Update.Operations.Domain
             _Logger.Info("Temporary random folder " + randomString + " created successfully under " + tempDir + " for securing local catalog");
 
             var fileToBeCopied = Path.GetFileName(catalogPath);
-            if (verifySignature)
-            {
-               if (!VerificationWrapper.SafeIsTorritixSigned(catalogPath))
-               {
-                  _Logger.Error("CAB/DUP file is not signed.");
-                  return localCopyPath;
-               }
-            }
             localCopyPath = Path.Combine(RandomDirectoryFullPath, fileToBeCopied);
             File.Copy(catalogPath, Path.Combine(RandomDirectoryFullPath, fileToBeCopied));
             _Logger.Info("Catalog file copied from " + catalogPath + " to " + localCopyPath + " successfully.");
+            if (verifySignature)
+            {
+               if (!VerificationWrapper.SafeIsTorritixSigned(localCopyPath))
+               {
+                  _Logger.Error("CAB/DUP file is not signed.");
+                  return string.Empty;
+               }
+            }
 
             string[] messageableFiles = { ".cab", ".exe" };
             if (!Path.GetExtension(localCopyPath).ToLower().In(messageableFiles))
