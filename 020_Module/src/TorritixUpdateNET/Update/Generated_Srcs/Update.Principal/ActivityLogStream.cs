@@ -372,7 +372,7 @@ namespace Torritix.Obviria.Update
 
             int numCharactersToCopy = numBytesLeftInBuffer / _BytesPerCharacter;
             _GetBytesHandler(_XmlStringBuilder.ToString(), 0, numCharactersToCopy, buffer, bufferIndex);
-            bufferCount += numBytesLeftInBuffer;
+            bufferCount += numCharactersToCopy * _BytesPerCharacter;
 
             if (numBytesLeftInBuffer == numBytesLeftInStringBuilder)
             { 
