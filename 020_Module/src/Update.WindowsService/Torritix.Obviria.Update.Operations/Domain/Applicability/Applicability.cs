@@ -330,7 +330,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                              item.UniqueID,
                              releaseId,
                              item.Name,
-                             item.VendorVersion.ToString(),
+                             item.VendorVersion?.ToString() ?? string.Empty,
                              packagePath,
                              item.ReleaseDate.ToShortDateString(),
                              item.Criticality,
@@ -739,8 +739,12 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
                     else
                     {
+                        var duplicateFound = false;
                         for (var i = 0; i < finalPluginList.Count; i++)
                         {
+                            if (!Equals(finalPluginList[i].Identifier, currentItem.Identifier))
+                                continue;
+                            duplicateFound = true;
                             LegacyDCU.Common.VersionCompareResult compareVendorVersion = LegacyDCU.Common.Versioning.VersionCompare(currentItem.VendorVersion, finalPluginList[i].VendorVersion);
 
                             if (compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionEqual && compareVendorVersion != LegacyDCU.Common.VersionCompareResult.VersionMatch)
@@ -767,10 +771,13 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                        $", Category: {currentItem.Category.Name ?? String.Empty}" +
                                        $", ComponentType: {currentItem.ComponentType.Name ?? String.Empty}, Criticality:{currentItem.Criticality}");
 
-                                    finalPluginList.Add(currentItem);
+                                    finalPluginList.Insert(i, currentItem);
                                 }
                             }
+                            break;
                         }
+                        if (!duplicateFound)
+                            finalPluginList.Add(currentItem);
                     }
 
                 }
