@@ -15,8 +15,8 @@ namespace Torritix.Tests.AdrIsv
         private static readonly ApplicationInfo Application = new ApplicationInfo("AdrIsvTests", "1.0");
 
         /// <summary>
-        /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|drivers" (the names
-        /// of the drivers installed from the pack) or the exception's "Type|message".
+        /// Runs a driver restore (from the configured pack, or from cabFilePath) to its end: "Result|reboot required|drivers"
+        /// (the names of the drivers installed from the pack) or the exception's "Type|message".
         /// </summary>
         public string ApplyDriverRestore(string cabFilePath = null)
         {
@@ -26,7 +26,7 @@ namespace Torritix.Tests.AdrIsv
                 {
                     var result = client.ApplyDriverRestoreAsync(CancellationToken.None, null, false,
                                                                 cabFilePath: cabFilePath == null ? null : new Uri(cabFilePath)).GetAwaiter().GetResult();
-                    return $"{result.GetType().Name}|{string.Join(",", result.UpdatedDriverList.Select(driver => driver.DeviceName))}";
+                    return $"{result.GetType().Name}|{result.IsRebootRequired}|{string.Join(",", result.UpdatedDriverList.Select(driver => driver.DeviceName))}";
                 }
                 catch (Exception ex)
                 {

@@ -7,8 +7,7 @@ namespace Torritix.Tests.AdrIsv
 {
     /// <summary>
     /// Driver restore through the running shell (UpdateClient → IUpdate → AdrOperation → WmiQuery, the
-    /// WindowsManagement.Principal module, DriverLibraryInstaller), in a shell of its own: a restore that needs a reboot
-    /// stops the service's later operations.
+    /// WindowsManagement.Principal module, DriverLibraryInstaller), in a shell of its own.
     /// </summary>
     public class DriverRestoreJobTests : IClassFixture<AdrIsvShell>
     {
@@ -40,8 +39,8 @@ namespace Torritix.Tests.AdrIsv
 
             Assert.StartsWith("AccessDeniedException|", _Shell.Client.ApplyDriverRestore(_Shell.DriverPack));
 
-            // (last: the restore reports a reboot needed, and the service refuses operations until the system restarts)
-            Assert.Equal("DriverRestoreApplyResult|Test Audio Driver", _Shell.Client.ApplyDriverRestore());
+            // the installer that could not run (dpinst is left out) installed nothing: no reboot is required
+            Assert.Equal("DriverRestoreApplyResult|False|Test Audio Driver", _Shell.Client.ApplyDriverRestore());
         }
 
         /// <summary>

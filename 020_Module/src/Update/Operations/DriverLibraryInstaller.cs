@@ -578,7 +578,7 @@ namespace Torritix.Obviria.Update.Operations
             int exitCode;
             InstallSingleDriver(releaseDriverInfo, ref previousLogInfo, incrementedItrCount, out exitCode, preInstallAllDrivers);
             _Logger.Debug(string.Format("Install complete for iteration {0} with exit code {1}", incrementedItrCount, exitCode.ToString()));
-            byte[] retVal = IntToByteArray(exitCode);
+            byte[] retVal = IntToByteArray(exitCode == -1 ? GenerateExitCodeAsInt(FailedOrRestart.DriverPkgFailedToInstall, 0, 0, 0) : exitCode);
             FailedOrRestart driverRestartState = (FailedOrRestart)retVal[DPInstReturnCodes.DriverPkgFailedInstallOrRestart];
 
             if (driverRestartState == FailedOrRestart.DriverPkgFailedToInstall)
