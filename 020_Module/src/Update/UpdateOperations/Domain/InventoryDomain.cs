@@ -1179,6 +1179,10 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
                 _Logger.Info(string.Format("Total elapsed time = {0} seconds", executionTimer.ElapsedMilliseconds / 1000));
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 _Logger.Error("Exception while running inventory collector with arguments " + icArgumentsWithFilterType + ": "
