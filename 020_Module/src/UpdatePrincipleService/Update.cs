@@ -253,6 +253,7 @@ namespace Torritix.Obviria.Update
                         ProxyInfo proxyInfo = null,
                         Uri catalogLocation = null)
         {
+            RaiseExceptionForNonAdminUser(catalogLocation, null, proxyInfo);
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
             return this._OperationContainer
                         .Start(new GetUpdatesIncludingIsvIgnore(_GlobalPluginManager, applicationInfo, catalogLocation, filter, proxyInfo));
@@ -265,6 +266,7 @@ namespace Torritix.Obviria.Update
         /// <returns> The operation id.</returns>
         public Guid GetApplicableISVUpdatesData(ApplicationInfo applicationInfo, ProxyInfo proxyInfo = null)
         {
+            RaiseExceptionForNonAdminUser(null, null, proxyInfo);
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
             return this._OperationContainer
                         .Start(new GetIsvUpdates(
@@ -480,6 +482,7 @@ namespace Torritix.Obviria.Update
         public Guid IsTorritixCatalogSupported(ApplicationInfo applicationInfo, ProxyInfo proxyInfo)
         {
             _Logger.Warn("The IsTorritixCatalogSupported API has been deprecated in favor of simply doing a scan and checking for extended result codes");
+            RaiseExceptionForNonAdminUser(null, null, proxyInfo);
 
             return this._OperationContainer.Start(new IsTorritixCatalogSupported( applicationInfo, proxyInfo ));
         }

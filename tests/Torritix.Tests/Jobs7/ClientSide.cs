@@ -89,9 +89,10 @@ namespace Torritix.Tests.Jobs7
         }
 
         /// <summary>
-        /// Starts a scan as <paramref name="owner"/> (on the catalog given, IUpdate.GetApplicableUpdatesIncludeIsvIgnoreData
-        /// over the channel UpdateClient opened), follows it, tries a second operation and a cancel as
-        /// <paramref name="other"/>, then cancels it as the owner. Returns what was seen, in order.
+        /// Asks as <paramref name="owner"/> for scans on the catalog given (refused: not an administrator), starts a scan
+        /// (IUpdate.GetApplicableUpdatesIncludeIsvIgnoreData over the channel UpdateClient opened), follows it, tries a
+        /// second operation and a cancel as <paramref name="other"/>, then cancels it as the owner. Returns what was seen,
+        /// in order.
         /// </summary>
         public string[] ScanFollowedAndCanceled(string owner, string other, Uri catalog)
         {
@@ -103,7 +104,16 @@ namespace Torritix.Tests.Jobs7
                 seen.Add("scan with catalog: " + Outcome(() => ownerClient.GetApplicableUpdatesDataAsync(System.Threading.CancellationToken.None, null, catalogLocation: catalog).GetAwaiter().GetResult()));
 
                 var service = (IUpdate)OperationsTestKit.CallPrivate(ownerClient, "GetChannel");
-                var id = service.GetApplicableUpdatesIncludeIsvIgnoreData(new ApplicationInfo(owner, "1.0"), null, null, catalog);
+                try
+                {
+                    service.GetApplicableUpdatesIncludeIsvIgnoreData(new ApplicationInfo(owner, "1.0"), null, null, catalog);
+                    seen.Add("scan including ignored updates with catalog: none");
+                }
+                catch (System.ServiceModel.FaultException<System.ServiceModel.ExceptionDetail> fault)
+                {
+                    seen.Add("scan including ignored updates with catalog: " + fault.Detail.Type.Substring(fault.Detail.Type.LastIndexOf('.') + 1));
+                }
+                var id = service.GetApplicableUpdatesIncludeIsvIgnoreData(new ApplicationInfo(owner, "1.0"));
 
                 var reports = new Reports();
                 var following = otherClient.MonitorCurrentOperationProgressAsync<OperationResult>(reports, System.Threading.CancellationToken.None);

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Torritix.Tests.Shell;
 using Xunit;
 
@@ -18,6 +22,8 @@ namespace Torritix.Tests.Jobs7
 
         private readonly TestShell _Shell = new TestShell(withConfigs: true);
         private readonly string _PreviousDataPath = Environment.GetEnvironmentVariable("TORRITIX_DATA_PATH");
+        private readonly TcpListener _SilentServer = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<Socket> _Held = new List<Socket>();
 
         public RunningShell()
         {
@@ -26,6 +32,14 @@ namespace Torritix.Tests.Jobs7
             _Shell.InstallCollector(_Shell.Service, _Shell.Install);
             _Shell.UseTelemetryServer();
             _Shell.Variables["INVCOLPC_SYSTEM_ID"] = SYSTEM_ID;
+            // the online base location: a server on this machine that takes each connection and never answers
+            _SilentServer.Start();
+            new Thread(HoldConnections) { IsBackground = true }.Start();
+            OnlineBase = new Uri($"http://127.0.0.1:{((IPEndPoint)_SilentServer.LocalEndpoint).Port}/");
+            _Shell.RunSettingsScript(
+                "using Torritix.Obviria.ServiceShell.Configuration;\nusing Torritix.Obviria.ServiceShell.Core.Configuration;\n" +
+                "ConfigureConfiguration.Default();\n" +
+                $"GlobalCfg.OnlineBaseLocations = new[] {{ \"{OnlineBase}\" }};\n");
             _Shell.Start();
 
             // the client-side state monitor reads the service's state from the data folder
@@ -40,6 +54,9 @@ namespace Torritix.Tests.Jobs7
         /// <summary>Calls made from the client's AppDomain.</summary>
         public ClientSide Client { get; }
 
+        /// <summary>The shell's online base location (GlobalCfg.OnlineBaseLocations), a server that never answers.</summary>
+        public Uri OnlineBase { get; }
+
         /// <summary>The service's data folder (TORRITIX_DATA_PATH of the shell).</summary>
         public string Data => _Shell.Data;
 
@@ -49,6 +66,29 @@ namespace Torritix.Tests.Jobs7
         {
             Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", _PreviousDataPath);
             _Shell.Dispose();
+            _SilentServer.Stop();
+            lock (_Held)
+            {
+                _Held.ForEach(socket => socket.Close());
+            }
+        }
+
+        private void HoldConnections()
+        {
+            try
+            {
+                while (true)
+                {
+                    var socket = _SilentServer.AcceptSocket();
+                    lock (_Held)
+                    {
+                        _Held.Add(socket);
+                    }
+                }
+            }
+            catch (SocketException)
+            {
+            }
         }
 
         [CollectionDefinition(COLLECTION)]
