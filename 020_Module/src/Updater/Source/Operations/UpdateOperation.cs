@@ -241,6 +241,8 @@ namespace Torritix.Obviria.Update.Operations
                         {
                             _Logger.Error("Error verifying Package '" + package.Name + "'");
                             _Logger.Error(ex.Message, ex);
+                            errors |= UpdateOperationFileErrors.HashError;
+                            result = DownloadResultCode.FileContentInvalid;
                         }
 
                         _Logger.Info("Verifying package signature: " + path);
