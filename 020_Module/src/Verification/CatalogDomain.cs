@@ -130,7 +130,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     inventoryComponent.BaseLocation = randomLocation;
                 }
 
-                inventoryComponent.BaseLocationProtocols = doc?.Elements()?.Attributes("baseLocationAccessProtocols")?.First()?.Value;
+                inventoryComponent.BaseLocationProtocols = doc?.Elements()?.Attributes("baseLocationAccessProtocols")?.FirstOrDefault()?.Value;
                 // Just in case the catalog is missing this field, make it our best guess
                 if (string.IsNullOrEmpty(inventoryComponent.BaseLocationProtocols))
                 {
@@ -199,7 +199,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                     if (Enum.TryParse(he?.Attribute("algorithm")?.Value, out hashType)
                                         && (hashType != HashType.MD5 || isMD5Supported))
                                     {
-                                        inventoryComponent.IndexCatalogHashDictionary.Add(hashType, he?.Value);
+                                        inventoryComponent.IndexCatalogHashDictionary[hashType] = he?.Value;
                                     }
                                 }
 

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Torritix.Obviria.Update;
+using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
@@ -34,6 +37,26 @@ namespace Torritix.Tests.Domain
             Assert.Equal("*", nic.SupportedDevices.Devices.Single().PCI.Single().SubVendorID);
             var touchpad = manifest.SoftwareComponents.Single(c => c.ReleaseID == "TPAD20");
             Assert.Equal("TTX0001", touchpad.SupportedDevices.Devices.Single().PnP.Single().PnPProductID.Value);
+        }
+
+        [Fact]
+        public void IndexCatalogWithoutProtocolsListingTheSystemTwiceGivesItsCatalog()
+        {
+            var folder = DomainTestFiles.NewFolder();
+            var index = Path.Combine(folder, "CatalogIndexPC.xml");
+            const string GROUP = "<GroupManifest><Brand key=\"1\" prefix=\"TT\"><Model systemID=\"0A1B\" /></Brand>"
+                                 + "<ManifestInformation path=\"{0}/CatalogPC.cab\" inventoryCollectorType=\"COMPACT\">"
+                                 + "<Cryptography><Hash algorithm=\"SHA256\">{1}</Hash></Cryptography></ManifestInformation></GroupManifest>";
+            File.WriteAllText(index, "<Manifest baseLocation=\"downloads.example\" releaseID=\"IDX\">"
+                                     + string.Format(GROUP, "FOLDER1", "AA") + string.Format(GROUP, "FOLDER2", "BB") + "</Manifest>");
+
+            var catalog = CatalogDomain.GetCatalogInformationFromIndexCatalog(ExtendedApplicableUpdatesData.CreateEmptyExtendedApplicableUpdatesData(),
+                index, "Tests", CancellationToken.None, "0A1B");
+
+            Assert.NotNull(catalog);
+            Assert.False(string.IsNullOrEmpty(catalog.BaseLocationProtocols));
+            Assert.Equal("FOLDER2/CatalogPC.cab", catalog.Path);
+            Assert.Equal("BB", catalog.CatalogIndexHashValue);
         }
 
         [Fact]
