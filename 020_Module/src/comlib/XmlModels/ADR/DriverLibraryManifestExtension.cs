@@ -117,6 +117,10 @@ namespace Torritix.Obviria.Update.XmlModels.ADR
                             }
                         }
                         isValid = Directory.Exists(driverInfo.DriverFilePath);
+                        if (!isValid)
+                        {
+                            driverInfo.DriverFilePath = null;
+                        }
                     }
                 }
 
