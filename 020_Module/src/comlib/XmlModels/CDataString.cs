@@ -37,6 +37,10 @@ namespace Torritix.Obviria.Update.XmlModels
       {
         Value = reader.ReadElementContentAsString() ?? string.Empty;
       }
+      else
+      {
+        reader.Read();
+      }
     }
 
     public void WriteXml(XmlWriter writer)
@@ -66,6 +70,10 @@ namespace Torritix.Obviria.Update.XmlModels
 
     public override bool Equals(object obj)
     {
+      if (obj is CDataString)
+      {
+        return Value == ((CDataString)obj).Value;
+      }
       return Value == (string)obj;
     }
 
