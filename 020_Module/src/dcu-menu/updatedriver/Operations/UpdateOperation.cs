@@ -267,7 +267,14 @@ namespace Torritix.Obviria.Update.Operations
 
                 _Logger.Info("Plugin manager initialization started and waiting for completion.");
                 var loadTask = manager.LoadAsync(CancellationToken.None);
-                loadTask.Wait(PLUGIN_INITIALIZATION_TIMEOUT);
+                try
+                {
+                    loadTask.Wait(PLUGIN_INITIALIZATION_TIMEOUT);
+                }
+                catch (AggregateException)
+                {
+                    // Faulted or canceled load is handled by the status check below.
+                }
                 if (loadTask.Status != TaskStatus.RanToCompletion)
                 {
                     _Logger.Info("Plugin manager initialization timed out.");
