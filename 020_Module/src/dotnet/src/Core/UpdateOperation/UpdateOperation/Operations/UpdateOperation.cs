@@ -180,7 +180,7 @@ namespace Torritix.Obviria.Update.Operations
 
                         selfUpdateInstalledReleaseIdSet.Add(item.ReleaseId);
                         ServiceCfg.UpdateScheduler.SelfUpdateInstalledReleaseIdArray = selfUpdateInstalledReleaseIdSet.ToArray();
-                        applyResult = Install(new List<TorritixUpdatePackageInfo>() { item }, cancellationToken, isCustomCatalogUsed, isNMinusOneIndexCatalogUsed, false, false);
+                        applyResult.AddRange(Install(new List<TorritixUpdatePackageInfo>() { item }, cancellationToken, isCustomCatalogUsed, isNMinusOneIndexCatalogUsed, false, false));
                     }
 
                     var installedSelfUpdates = selfUpdates.Where(item => selfUpdateInstalledReleaseIdSet.Contains(item.ReleaseId)).ToList();
