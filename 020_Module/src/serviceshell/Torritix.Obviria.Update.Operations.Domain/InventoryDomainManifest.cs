@@ -207,6 +207,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                             }
                         case ReleaseType.Metadata:
                         case ReleaseType.Functional:
+                        case ReleaseType.Security:
                             {
                                 var partialICSizeToDownload = ICManifestObj?.CoreFiles?.Where(file => file.FileStatus == FileStatus.NewlyAdded || file.FileStatus == FileStatus.Modified).Sum(file => file.Size) ?? 0;
                                 if (ICManifestObj.RootIC == null || ICManifestObj.RootIC.Size <= partialICSizeToDownload)
