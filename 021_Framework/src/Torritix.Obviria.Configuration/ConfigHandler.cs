@@ -39,6 +39,7 @@ namespace Torritix.Obviria.Configuration
         /// <param name="rootId">when given, the value is kept under this name at the root of the storage rather than under the class path</param>
         public ConfigValue<T> Get<T>(T defaultValue, string name, string rootId = null)
         {
+            string propertyName = name;
             var registration = ConfigManager.RequireRegistration(_Type);
             ConfigManager.Resolve(_Type, out _, out string path);
             if (rootId != null)
@@ -66,7 +67,7 @@ namespace Torritix.Obviria.Configuration
 
             if (!found)
             {
-                foreach (var attributeType in GetAttributeTypes(name))
+                foreach (var attributeType in GetAttributeTypes(propertyName))
                 {
                     if (registration.AttributeProviders.TryGetValue(attributeType, out ConfigProvider precedence)
                         && precedence.TryGet(path, name, out stored) && stored != null)
