@@ -351,13 +351,13 @@ namespace Torritix.Obviria.FrameworkCore.Utility
                     return allowRemote ? PathValidationResult.OK : PathValidationResult.RemoteNotAllowed;
                 }
 
-                isUnc = expanded.StartsWith(@"\\", StringComparison.Ordinal);
+                isUnc = expanded.StartsWith(@"\\", StringComparison.Ordinal) || (uri != null && uri.IsFile && uri.IsUnc);
                 if (isUnc && !allowRemote)
                 {
                     return PathValidationResult.RemoteNotAllowed;
                 }
 
-                if (uri != null && uri.IsFile && !isUnc)
+                if (uri != null && uri.IsFile && !expanded.StartsWith(@"\\", StringComparison.Ordinal))
                 {
                     expanded = uri.LocalPath;
                 }
