@@ -194,7 +194,14 @@ namespace Torritix.Obviria.UserSettings.Configuration
                 var root = Path.Combine(FilePathUtility.UpdateServiceFullPath, FilePathUtility.DOWNLOADS_DIRECTORY);
                 var configured = Environment.ExpandEnvironmentVariables(((string)DownloadPath ?? string.Empty).Trim());
                 isServiceFolder = string.IsNullOrEmpty(configured) || !Path.IsPathRooted(configured);
-                return isServiceFolder ? (string.IsNullOrEmpty(configured) ? root : Path.Combine(root, configured)) : configured;
+                var path = isServiceFolder ? (string.IsNullOrEmpty(configured) ? root : Path.GetFullPath(Path.Combine(root, configured))) : configured;
+                if (isServiceFolder && !string.IsNullOrEmpty(configured))
+                {
+                    var fullRoot = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar);
+                    isServiceFolder = path.TrimEnd(Path.DirectorySeparatorChar).Equals(fullRoot, StringComparison.OrdinalIgnoreCase)
+                        || path.StartsWith(fullRoot + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
+                }
+                return path;
             }
 
             /// <summary>
