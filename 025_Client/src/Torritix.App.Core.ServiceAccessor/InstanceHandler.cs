@@ -31,9 +31,9 @@ namespace Torritix.App.Core.ServiceAccessor
         {
             try
             {
-                using (var client = new UpdateClient(_applicationInfo))
+                using (var client = (TClient)Activator.CreateInstance(typeof(TClient), _applicationInfo))
                 {
-                    action((TClient)client);
+                    action(client);
                 }
             }
             catch (Exception ex)
