@@ -6,7 +6,7 @@ using System.Threading;
 using Torritix.Tests.Shell;
 using Xunit;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     /// <summary>
     /// The service shell started under mono-service from a copy of the build, with the signed update module in its
@@ -15,7 +15,7 @@ namespace Torritix.Tests.Jobs7
     public sealed class RunningShell : IDisposable
     {
         /// <summary>The test classes that share one running shell.</summary>
-        public const string COLLECTION = "Jobs7 running shell";
+        public const string COLLECTION = "Service jobs running shell";
 
         /// <summary>System ID the inventory collector reports (the test system of Data/Domain/Catalog.xml).</summary>
         public const string SYSTEM_ID = "0A1B";

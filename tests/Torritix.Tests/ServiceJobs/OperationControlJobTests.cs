@@ -3,7 +3,7 @@ using System.Threading;
 using Torritix.Obviria.Configuration;
 using Xunit;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     [Collection(RunningShell.COLLECTION)]
     public class OperationControlJobTests
@@ -21,14 +21,14 @@ namespace Torritix.Tests.Jobs7
             // the online base location is a server on this machine that never answers: the scan keeps running
             var catalog = new Uri(_Shell.OnlineBase, "catalog/Catalog.cab");
             _Shell.Client.WatchNotifications();
-            var seen = _Shell.Client.ScanFollowedAndCanceled("Jobs7.Owner", "Jobs7.Other", catalog);
+            var seen = _Shell.Client.ScanFollowedAndCanceled("ServiceJobs.Owner", "ServiceJobs.Other", catalog);
 
             Assert.Equal(new[]
             {
                 "scan with catalog: AccessDeniedException",
                 "scan including ignored updates with catalog: AccessDeniedException",
                 "progress seen: True",
-                "request of: Jobs7.Owner",
+                "request of: ServiceJobs.Owner",
                 "second operation: ServiceBusyException",
                 "cancel by other: InvalidOperationException",
                 "cancel by owner: none",
@@ -58,10 +58,10 @@ namespace Torritix.Tests.Jobs7
             try
             {
                 _Shell.Service.SetServiceState(ServiceStateMonitor.ServiceStates.RequiredRebootPending);
-                Assert.Equal("RebootPendingException", _Shell.Client.StartOperation("Jobs7.Reboot"));
+                Assert.Equal("RebootPendingException", _Shell.Client.StartOperation("ServiceJobs.Reboot"));
 
                 _Shell.Service.SetServiceState(ServiceStateMonitor.ServiceStates.Starting);
-                Assert.Equal("ServiceBlockedException", _Shell.Client.StartOperation("Jobs7.Reboot"));
+                Assert.Equal("ServiceBlockedException", _Shell.Client.StartOperation("ServiceJobs.Reboot"));
             }
             finally
             {

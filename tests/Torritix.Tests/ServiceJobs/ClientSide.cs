@@ -12,7 +12,7 @@ using Torritix.Obviria.Update;
 using Torritix.Tests.Operations;
 using Torritix.Tests.Shell;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     /// <summary>
     /// A client application of the running shell (in the client AppDomain): each call goes through UpdateClient.

@@ -10,7 +10,7 @@ using Torritix.Obviria.Update;
 using Torritix.Obviria.Update.Operations;
 using Torritix.Tests.Operations;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     /// <summary>
     /// The module's own code run as the service runs it (in an AppDomain of its own, on the data folder of the

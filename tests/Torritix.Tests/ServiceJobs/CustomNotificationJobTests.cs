@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     [Collection(RunningShell.COLLECTION)]
     public class CustomNotificationJobTests
@@ -16,8 +16,8 @@ namespace Torritix.Tests.Jobs7
         [Fact]
         public void CustomNotificationCommandIsTakenAndItsDetailsReadBack()
         {
-            Assert.Equal("AccessDeniedException", _Shell.Client.Refusal("Jobs7.Notify", "ExecuteCustomNotificationCommand"));
-            Assert.Null(_Shell.Client.GetCustomNotificationDetails("Jobs7.Notify"));
+            Assert.Equal("AccessDeniedException", _Shell.Client.Refusal("ServiceJobs.Notify", "ExecuteCustomNotificationCommand"));
+            Assert.Null(_Shell.Client.GetCustomNotificationDetails("ServiceJobs.Notify"));
 
             _Shell.Service.ExecuteCustomNotificationCommand(new Dictionary<string, string>
             {
@@ -26,7 +26,7 @@ namespace Torritix.Tests.Jobs7
                 { "-timestamp", "12/24/2030 10:30:00 PM" },
             });
 
-            Assert.Equal("Maintenance|Updates are installed tonight|12/24/2030 10:30:00 PM", _Shell.Client.GetCustomNotificationDetails("Jobs7.Notify"));
+            Assert.Equal("Maintenance|Updates are installed tonight|12/24/2030 10:30:00 PM", _Shell.Client.GetCustomNotificationDetails("ServiceJobs.Notify"));
         }
     }
 }

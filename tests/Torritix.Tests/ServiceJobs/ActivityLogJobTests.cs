@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     /// <summary>
     /// Logs and state read back from the running service: what the service writes to its activity log comes back
@@ -21,14 +21,14 @@ namespace Torritix.Tests.Jobs7
         public void ActivityLogListsTheApplicationsOwnEntriesOfTheTimeRange()
         {
             var before = DateTime.UtcNow.AddSeconds(-1);
-            _Shell.Client.GetLastCheck("Jobs7.First");
-            _Shell.Client.GetLastUpdate("Jobs7.Second");
+            _Shell.Client.GetLastCheck("ServiceJobs.First");
+            _Shell.Client.GetLastUpdate("ServiceJobs.Second");
 
-            var lastHour = _Shell.Client.GetActivityLog("Jobs7.First", DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddMinutes(1));
-            Assert.Contains("Jobs7.First|Checking last update...", lastHour);
-            Assert.DoesNotContain(lastHour, entry => !entry.StartsWith("Jobs7.First|"));
+            var lastHour = _Shell.Client.GetActivityLog("ServiceJobs.First", DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddMinutes(1));
+            Assert.Contains("ServiceJobs.First|Checking last update...", lastHour);
+            Assert.DoesNotContain(lastHour, entry => !entry.StartsWith("ServiceJobs.First|"));
 
-            Assert.Empty(_Shell.Client.GetActivityLog("Jobs7.First", before.AddHours(-2), before.AddHours(-1)));
+            Assert.Empty(_Shell.Client.GetActivityLog("ServiceJobs.First", before.AddHours(-2), before.AddHours(-1)));
         }
     }
 }

@@ -7,7 +7,7 @@ using Torritix.Obviria.Update;
 using Torritix.Tests.Shell;
 using Xunit;
 
-namespace Torritix.Tests.Jobs7
+namespace Torritix.Tests.ServiceJobs
 {
     [Collection(RunningShell.COLLECTION)]
     public class SelfUpdateJobTests
@@ -25,12 +25,12 @@ namespace Torritix.Tests.Jobs7
             // the application's own updater, signed by the maker
             var folder = ShellTestFiles.NewFolder();
             var updater = Path.Combine(folder, "updater.exe");
-            ShellTestFiles.Run("mcs", $"-out:\"{updater}.unsigned\" \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Jobs7", "SelfUpdater.cs.txt")}\"");
+            ShellTestFiles.Run("mcs", $"-out:\"{updater}.unsigned\" \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "ServiceJobs", "SelfUpdater.cs.txt")}\"");
             ShellTestFiles.Sign(updater + ".unsigned", updater);
 
-            var componentId = "Jobs7-" + Guid.NewGuid().ToString("N");
+            var componentId = "ServiceJobs-" + Guid.NewGuid().ToString("N");
             _Shell.Client.WatchNotifications();
-            Assert.True(_Shell.Service.RegisterForSelfUpdate("Jobs7App", componentId, UpdateAction.ExecuteCustomUpdater, updater));
+            Assert.True(_Shell.Service.RegisterForSelfUpdate("ServiceJobsApp", componentId, UpdateAction.ExecuteCustomUpdater, updater));
             try
             {
                 Assert.Contains(componentId + "|" + UpdateAction.ExecuteCustomUpdater + "|" + updater, _Shell.Service.Registrations());
@@ -45,7 +45,7 @@ namespace Torritix.Tests.Jobs7
                 Assert.True(File.Exists(Path.Combine(folder, "ran.txt")), "the registered updater was not run");
 
                 // the application registers again with another component (StartDUCP, the registration's name of the action)
-                Assert.True(_Shell.Service.RegisterForSelfUpdate("Jobs7App", componentId + "-2", UpdateAction.StartDUCP, updater));
+                Assert.True(_Shell.Service.RegisterForSelfUpdate("ServiceJobsApp", componentId + "-2", UpdateAction.StartDUCP, updater));
                 Assert.Contains(componentId + "-2|" + UpdateAction.StartDUCP + "|" + updater, _Shell.Service.Registrations());
             }
             finally
