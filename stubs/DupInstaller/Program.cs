@@ -1,6 +1,6 @@
 // Stand-in for a DUP installer (the maker's Windows update package .EXE that the update service runs to install a
 // driver, application, firmware or BIOS update). The service runs the downloaded package itself with the switches
-// of UpdateOperation (F7): /s (silent), /f (force), /i (application), /l="log" (log file), /p="password" (BIOS),
+// of UpdateOperation: /s (silent), /f (force), /i (application), /l="log" (log file), /p="password" (BIOS),
 // /e="folder" (extract, used by driver restore). This stand-in takes those switches, writes the log the service reads,
 // records the install and exits with the code the test package chose.
 //

@@ -7,7 +7,7 @@ using Xunit;
 namespace Torritix.Tests.Operations
 {
     /// <summary>
-    /// The install order of packages that depend on each other (UpdateOperation.GetDependencyUpdatesToInstall, F6):
+    /// The install order of packages that depend on each other (UpdateOperation.GetDependencyUpdatesToInstall):
     /// a dependency with no dependency of its own goes first (order 0), then the packages that require it, one order
     /// further each step; BIOS packages and packages that need a reboot to continue are kept out (they install last
     /// or after the reboot).

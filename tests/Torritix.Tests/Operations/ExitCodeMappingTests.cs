@@ -5,7 +5,7 @@ using Xunit;
 namespace Torritix.Tests.Operations
 {
     /// <summary>
-    /// The mapping of a DUP installer's exit code to the apply result (UpdateOperation.GetApplyResultCode, F8):
+    /// The mapping of a DUP installer's exit code to the apply result (UpdateOperation.GetApplyResultCode):
     /// 0 installed (a Thunderbolt driver then needs a reboot), 2 reboot needed, 6 rebooting, 7 BIOS password wrong,
     /// 9 reboot needed for a 3.x DUP only, anything else failed.
     /// </summary>
