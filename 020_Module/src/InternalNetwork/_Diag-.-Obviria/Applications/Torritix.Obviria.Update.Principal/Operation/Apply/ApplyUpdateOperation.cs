@@ -78,7 +78,7 @@ namespace Torritix.Obviria.Update.Operations
         protected override OperationResult Main(CancellationToken cancellationToken)
         {
             ExtendedUpdatesApplyResult operationResult;
-            var installedDupsUpdateslist = new List<TorritixUpdatePackageInfo>();
+            var interruptedUpdatesList = new List<TorritixUpdatePackageInfo>();
             var interruptedOperationsHasAccess = new InterruptedOperations();
             if (Constants.Client.IsDCUCLIClientProcessRunning())
             {
@@ -257,7 +257,7 @@ namespace Torritix.Obviria.Update.Operations
                     }
                     else if (new ApplyResultCodeUnit(result.Code).IsInterruptedByUserActivity)
                     {
-                        installedDupsUpdateslist.Add(result.UpdateComponent);
+                        interruptedUpdatesList.Add(result.UpdateComponent);
                     }
                 }
 
@@ -272,13 +272,13 @@ namespace Torritix.Obviria.Update.Operations
                     }
                     else if (new ApplyResultCodeUnit(result.Code).IsInterruptedByUserActivity)
                     {
-                        installedDupsUpdateslist.Add(result.UpdateComponent);
+                        interruptedUpdatesList.Add(result.UpdateComponent);
                     }
                 }
 
                 _Logger.Info(string.Format("Successfully installed [{0}] of [{1}] DUP updates", totalNumberOfFwDupsInstalled, totalNumberOfFwDupsToInstall));
                 _Logger.Info(string.Format("Successfully installed [{0}] of [{1}] plugin updates", totalNumberOfPluginUpdatesInstalled, totalNumberOfPluginUpdatesToInstall));
-                _Logger.Info(string.Format("Updates interrupted by UserActivity [{0}]", installedDupsUpdateslist.Count));
+                _Logger.Info(string.Format("Updates interrupted by UserActivity [{0}]", interruptedUpdatesList.Count));
 
                 if (totalNumberOfFwDupsInstalled > 0 || totalNumberOfPluginUpdatesInstalled > 0)
                 {
@@ -356,7 +356,7 @@ namespace Torritix.Obviria.Update.Operations
                 //From updates controller scheduler operations are serialized, so adding a second operation should be safe
                 bool resumePendingUpdates = operationResult.UpdateComponentApplyResultList.Any(result => result.Code == ExtensibleApplyResultCode.SystemSuspended);
 
-                Boolean securityFailure = operationResult.UpdateComponentApplyResultList.Any(
+                Boolean interruptedByUserActivity = operationResult.UpdateComponentApplyResultList.Any(
                     result => new ApplyResultCodeUnit(result.Code).IsInterruptedByUserActivity);
 
                 _Logger.Info(string.Format("Resume pending updates [{0}]", resumePendingUpdates));
@@ -387,14 +387,14 @@ namespace Torritix.Obviria.Update.Operations
                     _Monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SchedulingEventInProgress;
                     SchedulePendingUpdates();
                 }
-                else if (securityFailure)
+                else if (interruptedByUserActivity)
                 {
                     if (isAutoResume) //From a suspended operation
                     {
                         interruptedOperationsHasAccess.AddInterruptedOperation(
                             InterruptedOperationsTypes.UpdateScan,
                             InterruptionTypes.SignificantActivity,
-                            installedDupsUpdateslist,
+                            interruptedUpdatesList,
                             _CatalogUri?.ToString() ?? string.Empty,
                             ApplicationInfo,
                             SuspendedRequestType.UpdateOperation);
@@ -404,7 +404,7 @@ namespace Torritix.Obviria.Update.Operations
                         interruptedOperationsHasAccess.UpdateInterruptionType(
                                                                               InterruptedOperationsTypes.CliScan,
                                                                               InterruptionTypes.SignificantActivity,
-                                                                              installedDupsUpdateslist,
+                                                                              interruptedUpdatesList,
                                                                               _CatalogUri?.ToString() ?? string.Empty);
                     }
                 }
@@ -518,7 +518,7 @@ namespace Torritix.Obviria.Update.Operations
                     SecureFilePath = string.Empty;
                 }
 
-                if (Constants.Client.IsDCUCLIClientProcessRunning() && installedDupsUpdateslist.Count == 0)
+                if (Constants.Client.IsDCUCLIClientProcessRunning() && interruptedUpdatesList.Count == 0)
                 {
                     interruptedOperationsHasAccess.RemoveInterruptedOperation(InterruptedOperationsTypes.CliScan);
                 }
