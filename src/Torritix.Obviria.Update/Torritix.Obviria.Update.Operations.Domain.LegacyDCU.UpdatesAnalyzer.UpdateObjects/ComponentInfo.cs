@@ -70,8 +70,16 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer.Up
                 }
                 else
                 {
-                    var name = Regex.Replace(Regex.Replace(Regex.Replace(_component.Name.Display.Value, string.Format(@",\s*{0}", _component.TorritixVersion), string.Empty), string.Format(@",\s*(v|v.){0}", _component.VendorVersion), string.Empty, RegexOptions.IgnoreCase), string.Format(@",\s*{0}", _component.VendorVersion), string.Empty).Trim();
-                    return name;
+                    var name = _component.Name.Display.Value;
+                    if (!string.IsNullOrEmpty(_component.TorritixVersion))
+                    {
+                        name = Regex.Replace(name, string.Format(@",\s*{0}", Regex.Escape(_component.TorritixVersion)), string.Empty);
+                    }
+                    if (!string.IsNullOrEmpty(_component.VendorVersion))
+                    {
+                        name = Regex.Replace(Regex.Replace(name, string.Format(@",\s*(v|v.){0}", Regex.Escape(_component.VendorVersion)), string.Empty, RegexOptions.IgnoreCase), string.Format(@",\s*{0}", Regex.Escape(_component.VendorVersion)), string.Empty);
+                    }
+                    return name.Trim();
                 }
             }
         }
