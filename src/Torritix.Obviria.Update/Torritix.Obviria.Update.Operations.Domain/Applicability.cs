@@ -374,7 +374,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                             {
                                 if (!string.IsNullOrEmpty(currentHighestVendorVersion))
                                 {
-                                    if (LegacyDCU.Common.Versioning.VersionCompare(currentHighestVendorVersion, item.VendorVersion.ToString()) == LegacyDCU.Common.VersionCompareResult.VersionGreater)
+                                    if (LegacyDCU.Common.Versioning.VersionCompare(currentHighestVendorVersion, item.VendorVersion?.ToString() ?? string.Empty) == LegacyDCU.Common.VersionCompareResult.VersionGreater)
                                     {
                                         pluginRequestInfo[hostedPlugin.Plugin.UniqueID] = pluginComponentRequestItem;
                                     }
