@@ -258,7 +258,7 @@ namespace Torritix.Obviria.Update.Operations
             return packageInfo.ReleaseId.GetHashCode();
         }
 
-        private static bool IsInsideFolder(string baseFolder, string fullPath)
+        internal static bool IsInsideFolder(string baseFolder, string fullPath)
         {
             var baseFull = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
             if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))

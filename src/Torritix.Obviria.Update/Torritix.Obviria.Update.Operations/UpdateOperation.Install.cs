@@ -64,7 +64,7 @@ namespace Torritix.Obviria.Update.Operations
 				cyclesTakenInCurrentInstallAttempt = 0;
 				currentInstallAttemptNumber = IgnoreList.GetSessionsCompleted(current.ReleaseId) + 1;
 
-				if (!current.File.StartsWith(DefaultDownloadPath, StringComparison.InvariantCultureIgnoreCase))
+				if (!PackageInfoComparer.IsInsideFolder(DefaultDownloadPath, Path.GetFullPath(current.File)))
 				{
 					_Logger.Info("Since the download location is customized, validating the legitimacy of the payload before execution");                    
 

@@ -24,14 +24,7 @@ namespace Torritix.Obviria.Update.Plugin
         /// <returns>true if the file path name starts with the update plugin context download folder; otherwise false.</returns>
         public static Boolean IsValid(IUpdatePluginContext context, String filePathName)
         {
-            var downloadPath = Path.GetFullPath(context.DownloadPath);
-
-            if (!downloadPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
-            {
-                downloadPath += Path.DirectorySeparatorChar;
-            }
-
-            return Path.GetFullPath(filePathName).StartsWith(downloadPath, StringComparison.OrdinalIgnoreCase);
+            return Operations.PackageInfoComparer.IsInsideFolder(context.DownloadPath, Path.GetFullPath(filePathName));
         }
 
         /// <summary>
