@@ -541,17 +541,17 @@ namespace Torritix.Obviria.Update.Operations
             {
                 case FailedOrRestart.SystemRestartRequired1:
                     {
-                        exitCodebytes[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] = 64;
+                        exitCodebytes[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] = (byte)FailedOrRestart.SystemRestartRequired1;
                     }
                     break;
                 case FailedOrRestart.DriverPkgFailedToInstall:
                     {
-                        exitCodebytes[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] = 128;
+                        exitCodebytes[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] = (byte)FailedOrRestart.DriverPkgFailedToInstall;
                     }
                     break;
                 case FailedOrRestart.DriverPkgSucceeded:
                     {
-                        exitCodebytes[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] = 0;
+                        exitCodebytes[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] = (byte)FailedOrRestart.DriverPkgSucceeded;
                     }
                     break;
             }

@@ -117,7 +117,7 @@ namespace Torritix.Obviria.Update.Operations
                 });
 
             // separate agent self updates from general packages
-            var selfUpdates = packages.MoveAll(package => package.SharedModules?.Contains("107714") ?? false);
+            var selfUpdates = packages.MoveAll(package => package.SharedModules?.Contains(UpdateDomainConstants.TORRITIX_CORE_MODULE_ID) ?? false);
 
             this._TotalPackage = packages.Count;
 
@@ -147,7 +147,7 @@ namespace Torritix.Obviria.Update.Operations
 
                 var pendingUpdates = PersistentPendingInstallUpdate.Get();
 
-                var activeSelfUpdate = pendingUpdates?.PendingInstallUpdates.Where(item => item.SharedModules?.Contains("107714") ?? false).ToList();
+                var activeSelfUpdate = pendingUpdates?.PendingInstallUpdates.Where(item => item.SharedModules?.Contains(UpdateDomainConstants.TORRITIX_CORE_MODULE_ID) ?? false).ToList();
                 if (activeSelfUpdate == null)
                 {
                     activeSelfUpdate = new List<TorritixUpdatePackageInfo>();

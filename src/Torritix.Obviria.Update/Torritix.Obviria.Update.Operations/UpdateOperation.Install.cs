@@ -417,7 +417,7 @@ namespace Torritix.Obviria.Update.Operations
 			{
 				SetRegistryIfAudioDriver(package);
 
-				if (package.SharedModules?.Contains("107714") == true)
+				if (package.SharedModules?.Contains(UpdateDomainConstants.TORRITIX_CORE_MODULE_ID) == true)
 				{
 					_Logger.Info("Monitoring the self update process...");
 					execOp.ExecutionStarted += ExecOp_ExecutionStarted;
@@ -484,7 +484,7 @@ namespace Torritix.Obviria.Update.Operations
 			{
 				SetRegistryIfAudioDriver(package);
 
-				if (package.SharedModules?.Contains("107714") == true)
+				if (package.SharedModules?.Contains(UpdateDomainConstants.TORRITIX_CORE_MODULE_ID) == true)
 				{
 					_Logger.Info("Monitoring the self update process...");
 					execOp.ExecutionStarted += ExecOp_ExecutionStarted;
