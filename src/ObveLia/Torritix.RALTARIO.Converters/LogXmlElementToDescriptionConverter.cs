@@ -74,7 +74,7 @@ namespace Torritix.RALTARIO.Converters
                 }
                 catch
                 {
-                    outValue = (object)key;
+                    outValue = key;
                 }
             }
             else

@@ -111,8 +111,7 @@ namespace Torritix.Obviria.Update.Operations
                         return false;
                     }
 
-                    var modifiedDownloadUriFunc = possibleList.Where(stringToCheck => stringToCheck.Equals(requestedUpdate.DownloadUri.ToString())).FirstOrDefault();
-                    modifiedDownloadUri = modifiedDownloadUriFunc;
+                    modifiedDownloadUri = possibleList.Where(stringToCheck => stringToCheck.Equals(requestedUpdate.DownloadUri.ToString())).FirstOrDefault();
                     scanHashCode = TorritixUpdatePackageInfo.CombineHashCode(
                                 scannedUpdate.Identifier.ToString(),
                                 scannedUpdate.ReleaseId,

@@ -136,8 +136,7 @@ namespace Torritix.Obviria.Update.Operations
                 }
                 else
                 {
-                    var globalPluginMgr = globalPluginManager.PluginHoodList;
-                    pluginMgrCollection = globalPluginMgr;
+                    pluginMgrCollection = globalPluginManager.PluginHoodList;
                 }
 
                 foreach (var pluginHood in pluginMgrCollection)
