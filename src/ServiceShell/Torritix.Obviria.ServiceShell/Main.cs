@@ -248,7 +248,7 @@ namespace Torritix.Obviria.ServiceShell
 
                             if (providerToken == null)
                             {
-                                this._UnregisteredModules.Add(this._UnregisteredModules.Keys.DefaultIfEmpty(-1).Max() + 1, serviceModule.Value);
+                                this._UnregisteredModules.Add(this._UnregisteredModules.Count, serviceModule.Value);
                             }
                         }
                     }

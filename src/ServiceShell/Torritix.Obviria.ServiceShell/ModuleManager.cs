@@ -141,10 +141,7 @@ namespace Torritix.Obviria.ServiceShell
             lock (this._RootSync)
             {
                 tokens = this._TokenToPathNameMap.Select(pair => pair.Key).ToList();
-            }
 
-            lock (this._RootSync)
-            {
                 foreach (var token in tokens)
                 {
                     Unregister(unregisterReason, token, 0);
