@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Mono.Security;
 using Mono.Security.Authenticode;
 using Mono.Security.X509;
 using Torritix.Obviria.Logger;
@@ -40,7 +41,7 @@ namespace Torritix.Obviria.Verification
             }
 
             var subject = signer.SubjectName;
-            if (!IsMaker(subject))
+            if (!IsMaker(signer.GetSubjectName()))
             {
                 _Logger.Warn($"'{path}' is signed by '{subject}', not by {TORRITIX_SIGNER_NAME}");
                 return false;
@@ -95,19 +96,25 @@ namespace Torritix.Obviria.Verification
             return signer;
         }
 
-        private static bool IsMaker(string subject)
+        private static bool IsMaker(ASN1 subject)
         {
-            if (string.IsNullOrEmpty(subject))
+            if (subject == null)
             {
                 return false;
             }
 
-            return subject.Split(',')
-                          .Select(part => part.Trim())
+            // Each relative name of the subject on its own, unquoted: a comma or a quote inside a value starts no other name
+            return Enumerable.Range(0, subject.Count)
+                          .Select(index =>
+                          {
+                              var name = new ASN1(0x30);
+                              name.Add(subject[index]);
+                              return X501.ToString(name, false, ",", false);
+                          })
                           .Select(part => part.Split(new[] { '=' }, 2))
                           .Where(pair => pair.Length == 2)
-                          .Any(pair => (pair[0].Trim() == "CN" || pair[0].Trim() == "O") &&
-                                       string.Equals(pair[1].Trim().Trim('"'), TORRITIX_SIGNER_NAME, StringComparison.Ordinal));
+                          .Any(pair => (pair[0] == "CN" || pair[0] == "O") &&
+                                       string.Equals(pair[1], TORRITIX_SIGNER_NAME, StringComparison.Ordinal));
         }
 
         #endregion
