@@ -41,8 +41,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
         public static BypassPassword GetBypassPasswordStatus()
         {
+            // On, the attribute names its bypass mode (e.g. "RebootBypass"), not "Enabled"
             var value = GetBiosAttribute("PasswordBypass");
-            return value == null ? BypassPassword.NotDetermined : IsEnabled(value) ? BypassPassword.Enabled : BypassPassword.Disabled;
+            return value == null ? BypassPassword.NotDetermined : IsDisabled(value) ? BypassPassword.Disabled : BypassPassword.Enabled;
         }
 
         /// <summary>Whether the BIOS password of the given type ("Admin", "System") is set.</summary>
@@ -265,6 +266,11 @@ namespace Torritix.Obviria.Update.Operations.Domain
         private static bool IsEnabled(string value)
         {
             return value.Equals("Enabled", StringComparison.OrdinalIgnoreCase) || value == "1";
+        }
+
+        private static bool IsDisabled(string value)
+        {
+            return value.Equals("Disabled", StringComparison.OrdinalIgnoreCase) || value == "0";
         }
 
         private static List<ManagementObject> Query(string scope, string query)
