@@ -276,7 +276,6 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             }
 
                             _logger.Info("Applying canceled");
-                            cancelOperationCompleted = true;
                             
                             if (currentItem >= totalItem)
                             {
@@ -285,6 +284,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                                 return;
                             }
 
+                            cancelOperationCompleted = true;
                             IsShowCancelWarning = true;
 
                             int remainingItems = totalItem - currentItem;
